@@ -1,0 +1,7 @@
+namespace Pulsar.LoraRpc
+{
+    public interface ILoraClient
+    {
+        bool CreateSession(string user, string password);
+    }
+}

@@ -1,0 +1,429 @@
+using Pulsar.LoraRpc.Input;
+using Pulsar.LoraRpc.Output;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Net.WebSockets;
+using System.Threading;
+
+namespace Pulsar.LoraRpc
+{
+    public class LoraClient : ILoraClient
+    {
+        private const string MEDIA_TYPE = "application/json";
+        public string Uri { get; private set; }
+        private AuthenticationHeaderValue authentication;
+        public HttpStatusCode Status;
+        private readonly HttpClient httpClient;
+        private string jwt = "";
+
+        #region  # #define PROTO_LWAN_AI_MAGIC                 0x01
+        private const byte PROTO_LWAN_AI_MAGIC = 0x01;
+        #endregion
+
+        #region  # #define PROTO_LWAN_FCNT_SIZE                2
+        private const int PROTO_LWAN_FCNT_SIZE = 2;
+        #endregion
+
+        #region  # #define PROTO_LWAN_FCNT_VEC_SIZE            4 
+        private const int PROTO_LWAN_FCNT_VEC_SIZE = 4;
+        #endregion
+
+        #region  # #define SX_SLAVE_LORA_OFFSET_VEC_MAGIC      0 
+        private const int SX_SLAVE_LORA_OFFSET_VEC_MAGIC = 0;
+        #endregion
+
+        #region  # #define SX_SLAVE_LORA_OFFSET_VEC_ZERO1      1
+        private const int SX_SLAVE_LORA_OFFSET_VEC_ZERO1 = 1;
+        #endregion
+
+        #region  # #define SX_SLAVE_LORA_OFFSET_VEC_ZERO2      14
+        private const int SX_SLAVE_LORA_OFFSET_VEC_ZERO2 = 14;
+        #endregion
+
+        #region  # #define SX_SLAVE_LORA_OFFSET_VEC_DIR        5 
+        private const int SX_SLAVE_LORA_OFFSET_VEC_DIR = 5;
+        #endregion
+
+        public enum proto_lwan_dir_t
+        {
+            PROTO_LWAN_DIR_UP = 0,
+            PROTO_LWAN_DIR_DOWN = 1
+        };
+
+        #region  # #define PROTO_LWAN_AI_DIR_SIZE              1
+        private const int PROTO_LWAN_AI_DIR_SIZE = 1;
+        #endregion
+
+        #region  # #define SX_SLAVE_LORA_OFFSET_VEC_DEVADDR    6
+        private const int SX_SLAVE_LORA_OFFSET_VEC_DEVADDR = 6;
+        #endregion
+
+        #region  # #define PROTO_LWAN_DEVICE_ADDRESS_SIZE      4
+        private const int PROTO_LWAN_DEVICE_ADDRESS_SIZE = 4;
+        #endregion
+
+        #region  # #define SX_SLAVE_LORA_OFFSET_VEC_FCNT       10
+        private const int SX_SLAVE_LORA_OFFSET_VEC_FCNT = 10;
+        #endregion
+
+        #region  # #define PROTO_LWAN_AI_STATIC_SIZE           6
+        private const int PROTO_LWAN_AI_STATIC_SIZE = 6;
+        #endregion
+
+        #region  # #define PROTO_LWAN_B0_STATIC_SIZE           6
+        private const int PROTO_LWAN_B0_STATIC_SIZE = 6;
+        #endregion
+
+        #region  # #define PROTO_LWAN_AI_INDEX_SIZE            1
+        private const int PROTO_LWAN_AI_INDEX_SIZE = 1;
+        #endregion
+
+        #region  # #define PROTO_LWAN_B0_DIR_SIZE              1
+        private const int PROTO_LWAN_B0_DIR_SIZE = 1;
+        #endregion
+
+        #region  # #define PROTO_LWAN_B0_LEN_SIZE              1
+        private const int PROTO_LWAN_B0_LEN_SIZE = 1;
+        #endregion
+
+        #region  # #define PROTO_LWAN_AI_SIZE                  16  /* Should be a multiple of 16 */
+        private const int PROTO_LWAN_AI_SIZE = 16;  /* Should be a multiple of 16 */
+        #endregion
+
+        #region  # #define PROTO_LWAN_B0_SIZE                  16  /* Should be a multiple of 16 */
+        private const int PROTO_LWAN_B0_SIZE = 16;                                             /* Should be a multiple of 16 */
+        #endregion
+
+        #region  # #define SX_SLAVE_LORA_OFFSET_VEC_INDEX      15 
+        private const int SX_SLAVE_LORA_OFFSET_VEC_INDEX = 15;
+        #endregion
+
+        #region  # #define SX_SLAVE_LORA_BUFFER_HALF_OFFSET    8
+        private const int SX_SLAVE_LORA_BUFFER_HALF_OFFSET = 8;
+        #endregion
+
+        #region  # #define CRYPTO_AES128_BLOCK_SIZE            16
+        private const int CRYPTO_AES128_BLOCK_SIZE = 16;
+        #endregion
+
+        /// <summary>
+        /// Constructor
+        /// </summary>
+        public LoraClient(string uri_)
+        {
+            Uri = uri_;
+            Status = HttpStatusCode.InternalServerError;
+            this.httpClient = new HttpClient();
+        }
+
+        /// <summary>
+        /// Method for logging in
+        /// </summary>
+        public bool CreateSession(string user, string password)
+        {
+            LoginRpc login = new LoginRpc
+            {
+                User = user,
+                Password = password,
+            };
+
+            string requestUri = "http://" + Uri + login.Prefix;
+            string data = login.ToString();
+
+            try
+            {
+                HttpResponseMessage result = httpClient.PostAsync(requestUri, new StringContent(data, System.Text.Encoding.UTF8, MEDIA_TYPE)).Result;
+                this.Status = result.StatusCode;
+
+                if (result.IsSuccessStatusCode)
+                {
+                    ResponseLogin o = ResponseLogin.DeserializeJSON(result.Content.ReadAsStringAsync().Result);
+                    if (o == null)
+                        return false;
+
+                    jwt = o.jwt;
+                    this.authentication = new AuthenticationHeaderValue("Bearer", jwt);
+                    return true;
+                }
+
+
+                return false;
+            }
+            catch (Exception)
+            {
+                Status = HttpStatusCode.InternalServerError;
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Method for getting the lora server AppId.
+        /// </summary>
+        /// <param name="appName">application name created on the lora server</param>
+        public int GetApplicationID(string appName)
+        {
+            string address = "http://" + Uri + "/api/applications?limit=10&search=" + appName;
+            httpClient.DefaultRequestHeaders.Authorization = this.authentication;
+
+            try
+            {
+                HttpResponseMessage msg = httpClient.GetAsync(address).Result;
+
+                this.Status = msg.StatusCode;
+                if (msg.IsSuccessStatusCode)
+                {
+                    string jresult = msg.Content.ReadAsStringAsync().Result;
+
+                    if (ResponseLogin.DeserializeJSON(jresult) != null)
+                    {
+                        ResponseApplicationsSearch result = ResponseApplicationsSearch.DeserializeJSON(jresult);
+                        foreach (ApplicationsSearchItem item in result.result)
+                        {
+                            if (item.name == appName)
+                            {
+                                try { return int.Parse(item.id); }
+                                catch { return -1; }
+                            }
+                        }
+                        return -1;
+                    }
+                    else
+                        return -1;
+                }
+
+                else
+                    return -1;
+            }
+            catch (Exception)
+            {
+                Status = HttpStatusCode.InternalServerError;
+                return -1;
+            }
+        }
+
+        /// <summary>
+        /// Method that will retrieve all the lora devices of an application
+        /// </summary>
+        public System.Collections.Generic.Dictionary<string, string> Get_devEUIs(int app_id)
+        {
+            System.Collections.Generic.Dictionary<string, string> Name_EUI = new System.Collections.Generic.Dictionary<string, string>();
+            int total_count = 0;
+            int offset = 0;
+            httpClient.DefaultRequestHeaders.Authorization = this.authentication;
+
+            do
+            {
+                string address = String.Format("http://{0}/api/devices?limit={1}&offset={2}&applicationID={3}", Uri, SX_SLAVE_LORA_OFFSET_VEC_FCNT, offset, app_id.ToString());
+                try
+                {
+                    HttpResponseMessage msg = httpClient.GetAsync(address).Result;
+
+                    this.Status = msg.StatusCode;
+                    if (msg.IsSuccessStatusCode)
+                    {
+                        string jresult = msg.Content.ReadAsStringAsync().Result;
+                        ResponseDevices tresult = ResponseDevices.DeserializeJSON(jresult);
+
+                        if (tresult != null)
+                        {
+                            total_count = tresult.totalCount;
+
+                            foreach (DeviceItem d in tresult.result)
+                            {
+                                offset++;
+                                try
+                                {
+                                    Name_EUI.Add(d.name, d.devEUI);
+                                }
+                                catch { }
+
+                            }
+                        }
+                    }
+                }
+                catch (Exception)
+                {
+                    Status = HttpStatusCode.InternalServerError;
+                    break;
+                }
+            }
+            while (offset < total_count);
+
+            return Name_EUI;
+            
+        }
+
+        /// <summary>
+        /// Method to filter the Pulsar lora serial number
+        /// Example: I015190043443-02156
+        /// </summary>
+        public string SearchPulsarEUI(Dictionary<string, string> Name_EUI, string numbe)
+        {
+            while (numbe.Length > 0)
+            {
+                if (numbe[0] != '0')
+                    break;
+                numbe = numbe.Remove(0, 1);
+            }
+
+            foreach (string name in Name_EUI.Keys)
+            {
+                
+                if (name.IndexOf(numbe) >= 0)
+                    return Name_EUI[name];
+            }
+
+            return "";
+        }
+
+        protected int SetQueue(string eui, string respons)
+        {
+
+            string address = String.Format("http://{0}/api/devices/{1}/queue", Uri, eui);
+            string data = new QueueItem { deviceQueueItem = { confirmed = true, data = respons, devEUI = eui, fCnt = 0, fPort = 22, jsonObject = "" } }.ToString();
+            httpClient.DefaultRequestHeaders.Authorization = this.authentication;
+
+            try
+            {
+                HttpResponseMessage msg = httpClient.PostAsync(address, new StringContent(data, System.Text.Encoding.UTF8, MEDIA_TYPE)).Result;
+                this.Status = msg.StatusCode;
+                if (msg.IsSuccessStatusCode)
+                {
+                    ResponsePostQueue item = ResponsePostQueue.DeserializeJSON(msg.Content.ReadAsStringAsync().Result);
+                    if (item != null)
+                        return item.fCnt;
+                    else
+                        return -1;
+                }
+                return -1;
+            }
+            catch (Exception)
+            {
+                Status = HttpStatusCode.InternalServerError;
+                return -1;
+            }
+        }
+
+        public int SetQueue(string eui, byte[] respons)
+        {
+            string response_ = Convert.ToBase64String(respons);
+            return this.SetQueue(eui, response_);
+        }
+
+        public deviceQueueIt[] GetQueue(string eui)
+        {
+            httpClient.DefaultRequestHeaders.Authorization = this.authentication;
+
+            string address = String.Format("http://{0}/api/devices/{1}/queue", Uri, eui);
+            try
+            {
+                HttpResponseMessage msg = httpClient.GetAsync(address).Result;
+                this.Status = msg.StatusCode;
+                if (msg.IsSuccessStatusCode)
+                {
+                    ResponseQueue r = ResponseQueue.DeserializeJSON(msg.Content.ReadAsStringAsync().Result);
+                    if (r != null)
+                        return r.deviceQueueItems;
+                }
+                return null;
+            }
+            catch
+            {
+                return null;
+            }
+        }
+
+        public ResponseDeviceActivation.DeviceActivation DeviceActivation(string eui)
+        {
+            httpClient.DefaultRequestHeaders.Authorization = this.authentication;
+
+            string address = string.Format("http://{0}/api/devices/{1}/activation", Uri, eui);
+            try
+            {
+                HttpResponseMessage msg = httpClient.GetAsync(address).Result;
+                this.Status = msg.StatusCode;
+                if (msg.IsSuccessStatusCode)
+                {
+                    ResponseDeviceActivation r = ResponseDeviceActivation.DeserializeJSON(msg.Content.ReadAsStringAsync().Result);
+                    if (r != null)
+                        return r.deviceActivation;
+                }
+                return null;
+            }
+            catch
+            {
+                return null;
+            }
+
+        }
+
+        public ResponseFrame Getframes(string eui)
+        {
+            httpClient.DefaultRequestHeaders.Authorization = this.authentication;
+
+            ClientWebSocket cws = new ClientWebSocket();
+            CancellationToken ct = new CancellationToken();
+            cws.Options.SetRequestHeader("Sec-WebSocket-Protocol", "Bearer, " + this.jwt);
+
+            string address = String.Format("ws://{0}/api/devices/{1}/frames", Uri, eui);
+            try
+            {
+                cws.ConnectAsync(new System.Uri(address), ct).Wait();
+                if (cws.State == WebSocketState.Open)
+                {
+                    ArraySegment<byte> buffer = new ArraySegment<byte>(new byte[1024]);
+                    cws.ReceiveAsync(buffer, CancellationToken.None).Wait();
+
+                    ResponseFrame frame = ResponseFrame.DeserializeJSON(System.Text.Encoding.UTF8.GetString(buffer.Array, 0, buffer.Count));
+
+                    return frame;
+                }
+                return null;
+            }
+            catch
+            {
+                return null;
+            }
+        }
+
+        protected void sx_slave_lora_vector_init(byte[] dest, byte magic, proto_lwan_dir_t dir, ushort counter)
+        {
+            dest[SX_SLAVE_LORA_OFFSET_VEC_MAGIC] = magic;
+            dest[SX_SLAVE_LORA_OFFSET_VEC_ZERO1] = dest[SX_SLAVE_LORA_OFFSET_VEC_ZERO1 + 1] = dest[SX_SLAVE_LORA_OFFSET_VEC_ZERO1 + 2] = dest[SX_SLAVE_LORA_OFFSET_VEC_ZERO1 + 3] = dest[SX_SLAVE_LORA_OFFSET_VEC_ZERO2] = 0;
+            dest[5] = (byte)dir;
+        }
+
+        public void sx_slave_lora_send_crypto(string key, proto_lwan_dir_t dir, ushort counter, byte[] data)
+        {
+
+            byte[] buf = null;
+
+            this.sx_slave_lora_vector_init(buf, PROTO_LWAN_AI_MAGIC, dir, counter);
+
+            byte len = (byte)(data.Length / CRYPTO_AES128_BLOCK_SIZE);
+            if ((data.Length % CRYPTO_AES128_BLOCK_SIZE) != 0)
+                len++;
+
+
+            byte i;
+            byte j;
+            int dst_offset = 0;
+
+            for (i = 1; i <= len; i++)
+            {
+                buf[SX_SLAVE_LORA_OFFSET_VEC_INDEX] = i;
+
+                for (j = 0; j < CRYPTO_AES128_BLOCK_SIZE; j++)
+                {
+                    data[dst_offset + j] ^= buf[j + SX_SLAVE_LORA_BUFFER_HALF_OFFSET];
+                }
+
+                dst_offset += CRYPTO_AES128_BLOCK_SIZE;
+            }
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using Newtonsoft.Json;
+
+namespace Pulsar.LoraRpc.Output
+{
+    #region Data contracts
+
+    internal class ResponseLogin
+    {
+        public string jwt;
+
+        public static ResponseLogin DeserializeJSON(string json_string)
+        {
+            ResponseLogin o = new ResponseLogin();
+            try
+            {
+                return JsonConvert.DeserializeObject<ResponseLogin>(json_string);
+            }
+            catch (JsonSerializationException)
+            {
+                return null;
+            }
+        }
+    }
+
+    #endregion
+}

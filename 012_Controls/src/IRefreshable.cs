@@ -1,0 +1,7 @@
+/// <summary>
+/// Something that can reload its state on request.
+/// </summary>
+internal interface IRefreshable
+{
+	void Refresh();
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Provides new database sessions.
+/// </summary>
+internal interface ISessionProvider
+{
+	IDatabaseSession OpenSession();
+}

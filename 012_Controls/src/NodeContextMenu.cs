@@ -1,0 +1,1257 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using System.Windows.Forms;
+using System.Xml;
+using Aladdin.HASP.Envelope;
+using BDConfigTepl;
+using Logging;
+using ReaderTepl;
+using TypeNodeConfig = BDConfigTepl.NodeConfig.TypeNodeConfig;
+
+[EnvelopeMethodProtectionAttributes(Protect = true)]
+internal sealed class NodeContextMenu : NodeTypeBase
+{
+	private readonly IList<ConfigNodeBase> menuItems;
+
+	/// <summary>
+	/// Menu items built by this class are appended to the caller's list, not to a copy, so the
+	/// caller sees every Add made later.
+	/// </summary>
+	public NodeContextMenu(TypeNodeConfig type, IList<ConfigNodeBase> actionsList)
+		: base(type)
+	{
+		if (actionsList == null)
+		{
+			throw new ArgumentNullException("actionsList");
+		}
+		menuItems = actionsList;
+	}
+
+	/// <summary>
+	/// Every public action calls this first; a null array throws, while an empty selection makes
+	/// the action return without doing anything.
+	/// </summary>
+	private bool IsEmpty(NodeConfig[] nodes)
+	{
+		if (nodes == null)
+		{
+			throw new ArgumentNullException("nоды");
+		}
+		return nodes.Length == 0;
+	}
+
+	/// <summary>
+	/// Deletes the selected nodes, then offers to delete the devices found under them and finally
+	/// any configurations those deletions leave empty. Each stage asks for confirmation, and
+	/// cancelling one stage also skips the stages after it.
+	/// </summary>
+	public void DeleteSelectedNodes(NodeConfig[] nodes)
+	{
+		if (IsEmpty(nodes))
+		{
+			return;
+		}
+		HashSet<DeviceNode> devicesToRemove = null;
+		// Devices are collected before anything is removed, because once a node is detached from
+		// its parent it can no longer be walked from the selection's place in the tree.
+		switch (nodeType)
+		{
+		case TypeNodeConfig.DeviceNode:
+		case TypeNodeConfig.VirtualDevices:
+		case TypeNodeConfig.VDevNode:
+		case TypeNodeConfig.Metrology:
+			devicesToRemove = new HashSet<DeviceNode>();
+			foreach (NodeConfig g2 in nodes)
+			{
+				Utils.Navigator.ReqursiveLoop(g2, delegate(NodeConfig r)
+				{
+					if (r is DeviceNode)
+					{
+						devicesToRemove.Add(r as DeviceNode);
+					}
+				});
+			}
+			break;
+		}
+		NodeConfig[] array = nodes;
+		foreach (NodeConfig nodeConfig in array)
+		{
+			// Root nodes have no parent to detach from and are skipped.
+			if (nodeConfig.ParentNode == null)
+			{
+				continue;
+			}
+			NodeConfig parentNode = nodeConfig.ParentNode;
+			parentNode.RemovNоdeBase(nodeConfig);
+			// In LIGHT mode a connections group that has just lost its last child is removed as
+			// well, so no empty group stays in the tree.
+			if (NodeActionFactory.ViewMode == AppMode.LIGHT && parentNode.typ == TypeNodeConfig.Connects && parentNode.ChildCount <= 0)
+			{
+				parentNode.RemoveFull();
+			}
+		}
+		if (devicesToRemove == null || devicesToRemove.Count <= 0)
+		{
+			return;
+		}
+		HashSet<ConnectConfigNode> hashSet2 = new HashSet<ConnectConfigNode>();
+		List<DeviceNode> list = new List<DeviceNode>();
+		foreach (DeviceNode item in devicesToRemove)
+		{
+			// isInUse is never set to true here, so every collected device goes into the deletion
+			// list together with its parent configuration.
+			bool isInUse = false;
+			Utils.Navigator.ReqursiveLoop(item, delegate(NodeConfig r)
+			{
+				Utils.Navigator.FindBDNode(r);
+				return false;
+			});
+			if (!isInUse)
+			{
+				list.Add(item);
+				hashSet2.Add(item.ParentConfigNode);
+			}
+		}
+		StringBuilder stringBuilder = new StringBuilder();
+		// The prompt lists at most 40 names and then "..." so the dialog stays a readable size.
+		// For example, 45 devices show 40 quoted names followed by an ellipsis line.
+		for (int j = 0; j < list.Count; j++)
+		{
+			if (j >= 40)
+			{
+				stringBuilder.Append("\r\n...");
+				break;
+			}
+			stringBuilder.AppendFormat("'{0}' ", list[j].DisplayName);
+		}
+		if (stringBuilder.Length <= 0)
+		{
+			return;
+		}
+		// Each name is followed by a space, so the trailing space is trimmed before the heading is
+		// put in front.
+		if (stringBuilder[stringBuilder.Length - 1] == ' ')
+		{
+			stringBuilder.Remove(stringBuilder.Length - 1, 1);
+		}
+		stringBuilder.Insert(0, "Удалить устройства: \r\n");
+		if (!PlatformTools.ext.GuiHelper.ShowDialogQuery(stringBuilder.ToString(), false))
+		{
+			return;
+		}
+		foreach (DeviceNode item2 in list)
+		{
+			item2.ParentNode.RemovNоdeBase(item2);
+		}
+		// Only configurations that had a device removed are checked, and a configuration counts as
+		// empty only after those removals.
+		List<ConnectConfigNode> list2 = new List<ConnectConfigNode>();
+		foreach (ConnectConfigNode item3 in hashSet2)
+		{
+			if (item3.ChildCount <= 0)
+			{
+				list2.Add(item3);
+			}
+		}
+		stringBuilder.Clear();
+		for (int k = 0; k < list2.Count; k++)
+		{
+			if (k >= 40)
+			{
+				stringBuilder.Append("\r\n...");
+				break;
+			}
+			stringBuilder.AppendFormat("'{0}' ", list2[k].DisplayName);
+		}
+		if (stringBuilder.Length <= 0)
+		{
+			return;
+		}
+		if (stringBuilder[stringBuilder.Length - 1] == ' ')
+		{
+			stringBuilder.Remove(stringBuilder.Length - 1, 1);
+		}
+		stringBuilder.Insert(0, "Удалить пустые конфигурации: \r\n");
+		if (!PlatformTools.ext.GuiHelper.ShowDialogQuery(stringBuilder.ToString(), false))
+		{
+			return;
+		}
+		foreach (ConnectConfigNode item4 in list2)
+		{
+			item4.ParentNode.RemovNоdeBase(item4);
+		}
+	}
+
+	/// <summary>
+	/// Shared by the connection actions. A null type adds a type picker to the dialog, and the
+	/// chosen type then applies to every selected node. The dialog result is read as name,
+	/// configuration name, then type.
+	/// </summary>
+	private void AddConnection(NodeConfig[] nodes, ConnectType.enTypeConnect? type)
+	{
+		if (IsEmpty(nodes))
+		{
+			return;
+		}
+		List<object> list = new List<object>();
+		list.Add("Наименование");
+		list.Add("");
+		list.Add("Тип");
+		list.Add("");
+		if (!type.HasValue)
+		{
+			list.Add("Тип пункта учета");
+			// The dictionaries are looked up from the first selected node, so all selected nodes
+			// are assumed to share the same dictionaries.
+			BDConfigTepl.Dictionary.DictionariesNode dictionariesNode = Utils.Navigator.FindDictonarys(nodes[0]);
+			list.Add(dictionariesNode.TypesConnect.ChildNod);
+		}
+		object[] array = InputDialog.Show("Новое подключение", list.ToArray());
+		if (array == null)
+		{
+			return;
+		}
+		if (!type.HasValue)
+		{
+			type = (array[2] as ConnectType).TypeConnect;
+		}
+		List<ConnectsNode> list2 = new List<ConnectsNode>();
+		// The first node decides how the whole selection is treated. Either every node is an
+		// assessment node, whose connects group is created if it is missing, or every node is cast
+		// directly to ConnectsNode.
+		if (nodes[0] is BDConfigTepl.Assessment.Node)
+		{
+			NodeConfig[] array2 = nodes;
+			foreach (BDConfigTepl.Assessment.Node node in array2)
+			{
+				if (node.Connects == null)
+				{
+					node.AddConnectionGroup(true);
+				}
+				list2.Add(node.Connects);
+			}
+		}
+		else
+		{
+			NodeConfig[] array2 = nodes;
+			foreach (ConnectsNode item in array2)
+			{
+				list2.Add(item);
+			}
+		}
+		string text = (string)array[0];
+		string text2 = (string)array[1];
+		ConnectType.enTypeConnect value = type.Value;
+		foreach (ConnectsNode item2 in list2)
+		{
+			// NewConnection may return null, for example when the type is refused, and such nodes
+			// are skipped without a message.
+			ConnectNode connectNode = item2.NewConnection(value);
+			if (connectNode == null)
+			{
+				continue;
+			}
+			if (!string.IsNullOrEmpty(text))
+			{
+				connectNode.Name = text;
+			}
+			// A configuration is created only when a configuration name was entered.
+			if (string.IsNullOrEmpty(text2))
+			{
+				continue;
+			}
+			ConnectConfigNode connectConfigNode = connectNode.NewCongiguration();
+			if (connectConfigNode != null)
+			{
+				connectConfigNode.Name = text2;
+			}
+		}
+	}
+
+	/// <summary>
+	/// Always adds a ConfigStore(true) item. A ConfigStore(false) item is added as well only when
+	/// this menu's node type matches the stored config's type, with Devices treated as DeviceNode.
+	/// When that second item is added, the first one is not marked modified.
+	/// </summary>
+	public void AddSeparatorItems()
+	{
+		ConfigStore configStore = null;
+		if (ConfigStore.GetConfig() != null)
+		{
+			TypeNodeConfig typeNodeConfig = ConfigStore.GetConfig().typ;
+			if (typeNodeConfig == TypeNodeConfig.Devices)
+			{
+				typeNodeConfig = TypeNodeConfig.DeviceNode;
+			}
+			if (nodeType == typeNodeConfig)
+			{
+				ConfigStore configStore2 = new ConfigStore(false);
+				configStore2.SetModified(true);
+				configStore = configStore2;
+			}
+		}
+		ConfigStore configStore3 = new ConfigStore(true);
+		configStore3.SetModified(configStore == null);
+		menuItems.Add(configStore3);
+		if (configStore != null)
+		{
+			menuItems.Add(configStore);
+		}
+	}
+
+	/// <summary>
+	/// Searches the polling lists under the selection. The node type decides whether date filtering
+	/// applies and what the dialog's tri-state flag is. Matching resource parameters are then
+	/// queued for reading on the first node's reader, inside a loading form.
+	/// </summary>
+	public void RunAssessment(NodeConfig[] nodes)
+	{
+		if (IsEmpty(nodes))
+		{
+			return;
+		}
+		DirectReador reader = FontHelper.FindReader(nodes[0]);
+		if (reader == null)
+		{
+			return;
+		}
+		bool? flag = null;
+		bool hasDates = false;
+		switch (nodeType)
+		{
+		case TypeNodeConfig.Devices:
+			flag = true;
+			hasDates = true;
+			break;
+		case TypeNodeConfig.DeviceNode:
+		case TypeNodeConfig.VirtualDevices:
+		case TypeNodeConfig.VDevNode:
+			hasDates = true;
+			flag = false;
+			break;
+		case TypeNodeConfig.Metrology:
+			hasDates = true;
+			break;
+		}
+		// There are nine filter flags, and each one is applied to the parameter in turn with a
+		// DelResource call in between, so their order follows the dialog's out parameters.
+		bool[] flags = new bool[9];
+		if (!DateFilterDialog.ShowDateFilter(flag, out DateTime? startDate, out DateTime? endDate, out flags[0], out flags[1], out flags[2], out flags[3], out flags[4], out flags[5], out flags[6], out flags[7], out flags[8]))
+		{
+			return;
+		}
+		List<BDConfigTepl.Assessment.ResourceParameter> resourceParams = new List<BDConfigTepl.Assessment.ResourceParameter>();
+		bool isSpecialMode = NodeActionFactory.ViewMode == AppMode.PROGRAMMIST;
+		Action<BDConfigTepl.Assessment.ResourceParameter> applyParam = delegate(BDConfigTepl.Assessment.ResourceParameter r)
+		{
+			if (hasDates)
+			{
+				r.componentTask = flags[0];
+				DelResource(r, endDate, isSpecialMode);
+				r.componentTask = flags[1];
+				DelResource(r, endDate, isSpecialMode);
+				r.componentTask = flags[2];
+				DelResource(r, endDate, isSpecialMode);
+				r.componentTask = flags[3];
+				DelResource(r, endDate, isSpecialMode);
+				r.componentTask = flags[4];
+				DelResource(r, endDate, isSpecialMode);
+				r.componentTask = flags[5];
+				DelResource(r, endDate, isSpecialMode);
+				r.componentTask = flags[6];
+				DelResource(r, endDate, isSpecialMode);
+				r.componentTask = flags[7];
+				DelResource(r, endDate, isSpecialMode);
+				r.componentTask = flags[8];
+				DelResource(r, endDate, isSpecialMode);
+			}
+			else
+			{
+				DelResource(r, endDate, isSpecialMode);
+			}
+			// When dates apply, a parameter is queued only if the reader is a USPD connection;
+			// otherwise every visited parameter is queued.
+			if (!hasDates)
+			{
+				resourceParams.Add(r);
+			}
+			else if (reader?.Type == ConnectType.enTypeConnect.USPD)
+			{
+				resourceParams.Add(r);
+			}
+		};
+		NodeConfig[] array2 = nodes;
+		foreach (NodeConfig nodeConfig in array2)
+		{
+			NodeConfig node = nodeConfig;
+			Utils.Navigator.ReqursiveLoopFix(node, delegate(NodeConfig r)
+			{
+				if (r is BDConfigTepl.Assessment.ResourceParameter && r.typ == TypeNodeConfig.ResourceParameter)
+				{
+					// If a start date was chosen, a parameter is skipped when it has no priority
+					// parameter relative to the node being walked.
+					if (startDate.HasValue)
+					{
+						BDConfigTepl.Assessment.ResourceParameter resourceParameter = (BDConfigTepl.Assessment.ResourceParameter)r;
+						if (resourceParameter.GetPriorityResourceParameter(node, deprecateTask: true) == null)
+						{
+							return false;
+						}
+					}
+					applyParam(r as BDConfigTepl.Assessment.ResourceParameter);
+				}
+				return false;
+			});
+		}
+		PlatformTools.ext.LoadingForm.Show(Program.GetMainForm(), delegate
+		{
+			if (resourceParams.Count > 0)
+			{
+				int timeout;
+				// The timeout in milliseconds depends on the reader's connection type: 30 s for
+				// the modem-style links, 10 min for the listed direct links, and 0 for any other
+				// type.
+				if (!hasDates)
+				{
+					timeout = 1000;
+				}
+				else
+				{
+					switch (reader.Type)
+					{
+					case ConnectType.enTypeConnect.HandGSM:
+					case ConnectType.enTypeConnect.GSM:
+					case ConnectType.enTypeConnect.IscraModem:
+						timeout = 30000;
+						break;
+					case ConnectType.enTypeConnect.LPT:
+					case ConnectType.enTypeConnect.OPTO:
+					case ConnectType.enTypeConnect.OWEN:
+					case ConnectType.enTypeConnect.AlfaOPTO:
+					case ConnectType.enTypeConnect.USPD:
+						timeout = 600000;
+						break;
+					default:
+						timeout = 0;
+						break;
+					}
+				}
+				// Every queued parameter is appended to the first parameter's reader. Each
+				// distinct parent device is collected only once, so that ReadOff is called once
+				// per device.
+				DirectReador directReador2 = resourceParams[0].TaskReadInterface;
+				List<DeviceNode> list2 = new List<DeviceNode>();
+				foreach (BDConfigTepl.Assessment.ResourceParameter item2 in resourceParams)
+				{
+					DeviceNode deviceNode = (DeviceNode)Utils.Navigator.FindParent(item2, TypeNodeConfig.DeviceNode);
+					if (!list2.Contains(deviceNode))
+					{
+						list2.Add(deviceNode);
+					}
+					directReador2.AppendParamReadSingl(item2, timeout);
+				}
+				foreach (DeviceNode item3 in list2)
+				{
+					DirectReador device = FontHelper.FindReader(item3);
+					item3.ReadOff(device, new DateTime(2090, 1, 1));
+				}
+			}
+		}, "Запрос списков опроса...", "Поиск параметров");
+		// With an administrator license, the status panel's reader is stopped and a completion
+		// message is shown whenever bhi() is non-zero.
+		if (AssessmentPanel.SharedLicenseState.licenseDescription.Contains("Администратор"))
+		{
+			ConnectionStatusPanel statusPanel = Program.GetMainForm().axw();
+			if (statusPanel.bhi() != 0)
+			{
+				statusPanel.StopReader();
+				PlatformTools.ext.GuiHelper.ShowDialog("Длительные операции успешно завершены.", error: false);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Sets the polling date and task flags on resource parameters under the selection, and writes
+	/// each one to the reader. The optional leading "clear counters" field shifts every later
+	/// result index by one.
+	/// </summary>
+	public void EditResourceSettings(NodeConfig[] nodes)
+	{
+		if (IsEmpty(nodes))
+		{
+			return;
+		}
+		DirectReador reader = FontHelper.FindReader(nodes[0]);
+		if (reader == null)
+		{
+			return;
+		}
+		bool canAddDefault = false;
+		bool includeFlag = false;
+		switch (nodeType)
+		{
+		case TypeNodeConfig.Devices:
+		case TypeNodeConfig.DeviceNode:
+			includeFlag = true;
+			canAddDefault = true;
+			break;
+		case TypeNodeConfig.VirtualDevices:
+		case TypeNodeConfig.VDevNode:
+		case TypeNodeConfig.Metrology:
+			canAddDefault = true;
+			break;
+		}
+		List<object> list = new List<object>();
+		if (includeFlag)
+		{
+			list.Add("Очистить счетчики опроса и ошибок");
+			list.Add(true);
+		}
+		list.Add("Дата опроса");
+		list.Add(null);
+		list.Add("Быстрый");
+		list.Add(true);
+		list.Add("Авария");
+		list.Add(true);
+		list.Add("Расш. контракт");
+		list.Add(true);
+		list.Add("Контракт");
+		list.Add(true);
+		list.Add("Все сутки");
+		list.Add(true);
+		list.Add("Месяц");
+		list.Add(true);
+		list.Add("Время");
+		list.Add(true);
+		object[] result = InputDialog.Show("Установить дату опроса по обьекту", list.ToArray());
+		if (result == null)
+		{
+			return;
+		}
+		if (includeFlag)
+		{
+			includeFlag = (bool)result[0];
+		}
+		List<BDConfigTepl.Assessment.ResourceParameter> paramList = new List<BDConfigTepl.Assessment.ResourceParameter>();
+		NodeConfig[] array2 = nodes;
+		foreach (NodeConfig nodeConfig in array2)
+		{
+			NodeConfig node = nodeConfig;
+			Utils.Navigator.ReqursiveLoopFix(node, delegate(NodeConfig r)
+			{
+				if (r is BDConfigTepl.Assessment.ResourceParameter)
+				{
+					if (r.typ == TypeNodeConfig.ResourceParameter)
+					{
+						paramList.Add(r as BDConfigTepl.Assessment.ResourceParameter);
+					}
+				}
+				else if ((r is BDConfigTepl.Assessment.Node && ((BDConfigTepl.Assessment.Node)r).USPD2 != null) || r.typ == TypeNodeConfig.Resource)
+				{
+					BDConfigTepl.Assessment.ResourceParameter priorityResourceParameter = ((BDConfigTepl.Assessment.Resource)r).GetPriorityResourceParameter(node, deprecateTask: true);
+					if (priorityResourceParameter != null)
+					{
+						paramList.Add(priorityResourceParameter);
+					}
+				}
+				return false;
+			});
+		}
+		PlatformTools.ext.LoadingForm.Show(Program.GetMainForm(), delegate
+		{
+			if (paramList.Count > 0)
+			{
+				// BgnActivity is paired with EndActivity in the finally block, so the reader is
+				// released even if a write throws.
+				reader.BgnActivity();
+				try
+				{
+					foreach (BDConfigTepl.Assessment.ResourceParameter item in paramList)
+					{
+						// Result indices follow the dialog's label/value pairs. Without the
+						// leading field, index 0 is the date and indices 2 to 12 step by 2 for the
+						// flags; with it, every index is one higher.
+						item.ReadingTime = (DateTime)result[includeFlag ? 1 : 0];
+						if (canAddDefault)
+						{
+							item.Flag = (bool)result[includeFlag ? 11 : 10];
+							item.CRC = (bool)result[includeFlag ? 9 : 8];
+							item.TimeSync = (bool)result[includeFlag ? 3 : 2];
+							item.Regpod = (bool)result[includeFlag ? 13 : 12];
+							item.Utro = (bool)result[includeFlag ? 5 : 4];
+							item.Month = (bool)result[includeFlag ? 7 : 6];
+						}
+						item.WriteRegister(reader);
+					}
+				}
+				finally
+				{
+					reader.EndActivity();
+				}
+			}
+		}, "Запись даты опроса...", "Обработка запросов");
+	}
+
+	public void AddAssessmentItems()
+	{
+		menuItems.Add(new ActionMenuItem("Поиск параметров", Resources2.GetBitmap01(), false, RunAssessment, "Поиск списков опроса по объекту", true)
+		{
+			beh = true
+		});
+		ActionMenuItem actionMenuItem = new ActionMenuItem("Установить дату опроса", Resources2.GetBitmap02(), false, EditResourceSettings, "Установить дату опроса по объекту", true);
+		actionMenuItem.SetModified(true);
+		actionMenuItem.beh = true;
+		menuItems.Add(actionMenuItem);
+	}
+
+	public void AddMenuItem(Action<NodeConfig[]> action, string text, string description, bool addSeparator, bool addAssessment, string deleteDescription)
+	{
+		if (action != null)
+		{
+			ActionMenuItem actionMenuItem = new ActionMenuItem(text, Resources2.GetBitmap16(), false, action, description, true);
+			actionMenuItem.SetModified(true);
+			actionMenuItem.beg = true;
+			menuItems.Add(actionMenuItem);
+		}
+		if (addSeparator)
+		{
+			AddSeparatorItems();
+		}
+		if (addAssessment)
+		{
+			AddAssessmentItems();
+		}
+		if (deleteDescription != null)
+		{
+			// The delete action is added only when a description is given, and it is shown under
+			// the "Сортировать" caption.
+			ActionMenuItem deleteItem = new ActionMenuItem("Сортировать", Resources2.GetBitmap21(), false, DeleteSelectedNodes, deleteDescription, false);
+			deleteItem.SetModified(true);
+			menuItems.Add(deleteItem);
+		}
+	}
+
+	public void AddTypePlaces(NodeConfig[] nodes)
+	{
+		if (IsEmpty(nodes))
+		{
+			return;
+		}
+		NodeConfig[] array = nodes;
+		foreach (NodeConfig obj in array)
+		{
+			((BDConfigTepl.Dictionary.TypesPlaceNode)obj).NewTypePlace();
+		}
+	}
+
+	public void AddPropertyTypePlaces(NodeConfig[] nodes)
+	{
+		if (IsEmpty(nodes))
+		{
+			return;
+		}
+		NodeConfig[] array = nodes;
+		foreach (NodeConfig obj in array)
+		{
+			((BDConfigTepl.Dictionary.TypePlaceAdditionProperties)obj).NewPropertyTypePlace();
+		}
+	}
+
+	public void AddTypeSensors(NodeConfig[] nodes)
+	{
+		if (IsEmpty(nodes))
+		{
+			return;
+		}
+		NodeConfig[] array = nodes;
+		foreach (NodeConfig obj in array)
+		{
+			((BDConfigTepl.Dictionary.TypesSensor)obj).NewTypeSensor();
+		}
+	}
+
+	public void AddValueNodes(NodeConfig[] nodes)
+	{
+		if (IsEmpty(nodes))
+		{
+			return;
+		}
+		NodeConfig[] array = nodes;
+		for (int i = 0; i < array.Length; i++)
+		{
+			switch (array[i].typ)
+			{
+			case TypeNodeConfig.MetrologicalValues:
+				(array[i] as MetrologicalValuesNode).NewMetrologicalValueNode();
+				break;
+			case TypeNodeConfig.UserValues:
+				(array[i] as BDConfigTepl.UserValuesNode).NewUserValueNode();
+				break;
+			case TypeNodeConfig.ContractValues:
+				(array[i] as BDConfigTepl.ContractValuesNode).NewContractValueNode();
+				break;
+			}
+		}
+	}
+
+	public void AddAssessmentNodes(NodeConfig[] nodes)
+	{
+		if (IsEmpty(nodes))
+		{
+			return;
+		}
+		BDConfigTepl.Dictionary.DictionariesNode dictionariesNode = Utils.Navigator.FindDictonarys(nodes[0]);
+		// The dialog values come back with the name at index 0 and the type at index 1.
+		object[] array = InputDialog.Show("Новый пункт учета", new object[] { "Наименование", "", "Тип", dictionariesNode.TypesPlace.ChildNod });
+		if (array == null)
+		{
+			return;
+		}
+		NodeConfig[] array2 = nodes;
+		foreach (NodeConfig obj in array2)
+		{
+			obj.AddChild(new BDConfigTepl.Assessment.Node((string)array[0], string.Empty, (BDConfigTepl.Dictionary.TypePlaceNode)array[1]));
+		}
+	}
+
+	public void AddMissingResources(NodeConfig[] nodes)
+	{
+		if (IsEmpty(nodes))
+		{
+			return;
+		}
+		List<NodeConfig> list = new List<NodeConfig>(Utils.Navigator.FindDictonarys(nodes[0]).TypesResource.ChildNod);
+		// Every selected node is cast to an assessment node. A resource type that any selected
+		// node already has is removed from the offer, so only types missing from all of them
+		// remain.
+		foreach (BDConfigTepl.Assessment.Node node in nodes)
+		{
+			// The loop runs backwards so that RemoveAt does not shift the entries still to be
+			// checked.
+			for (int num = list.Count - 1; num >= 0; num--)
+			{
+				BDConfigTepl.Assessment.Resource[] resource = node.Resource;
+				foreach (BDConfigTepl.Assessment.Resource resource2 in resource)
+				{
+					if (list[num] == resource2.Type)
+					{
+						list.RemoveAt(num);
+						break;
+					}
+				}
+			}
+		}
+		if (list.Count <= 0)
+		{
+			PlatformTools.ext.GuiHelper.ShowDialog("В системе нет подходящих типов ресурсов для данного пункта учета.", error: false);
+			return;
+		}
+		object[] array2 = InputDialog.Show("Введите новый ресурс", new object[] { "Тип", list.ToArray() });
+		if (array2 != null)
+		{
+			NodeConfig[] array = nodes;
+			for (int i = 0; i < array.Length; i++)
+			{
+				((BDConfigTepl.Assessment.Node)array[i]).NewResource((BDConfigTepl.Dictionary.TypeResource)array2[0]);
+			}
+		}
+	}
+
+	public void ShowInsertResources(NodeConfig[] nodes)
+	{
+		if (IsEmpty(nodes))
+		{
+			return;
+		}
+		BDConfigTepl.Assessment.Node[] array = new BDConfigTepl.Assessment.Node[nodes.Length];
+		for (int i = 0; i < nodes.Length; i++)
+		{
+			array[i] = (BDConfigTepl.Assessment.Node)nodes[i];
+		}
+		PlatformTools.PlaceInsertResourcesForm.Show(array);
+	}
+
+	public void EditPlacePattern(NodeConfig[] nodes)
+	{
+		if (IsEmpty(nodes))
+		{
+			return;
+		}
+		using (PlatformTools.PlacePaternEditForm placePaternEditForm = new PlatformTools.PlacePaternEditForm((BDConfigTepl.Assessment.Node)nodes[0], Program.GetMainForm().bml(), Program.GetTemplatePath()))
+		{
+			placePaternEditForm.CreatePatern(nodes[0], Program.GetMainForm().bml());
+			placePaternEditForm.ShowDialog();
+		}
+	}
+
+	public void PasteFromExcel(NodeConfig[] nodes)
+	{
+		if (!IsEmpty(nodes))
+		{
+			using (PlatformTools.Import.Excel.PasteDialog pasteDialog = new PlatformTools.Import.Excel.PasteDialog((BDConfigTepl.Assessment.Node)nodes[0], null))
+			{
+				pasteDialog.ShowDialog();
+			}
+		}
+	}
+
+	public void ExportElectro(NodeConfig[] nodes)
+	{
+		if (!IsEmpty(nodes))
+		{
+			PlatformTools.Export.XML.ExportElectroForm.Show(Utils.Navigator.FindBDNode(nodes[0]), nodes[0] as BDConfigTepl.Assessment.Node);
+		}
+	}
+
+	public void AddDefaultConnection(NodeConfig[] nodes)
+	{
+		AddConnection(nodes, null);
+	}
+
+	public void AddUspd(NodeConfig[] nodes)
+	{
+		if (IsEmpty(nodes))
+		{
+			return;
+		}
+		NodeConfig[] array = nodes;
+		foreach (NodeConfig obj in array)
+		{
+			((BDConfigTepl.Assessment.Node)obj).AddUSPD();
+		}
+	}
+
+	public void AddUspd2(NodeConfig[] nodes)
+	{
+		if (IsEmpty(nodes))
+		{
+			return;
+		}
+		NodeConfig[] array = nodes;
+		foreach (NodeConfig obj in array)
+		{
+			((BDConfigTepl.Assessment.Node)obj).AddUSPD2();
+		}
+	}
+
+	public void EditPlaceComplex(NodeConfig[] nodes)
+	{
+		if (IsEmpty(nodes))
+		{
+			return;
+		}
+		BDConfigTepl.Assessment.Node[] array = new BDConfigTepl.Assessment.Node[nodes.Length];
+		for (int i = 0; i < nodes.Length; i++)
+		{
+			array[i] = (BDConfigTepl.Assessment.Node)nodes[i];
+		}
+		PlatformTools.PlaceComplexEditForm placeComplexEditForm = new PlatformTools.PlaceComplexEditForm(array);
+		placeComplexEditForm.ShowDialog();
+	}
+
+	public void AddSerialConnection(NodeConfig[] nodes)
+	{
+		AddConnection(nodes, ConnectType.enTypeConnect.HAND);
+	}
+
+	public void AddTcpConnection(NodeConfig[] nodes)
+	{
+		AddConnection(nodes, ConnectType.enTypeConnect.LPT);
+	}
+
+	public void AddModemConnection(NodeConfig[] nodes)
+	{
+		AddConnection(nodes, ConnectType.enTypeConnect.GSM);
+	}
+
+	public void RunUspdTool(NodeConfig[] nodes)
+	{
+		if (IsEmpty(nodes))
+		{
+			return;
+		}
+		USPDNode uSPDNode = (USPDNode)nodes[0];
+		using (PlatformTools.ext.ExternalExecuteForm externalExecuteForm = new PlatformTools.ext.ExternalExecuteForm(new Process
+		{
+			StartInfo = 
+			{
+				FileName = AppDomain.CurrentDomain.BaseDirectory + "Server104.exe",
+				Arguments = string.Format("{0} {1} {2} {3} {4}", uSPDNode.SlaveOn ? "/Slave" : "/Master", uSPDNode.PriorityIP.Port, uSPDNode.PriorityIP.Address, uSPDNode.MaxRepeat, uSPDNode.TimeOutSend)
+			}
+		}))
+		{
+			externalExecuteForm.ShowDialog();
+		}
+	}
+
+	public void ShowUspdStructure(NodeConfig[] nodes)
+	{
+		if (IsEmpty(nodes) || !(nodes[0] is USPDNode uSPDNode))
+		{
+			return;
+		}
+		// The temp file is renamed to .xml by path only, and the original .tmp file that
+		// GetTempFileName created is left in place.
+		string text = Path.ChangeExtension(Path.GetTempFileName(), "xml");
+		try
+		{
+			// The structure is written in code page 1251 so that Cyrillic text keeps the same
+			// encoding as the other saved structures.
+			XmlTextWriter xmlTextWriter = new XmlTextWriter(text, Encoding.GetEncoding(1251));
+			xmlTextWriter.Formatting = Formatting.Indented;
+			using (xmlTextWriter)
+			{
+				uSPDNode.GetStruct().Save(xmlTextWriter);
+			}
+		}
+		catch (Exception error)
+		{
+			Logger.Error(error, "Ошибка записи структуры USPD во временный файл");
+			return;
+		}
+		PlatformTools.UspdUploadForm.ShowStructure(uSPDNode, text);
+	}
+
+	public void UploadFirmware(NodeConfig[] nodes)
+	{
+		if (IsEmpty(nodes) || !(nodes[0] is USPDNode uSPDNode))
+		{
+			return;
+		}
+		using OpenFileDialog openFileDialog = new OpenFileDialog
+		{
+			AddExtension = true,
+			CheckPathExists = true,
+			DefaultExt = "uspd",
+			Filter = "Файлы прошивки UPPD|*.uspd|Все файлы|*.*",
+			InitialDirectory = Environment.CurrentDirectory,
+			ValidateNames = true
+		};
+		if (openFileDialog.ShowDialog() == DialogResult.OK)
+		{
+			PlatformTools.UspdUploadForm.ShowFirmware(uSPDNode, openFileDialog.FileName);
+		}
+	}
+
+	public void SaveUspdStructure(NodeConfig[] nodes)
+	{
+		if (IsEmpty(nodes))
+		{
+			return;
+		}
+		XmlDocument @struct = ((USPDNode)nodes[0]).GetStruct();
+		using SaveFileDialog saveFileDialog = new SaveFileDialog
+		{
+			AddExtension = true,
+			ValidateNames = true,
+			CheckPathExists = true,
+			DefaultExt = "xml",
+			Filter = "Конфигурационные файлы|*.xml|Все файлы|*.*",
+			InitialDirectory = Environment.CurrentDirectory
+		};
+		if (saveFileDialog.ShowDialog() == DialogResult.OK)
+		{
+			XmlTextWriter xmlTextWriter = new XmlTextWriter(saveFileDialog.FileName, Encoding.GetEncoding(1251));
+			xmlTextWriter.Formatting = Formatting.Indented;
+			using XmlTextWriter w = xmlTextWriter;
+			@struct.Save(w);
+		}
+	}
+
+	public void SaveUspd2Structure(NodeConfig[] nodes)
+	{
+		if (IsEmpty(nodes))
+		{
+			return;
+		}
+		XmlDocument @struct = ((USPDNode2)nodes[0]).GetStruct();
+		using SaveFileDialog saveFileDialog = new SaveFileDialog
+		{
+			AddExtension = true,
+			ValidateNames = true,
+			CheckPathExists = true,
+			DefaultExt = "xml",
+			Filter = "Конфигурационные файлы|*.xml|Все файлы|*.*",
+			InitialDirectory = Environment.CurrentDirectory
+		};
+		if (saveFileDialog.ShowDialog() == DialogResult.OK)
+		{
+			XmlTextWriter xmlTextWriter = new XmlTextWriter(saveFileDialog.FileName, Encoding.GetEncoding(1251));
+			xmlTextWriter.Formatting = Formatting.Indented;
+			using XmlTextWriter w = xmlTextWriter;
+			@struct.Save(w);
+		}
+	}
+
+	public void AddResourceGroups(NodeConfig[] nodes)
+	{
+		if (IsEmpty(nodes))
+		{
+			return;
+		}
+		// When the selected resources differ in type, the user can continue with the first one
+		// only, because the offered group types come from the first resource's type.
+		bool flag = false;
+		for (int i = 1; i < nodes.Length; i++)
+		{
+			if ((nodes[0] as BDConfigTepl.Assessment.Resource).Type != (nodes[i] as BDConfigTepl.Assessment.Resource).Type)
+			{
+				flag = true;
+				break;
+			}
+		}
+		if (flag)
+		{
+			if (!PlatformTools.ext.GuiHelper.ShowDialogQuery("Выбранный список ресурсов содержит различные типы.\r\nСоздания групп параметров будет произведена только для первого ресурса.\r\nПродолжить?", error: false))
+			{
+				return;
+			}
+			nodes = new NodeConfig[1] { nodes[0] };
+		}
+		BDConfigTepl.Dictionary.DictionariesNode dictionariesNode = Utils.Navigator.FindDictonarys(nodes[0]);
+		List<NodeConfig> list = new List<NodeConfig>((nodes[0] as BDConfigTepl.Assessment.Resource).Type.TypeResourceGroups);
+		// Unlike AddMissingResources, a group type is dropped as soon as any one selected resource
+		// already has it.
+		for (int num = list.Count - 1; num >= 0; num--)
+		{
+			NodeConfig[] array = nodes;
+			foreach (NodeConfig nodeConfig in array)
+			{
+				BDConfigTepl.Assessment.Resource resource = (BDConfigTepl.Assessment.Resource)nodeConfig;
+				bool flag2 = false;
+				BDConfigTepl.Assessment.ResourceGroup[] groupParametrs = resource.GroupParametrs;
+				foreach (BDConfigTepl.Assessment.ResourceGroup resourceGroup in groupParametrs)
+				{
+					if (list[num] == resourceGroup.Type)
+					{
+						list.RemoveAt(num);
+						flag2 = true;
+						break;
+					}
+				}
+				if (flag2)
+				{
+					break;
+				}
+			}
+		}
+		if (list.Count <= 0)
+		{
+			PlatformTools.ext.GuiHelper.ShowDialog("В системе нет подходящих типов групп параметров для данного ресурса.", error: false);
+			return;
+		}
+		object[] array2 = InputDialog.Show("Введите новую группу параметров", new object[] { "Тип", list.ToArray() });
+		if (array2 != null)
+		{
+			NodeConfig[] array = nodes;
+			foreach (NodeConfig nodeConfig2 in array)
+			{
+				((BDConfigTepl.Assessment.Resource)nodeConfig2).NewResourceGroup((BDConfigTepl.Dictionary.TypeResourceGroup)array2[0]);
+			}
+		}
+	}
+
+	public void AddResourceParameters(NodeConfig[] nodes)
+	{
+		if (IsEmpty(nodes))
+		{
+			return;
+		}
+		bool flag = false;
+		for (int i = 1; i < nodes.Length; i++)
+		{
+			if ((nodes[0] as BDConfigTepl.Assessment.ResourceGroup).Type != (nodes[i] as BDConfigTepl.Assessment.ResourceGroup).Type)
+			{
+				flag = true;
+				break;
+			}
+		}
+		if (flag)
+		{
+			if (!PlatformTools.ext.GuiHelper.ShowDialogQuery("Выбранный список групп параметров содержит различные типы.\r\nСоздания параметра будет произведена только для первого ресурса.\r\nПродолжить?", error: false))
+			{
+				return;
+			}
+			nodes = new NodeConfig[1] { nodes[0] };
+		}
+		BDConfigTepl.Dictionary.DictionariesNode dictionariesNode = Utils.Navigator.FindDictonarys(nodes[0]);
+		List<NodeConfig> list = new List<NodeConfig>((nodes[0] as BDConfigTepl.Assessment.ResourceGroup).Type.TypeResourceParameter);
+		for (int num = list.Count - 1; num >= 0; num--)
+		{
+			NodeConfig[] array = nodes;
+			foreach (NodeConfig nodeConfig in array)
+			{
+				BDConfigTepl.Assessment.ResourceGroup resourceGroup = (BDConfigTepl.Assessment.ResourceGroup)nodeConfig;
+				bool flag2 = false;
+				foreach (BDConfigTepl.Assessment.ResourceParameter item in resourceGroup.ChildNod)
+				{
+					if (list[num] == item.Type)
+					{
+						list.RemoveAt(num);
+						flag2 = true;
+						break;
+					}
+				}
+				if (flag2)
+				{
+					break;
+				}
+			}
+		}
+		if (list.Count <= 0)
+		{
+			PlatformTools.ext.GuiHelper.ShowDialog("В системе нет подходящих типов параметров для данной группы параметров.", error: false);
+			return;
+		}
+		// The result indices are: 0 type, 1 date, 2 to 8 task flags, 9 polling shift. Each
+		// TaskTypes value v reads its Activ flag from index v+1, so the enum order has to match
+		// the order of the flags in this dialog.
+		object[] array2 = InputDialog.Show("Введите новый параметр ресурса", new object[] { "Тип", list.ToArray(), "Дата опроса", DateTime.Now, "Все сутки", false, "Авария", false, "Расш. контракт", false, "Контракт", false, "Быстрый", false, "Месяц", false, "Время", false, "Сдвиг опроса", 1000 });
+		if (array2 == null)
+		{
+			return;
+		}
+		NodeConfig[] array3 = nodes;
+		foreach (NodeConfig nodeConfig2 in array3)
+		{
+			BDConfigTepl.Assessment.ResourceParameter resourceParameter = ((BDConfigTepl.Assessment.ResourceGroup)nodeConfig2).NewResourceParametr((BDConfigTepl.Dictionary.TypeResourceParameter)array2[0]);
+			BDConfigTepl.TaskTypes[] array4 = (BDConfigTepl.TaskTypes[])Enum.GetValues(typeof(BDConfigTepl.TaskTypes));
+			foreach (BDConfigTepl.TaskTypes taskTypes in array4)
+			{
+				resourceParameter.ParametrTasks.tsk[taskTypes].DateStart = (DateTime)array2[1];
+				resourceParameter.ParametrTasks.tsk[taskTypes].Activ = (bool)array2[(int)taskTypes + 1];
+				resourceParameter.ParametrTasks.tsk[taskTypes].Period = (int)array2[9];
+			}
+		}
+	}
+
+	public void AddConnectionGroup(NodeConfig[] nodes)
+	{
+		AddConnection(nodes, null);
+	}
+
+	public void AddConfiguration(NodeConfig[] nodes)
+	{
+		if (IsEmpty(nodes))
+		{
+			return;
+		}
+		object[] array = InputDialog.Show("Создать конфигурацию", new object[] { "Наименование", string.Empty });
+		if (array == null)
+		{
+			return;
+		}
+		foreach (ConnectNode connectNode in nodes)
+		{
+			// A connection type limited to one configuration gets a message instead of a new
+			// configuration once Count exceeds 1. Other selected nodes are still processed.
+			if (connectNode.Count > 1 && ConnectType.IsSingleConfiguration(connectNode.TypeConnect))
+			{
+				PlatformTools.ext.GuiHelper.ShowDialog(string.Format("Тип подключения '{0}' '{1}' позволяет использовать только одну конфигурацию на подключение.", connectNode.Name, ((NodeConfig)connectNode.Type).DisplayName), error: false);
+			}
+			else
+			{
+				connectNode.NewCongiguration().Name = (string)array[0];
+			}
+		}
+	}
+
+	public void AddDevices(NodeConfig[] nodes)
+	{
+		if (IsEmpty(nodes))
+		{
+			return;
+		}
+		BDConfigTepl.Dictionary.DictionariesNode dictionariesNode = Utils.Navigator.FindDictonarys(nodes[0]);
+		// Only the type (index 0) and the serial number (index 1) are used; the password field is
+		// not applied.
+		object[] array = InputDialog.Show("Добавить устройство", new object[] { "Тип", dictionariesNode.TypesDevice.ChildNod, "Серийный номер", string.Empty, "Счетчик пароль", 250 });
+		if (array == null)
+		{
+			return;
+		}
+		NodeConfig[] array2 = nodes;
+		foreach (NodeConfig obj in array2)
+		{
+			((ConnectConfigNode)obj).NewDevice((array[0] as BDConfigTepl.Dictionary.TypeDevice).id).Numbe = (string)array[1];
+		}
+	}
+
+	public void InsertDevices(NodeConfig[] nodes)
+	{
+		if (IsEmpty(nodes))
+		{
+			return;
+		}
+		ConnectConfigNode[] array = new ConnectConfigNode[nodes.Length];
+		for (int i = 0; i < nodes.Length; i++)
+		{
+			array[i] = (ConnectConfigNode)nodes[i];
+		}
+		PlatformTools.ConnectInsertDevicesForm.Show(array);
+	}
+
+	public void ImportDevicesFromFile(NodeConfig[] nodes)
+	{
+		if (IsEmpty(nodes))
+		{
+			return;
+		}
+		BDConfigTepl.Dictionary.DictionariesNode dictionariesNode = Utils.Navigator.FindDictonarys(nodes[0]);
+		object[] array = InputDialog.Show("Добавить устройство", new object[] { "Тип", dictionariesNode.TypesDevice.ChildNod, "Файл каталога адресов", new FileInfo("\\ИАСКУЭ Лайт\\шаблон_адресов.txt"), "Очистить пароль", null });
+		if (array == null)
+		{
+			return;
+		}
+		if (!(array[1] is FileInfo fileInfo) || !fileInfo.Exists)
+		{
+			return;
+		}
+		string[] array2;
+		try
+		{
+			array2 = File.ReadAllLines(fileInfo.FullName, Encoding.GetEncoding(1251));
+		}
+		catch
+		{
+			PlatformTools.ext.GuiHelper.ShowDialog("Файл названия подключений занят другой программой.", error: true);
+			return;
+		}
+		// Lines are trimmed, and blank lines are set to null so the loop below skips them.
+		for (int i = 0; i < array2.Length; i++)
+		{
+			if (array2[i] != null)
+			{
+				array2[i] = array2[i].Trim();
+				if (array2[i].Length <= 0)
+				{
+					array2[i] = null;
+				}
+			}
+		}
+		int num = 0;
+		int id = (array[0] as BDConfigTepl.Dictionary.TypeDevice).id;
+		// Every non-blank line becomes a device in every selected configuration, so the count is
+		// lines times configurations.
+		foreach (ConnectConfigNode connectConfigNode in nodes)
+		{
+			string[] array3 = array2;
+			foreach (string text in array3)
+			{
+				if (text != null)
+				{
+					connectConfigNode.NewDevice(id).Numbe = text;
+					num++;
+				}
+			}
+		}
+		if (num > 0)
+		{
+			// The ending is chosen by GetNumEnding from the three forms given, to match the count.
+			PlatformTools.ext.GuiHelper.ShowDialog(string.Format("Добавлено {0} устройств{1} в каталог устройств \"{2}\"", num, PlatformTools.ext.StringHelper.GetNumEnding(num, new string[] { "о", "о", "" }), Utils.Navigator.FindBDNode(nodes[0]).Dictionaries.TypesDevice.GetDevName(id)), error: false);
+		}
+	}
+}

@@ -1,0 +1,109 @@
+using System.Drawing;
+
+/// <summary>
+/// Base for configuration tree pages. The activation and grid-layout flags are fixed in the
+/// constructor and cannot be overridden, because both getters are sealed.
+/// </summary>
+public abstract class ConfigNodeBase : ConfigPageBase
+{
+    private readonly bool canActivate;
+
+    private readonly bool usesGridLayout;
+
+    private string configKey;
+
+    private bool modified;
+
+    private string extraText;
+
+    public abstract void RunWith(ViewContext p0, BDConfigTepl.NodeConfig[] p1);
+
+    public abstract void Run();
+
+    protected ConfigNodeBase(string имяГруппы, Image картинка, bool можнаАктивировать, string контролОтображения = null, bool МногоЛиУВыбор = true)
+        : base(имяГруппы, картинка)
+    {
+        SetConfigKey(контролОтображения);
+        usesGridLayout = МногоЛиУВыбор;
+        canActivate = можнаАктивировать;
+    }
+
+    private void SetConfigKey(string value)
+    {
+        configKey = value;
+    }
+
+    public string GetConfigKey()
+    {
+        return configKey;
+    }
+
+    public sealed override bool CanActivate()
+    {
+        return canActivate;
+    }
+
+    public sealed override bool UsesGridLayout()
+    {
+        return usesGridLayout;
+    }
+
+    internal bool GetModified()
+    {
+        return modified;
+    }
+
+    internal void SetModified(bool value)
+    {
+        modified = value;
+    }
+
+    internal string GetExtraText()
+    {
+        return extraText;
+    }
+
+    internal void SetExtraText(string value)
+    {
+        extraText = value;
+    }
+}
+/// <summary>
+/// Holds its own copy of the array, so later changes to the caller's array do not alter the listed
+/// nodes.
+/// </summary>
+internal class ConfigArrayNode<TConfig> : NodeGridPage where TConfig : BDConfigTepl.NodeConfig
+{
+    private BDConfigTepl.NodeConfig[] nodes;
+
+    public ConfigArrayNode(string имя, Image картинка, TConfig[] каталог)
+        : base(имя, картинка)
+    {
+        // A null array is rejected here, while an empty one gives a page with no nodes.
+        if (каталог == null)
+        {
+            throw new System.ArgumentNullException("каталог");
+        }
+
+        nodes = new BDConfigTepl.NodeConfig[каталог.Length];
+        System.Array.Copy(каталог, nodes, каталог.Length);
+    }
+
+    protected sealed override BDConfigTepl.NodeConfig[] LoadNodes()
+    {
+        return nodes;
+    }
+
+    /// <summary>
+    /// The cast assumes every node comes from the TConfig array given to the constructor.
+    /// </summary>
+    protected sealed override bool IsLocked(BDConfigTepl.NodeConfig К)
+    {
+        return IsLocked((TConfig)К);
+    }
+
+    protected virtual bool IsLocked(TConfig К)
+    {
+        return false;
+    }
+}
