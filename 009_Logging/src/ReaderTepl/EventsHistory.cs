@@ -43,14 +43,15 @@ namespace ReaderTepl
                         return newEvents;
                     }
 
-                    // Once full, the copy is rotated. For example, with maxEvents 4 and baseIndex
-                    // 1, the result is slots 1, 2, 3 followed by slot 0.
-                    int firstItemsCount = maxEvents - baseIndex;
-                    int lastItemsCount = baseIndex;
+                    // Once full, the copy is rotated so that it starts after the newest slot. For
+                    // example, with maxEvents 4 and baseIndex 0, the result is slots 1, 2, 3
+                    // followed by slot 0.
+                    int firstItemsCount = maxEvents - baseIndex - 1;
+                    int lastItemsCount = baseIndex + 1;
 
                     HistoryEvent[] orderedEvents = new HistoryEvent[maxEvents];
 
-                    events.CopyTo(baseIndex, orderedEvents, 0, firstItemsCount);
+                    events.CopyTo(baseIndex + 1, orderedEvents, 0, firstItemsCount);
                     events.CopyTo(0, orderedEvents, firstItemsCount, lastItemsCount);
 
                     return orderedEvents;
@@ -97,7 +98,15 @@ namespace ReaderTepl
                     return;
                 }
 
-                // The list grows until it reaches capacity; after that, existing slots are
+                // Wraps around to 0, keeping baseIndex within 0..maxEvents-1; it always points
+                // at the newest event.
+                if (++baseIndex >= maxEvents)
+                {
+                    //Перескок на первый элемент
+                    baseIndex = 0;
+                }
+
+                // The list grows until it reaches capacity; after that, the oldest slot is
                 // overwritten in place.
                 if (events.Count < maxEvents)
                 {
@@ -106,13 +115,6 @@ namespace ReaderTepl
                 else
                 {
                     events[baseIndex] = historyEvent;
-                }
-
-                // Wraps around to 0, keeping baseIndex within 0..maxEvents-1.
-                if (++baseIndex >= maxEvents)
-                {
-                    //Перескок на первый элемент
-                    baseIndex = 0;
                 }
             }
         }
