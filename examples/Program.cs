@@ -10,6 +10,7 @@ static class Program
     {
         { "loraorion", LoraOrionExample.Run },
         { "office", OfficeExample.Run },
+        { "devicetools", DeviceToolsExample.Run },
     };
 
     static int Main(string[] args)

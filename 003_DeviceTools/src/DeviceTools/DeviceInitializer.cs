@@ -109,7 +109,7 @@ namespace DeviceTools
                 case 3:
                 case 4:
                 case 5:
-                    d = new Pulsar();
+                    d = new PulsarWork.Pulsar();
                     break;
                 case 12:
                 case 14:

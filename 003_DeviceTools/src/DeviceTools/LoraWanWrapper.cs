@@ -36,7 +36,7 @@ namespace DeviceTools
         {
             // Only the first parameter's EUI and separator position are used for the whole batch.
             // Every NameP1 is cut at that same index, so all entries must share the same prefix
-            // length.
+            // length. The caller's names are given back after the read.
             int indexOf_eui = PVs[0].NameP1.IndexOf(EUI_separator);
             if (indexOf_eui < 0)
             {
@@ -47,9 +47,18 @@ namespace DeviceTools
                 return;
             }
             ChirpConnect.Current_EUI = PVs[0].NameP1.Substring(indexOf_eui + 1);
+            string[] names = Array.ConvertAll(PVs, p => p.NameP1);
             foreach (ParamVal p in PVs)
                 p.NameP1 = p.NameP1.Substring(0, indexOf_eui);
-            _dev.GetCurrPars(PVs);
+            try
+            {
+                _dev.GetCurrPars(PVs);
+            }
+            finally
+            {
+                for (int i = 0; i < PVs.Length; i++)
+                    PVs[i].NameP1 = names[i];
+            }
         }
 
         public override int FindE(string sbIn, string sbOut)

@@ -45,12 +45,14 @@ namespace DeviceWork
 
         /// <summary>
         /// Model is reassigned after Init. This also sets it on drivers whose constructor ignores
-        /// the model number.
+        /// the model number. A model without a driver is reported through OnReadedCurrent with
+        /// ErrorCode 1.
         /// </summary>
         public void StartRead(IConnectorSerial ConnectSerial, ParamVal[] parvals, int model)
         {
             dev = DeviceInitializer.Init(model, ConnectSerial);
-            dev.Model = model;
+            if (dev != null)
+                dev.Model = model;
             StartRead(ConnectSerial, parvals, dev);
         }
 
