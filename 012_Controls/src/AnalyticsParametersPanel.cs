@@ -37,14 +37,14 @@ sealed partial class AnalyticsParametersPanel : NodeEditorBase
             panel.bld();
       	}
 
-    public override bool CanDisplay 
+    public override bool IsReadOnlyView() 
     { 
-    	get { return true; } 
+    	return true; 
     }
 
-    public override bool UsesGridLayout 
+    public override bool UsesGridLayout() 
     { 
-    	get { return true; } 
+    	return true; 
     }
 
 
@@ -52,7 +52,7 @@ sealed partial class AnalyticsParametersPanel : NodeEditorBase
         /// Reuses a passed dt panel after saving its state; otherwise makes one bound to the
         /// analytics dictionary of the first node's database, which may be null.
         /// </summary>
-        public override Control BuildControl(Control existingControl, dr context, NodeConfig[] nodes) 
+        public override Control BuildControl(Control existingControl, ViewContext context, NodeConfig[] nodes) 
         {
       	    panel = existingControl as dt;
       	    if (panel == null)

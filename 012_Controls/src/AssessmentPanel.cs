@@ -103,7 +103,7 @@ internal sealed partial class AssessmentPanel : BaseControl
         _statusLogo = new ActiveStatusLogo(lStateLogo);
 
         tableBD.SetRootNode(new ConfigTreeNode(tableBD));
-        tableBD.SmallImageList = Program.GetMainForm().GetNodeImages();
+        tableBD.SmallImageList = Program.GetMainForm().BuildImageList();
         ConfigTreeNode.BindListView(tableBD, true, UpdateTabs);
         // Registers the node-type sets that decide which tree shows which node types. The
         // terminal-client mode adds its extra set to the database tree and hides the connections
@@ -111,7 +111,7 @@ internal sealed partial class AssessmentPanel : BaseControl
         ConfigTreeNode.TypeSets.Add(new NodeTypeSet(tableBD.GetRootNode(), (NodeConfig.TypeNodeConfig)1, (NodeConfig.TypeNodeConfig)9, (NodeConfig.TypeNodeConfig)8, null));
 
         tableConnects.SetRootNode(new ConfigTreeNode(tableConnects));
-        tableConnects.SmallImageList = Program.GetMainForm().GetNodeImages();
+        tableConnects.SmallImageList = Program.GetMainForm().BuildImageList();
         ConfigTreeNode.BindListView(tableConnects, true, UpdateTabs);
 
         Func<NodeConfig, bool> filter;
@@ -130,8 +130,8 @@ internal sealed partial class AssessmentPanel : BaseControl
             ConfigTreeNode.TypeSets.Add(new NodeTypeSet(tableConnects.GetRootNode(), (NodeConfig.TypeNodeConfig)8, (NodeConfig.TypeNodeConfig)20, (NodeConfig.TypeNodeConfig)22, filter));
         }
 
-        ParametersFormMenu.Image = Program.GetMainForm().GetNodeImages().Images[StringLookup.Get(-1511593779)];
-        StartConfigurationTableMenu.Image = Program.GetMainForm().GetNodeImages().Images[StringLookup.Get(-1511593758)];
+        ParametersFormMenu.Image = Program.GetMainForm().BuildImageList().Images[StringLookup.Get(-1511593779)];
+        StartConfigurationTableMenu.Image = Program.GetMainForm().BuildImageList().Images[StringLookup.Get(-1511593758)];
 
         _nodeTypeTabsForm = new NodeTypeTabsForm(this);
 
@@ -173,11 +173,11 @@ internal sealed partial class AssessmentPanel : BaseControl
 
         // Saved panel sizes of zero or less fall back to a width of 300 and half the side panel
         // height, for example 416 / 2 = 208.
-        LayoutHelper.SetPanelSize(new Size(LayoutHelper.GetPanelSize().Width <= 0 ? 300 : LayoutHelper.GetPanelSize().Width, LayoutHelper.GetPanelSize().Height <= 0 ? panelTemporary.Height / 2 : LayoutHelper.GetPanelSize().Height));
+        LayoutHelper.SetWindowSize(new Size(LayoutHelper.GetWindowSize().Width <= 0 ? 300 : LayoutHelper.GetWindowSize().Width, LayoutHelper.GetWindowSize().Height <= 0 ? panelTemporary.Height / 2 : LayoutHelper.GetWindowSize().Height));
 
-        pBottom.Height = LayoutHelper.GetPanelSize().Height;
+        pBottom.Height = LayoutHelper.GetWindowSize().Height;
 
-        panelTemporary.Width = LayoutHelper.GetPanelSize().Width;
+        panelTemporary.Width = LayoutHelper.GetWindowSize().Width;
 
         (tableBD.GetRootNode() as ConfigTreeNode).SetConfig(CurrentNode);
         (tableConnects.GetRootNode() as ConfigTreeNode).SetConfig(CurrentNode.Connects);
@@ -265,7 +265,7 @@ internal sealed partial class AssessmentPanel : BaseControl
     {
         // ОБЩИЕ
         if (o == ExitMenuItem)
-            Program.GetMainForm().CloseApplication();
+            Program.GetMainForm().ExitApplication();
 
         // ПАРАМЕТРЫ - вызываем форму настроек
         else if (o == ParametersFormMenu)
@@ -336,7 +336,7 @@ internal sealed partial class AssessmentPanel : BaseControl
         // ТАБЛИЦА
         else if (o == ConfigurationTableMenu)
         {
-            StartConfigurationTableMenu.Enabled = Program.GetStartupMode() == AppMode.TerminalClient || Program.GetMainForm().GetContentPanel().GetContextLevel() == ContentPanelBase.ContextLevel.Root;
+            StartConfigurationTableMenu.Enabled = Program.GetStartupMode() == AppMode.TerminalClient || Program.GetMainForm().GetCurrentView().GetContextLevel() == ContentPanelBase.ContextLevel.Root;
 
             // Keeps only the last fixed item, the start-table entry, and rebuilds the node entries
             // in front of it each time the menu is hovered.
@@ -412,11 +412,11 @@ internal sealed partial class AssessmentPanel : BaseControl
             bActiveForm.Text = visible ? StringLookup.Get(-1511590536) : StringLookup.Get(-1511590583);
 
             // Запоминаем новое положение формы
-            LayoutHelper.SetPanelSize(new Size(LayoutHelper.GetPanelSize().Width, pBottom.Height));
+            LayoutHelper.SetWindowSize(new Size(LayoutHelper.GetWindowSize().Width, pBottom.Height));
         }
         else if (o == panelTemporary)
         {
-            LayoutHelper.SetPanelSize(new Size(panelTemporary.Width, LayoutHelper.GetPanelSize().Height));
+            LayoutHelper.SetWindowSize(new Size(panelTemporary.Width, LayoutHelper.GetWindowSize().Height));
             panelTemporary.Invalidate();
         }
     }
@@ -630,7 +630,7 @@ internal sealed partial class AssessmentPanel : BaseControl
                 new UiBackgroundProcess(this, new Action(context.content.Commit), null, new Action<bool>(context.OnCompleted), StringLookup.Get(-1511591274), true);
                 break;
             case TabState.Loaded:
-                context.content.Reload();
+                context.content.OnDeactivate();
                 break;
         }
     }
@@ -1255,7 +1255,7 @@ internal sealed partial class AssessmentPanel : BaseControl
             context.license = new BelriniaLicense
             {
                 LicensingHost = LayoutHelper.GetLicensingHost(),
-                LicensingPort = LayoutHelper.GetLicensingPort()
+                LicensingPort = LayoutHelper.GetPortNumber()
             };
             context.images = Entries.iconImages;
             context.statusLabel = Entries.licenseStatusLabel;

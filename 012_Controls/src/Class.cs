@@ -25,7 +25,7 @@ public abstract class ConfigPageBase
     {
         // The title is also the key for saved column layouts, so an empty one is rejected.
         if (string.IsNullOrWhiteSpace(title))
-            throw new ArgumentException(StringLookup.aju(-1511620478));
+            throw new ArgumentException(StringLookup.Get(-1511620478));
 
         SetTitle(title);
         SetImage(image);
@@ -409,7 +409,7 @@ internal abstract partial class NodeGridPage : NodeEditorBase
                 AutoGenerateColumns = false,
                 AllowUserToResizeRows = false,
                 BorderStyle = BorderStyle.None,
-                Font = new Font(StringLookup.aju(-1511592733), 8f, FontStyle.Regular),
+                Font = new Font(StringLookup.Get(-1511592733), 8f, FontStyle.Regular),
                 ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.AutoSize
             };
             grid.ColumnHeadersDefaultCellStyle.Font = new Font(grid.ColumnHeadersDefaultCellStyle.Font, FontStyle.Bold);
@@ -444,7 +444,7 @@ internal abstract partial class NodeGridPage : NodeEditorBase
         PopulateGrid();
     }
 
-    public override void ApplyParentBackground()
+    public override void OnDeactivate()
     {
         grid.BackgroundColor = grid.Parent.BackColor;
     }
@@ -512,6 +512,23 @@ internal abstract partial class NodeGridPage : NodeEditorBase
         /// Shared by all pages for the life of the process; entries are keyed by page title.
         /// </summary>
         internal static readonly List<ColumnLayoutState> entries = new List<ColumnLayoutState>();
+
+        /// <summary>
+        /// Replaces the entries with those written by Write.
+        /// </summary>
+        public static void Read(System.IO.BinaryReader reader)
+        {
+            entries.Clear();
+            for (int count = reader.ReadInt32(); count > 0; count--)
+                entries.Add(ColumnLayoutState.Read(reader));
+        }
+
+        public static void Write(System.IO.BinaryWriter writer)
+        {
+            writer.Write(entries.Count);
+            foreach (ColumnLayoutState layout in entries)
+                layout.Write(writer);
+        }
     }
 
     private sealed partial class GridRowSource

@@ -18,6 +18,9 @@ internal sealed class ConfigStore : ActionMenuItem
     /// <summary>
     /// Shared configuration root for the whole process, held in static state.
     /// </summary>
+    /// <param name="copy">true - copy the selected nodes, false - paste them.</param>
+    public ConfigStore(bool copy) : base(nameof(ConfigStore), null, false, (string)null, true) => throw new NotImplementedException();
+
     static NodeConfig m_root;
     static XmlDocument xdoc;
     static public NodeConfig GetConfig()
@@ -45,9 +48,9 @@ internal sealed partial class MapViewPanel : NodeEditorBase
         : base("Карта", Resources2.GetBitmap31())
     { }
 
-    public override bool CanAdd { get { return false; } }
+    public override bool IsReadOnlyView() { return false; }
 
-    public override bool UsesGridLayout { get { return true; } }
+    public override bool UsesGridLayout() { return true; }
 
     public override Control BuildControl(Control prev, ViewContext cfg, NodeConfig[] targetPanels)
     {
@@ -154,7 +157,8 @@ internal sealed partial class MapViewPanel : NodeEditorBase
         {
             Navigator.ReqursiveLoopFix(this.nodes[0], (node) =>
                 {
-                    addCoordinate(node, null);
+                    if (node is BDConfigTepl.Assessment.Node place)
+                        addCoordinate(place, null);
                     return false;
                 });
             this.coordinates = coordinates.ToArray();
@@ -169,7 +173,7 @@ internal sealed partial class MapViewPanel : NodeEditorBase
         }                
     }
 
-    public override void DoCyclycFn()
+    public override void OnDeactivate()
     {
         // Tag marks that the view has already been positioned, so the cyclic call centres it only
         // once per BuildControl.
@@ -239,9 +243,9 @@ internal sealed class TaskBrowserPanel : NodeEditorBase
 		this.targetTypeNodeConfig = type;
 	}
 
-	public override bool CanAdd { get { return targetTypeNodeConfig == NodeConfig.TypeNodeConfig.Elevator || targetTypeNodeConfig == NodeConfig.TypeNodeConfig.BuildingRegion; } }
+	public override bool IsReadOnlyView() { return targetTypeNodeConfig == NodeConfig.TypeNodeConfig.Elevator || targetTypeNodeConfig == NodeConfig.TypeNodeConfig.BuildingRegion; }
 
-	public override bool UsesGridLayout { get { return true; } }
+	public override bool UsesGridLayout() { return true; }
 
 	public override Control BuildControl(Control prev, ViewContext cfg, NodeConfig[] targetPanels)
 	{
@@ -272,7 +276,7 @@ internal sealed class TaskBrowserPanel : NodeEditorBase
 		taskBrowser.Ready(reader, true);
 	}
 
-	public override void DoCyclycFn()
+	public override void OnDeactivate()
 	{
 		this.taskBrowser.ShowTasks(this.nodes, this.targetTypeNodeConfig, true);
         this.taskBrowser.Resume();

@@ -74,7 +74,7 @@ internal sealed partial class ConfigTreeNode : TreeNode
     private static ImageList GetIconList()
     {
         if (Program.GetMainForm()==null) return null;
-        return Program.GetMainForm().GetImageList();
+        return Program.GetMainForm().BuildImageList();
     }
 
     public bool GetIsMarked() {return isMarked;}
@@ -172,7 +172,7 @@ internal sealed partial class ConfigTreeNode : TreeNode
     public static void FlushUiQueue(bool Close, Action<int, int> Show)
     {
         if (Program.GetMainForm() ==null) return;
-        if (Program.GetMainForm().GetImageList() == null) return;
+        if (Program.GetMainForm().BuildImageList() == null) return;
         if (Program.GetMainForm().InvokeRequired)
         {
             // The call re-enters itself through Invoke, so everything below runs on the UI thread.

@@ -60,7 +60,7 @@ static partial class FontHelper
         /// Inserts action items for the first node's type starting at index; items with the same
         /// trimmed extra text share one submenu.
         /// </summary>
-        static public bool BuildMenu(ToolStripItemCollection items, dr context, NodeConfig[] nodes, bool addSeparators, int index, bool trailingSeparator) 
+        static public bool BuildMenu(ToolStripItemCollection items, ViewContext context, NodeConfig[] nodes, bool addSeparators, int index, bool trailingSeparator) 
         {
       	    if (nodes.Length < 1)
         		throw new ArgumentException(Ks.s709221c8a095745a0761dd6b);
@@ -162,5 +162,10 @@ static partial class FontHelper
 private sealed partial class ClickHandler
 { 
 	public ConfigNodeBase command; 
+
+	public void wf(object sender, EventArgs e)
+	{
+		command.Run();
+	}
 }
     }

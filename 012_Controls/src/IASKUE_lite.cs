@@ -105,12 +105,12 @@ internal sealed class SeparatorItem : NodeEditorBase
         this.isHistory = true;
     }
 
-    public override Boolean IsCandidateDefault()
+    public override Boolean IsReadOnlyView()
     {
         return false;
     }
 
-    public override Boolean HasMatchingNode()
+    public override Boolean UsesGridLayout()
     {
         return isHistory;
     }
@@ -131,7 +131,7 @@ internal sealed class SeparatorItem : NodeEditorBase
         }
         button.hostWindow = historyForm;
         this.nodes = nodes;
-        // From here on, HasMatchingNode is true only when at least one node is a SensorConfig.
+        // From here on, UsesGridLayout is true only when at least one node is a SensorConfig.
         // Before the first build it returns true.
         isHistory = (nodes.FirstOrDefault(n => n is SensorConfig) != null);
         // Clears any rows left from an earlier node set. Commit fills the table later.
@@ -154,7 +154,7 @@ internal sealed class SeparatorItem : NodeEditorBase
         }
     }
 
-    public override void RebaseTable()
+    public override void OnDeactivate()
     {
         if (hostWindow != null)
         {
@@ -185,7 +185,7 @@ internal static class LayoutHelper
 {
     static LayoutHelper()
     {
-        settings = new XmlSettings(true, Program.GetDataRoot() + "settings.xml")
+        settings = new XmlSettings(true, Program.GetDataRoot() + @"Data\settings.xml")
         {
             RootNodeName = "Settings"
         };
@@ -321,6 +321,14 @@ internal static class LayoutHelper
         settings.SetKeyValue("com2oibus_port", value);
     }
 
+    /// <summary>
+    /// The licence server's host; its port is GetPortNumber.
+    /// </summary>
+    public static String GetLicensingHost()
+    {
+        return settings.GetKeyString("LicensingHost", Logging.LSettings.defaultLicensingHost);
+    }
+
     public static Boolean GetUseProxy()
     {
         return settings.GetKeyBool("ShowModem", false);
@@ -330,6 +338,20 @@ internal static class LayoutHelper
     {
         settings.SetKeyValue("ShowModem", value);
     }
+
+    public static Boolean HideToTrayOnClose() => throw new NotImplementedException();
+
+    public static Boolean ConfirmSaveOnExit() => throw new NotImplementedException();
+
+    public static Boolean SaveDataOnExit() => throw new NotImplementedException();
+
+    public static void beq(Boolean value) => throw new NotImplementedException();
+
+    public static Boolean ber() => throw new NotImplementedException();
+
+    public static Int32? bni() => throw new NotImplementedException();
+
+    public static Boolean bet() => throw new NotImplementedException();
 
     public static XmlSettings GetSettingsStore()
     {

@@ -58,7 +58,7 @@ internal sealed partial class InputDialog : Form
                     hostPanel = new Panel { Parent = dialog, Height = 35 };
                     filterHost = new ControlFilterHost { Tag = labels.Count, Parent = hostPanel };
                     filteredPanel = new Panel();
-                    filterHost.zs(filteredPanel, StringLookup.aju(-1511599463), StringLookup.aju(-1511599436), 0d,
+                    filterHost.AddSection(filteredPanel, StringLookup.Get(-1511599463), StringLookup.Get(-1511599436), 0d,
                         null, null, null, null, null, null, null, null);
                     continue;
                 }
@@ -245,23 +245,23 @@ internal sealed partial class InputDialog : Form
         buttonPanel.Controls.Add(cancelButton);
         buttonPanel.Dock = DockStyle.Bottom;
         buttonPanel.Location = new Point(0, 228);
-        buttonPanel.Name = StringLookup.aju(-1511599168);
+        buttonPanel.Name = StringLookup.Get(-1511599168);
         buttonPanel.Size = new Size(284, 34);
         buttonPanel.TabIndex = 0;
         okButton.DialogResult = DialogResult.OK;
-        okButton.Font = new Font(StringLookup.aju(-1511592056), 8.25f, FontStyle.Bold, GraphicsUnit.Point, 204);
+        okButton.Font = new Font(StringLookup.Get(-1511592056), 8.25f, FontStyle.Bold, GraphicsUnit.Point, 204);
         okButton.Location = new Point(4, 4);
-        okButton.Name = StringLookup.aju(-1511599142);
+        okButton.Name = StringLookup.Get(-1511599142);
         okButton.Size = new Size(75, 23);
         okButton.TabIndex = 1;
-        okButton.Text = StringLookup.aju(-1511599121);
+        okButton.Text = StringLookup.Get(-1511599121);
         okButton.UseVisualStyleBackColor = true;
         cancelButton.DialogResult = DialogResult.Cancel;
         cancelButton.Location = new Point(83, 4);
-        cancelButton.Name = StringLookup.aju(-1511599116);
+        cancelButton.Name = StringLookup.Get(-1511599116);
         cancelButton.Size = new Size(75, 23);
         cancelButton.TabIndex = 0;
-        cancelButton.Text = StringLookup.aju(-1511599223);
+        cancelButton.Text = StringLookup.Get(-1511599223);
         cancelButton.UseVisualStyleBackColor = true;
         AcceptButton = okButton;
         AutoScaleDimensions = new SizeF(6f, 13f);
@@ -270,9 +270,9 @@ internal sealed partial class InputDialog : Form
         ClientSize = new Size(284, 262);
         Controls.Add(buttonPanel);
         FormBorderStyle = FormBorderStyle.FixedToolWindow;
-        Name = StringLookup.aju(-1511599202);
+        Name = StringLookup.Get(-1511599202);
         StartPosition = FormStartPosition.CenterParent;
-        Text = StringLookup.aju(-1511599202);
+        Text = StringLookup.Get(-1511599202);
         buttonPanel.ResumeLayout(false);
         ResumeLayout(false);
     }

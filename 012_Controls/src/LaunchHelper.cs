@@ -27,7 +27,7 @@ internal static class LaunchHelper
             tempPath += "\\538572";
             ZipPackage package = new ZipPackage(SourceArchivePath);
             for (int i = 0; i < package.GetEntryCount(); ++i)
-                package[i].wl(tempPath, true);
+                package[i].Unpack(tempPath, true);
         }
         catch
         {
@@ -36,7 +36,7 @@ internal static class LaunchHelper
 
         // The launch text takes the folder and the platform, x64 or x86, of the operating system.
         bool started = ProcessHelper.ExecuteProgramAsync(
-            string.Format(StringLookup.aju(-1511623080), tempPath,
+            string.Format(StringLookup.Get(-1511623080), tempPath,
                 Environment.Is64BitOperatingSystem ? "x64" : "x86"), null, null);
         if (!started) return "CantprefetchreportApp";
         return null;

@@ -228,7 +228,7 @@ internal sealed partial class MainForm2 : Form
             LayoutHelper.SetWindowBounds(new System.Drawing.Rectangle(base.Left, base.Top, base.Width, base.Height));
         }
         Logging.Logger.Info("Сохранение настроек (при закрытии главного окна)");
-        if (!LayoutHelper.SaveSettings())
+        if (!LayoutHelper.SaveAll())
         {
             PlatformTools.ext.GuiHelper.ShowDialog("При сохранении настроек программы произошла ошибка (см. журнал)!", showAsError: false);
         }

@@ -464,11 +464,11 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		// message is shown whenever bhi() is non-zero.
 		if (AssessmentPanel.SharedLicenseState.licenseDescription.Contains("Администратор"))
 		{
-			ConnectionStatusPanel statusPanel = Program.GetMainForm().axw();
+			ConnectionStatusPanel statusPanel = Program.GetMainForm().GetCurrentView();
 			if (statusPanel.bhi() != 0)
 			{
 				statusPanel.StopReader();
-				PlatformTools.ext.GuiHelper.ShowDialog("Длительные операции успешно завершены.", error: false);
+				PlatformTools.ext.GuiHelper.ShowDialog("Длительные операции успешно завершены.", showAsError: false);
 			}
 		}
 	}
@@ -599,11 +599,11 @@ internal sealed class NodeContextMenu : NodeTypeBase
 	{
 		menuItems.Add(new ActionMenuItem("Поиск параметров", Resources2.GetBitmap01(), false, RunAssessment, "Поиск списков опроса по объекту", true)
 		{
-			beh = true
+			clearSelection = true
 		});
 		ActionMenuItem actionMenuItem = new ActionMenuItem("Установить дату опроса", Resources2.GetBitmap02(), false, EditResourceSettings, "Установить дату опроса по объекту", true);
 		actionMenuItem.SetModified(true);
-		actionMenuItem.beh = true;
+		actionMenuItem.clearSelection = true;
 		menuItems.Add(actionMenuItem);
 	}
 
@@ -613,7 +613,7 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		{
 			ActionMenuItem actionMenuItem = new ActionMenuItem(text, Resources2.GetBitmap16(), false, action, description, true);
 			actionMenuItem.SetModified(true);
-			actionMenuItem.beg = true;
+			actionMenuItem.resetListViewOnFinish = true;
 			menuItems.Add(actionMenuItem);
 		}
 		if (addSeparator)
@@ -746,7 +746,7 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		}
 		if (list.Count <= 0)
 		{
-			PlatformTools.ext.GuiHelper.ShowDialog("В системе нет подходящих типов ресурсов для данного пункта учета.", error: false);
+			PlatformTools.ext.GuiHelper.ShowDialog("В системе нет подходящих типов ресурсов для данного пункта учета.", showAsError: false);
 			return;
 		}
 		object[] array2 = InputDialog.Show("Введите новый ресурс", new object[] { "Тип", list.ToArray() });
@@ -780,9 +780,9 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		{
 			return;
 		}
-		using (PlatformTools.PlacePaternEditForm placePaternEditForm = new PlatformTools.PlacePaternEditForm((BDConfigTepl.Assessment.Node)nodes[0], Program.GetMainForm().bml(), Program.GetTemplatePath()))
+		using (PlatformTools.PlacePaternEditForm placePaternEditForm = new PlatformTools.PlacePaternEditForm((BDConfigTepl.Assessment.Node)nodes[0], Program.GetMainForm().BuildImageList(), Program.GetTemplatePath()))
 		{
-			placePaternEditForm.CreatePatern(nodes[0], Program.GetMainForm().bml());
+			placePaternEditForm.CreatePatern(nodes[0], Program.GetMainForm().BuildImageList());
 			placePaternEditForm.ShowDialog();
 		}
 	}
@@ -1005,7 +1005,7 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		}
 		if (flag)
 		{
-			if (!PlatformTools.ext.GuiHelper.ShowDialogQuery("Выбранный список ресурсов содержит различные типы.\r\nСоздания групп параметров будет произведена только для первого ресурса.\r\nПродолжить?", error: false))
+			if (!PlatformTools.ext.GuiHelper.ShowDialogQuery("Выбранный список ресурсов содержит различные типы.\r\nСоздания групп параметров будет произведена только для первого ресурса.\r\nПродолжить?", showAsError: false))
 			{
 				return;
 			}
@@ -1040,7 +1040,7 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		}
 		if (list.Count <= 0)
 		{
-			PlatformTools.ext.GuiHelper.ShowDialog("В системе нет подходящих типов групп параметров для данного ресурса.", error: false);
+			PlatformTools.ext.GuiHelper.ShowDialog("В системе нет подходящих типов групп параметров для данного ресурса.", showAsError: false);
 			return;
 		}
 		object[] array2 = InputDialog.Show("Введите новую группу параметров", new object[] { "Тип", list.ToArray() });
@@ -1071,7 +1071,7 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		}
 		if (flag)
 		{
-			if (!PlatformTools.ext.GuiHelper.ShowDialogQuery("Выбранный список групп параметров содержит различные типы.\r\nСоздания параметра будет произведена только для первого ресурса.\r\nПродолжить?", error: false))
+			if (!PlatformTools.ext.GuiHelper.ShowDialogQuery("Выбранный список групп параметров содержит различные типы.\r\nСоздания параметра будет произведена только для первого ресурса.\r\nПродолжить?", showAsError: false))
 			{
 				return;
 			}
@@ -1103,7 +1103,7 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		}
 		if (list.Count <= 0)
 		{
-			PlatformTools.ext.GuiHelper.ShowDialog("В системе нет подходящих типов параметров для данной группы параметров.", error: false);
+			PlatformTools.ext.GuiHelper.ShowDialog("В системе нет подходящих типов параметров для данной группы параметров.", showAsError: false);
 			return;
 		}
 		// The result indices are: 0 type, 1 date, 2 to 8 task flags, 9 polling shift. Each
@@ -1150,7 +1150,7 @@ internal sealed class NodeContextMenu : NodeTypeBase
 			// configuration once Count exceeds 1. Other selected nodes are still processed.
 			if (connectNode.Count > 1 && ConnectType.IsSingleConfiguration(connectNode.TypeConnect))
 			{
-				PlatformTools.ext.GuiHelper.ShowDialog(string.Format("Тип подключения '{0}' '{1}' позволяет использовать только одну конфигурацию на подключение.", connectNode.Name, ((NodeConfig)connectNode.Type).DisplayName), error: false);
+				PlatformTools.ext.GuiHelper.ShowDialog(string.Format("Тип подключения '{0}' '{1}' позволяет использовать только одну конфигурацию на подключение.", connectNode.Name, ((NodeConfig)connectNode.Type).DisplayName), showAsError: false);
 			}
 			else
 			{
@@ -1217,7 +1217,7 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		}
 		catch
 		{
-			PlatformTools.ext.GuiHelper.ShowDialog("Файл названия подключений занят другой программой.", error: true);
+			PlatformTools.ext.GuiHelper.ShowDialog("Файл названия подключений занят другой программой.", showAsError: true);
 			return;
 		}
 		// Lines are trimmed, and blank lines are set to null so the loop below skips them.
@@ -1251,7 +1251,12 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		if (num > 0)
 		{
 			// The ending is chosen by GetNumEnding from the three forms given, to match the count.
-			PlatformTools.ext.GuiHelper.ShowDialog(string.Format("Добавлено {0} устройств{1} в каталог устройств \"{2}\"", num, PlatformTools.ext.StringHelper.GetNumEnding(num, new string[] { "о", "о", "" }), Utils.Navigator.FindBDNode(nodes[0]).Dictionaries.TypesDevice.GetDevName(id)), error: false);
+			PlatformTools.ext.GuiHelper.ShowDialog(string.Format("Добавлено {0} устройств{1} в каталог устройств \"{2}\"", num, PlatformTools.ext.StringHelper.GetNumEnding(num, new string[] { "о", "о", "" }), Utils.Navigator.FindBDNode(nodes[0]).Dictionaries.TypesDevice.GetDevName(id)), showAsError: false);
 		}
 	}
+
+	/// <summary>
+	/// Удаляет данные параметра ресурса до даты окончания (все, когда она не задана).
+	/// </summary>
+	private void DelResource(BDConfigTepl.Assessment.ResourceParameter parameter, DateTime? endDate, bool special) => throw new NotImplementedException();
 }

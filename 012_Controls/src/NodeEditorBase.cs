@@ -16,7 +16,7 @@ abstract public class NodeEditorBase : ConfigPageBase
         {
             private TabState host;
 
-            abstract public Control BuildControl(Control existingControl, dr context, NodeConfig[] nodes);
+            abstract public Control BuildControl(Control existingControl, ViewContext context, NodeConfig[] nodes);
             abstract public void Commit();
 
             /// <summary>

@@ -251,6 +251,11 @@ internal static partial class NodeMenuFactory
     internal static class SharedState
     {
         public static int SequenceNumber;
+
+        /// <summary>
+        /// Nodes marked in the current marking sequence.
+        /// </summary>
+        public static ConfigTreeNode[] MarkedNodes;
     }
 }
 

@@ -10,6 +10,8 @@ internal sealed partial class NodeTypeSet
 
     public readonly System.Func<NodeConfig, bool> filter;
 
+    public readonly TreeNode hostNode;
+
     /// <summary>
     /// The argument order differs from the field order: the third parameter goes to secondType and
     /// the fourth to thirdType. The filter may be null.
@@ -17,7 +19,7 @@ internal sealed partial class NodeTypeSet
     public NodeTypeSet(TreeNode категория, NodeConfig.TypeNodeConfig тип, NodeConfig.TypeNodeConfig родитель, NodeConfig.TypeNodeConfig родительEnterprise, System.Func<NodeConfig, bool> доп_способы_добавления = null)
     {
         filter = доп_способы_добавления;
-        category = категория;
+        hostNode = категория;
         firstType = тип;
         thirdType = родительEnterprise;
         secondType = родитель;

@@ -22,7 +22,7 @@ internal sealed partial class NodeTypeTabsForm : Form
     {
         // The image list is set after the designer code, so tab image indexes resolve against it.
         InitializeComponent();
-        tabControl.ImageList = Program.GetMainForm().GetImageListHalfColor();
+        tabControl.ImageList = Program.GetMainForm().BuildImageList();
         // Two parallel lists: index i pairs the tab's device type in toAdd with the source type in
         // alreadyAdded. Both must grow together or tabs get the wrong type.
         var alreadyAdded = new List<NodeConfig.TypeNodeConfig>();
@@ -68,7 +68,7 @@ internal sealed partial class NodeTypeTabsForm : Form
             };
             // Each tab registers a template in the shared tree list every time the form is built;
             // opening the form again adds more entries.
-            ConfigTreeNode.ListTemplate.Add(new NodeTypeSet(currentPanel.GetBlockOutputTemplate().GetTemplateType(),
+            ConfigTreeNode.TypeSets.Add(new NodeTypeSet(currentPanel.GetBlockOutputTemplate().GetTemplateType(),
                 NodeConfig.TypeNodeConfig.BLOCK, toAdd[i],
                 alreadyAdded[i], null));
             // The tab's Tag holds its source type; on Shown it picks the tab image.

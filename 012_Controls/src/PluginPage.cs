@@ -27,12 +27,12 @@ internal sealed partial class PluginPage : NodeEditorBase
         _viewControls = new ItemsPanel(newViewControls) { Dock = DockStyle.Fill };
     }
 
-    public override bool Compare()
+    public override bool IsReadOnlyView()
     {
         // True as soon as any widget reports true; an empty page gives false.
         foreach (var item in _viewControls.items)
         {
-            if (item.Compare())
+            if (item.IsReadOnlyView())
                 return true;
         }
         return false;
@@ -67,7 +67,7 @@ internal sealed partial class PluginPage : NodeEditorBase
             _viewControls._ConfirmViaView();
     }
 
-    public override void ClearColored()
+    public override void OnDeactivate()
     {
         foreach (Control item in _viewControls.Controls)
         {

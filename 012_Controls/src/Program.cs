@@ -66,7 +66,7 @@ static partial class Program
         {
             // When elevation is wanted and a restarted elevated copy was launched, this copy ends
             // here so two copies never run side by side.
-            if (VistaSecurity.Supported && !VistaSecurity.IsAdmin() && LayoutHelper.bnk().GetShellElevate() && VistaSecurity.RestartElevated())
+            if (VistaSecurity.Supported && !VistaSecurity.IsAdmin() && LayoutHelper.GetSettingsStore().GetShellElevate() && VistaSecurity.RestartElevated())
                 ProcessHelper.Terminate();
 	  	    BelriniaLicenseProducts belriniaLicenseProduct = LicenseProducts;
 
@@ -80,7 +80,7 @@ static partial class Program
       	    else if (belriniaLicenseProduct[BelriniaProduct.AssessmentLocal])
             {
                 LiteSharedTools.DatabaseState databaseState;
-                Database.ConnectionParameters externalDatabaseParams = LayoutHelper.bnk().GetExternalDatabaseParams(out databaseState);
+                Database.ConnectionParameters externalDatabaseParams = LayoutHelper.GetSettingsStore().GetExternalDatabaseParams(out databaseState);
                 // Local mode needs both the Allowed flag and parameters; otherwise the mode stays
                 // None and falls through to the configurator check.
                 if (databaseState.HasFlag(LiteSharedTools.DatabaseState.Allowed) && externalDatabaseParams != null)
@@ -198,8 +198,8 @@ static partial class Program
             {
                 BelriniaLicense belriniaLicense = new BelriniaLicense
                 {
-                    LicensingHost = LayoutHelper.bnj(),
-                    LicensingPort = LayoutHelper.bnl()
+                    LicensingHost = LayoutHelper.GetLicensingHost(),
+                    LicensingPort = LayoutHelper.GetPortNumber()
                 };
 
                 belriniaLicense.LoadLicensInfo();

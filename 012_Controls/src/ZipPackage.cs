@@ -73,5 +73,19 @@ sealed class ZipPackage
   	        Directory = directory;
   	        Content = content;
         }
+
+        /// <summary>
+        /// Writes the entry under the target folder, keeping its folder inside the package. A
+        /// directory entry only creates its folder; an existing file is replaced only when
+        /// overwrite is set.
+        /// </summary>
+        public void Unpack(string targetDirectory, bool overwrite)
+        {
+            string folder = Path.Combine(targetDirectory, Directory);
+            System.IO.Directory.CreateDirectory(folder);
+            string path = Path.Combine(folder, FileName);
+            if (FileName.Length > 0 && (overwrite || !File.Exists(path)))
+                File.WriteAllBytes(path, Content);
+        }
     }
 }

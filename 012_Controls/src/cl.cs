@@ -229,21 +229,21 @@ public static class NodeActionFactory
                 // FULL_REQUEST is added for both USPD and TERMINAL_USPD.
                 actions.Add(new ActionMenuItem("FULL_REQUEST", Resources2.GetBitmap24(), false, menu.AddAssessmentNodes, "\u0417\u0430\u043F\u0440\u043E\u0441 \u0434\u0430\u043D\u043D\u044B\u0445", true)
                 {
-                    beg = true
+                    resetListViewOnFinish = true
                 });
                 if (nodeType == BDConfigTepl.NodeConfig.TypeNodeConfig.TERMINAL_USPD)
                 {
                     actions.Add(new ActionMenuItem("I_READ_DATA", Resources2.GetBitmap26(), false, menu.AddMissingResources, "\u0421\u0447\u0438\u0442\u0430\u0442\u044C \u0434\u0430\u043D\u043D\u044B\u0435 \u0441 \u041F\u0420\u0418\u0411\u041E\u0420\u041E\u0412", true)
                     {
-                        beg = true
+                        resetListViewOnFinish = true
                     });
                     ActionMenuItem writeItem = new ActionMenuItem("I_WRITE_DATA", Resources2.GetBitmap27(), false, menu.ShowInsertResources, "\u0417\u0430\u043F\u0438\u0441\u0430\u0442\u044C \u0434\u0430\u043D\u043D\u044B\u0435 \u043D\u0430 \u041F\u0420\u0418\u0411\u041E\u0420\u042B", true);
                     writeItem.SetModified(true);
-                    writeItem.beg = true;
+                    writeItem.resetListViewOnFinish = true;
                     actions.Add(writeItem);
                     actions.Add(new ActionMenuItem("I_READ_ATTEMPTS", Resources2.GetBitmap25(), true, menu.EditPlacePattern, "\u041F\u0440\u043E\u0441\u043C\u043E\u0442\u0440 \u043D\u0430\u0440\u0443\u0448\u0435\u043D\u0438\u0439 \u0434\u043E\u0441\u0442\u0443\u043F\u0430 \u0441 \u041F\u0420\u0418\u0411\u041E\u0420\u041E\u0412", false)
                     {
-                        beg = true
+                        resetListViewOnFinish = true
                     });
                 }
                 if (nodeType == BDConfigTepl.NodeConfig.TypeNodeConfig.TERMINAL_USPD)
@@ -259,7 +259,7 @@ public static class NodeActionFactory
                 {
                     ActionMenuItem editItem = new ActionMenuItem("EDIT_PROPERTES", Resources2.GetBitmap03(), true, menu.AddDefaultConnection, "\u0418\u0437\u043C\u0435\u043D\u0435\u043D\u0438\u0435 \u043D\u0430\u0441\u0442\u0440\u043E\u0435\u043A", true);
                     editItem.SetModified(nodeType == BDConfigTepl.NodeConfig.TypeNodeConfig.USPD);
-                    editItem.beg = true;
+                    editItem.resetListViewOnFinish = true;
                     actions.Add(editItem);
                 }
                 if (nodeType == BDConfigTepl.NodeConfig.TypeNodeConfig.TERMINAL_USPD)
@@ -268,11 +268,11 @@ public static class NodeActionFactory
                     // handlers; deduplication compares items, not titles, so both can remain.
                     ActionMenuItem requestConfigItem = new ActionMenuItem("RESPONSE_KD_CONFIG_MQTT", Resources2.GetBitmap40(), false, menu.AddUspd, "\u0417\u0430\u043F\u0440\u043E\u0441 \u043F\u0430\u0440\u0430\u043C\u0435\u0442\u0440\u043E\u0432 \u041A\u0414 \u043F\u0440\u0438\u043D\u044F\u0442\u044B\u0445 \u0432 MQTT", true);
                     requestConfigItem.SetModified(true);
-                    requestConfigItem.beg = true;
+                    requestConfigItem.resetListViewOnFinish = true;
                     actions.Add(requestConfigItem);
                     ActionMenuItem acceptConfigItem = new ActionMenuItem("RESPONSE_KD_CONFIG_MQTT", Resources2.GetBitmap40(), false, menu.AddUspd2, "\u0417\u0430\u043F\u0440\u043E\u0441 \u043F\u0430\u0440\u0430\u043C\u0435\u0442\u0440\u043E\u0432 \u041A\u0414 \u043F\u0440\u0438\u043D\u044F\u0442\u044B\u0445 \u0432 MQTT", true);
                     acceptConfigItem.SetModified(true);
-                    acceptConfigItem.beg = true;
+                    acceptConfigItem.resetListViewOnFinish = true;
                     actions.Add(acceptConfigItem);
                     // The separator goes between the MQTT request items and EDIT_DEVICE_CONFIG
                     // because the menu appends to the shared list at this point.
@@ -284,51 +284,51 @@ public static class NodeActionFactory
                 {
                     ActionMenuItem stateItem = new ActionMenuItem("MQTT_CH_ALL_STATE", Resources2.GetBitmap21(), false, menu.DeleteSelectedNodes, "\u041F\u043E\u043B\u0443\u0447\u0438\u0442\u044C \u0432\u0441\u0435 \u0441\u043E\u0441\u0442\u043E\u044F\u043D\u0438\u044F \u041A\u0414 \u043F\u043E MTQQT", false);
                     stateItem.SetModified(true);
-                    stateItem.beg = true;
+                    stateItem.resetListViewOnFinish = true;
                     actions.Add(stateItem);
                 }
                 break;
             }
             case BDConfigTepl.NodeConfig.TypeNodeConfig.LOW_BORDER_DEVICE:
-                menu.AddMenuItem(menu.AddResourceGroups, StringLookup.aju(-1511607501), StringLookup.aju(-1511608106), true, true, StringLookup.aju(-1511608217));
+                menu.AddMenuItem(menu.AddResourceGroups, StringLookup.Get(-1511607501), StringLookup.Get(-1511608106), true, true, StringLookup.Get(-1511608217));
                 break;
             case BDConfigTepl.NodeConfig.TypeNodeConfig.PRIBOR_USPD:
-                menu.AddMenuItem(menu.AddResourceParameters, StringLookup.aju(-1511608290), StringLookup.aju(-1511607867), true, true, StringLookup.aju(-1511607984));
+                menu.AddMenuItem(menu.AddResourceParameters, StringLookup.Get(-1511608290), StringLookup.Get(-1511607867), true, true, StringLookup.Get(-1511607984));
                 break;
             case BDConfigTepl.NodeConfig.TypeNodeConfig.GSM_MODEM:
-                menu.AddMenuItem((System.Action<BDConfigTepl.NodeConfig[]>)null, null, null, false, true, StringLookup.aju(-1511608015));
+                menu.AddMenuItem((System.Action<BDConfigTepl.NodeConfig[]>)null, null, null, false, true, StringLookup.Get(-1511608015));
                 break;
             case BDConfigTepl.NodeConfig.TypeNodeConfig.AISKUE_ROOT:
             {
                 ActionMenuItem editItem = new ActionMenuItem("EDIT_PROPERTES", Resources2.GetBitmap03(), true, menu.AddConnectionGroup, "\u0418\u0437\u043C\u0435\u043D\u0438\u0442\u044C \u043D\u0430\u0441\u0442\u0440\u043E\u0435\u043A", true);
                 editItem.SetModified(true);
-                editItem.beg = true;
+                editItem.resetListViewOnFinish = true;
                 actions.Add(editItem);
                 menu.AddAssessmentItems();
                 break;
             }
             case BDConfigTepl.NodeConfig.TypeNodeConfig.MODEM:
-                menu.AddMenuItem(menu.AddConfiguration, StringLookup.aju(-1511604631), StringLookup.aju(-1511604712), true, true, StringLookup.aju(-1511604321));
+                menu.AddMenuItem(menu.AddConfiguration, StringLookup.Get(-1511604631), StringLookup.Get(-1511604712), true, true, StringLookup.Get(-1511604321));
                 break;
             case BDConfigTepl.NodeConfig.TypeNodeConfig.GROUP_DEVICES:
             {
-                actions.Add(new ActionMenuItem(StringLookup.aju(-1511604392), Resources2.GetBitmap16(), false, menu.AddDevices, StringLookup.aju(-1511604477), true)
+                actions.Add(new ActionMenuItem(StringLookup.Get(-1511604392), Resources2.GetBitmap16(), false, menu.AddDevices, StringLookup.Get(-1511604477), true)
                 {
-                    beg = true
+                    resetListViewOnFinish = true
                 });
-                actions.Add(new ActionMenuItem(StringLookup.aju(-1511605084), Resources2.GetBitmap16(), false, menu.InsertDevices, StringLookup.aju(-1511605171), true)
+                actions.Add(new ActionMenuItem(StringLookup.Get(-1511605084), Resources2.GetBitmap16(), false, menu.InsertDevices, StringLookup.Get(-1511605171), true)
                 {
-                    beg = true
+                    resetListViewOnFinish = true
                 });
-                ActionMenuItem importItem = new ActionMenuItem(StringLookup.aju(-1511604746), Resources2.GetBitmap17(), false, menu.ImportDevicesFromFile, StringLookup.aju(-1511604477), true);
+                ActionMenuItem importItem = new ActionMenuItem(StringLookup.Get(-1511604746), Resources2.GetBitmap17(), false, menu.ImportDevicesFromFile, StringLookup.Get(-1511604477), true);
                 importItem.SetModified(true);
-                importItem.beg = true;
+                importItem.resetListViewOnFinish = true;
                 actions.Add(importItem);
-                menu.AddMenuItem((System.Action<BDConfigTepl.NodeConfig[]>)null, null, null, true, true, StringLookup.aju(-1511604819));
+                menu.AddMenuItem((System.Action<BDConfigTepl.NodeConfig[]>)null, null, null, true, true, StringLookup.Get(-1511604819));
                 break;
             }
             case BDConfigTepl.NodeConfig.TypeNodeConfig.GPS_USPD:
-                menu.AddMenuItem((System.Action<BDConfigTepl.NodeConfig[]>)null, null, null, false, true, StringLookup.aju(-1511604972));
+                menu.AddMenuItem((System.Action<BDConfigTepl.NodeConfig[]>)null, null, null, false, true, StringLookup.Get(-1511604972));
                 break;
             case BDConfigTepl.NodeConfig.TypeNodeConfig.ENTERPRISE:
             case BDConfigTepl.NodeConfig.TypeNodeConfig.ETHERNET_DEVICE:
@@ -360,7 +360,7 @@ public static class NodeActionFactory
             case BDConfigTepl.NodeConfig.TypeNodeConfig.POINTS_LINE_FROM_IVK:
             case BDConfigTepl.NodeConfig.TypeNodeConfig.MODEM_ETHERNET_FROM_IVK:
             case BDConfigTepl.NodeConfig.TypeNodeConfig.BORDER_DEVICE_FROM_IVK:
-                menu.AddMenuItem((System.Action<BDConfigTepl.NodeConfig[]>)null, null, null, false, false, StringLookup.aju(-1511606227));
+                menu.AddMenuItem((System.Action<BDConfigTepl.NodeConfig[]>)null, null, null, false, false, StringLookup.Get(-1511606227));
                 break;
             default:
                 break;
@@ -385,16 +385,16 @@ public static class NodeActionFactory
             {
                 actions.Add(new ActionMenuItem("DISCOVERY_DEVICES", Resources2.GetBitmap41(), false, menu.AddSerialConnection, "\u041E\u043F\u0440\u043E\u0441 \u0441\u043F\u0438\u0441\u043A\u0430 \u043F\u0440\u0438\u0431\u043E\u0440\u043E\u0432", true)
                 {
-                    beg = true
+                    resetListViewOnFinish = true
                 });
                 actions.Add(new ActionMenuItem("DCURVES_HISTORY", Resources2.GetBitmap43(), false, menu.AddTcpConnection, "\u041E\u043F\u0440\u043E\u0441 \u0438\u043D\u0442\u0435\u0440\u0432\u0430\u043B\u044C\u043D\u044B\u0445 \u043F\u0440\u043E\u0444\u0438\u043B\u0435\u0439 \u0442\u0435\u043A\u0449\u0435\u0433\u043E \u0434\u043D\u044F", true)
                 {
-                    beg = true
+                    resetListViewOnFinish = true
                 });
                 System.Collections.Generic.List<ConfigNodeBase> reportTarget = actions;
                 ActionMenuItem reportItem = new ActionMenuItem("D_CURVE_REPORT", Resources2.GetBitmap42(), false, menu.AddModemConnection, "\u041E\u043F\u0440\u043E\u0441 \u043F\u043E\u043B\u043D\u043E\u0442\u044B\u0445 \u0414\u041F\u0423", true);
                 reportItem.SetModified(true);
-                reportItem.beg = true;
+                reportItem.resetListViewOnFinish = true;
                 reportTarget.Add(reportItem);
                 actions.Add(new ActionMenuItem("GETCOMM", Resources2.GetBitmap45(), true, menu.RunUspdTool, "GetComm \u0437\u0430\u043F\u0440\u043E\u0441\u044B ->GetComm", false));
                 actions.Add(new ActionMenuItem("SET_RASP_DAY_SUCCES", Resources2.GetBitmap47(), true, menu.ShowUspdStructure, "SetRaspDay Success", false));
@@ -408,14 +408,14 @@ public static class NodeActionFactory
             {
                 actions.Add(new ActionMenuItem("DISCOVERY_DEVICES", Resources2.GetBitmap41(), false, menu.AddSerialConnection, "\u041E\u043F\u0440\u043E\u0441 \u0441\u043F\u0438\u0441\u043A\u0430 \u043F\u0440\u0438\u0431\u043E\u0440\u043E\u0432", true)
                 {
-                    beg = true
+                    resetListViewOnFinish = true
                 });
                 System.Collections.Generic.List<ConfigNodeBase> copyTarget = actions;
                 ActionMenuItem copyItem = new ActionMenuItem("SET_RASP_DAY_СOPY", Resources2.GetBitmap44(), true, menu.SaveUspd2Structure, "SetRaspDay \u043A\u043E\u043F\u0438\u0440\u043E\u0432\u0430\u0442\u044C \u0441 \u043E\u0434\u043D\u043E\u0433\u043E \u043D\u0430 \u043E\u0441\u0442\u0430\u043B\u044C\u043D\u044B\u0435", true);
                 copyItem.SetModified(true);
                 copyTarget.Add(copyItem);
             }
-            menu.AddMenuItem((System.Action<BDConfigTepl.NodeConfig[]>)null, null, null, false, true, StringLookup.aju(-1511620014));
+            menu.AddMenuItem((System.Action<BDConfigTepl.NodeConfig[]>)null, null, null, false, true, StringLookup.Get(-1511620014));
         }
         return actions.ToArray();
     }
@@ -434,7 +434,7 @@ public static class NodeActionFactory
             // multi-selection while several nodes are selected, or if it does not use grid layout
             // while hasMatch is true. The non-short-circuit & still evaluates UsesGridLayout, so
             // that method must not have side effects the caller relies on being skipped.
-            if (list[index].__ndac78584a1b1784fcd6e19df() && !singleSelection || !list[index].UsesGridLayout() & hasMatch)
+            if (list[index].IsReadOnlyView() && !singleSelection || !list[index].UsesGridLayout() & hasMatch)
             {
                 list.RemoveAt(index);
             }
@@ -459,7 +459,7 @@ internal sealed class ResourceGridItem : NodeEditorBase
     }
 
     [System.Runtime.CompilerServices.SpecialName]
-    public override bool __ndac78584a1b1784fcd6e19df()
+    public override bool IsReadOnlyView()
     {
         return false;
     }
@@ -514,7 +514,7 @@ internal sealed class ResourceGridItem : NodeEditorBase
         this.grid.GroupParameters();
     }
 
-    public override void __nec64955feec1762d9a8219d1()
+    public override void OnDeactivate()
     {
     }
 

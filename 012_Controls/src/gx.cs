@@ -38,7 +38,7 @@ public abstract class ConfigNodeBase : ConfigPageBase
         return configKey;
     }
 
-    public sealed override bool CanActivate()
+    public sealed override bool IsReadOnlyView()
     {
         return canActivate;
     }
