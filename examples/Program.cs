@@ -11,6 +11,7 @@ static class Program
         { "loraorion", LoraOrionExample.Run },
         { "office", OfficeExample.Run },
         { "devicetools", DeviceToolsExample.Run },
+        { "lorarpc", LoraRpcExample.Run },
     };
 
     static int Main(string[] args)

@@ -102,8 +102,8 @@ namespace Pulsar.LoraRpc
         private const int SX_SLAVE_LORA_OFFSET_VEC_INDEX = 15;
         #endregion
 
-        #region  # #define SX_SLAVE_LORA_BUFFER_HALF_OFFSET    8
-        private const int SX_SLAVE_LORA_BUFFER_HALF_OFFSET = 8;
+        #region  # #define SX_SLAVE_LORA_BUFFER_HALF_OFFSET    16  /* the key stream block follows the vector */
+        private const int SX_SLAVE_LORA_BUFFER_HALF_OFFSET = 16;
         #endregion
 
         #region  # #define CRYPTO_AES128_BLOCK_SIZE            16
@@ -217,6 +217,7 @@ namespace Pulsar.LoraRpc
 
             do
             {
+                int page_offset = offset;
                 string address = String.Format("http://{0}/api/devices?limit={1}&offset={2}&applicationID={3}", Uri, SX_SLAVE_LORA_OFFSET_VEC_FCNT, offset, app_id.ToString());
                 try
                 {
@@ -250,6 +251,9 @@ namespace Pulsar.LoraRpc
                     Status = HttpStatusCode.InternalServerError;
                     break;
                 }
+                // A page that failed or brought no device ends the list.
+                if (offset == page_offset)
+                    break;
             }
             while (offset < total_count);
 
@@ -395,12 +399,18 @@ namespace Pulsar.LoraRpc
             dest[SX_SLAVE_LORA_OFFSET_VEC_MAGIC] = magic;
             dest[SX_SLAVE_LORA_OFFSET_VEC_ZERO1] = dest[SX_SLAVE_LORA_OFFSET_VEC_ZERO1 + 1] = dest[SX_SLAVE_LORA_OFFSET_VEC_ZERO1 + 2] = dest[SX_SLAVE_LORA_OFFSET_VEC_ZERO1 + 3] = dest[SX_SLAVE_LORA_OFFSET_VEC_ZERO2] = 0;
             dest[5] = (byte)dir;
+            dest[SX_SLAVE_LORA_OFFSET_VEC_FCNT] = (byte)counter;
+            dest[SX_SLAVE_LORA_OFFSET_VEC_FCNT + 1] = (byte)(counter >> 8);
         }
 
         public void sx_slave_lora_send_crypto(string key, proto_lwan_dir_t dir, ushort counter, byte[] data)
         {
 
-            byte[] buf = null;
+            byte[] buf = new byte[PROTO_LWAN_AI_SIZE + CRYPTO_AES128_BLOCK_SIZE];
+            var aes = System.Security.Cryptography.Aes.Create();
+            aes.Mode = System.Security.Cryptography.CipherMode.ECB;
+            aes.Padding = System.Security.Cryptography.PaddingMode.None;
+            aes.Key = Enumerable.Range(0, key.Length / 2).Select(k => Convert.ToByte(key.Substring(k * 2, 2), 16)).ToArray();
 
             this.sx_slave_lora_vector_init(buf, PROTO_LWAN_AI_MAGIC, dir, counter);
 
@@ -416,8 +426,9 @@ namespace Pulsar.LoraRpc
             for (i = 1; i <= len; i++)
             {
                 buf[SX_SLAVE_LORA_OFFSET_VEC_INDEX] = i;
+                aes.CreateEncryptor().TransformBlock(buf, 0, PROTO_LWAN_AI_SIZE, buf, SX_SLAVE_LORA_BUFFER_HALF_OFFSET);
 
-                for (j = 0; j < CRYPTO_AES128_BLOCK_SIZE; j++)
+                for (j = 0; j < CRYPTO_AES128_BLOCK_SIZE && dst_offset + j < data.Length; j++)
                 {
                     data[dst_offset + j] ^= buf[j + SX_SLAVE_LORA_BUFFER_HALF_OFFSET];
                 }
