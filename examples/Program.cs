@@ -12,6 +12,7 @@ static class Program
         { "office", OfficeExample.Run },
         { "devicetools", DeviceToolsExample.Run },
         { "lorarpc", LoraRpcExample.Run },
+        { "uspd", UspdExample.Run },
     };
 
     static int Main(string[] args)

@@ -125,13 +125,9 @@ namespace UspdController
                 //  Формирование массива
                 if (recordType == 4)
                 {
-                    // Only data[1] is used as the segment. For data[1] = 1 the base is 0xFFFF + 1
-                    // = 0x10000.
-                    LBA = (uint)data[1] * 0xFFFF;
-                    if (LBA > 0)
-                    {
-                        LBA++;
-                    }
+                    // The two data bytes are the upper 16 bits of the address, high byte first. For
+                    // 00 02 the base is 0x20000.
+                    LBA = (uint)(data[0] << 8 | data[1]) << 16;
                 }
                 else
                 {

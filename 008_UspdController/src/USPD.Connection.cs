@@ -814,9 +814,7 @@ namespace UspdController
                     }
                 } // while
 
-                do
-                {
-                } while (State == ConnectionState.Connected);
+                throw new TransactException("Связь с УСПД потеряна при отправке блоков");
             }
 
             /// <summary>

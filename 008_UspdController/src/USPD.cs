@@ -165,7 +165,7 @@ namespace UspdController
 			else if (value is byte)
 			{
 				data_type = 6;
-				tmp = BitConverter.GetBytes((short)(byte)value);
+				tmp = new byte[] { (byte)value };
 			}
 			else if (value is short)
 			{
