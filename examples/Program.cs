@@ -13,6 +13,7 @@ static class Program
         { "devicetools", DeviceToolsExample.Run },
         { "lorarpc", LoraRpcExample.Run },
         { "uspd", UspdExample.Run },
+        { "opcua", OpcUaExample.Run },
     };
 
     static int Main(string[] args)
