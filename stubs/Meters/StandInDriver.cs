@@ -67,8 +67,10 @@ namespace Meters
         public override void GetArhPars(ParamValArh[] PVs)
         {
             foreach (ParamValArh p in PVs.Where(p => p.NameP1 != null))
-                p.vals = Meter("ARH " + p.NameP3 + " " + Channel(p.NameP1, p.NameP2))
-                    .Archive(Channel(p.NameP1, p.NameP2), int.Parse(p.NameP3), p.DateStart, p.DateEnd);
+            {
+                string channel = Channel(p.NameP1, p.NameP2);
+                p.vals = Meter("ARH " + p.NameP3 + " " + channel).Archive(channel, int.Parse(p.NameP3), p.DateStart, p.DateEnd);
+            }
         }
 
         public override void GetJournalData(JournalDataParamsArh journal)

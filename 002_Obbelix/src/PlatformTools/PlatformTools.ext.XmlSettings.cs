@@ -86,12 +86,12 @@ namespace PlatformTools.ext
         /// </summary>
         public void SetKeyValue(string key, object value)
         {
-            var node = new XElement(KEY_NODE, new XAttribute(NAME_ATTRIBUTE, key));
             if (value == null)
             {
                 values.Remove(key);
                 return;
             }
+            var node = new XElement(KEY_NODE, new XAttribute(NAME_ATTRIBUTE, key));
             if (value is IConvertible)
                 node.Value = Convert.ToString(value, CultureInfo.InvariantCulture);
             else
