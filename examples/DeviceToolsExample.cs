@@ -19,21 +19,32 @@ static class DeviceToolsExample
         var meter = new StandInMeter(TimeSpan.FromMinutes(-17));
         var link = new StandInLink(new RS232Info(), meter);
         DeviceBase dev = DeviceInitializer.Init(model, link);
-        Console.WriteLine("model {0}: {1}, RTS {2}, DTR {3}", model, dev.GetType().FullName, link.RTS, link.DTR);
+        Console.WriteLine("model {0}: {1}, RTS {2}, DTR {3}", model, dev == null ? "no driver" : dev.GetType().FullName, link.RTS, link.DTR);
 
         var done = new AutoResetEvent(false);
         var reader = new ThreadRead();
-        reader.OnReadedCurrent = reader.OnReadArhiv = (sender, e) => done.Set();
+        int error = 0;
+        reader.OnReadedCurrent = reader.OnReadArhiv = (sender, e) => { error = ((EventReadArg)e).ErrorCode; done.Set(); };
 
         var current = new[] { new ParamVal { NameP1 = StandInMeter.ClockChannel }, new ParamVal { NameP1 = "energy", NameP2 = "T1" } };
         reader.StartRead(link, current, dev);
         done.WaitOne();
+        if (error != 0)
+        {
+            Console.WriteLine("current values: read failed, ErrorCode {0}", error);
+            return;
+        }
         foreach (var p in current)
             Console.WriteLine("  {0} {1} = {2} (quality {3})", p.NameP1, p.NameP2, p.val.Value, p.val.Qualit);
 
         var archive = new[] { new ParamValArh { NameP1 = "energy", NameP2 = "T1", NameP3 = "1", DateStart = DateTime.Now.AddDays(-2), DateEnd = DateTime.Now } };
         reader.StartReadArhiv(link, archive, dev);
         done.WaitOne();
+        if (error != 0)
+        {
+            Console.WriteLine("hourly archive: read failed, ErrorCode {0}", error);
+            return;
+        }
         var records = (ArrayList)archive[0].vals;
         Console.WriteLine("hourly archive: {0} records, {1:g} = {2} … {3:g} = {4}", records.Count,
             ((ParametrValue)records[0]).Time, ((ParametrValue)records[0]).Value,

@@ -17,12 +17,20 @@ static class LoraOrionExample
         Console.WriteLine("request: " + request);
 
         var data = LoraOrion_Base.DeserializeJSON<LoraOrion_DataResponse>(File.ReadAllText(dataFile));
-        Console.WriteLine("get_data: status {0}, {1} item(s)", (LoraOrion_DataResponse.status_DataResponse)data.status, data.dataCount);
-        foreach (var item in data.dataList)
-            Console.WriteLine("  {0} fcnt {1} rssi {2} data {3}", item.devEui, item.fcnt, item.rssi, item.data);
+        if (data == null)
+            Console.WriteLine("get_data: {0} could not be read", dataFile);
+        else
+        {
+            Console.WriteLine("get_data: status {0}, {1} item(s)", (LoraOrion_DataResponse.status_DataResponse)data.status, data.dataCount);
+            foreach (var item in data.dataList)
+                Console.WriteLine("  {0} fcnt {1} rssi {2} data {3}", item.devEui, item.fcnt, item.rssi, item.data);
+        }
 
         var connected = LoraOrion_Base.DeserializeJSON<LoraOrion_Response_connected>(File.ReadAllText(connectedFile));
-        Console.WriteLine("connected: status {0}, clients {1}, consumers {2}",
-            (LoraOrion_Response_connected.Response_ErrorStatus)connected.status, connected.clients_count, connected.consumer_count);
+        if (connected == null)
+            Console.WriteLine("connected: {0} could not be read", connectedFile);
+        else
+            Console.WriteLine("connected: status {0}, clients {1}, consumers {2}",
+                (LoraOrion_Response_connected.Response_ErrorStatus)connected.status, connected.clients_count, connected.consumer_count);
     }
 }

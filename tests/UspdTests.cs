@@ -130,6 +130,14 @@ public class UspdTests : IDisposable
     }
 
     [Fact]
+    public void StartAddressRecordIsNoFirmwareData()
+    {
+        string hex = Path.GetTempFileName();
+        File.WriteAllLines(hex, new[] { HexRecord(0, 0, 1, 2, 3), ":0400000500000100F6", HexRecord(3, 0, 4), HexRecord(0, 1) });
+        Assert.Equal(new byte[] { 1, 2, 3, 4 }, new BootLoader(hex).FirmwareData);
+    }
+
+    [Fact]
     public void UploadFailsWhenTheLinkDrops()
     {
         connection.AckTimeout = 200;

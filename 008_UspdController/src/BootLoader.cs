@@ -129,7 +129,7 @@ namespace UspdController
                     // 00 02 the base is 0x20000.
                     LBA = (uint)(data[0] << 8 | data[1]) << 16;
                 }
-                else
+                else if (recordType == 0)
                 {
                     uint currentPtr = LBA + offset;
                     // ptr holds the last address written. While it is 0, no gap filling is done.

@@ -100,7 +100,7 @@ namespace OpcUaServer
                     return "ERR " + BadNodeIdUnknown + "\n";
                 var values = history.Where(v => v.Key >= start && v.Key <= end).ToList();
                 return string.Concat(new[] { "OK " + values.Count + "\n" }.Concat(values.Select(v =>
-                    string.Format(CultureInfo.InvariantCulture, "{0}\t{1}\t00000000\n", v.Key.Ticks, v.Value))));
+                    string.Format(CultureInfo.InvariantCulture, "{0}\t{1:R}\t00000000\n", v.Key.Ticks, v.Value))));
             }
         }
     }
