@@ -13,9 +13,13 @@ public enum AppMode
     AssessmentOnline,
     AssessmentLocal,
     Configurator,
-    Server,
-    Client,
-    Standalone,
+    /// <summary>
+    /// The licensed products under the names the main window reads: the server works on the
+    /// external database it was given, the client online, the configurator on its own.
+    /// </summary>
+    Server = AssessmentLocal,
+    Client = AssessmentOnline,
+    Standalone = Configurator,
     TerminalClient,
     SimpleModem,
     Admin,
