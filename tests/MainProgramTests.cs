@@ -1,9 +1,14 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Windows.Forms;
+using BDConfigTepl;
+using BDConfigTepl.Assessment;
+using BDConfigTepl.Dictionary;
 using PlatformTools.ext;
 using Xunit;
 
@@ -77,6 +82,104 @@ public class MainProgramTests
         finally
         {
             new LauncherTests().Dispose();
+        }
+    }
+
+    /// <summary>
+    /// Two points with a resource each, and a connection with a configuration of two devices.
+    /// </summary>
+    static void FillConfiguration(string database)
+    {
+        BDNode bd = MainWindow.Load(database);
+        var placeType = new TypePlaceNode { Name = "Котельная" };
+        bd.Dictionaries.TypesPlace.AddChild(placeType);
+        var resourceType = new TypeResource { Name = "Теплоэнергия" };
+        bd.Dictionaries.TypesResource.AddChild(resourceType);
+        var deviceType = new TypeDevice { Name = "Pulsar", Model = 1 };
+        bd.Dictionaries.TypesDevice.AddChild(deviceType);
+        foreach (string name in new[] { "Котельная 1", "Котельная 2" })
+        {
+            var point = new Node(name, "", placeType);
+            bd.Places.AddChild(point);
+            point.NewResource(resourceType);
+        }
+        bd.Places.AddConnectionGroup(true);
+        ConnectConfigNode configuration = bd.Places.Connects.NewConnection(ConnectType.enTypeConnect.HAND).NewCongiguration();
+        configuration.Name = "Конфигурация";
+        bd.bdconnect.Save(bd);
+        configuration.NewDevice(deviceType.id).Numbe = "1001";
+        configuration.NewDevice(deviceType.id).Numbe = "1002";
+        bd.bdconnect.Save(bd);
+        bd.bdconnect.Close();
+    }
+
+    [Fact]
+    public void WindowStartsOnTheDatabaseAndShowsBothTrees()
+    {
+        string database = MainWindow.CreateDatabase();
+        try
+        {
+            FillConfiguration(database);
+            using (MainForm2 form = MainWindow.Start(database))
+            {
+                var panel = MainWindow.Get<AssessmentPanel>(form, "assessmentPanel");
+                Assert.Same(panel, form.Controls[0]);
+                Assert.Equal(1.0, form.Opacity);
+                Assert.EndsWith("(Сервер: iaskue@127.0.0.1:5432/" + database + ")", form.Text);
+                Assert.Equal(new[] { "Котельная 1", " Теплоэнергия", "Котельная 2", " Теплоэнергия" }, MainWindow.Rows(MainWindow.Get<ViewContext>(panel, "tableBD")));
+                Assert.Equal(new[] { "HAND", " Конфигурация", "  Pulsar №1001", "  Pulsar №1002" }, MainWindow.Rows(MainWindow.Get<ViewContext>(panel, "tableConnects")));
+                Assert.NotNull(form.GetCurrentView());
+            }
+        }
+        finally
+        {
+            MainWindow.DropDatabase(database);
+        }
+    }
+
+    [Fact]
+    public void WrongPasswordEndsInTheStartFailureStatus()
+    {
+        string database = MainWindow.CreateDatabase();
+        try
+        {
+            using (MainForm2 form = MainWindow.Start(database, "wrong"))
+            {
+                var overlay = MainWindow.Get<ProgressOverlay>(form, "progressOverlay");
+                Assert.Same(overlay, form.Controls[0]);
+                Assert.Contains("Не выполнены условия старта программы!", overlay.Controls.Cast<Control>().Select(c => c.Text).Concat(new[] { overlay.Text }));
+                Assert.True(MainWindow.Get<AssessmentPanel>(form, "assessmentPanel").IsDisposed);
+            }
+        }
+        finally
+        {
+            MainWindow.DropDatabase(database);
+        }
+    }
+
+    [Fact]
+    public void NodeRenamedInTheTreeIsSavedOnClose()
+    {
+        string database = MainWindow.CreateDatabase();
+        try
+        {
+            FillConfiguration(database);
+            MainForm2 form = MainWindow.Start(database);
+            var tree = MainWindow.Get<ViewContext>(MainWindow.Get<AssessmentPanel>(form, "assessmentPanel"), "tableBD");
+            tree.SelectedIndices.Add(0);
+            var edit = typeof(BrightIdeasSoftware.ObjectListView).GetMethod("StartCellEdit", BindingFlags.Instance | BindingFlags.NonPublic);
+            edit.Invoke(tree, new object[] { 0 });
+            tree.Controls.OfType<TextBox>().Single().Text = "Котельная 1А";
+            typeof(BrightIdeasSoftware.ObjectListView).GetMethod("FinishCellEdit", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tree, new object[] { false });
+            MainWindow.WaitFor(() => ((TreeNode)tree.GetModelObject(0)).GetText() == "Котельная 1А");
+
+            form.Close();
+            MainWindow.WaitFor(() => form.IsDisposed);
+            Assert.Equal(new[] { "Котельная 1А", "Котельная 2" }, MainWindow.Load(database).Places.ChildNod.OfType<Node>().Select(n => n.Name));
+        }
+        finally
+        {
+            MainWindow.DropDatabase(database);
         }
     }
 }

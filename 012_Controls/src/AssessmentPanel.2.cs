@@ -4,7 +4,15 @@ using BDConfigTepl;
 
 internal sealed partial class AssessmentPanel
 {
-    private void UpdateLayoutActiveForm() => throw new NotImplementedException();
+    /// <summary>
+    /// Shows on the pane button whether the connections pane is open or collapsed.
+    /// </summary>
+    private void UpdateLayoutActiveForm()
+    {
+        bool visible = tableConnects.Height > 0;
+        bActiveForm.Tag = visible ? (object)1 : null;
+        bActiveForm.Text = visible ? StringLookup.Get(-1511590536) : StringLookup.Get(-1511590583);
+    }
 
     private sealed partial class Handlers
     {
@@ -29,12 +37,29 @@ internal sealed partial class AssessmentPanel
 
     private sealed partial class ListSelectContext
     {
-        public void ApplySelection() => throw new NotImplementedException();
+        /// <summary>
+        /// Reports the selection of the list that became active, so the tabs follow it.
+        /// </summary>
+        public void ApplySelection()
+        {
+            if (!target.IsDisposed)
+                target.Reset();
+        }
     }
 
     private sealed partial class TabSwitchContext
     {
-        public void OnCompleted(bool success) => throw new NotImplementedException();
+        /// <summary>
+        /// The background load of the tab ended: the editor takes the placeholder's place. A
+        /// failed load leaves the tab to load again when it is selected next.
+        /// </summary>
+        public void OnCompleted(bool success)
+        {
+            content.SetHost(success ? TabState.Loaded : TabState.NotLoaded);
+            if (tab.Content == placeholder)
+                tab.Content = placeholder.Tag as Control;
+            placeholder.Dispose();
+        }
     }
 
     private sealed partial class LicenseWatcher

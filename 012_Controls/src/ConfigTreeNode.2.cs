@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows.Forms;
 using BDConfigTepl;
+using PlatformTools.ext;
 
 internal sealed partial class ConfigTreeNode
 {
@@ -31,19 +33,167 @@ internal sealed partial class ConfigTreeNode
         private void SetView(ViewContext value) => view = value;
         private ViewContext GetOwner() => ownerView;
 
-        private void OnMenuOpening(object sender, CancelEventArgs e) => throw new NotImplementedException();
-        private void OnItemDrag(object sender, ItemDragEventArgs e) => throw new NotImplementedException();
-        private void OnDragOver(object sender, DragEventArgs e) => throw new NotImplementedException();
-        private void OnDragDrop(object sender, DragEventArgs e) => throw new NotImplementedException();
-        private void OnItemsChanged(object sender, EventArgs e) => throw new NotImplementedException();
-        private void OnSelectionChanged(object sender, EventArgs e) => throw new NotImplementedException();
-        private void OnExpanding(object sender, EventArgs e) => throw new NotImplementedException();
-        private void OnCollapsing(object sender, EventArgs e) => throw new NotImplementedException();
-        private void OnCollapsed(object sender, EventArgs e) => throw new NotImplementedException();
-        private void OnExpanded(object sender, EventArgs e) => throw new NotImplementedException();
-        private void OnItemSelectionChanged(object sender, ListViewItemSelectionChangedEventArgs e) => throw new NotImplementedException();
-        private void OnTreeChanged(object sender, EventArgs e) => throw new NotImplementedException();
-        private void OnViewDisposed(object sender, EventArgs e) => throw new NotImplementedException();
-        private void OnKeyUp(object sender, KeyEventArgs e) => throw new NotImplementedException();
+        private ConfigTreeNode[] GetSelectedNodes() => view.SelectedObjects.OfType<ConfigTreeNode>().ToArray();
+
+        /// <summary>
+        /// Fills the menu for the selected nodes, typed by the first of them; no selection or no
+        /// item opens no menu.
+        /// </summary>
+        private void OnMenuOpening(object sender, CancelEventArgs e)
+        {
+            contextMenu.Items.Clear();
+            ConfigTreeNode[] nodes = GetSelectedNodes();
+            if (nodes.Length > 0 && MenuProvider != null)
+                MenuProvider(view, contextMenu.Items, nodes, nodes[0].GetConfig().typ);
+            e.Cancel = contextMenu.Items.Count == 0;
+        }
+
+        /// <summary>
+        /// Drags the selected nodes.
+        /// </summary>
+        private void OnItemDrag(object sender, ItemDragEventArgs e)
+        {
+            ConfigTreeNode[] nodes = GetSelectedNodes();
+            if (nodes.Length == 0)
+                return;
+            dragIndex = view.IndexOf(nodes[0]);
+            view.DoDragDrop(nodes, DragDropEffects.Move);
+            dragIndex = -1;
+        }
+
+        /// <summary>
+        /// Offers a move onto the node under the cursor when it takes every dragged node.
+        /// </summary>
+        private void OnDragOver(object sender, DragEventArgs e)
+        {
+            e.Effect = GetDropTarget(e) != null ? DragDropEffects.Move : DragDropEffects.None;
+        }
+
+        private void OnDragDrop(object sender, DragEventArgs e)
+        {
+            ConfigTreeNode target = GetDropTarget(e);
+            if (target == null)
+                return;
+            foreach (ConfigTreeNode node in (ConfigTreeNode[])e.Data.GetData(typeof(ConfigTreeNode[])))
+                target.GetConfig().AddChild(node.GetConfig());
+            view.Reset();
+        }
+
+        /// <summary>
+        /// The node the dragged nodes of this view may be dropped on, or null.
+        /// </summary>
+        private ConfigTreeNode GetDropTarget(DragEventArgs e)
+        {
+            var nodes = e.Data.GetData(typeof(ConfigTreeNode[])) as ConfigTreeNode[];
+            ConfigTreeNode target = FindDropTarget(view, e);
+            if (dragIndex < 0 || nodes == null || target == null)
+                return null;
+            return nodes.All(node => GetMoveable(target, node) != null) ? target : null;
+        }
+
+        /// <summary>
+        /// After the rows were rebuilt, ends the in-place edits that are over, so that the nodes
+        /// can be renamed again.
+        /// </summary>
+        private void OnItemsChanged(object sender, EventArgs e)
+        {
+            // Queued behind the delayed change of an edit that the rebuild has just finished.
+            UiBackgroundProcess.DelayExecute(view, () =>
+            {
+                for (int i = 0; i < view.GetItemCount(); i++)
+                    (view.GetModelObject(i) as ConfigTreeNode)?.SetDescriptor(null);
+            }, 0);
+        }
+
+        /// <summary>
+        /// Reports the selected nodes to the binder's subscribers.
+        /// </summary>
+        private void OnSelectionChanged(object sender, EventArgs e)
+        {
+            Adapted?.Invoke(view, GetSelectedNodes());
+        }
+
+        /// <summary>
+        /// The rows are not drawn while a branch opens or closes.
+        /// </summary>
+        private void OnExpanding(object sender, EventArgs e)
+        {
+            view.BeginUpdate();
+        }
+
+        private void OnCollapsing(object sender, EventArgs e)
+        {
+            view.BeginUpdate();
+        }
+
+        private void OnCollapsed(object sender, EventArgs e)
+        {
+            view.EndUpdate();
+        }
+
+        private void OnExpanded(object sender, EventArgs e)
+        {
+            view.EndUpdate();
+        }
+
+        /// <summary>
+        /// A row that gets selected is scrolled into sight.
+        /// </summary>
+        private void OnItemSelectionChanged(object sender, ListViewItemSelectionChangedEventArgs e)
+        {
+            if (e.IsSelected && e.ItemIndex >= 0)
+                view.EnsureVisible(e.ItemIndex);
+        }
+
+        /// <summary>
+        /// The nodes of the view changed: its rows are built again.
+        /// </summary>
+        private void OnTreeChanged(object sender, EventArgs e)
+        {
+            view.GetRootNode()?.RefreshView(view);
+        }
+
+        /// <summary>
+        /// Lets go of the view's events.
+        /// </summary>
+        private void OnViewDisposed(object sender, EventArgs e)
+        {
+            if (view == null)
+                return;
+            if (contextMenu != null)
+            {
+                contextMenu.Opening -= OnMenuOpening;
+                contextMenu.Dispose();
+                contextMenu = null;
+            }
+            view.CellEditFinishing -= ConfigTreeNode.FinishCellEdit;
+            view.CellEditStarting -= ConfigTreeNode.StartCellEdit;
+            view.KeyPress -= ConfigTreeNode.ExpandOnSpace;
+            view.MouseDown -= ConfigTreeNode.SelectOnRightClick;
+            view.ItemDrag -= OnItemDrag;
+            view.DragOver -= OnDragOver;
+            view.DragDrop -= OnDragDrop;
+            view.ItemsChanged -= OnItemsChanged;
+            view.SelectionChanged -= OnSelectionChanged;
+            view.Expanding -= OnExpanding;
+            view.Collapsing -= OnCollapsing;
+            view.Collapsed -= OnCollapsed;
+            view.Expanded -= OnExpanded;
+            view.ItemSelectionChanged -= OnItemSelectionChanged;
+            view.SetTreeChangedHandler(view.GetTreeChangedHandler() - new EventHandler(OnTreeChanged));
+            view.Disposed -= OnViewDisposed;
+            view.KeyUp -= OnKeyUp;
+            Adapted = null;
+            SetView(null);
+        }
+
+        /// <summary>
+        /// F5 rebuilds the rows and reports the selection again.
+        /// </summary>
+        private void OnKeyUp(object sender, KeyEventArgs e)
+        {
+            if (e.KeyCode == Keys.F5)
+                view.Reset();
+        }
     }
 }

@@ -339,19 +339,75 @@ internal static class LayoutHelper
         settings.SetKeyValue("ShowModem", value);
     }
 
-    public static Boolean HideToTrayOnClose() => throw new NotImplementedException();
+    /// <summary>
+    /// Closing the window hides the program to the tray instead of ending it.
+    /// </summary>
+    public static Boolean HideToTrayOnClose()
+    {
+        return settings.GetKeyBool("HideToTrayOnClose", false);
+    }
 
-    public static Boolean ConfirmSaveOnExit() => throw new NotImplementedException();
+    public static void SetHideToTrayOnClose(Boolean value)
+    {
+        settings.SetKeyValue("HideToTrayOnClose", value);
+    }
 
-    public static Boolean SaveDataOnExit() => throw new NotImplementedException();
+    /// <summary>
+    /// Unsaved configuration changes are asked about before the program ends.
+    /// </summary>
+    public static Boolean ConfirmSaveOnExit()
+    {
+        return settings.GetKeyBool("ConfirmSaveOnExit", true);
+    }
 
-    public static void beq(Boolean value) => throw new NotImplementedException();
+    public static void SetConfirmSaveOnExit(Boolean value)
+    {
+        settings.SetKeyValue("ConfirmSaveOnExit", value);
+    }
 
-    public static Boolean ber() => throw new NotImplementedException();
+    /// <summary>
+    /// The data read from the devices is written to the database when the program ends.
+    /// </summary>
+    public static Boolean SaveDataOnExit()
+    {
+        return settings.GetKeyBool("SaveDataOnExit", false);
+    }
 
-    public static Int32? bni() => throw new NotImplementedException();
+    public static void SetSaveDataOnExit(Boolean value)
+    {
+        settings.SetKeyValue("SaveDataOnExit", value);
+    }
 
-    public static Boolean bet() => throw new NotImplementedException();
+    /// <summary>
+    /// Input dialogs are shown; when off, they take their initial values.
+    /// </summary>
+    public static void beq(Boolean value)
+    {
+        settings.SetKeyValue("ShowInputDialogs", value);
+    }
+
+    public static Boolean ber()
+    {
+        return settings.GetKeyBool("ShowInputDialogs", true);
+    }
+
+    /// <summary>
+    /// The number of decimals of the analytics values, or null for their own.
+    /// </summary>
+    public static Int32? bni()
+    {
+        Int32 value;
+        return Int32.TryParse(settings.GetKeyString("AnalyticsAccuracy", null), out value) ? value : (Int32?)null;
+    }
+
+    /// <summary>
+    /// The analytics table loads every parameter of the database, not only those of the
+    /// selection.
+    /// </summary>
+    public static Boolean bet()
+    {
+        return settings.GetKeyBool("AnalyticsLoadAll", false);
+    }
 
     public static XmlSettings GetSettingsStore()
     {

@@ -3,8 +3,11 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Data;
 using System.Drawing;
+using System.Globalization;
+using System.Linq;
 using System.Net;
 using System.Xml;
+using System.Xml.Linq;
 using ReaderTepl;
 using Storgs;
 
@@ -17,11 +20,71 @@ namespace BDConfigTepl
     {
         public enum NameProperty
         {
+            /// <summary>The name of a node with an icon: the icon follows it.</summary>
             Name,
-            Appearance
+            /// <summary>The row's colour.</summary>
+            Appearance,
+            /// <summary>Any other property.</summary>
+            Value
         }
 
         public int id;
+    }
+
+    /// <summary>
+    /// The stored settings of a node (the properties column of its row): text values by name,
+    /// with other nodes referred to by their row id.
+    /// </summary>
+    public class NodeProperties
+    {
+        private readonly Dictionary<string, string> values = new Dictionary<string, string>();
+        private readonly Func<int, NodeConfig> resolve;
+
+        public NodeProperties(string text, Func<int, NodeConfig> resolve)
+        {
+            this.resolve = resolve;
+            if (string.IsNullOrEmpty(text))
+                return;
+            foreach (XElement element in XElement.Parse(text).Elements("p"))
+                values[(string)element.Attribute("n")] = element.Value;
+        }
+
+        /// <summary>
+        /// Keeps a value; a node is kept as its id, null removes the value.
+        /// </summary>
+        public void Set(string key, object value)
+        {
+            if (value is NodeConfig node)
+                value = node.id;
+            if (value == null)
+                values.Remove(key);
+            else if (value is DateTime date)
+                values[key] = date.ToString("o", CultureInfo.InvariantCulture);
+            else
+                values[key] = Convert.ToString(value, CultureInfo.InvariantCulture);
+        }
+
+        public string Get(string key, string defaultValue = null) => values.TryGetValue(key, out string value) ? value : defaultValue;
+
+        public int GetInt(string key, int defaultValue = 0) => int.TryParse(Get(key), NumberStyles.Integer, CultureInfo.InvariantCulture, out int value) ? value : defaultValue;
+
+        public double GetDouble(string key) => double.TryParse(Get(key), NumberStyles.Float, CultureInfo.InvariantCulture, out double value) ? value : 0d;
+
+        public bool GetBool(string key) => Get(key) == bool.TrueString;
+
+        public DateTime GetDate(string key) => DateTime.TryParse(Get(key), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out DateTime value) ? value : DateTime.MinValue;
+
+        public T GetEnum<T>(string key) where T : struct => Enum.TryParse(Get(key), out T value) ? value : default(T);
+
+        /// <summary>
+        /// The node whose id is kept under the key, when it is of type T.
+        /// </summary>
+        public T GetNode<T>(string key) where T : NodeConfig => resolve == null ? null : resolve(GetInt(key)) as T;
+
+        public override string ToString()
+        {
+            return new XElement("props", values.OrderBy(v => v.Key, StringComparer.Ordinal).Select(v => new XElement("p", new XAttribute("n", v.Key), v.Value))).ToString(SaveOptions.DisableFormatting);
+        }
     }
 
     /// <summary>
@@ -36,7 +99,10 @@ namespace BDConfigTepl
 
         public Image Icon;
 
-        public string GetIconListName() => throw new NotImplementedException();
+        /// <summary>
+        /// The key of the node's icon in the trees' image list.
+        /// </summary>
+        public string GetIconListName() => Name;
     }
 
     /// <summary>
@@ -71,21 +137,152 @@ namespace BDConfigTepl
                 return BitConverter.ToString(hash).Replace("-", "").Substring(0, length);
             }
         }
+
+        public override string ToString()
+        {
+            return string.Format("{0}@{1}:{2}/{3}", LoginAdmin, Host, Port, BDName);
+        }
     }
 
+    /// <summary>
+    /// Описание базы данных: where it is and the connection to it.
+    /// </summary>
     public class BDInfo
     {
-        public BDInfo(string host, int port, string bdName, string login, string password, string p5, string p6) => throw new NotImplementedException();
+        public BDInfo(string host, int port, string bdName, string login, string password, string p5, string p6)
+        {
+            ConnectInfo = new BDConnectInfo(host, port, bdName, login, password);
+            ConnectBase = new BDConnectBase();
+        }
 
+        public BDConnectInfo ConnectInfo;
         public BDConnectBase ConnectBase;
     }
 
     /// <summary>
-    /// Соединение с базой данных конфигурации.
+    /// Соединение с базой данных конфигурации: loads a database's nodes into its BDNode and
+    /// writes their changes back.
     /// </summary>
-    public class BDConnectBase
+    public class BDConnectBase : BDConnectPostGre1
     {
-        public bool HasChanges(BDNode node) => throw new NotImplementedException();
+        /// <summary>
+        /// Each saved node's row as it was last read or written, to find what changed.
+        /// </summary>
+        private readonly Dictionary<NodeConfig, string> savedRows = new Dictionary<NodeConfig, string>();
+
+        public bool HasChanges(BDNode node)
+        {
+            if (node.DeletedIds.Count > 0)
+                return true;
+            bool changed = false;
+            Utils.Navigator.ReqursiveLoop(node, (NodeConfig n) => { changed = changed || n != node && (n.IsNew || RowOf(n) != GetSavedRow(n)); });
+            return changed;
+        }
+
+        private string GetSavedRow(NodeConfig node) => savedRows.TryGetValue(node, out string row) ? row : null;
+
+        /// <summary>
+        /// What the node's row holds: parent, position, type (its class), name and properties.
+        /// </summary>
+        private static string RowOf(NodeConfig node)
+        {
+            var properties = new NodeProperties(null, null);
+            node.Store(properties);
+            return string.Join("\n", ParentId(node), Position(node), node.GetType().Name, node.Name, properties);
+        }
+
+        private static object ParentId(NodeConfig node) => node.ParentNode is BDNode || node.ParentNode == null ? (object)DBNull.Value : node.ParentNode.id;
+
+        private static int Position(NodeConfig node) => node.ParentNode == null ? 0 : node.ParentNode.ChildNod.ToList().IndexOf(node);
+
+        /// <summary>
+        /// Reads every node of the database and hangs them under the BDNode.
+        /// </summary>
+        public void Load(BDNode bdNode)
+        {
+            var nodes = new Dictionary<int, NodeConfig>();
+            var rows = new List<Tuple<NodeConfig, int?, string>>();
+            savedRows.Clear();
+            using (IDbCommand command = CreateCommand("SELECT id, parent_id, type, name, properties FROM nodes ORDER BY position, id"))
+            using (IDataReader reader = command.ExecuteReader())
+            {
+                while (reader.Read())
+                {
+                    NodeConfig node = NodeConfig.Create(reader.GetString(2));
+                    if (node == null)
+                        continue;
+                    node.id = reader.GetInt32(0);
+                    node.Name = reader.GetString(3);
+                    node.IsNew = false;
+                    nodes[node.id] = node;
+                    rows.Add(Tuple.Create(node, reader.IsDBNull(1) ? (int?)null : reader.GetInt32(1), reader.GetString(4)));
+                }
+            }
+            Func<int, NodeConfig> resolve = id => nodes.TryGetValue(id, out NodeConfig found) ? found : null;
+            foreach (var row in rows)
+                row.Item1.Restore(new NodeProperties(row.Item3, resolve));
+            // Children are hung under their parents first, so that a branch reaches the views
+            // whole when it is attached to the database node.
+            foreach (var row in rows)
+                if (row.Item2.HasValue && nodes.TryGetValue(row.Item2.Value, out NodeConfig parent))
+                    parent.Attach(row.Item1);
+            foreach (var row in rows)
+                savedRows[row.Item1] = RowOf(row.Item1);
+            foreach (var row in rows)
+                if (!row.Item2.HasValue)
+                    bdNode.AddChild(row.Item1);
+        }
+
+        /// <summary>
+        /// Writes the changes under the BDNode in one transaction: deleted nodes, new nodes, then
+        /// every node whose row changed.
+        /// </summary>
+        public void Save(BDNode bdNode)
+        {
+            var all = new List<NodeConfig>();
+            Utils.Navigator.ReqursiveLoop(bdNode, (NodeConfig n) => { if (n != bdNode) all.Add(n); });
+            using (IDbTransaction transaction = Connection.BeginTransaction())
+            {
+                foreach (int id in bdNode.DeletedIds)
+                    Execute(transaction, "DELETE FROM nodes WHERE id = @id", "id", id);
+                // New nodes get their ids first (parents before children), so that parents and
+                // references can be written by id.
+                foreach (NodeConfig node in all.Where(n => n.IsNew))
+                {
+                    using (IDbCommand command = CreateCommand("INSERT INTO nodes (type) VALUES (@type) RETURNING id", transaction))
+                    {
+                        AddParameter(command, "type", node.GetType().Name);
+                        node.id = Convert.ToInt32(command.ExecuteScalar());
+                    }
+                }
+                var written = new Dictionary<NodeConfig, string>();
+                foreach (NodeConfig node in all)
+                {
+                    string row = RowOf(node);
+                    if (!node.IsNew && row == GetSavedRow(node))
+                        continue;
+                    var properties = new NodeProperties(null, null);
+                    node.Store(properties);
+                    using (IDbCommand command = CreateCommand("UPDATE nodes SET parent_id = @parent, position = @position, name = @name, properties = @properties WHERE id = @id", transaction))
+                    {
+                        AddParameter(command, "parent", ParentId(node));
+                        AddParameter(command, "position", Position(node));
+                        AddParameter(command, "name", node.Name);
+                        AddParameter(command, "properties", properties.ToString());
+                        AddParameter(command, "id", node.id);
+                        command.ExecuteNonQuery();
+                    }
+                    written[node] = row;
+                }
+                transaction.Commit();
+                foreach (var row in written)
+                    savedRows[row.Key] = row.Value;
+            }
+            bdNode.DeletedIds.Clear();
+            foreach (NodeConfig node in all)
+                node.IsNew = node.IsChanged = false;
+            bdNode.IsChanged = false;
+        }
     }
 
     /// <summary>
@@ -93,14 +290,53 @@ namespace BDConfigTepl
     /// </summary>
     public class BDNode : NodeConfig
     {
-        public BDNode(BDInfo info) => throw new NotImplementedException();
+        public BDNode(BDInfo info)
+        {
+            typ = TypeNodeConfig.BDNode;
+            BdIndo = info;
+            bdconnect = info.ConnectBase;
+            Name = info.ConnectInfo.BDName;
+        }
 
-        public StorageResponce Connect() => throw new NotImplementedException();
+        /// <summary>
+        /// Connects to the database and reads its configuration; a database without the places,
+        /// dictionaries or starter nodes gets new ones.
+        /// </summary>
+        public StorageResponce Connect()
+        {
+            StorageResponce result = bdconnect.Connect(BdIndo.ConnectInfo);
+            if (result != StorageResponce.SUC)
+                return result;
+            bdconnect.Load(this);
+            Places = FindChild<Assessment.Nodes>();
+            if (Places == null)
+                AddChild(Places = new Assessment.Nodes());
+            Dictionaries = FindChild<Dictionary.DictionariesNode>();
+            if (Dictionaries == null)
+                AddChild(Dictionaries = new Dictionary.DictionariesNode());
+            Dictionaries.CompleteGroups();
+            Starter = FindChild<StarterNode>();
+            if (Starter == null)
+                AddChild(Starter = new StarterNode());
+            Connected = true;
+            return StorageResponce.Connected;
+        }
+
+        /// <summary>
+        /// Remembers a saved node taken out of the configuration, to delete it on the next save.
+        /// </summary>
+        internal void MarkDeleted(NodeConfig node)
+        {
+            if (!node.IsNew)
+                DeletedIds.Add(node.id);
+        }
+
+        internal readonly List<int> DeletedIds = new List<int>();
         public Assessment.Nodes Places;
         public StarterNode Starter;
         public BDInfo BdIndo;
         public BDConnectBase bdconnect;
-        public IDbConnection BDConnection;
+        public IDbConnection BDConnection => bdconnect.Connection;
         public bool Connected;
         public Dictionary.DictionariesNode Dictionaries;
         public object TypePlaceProperties;
@@ -120,14 +356,43 @@ namespace BDConfigTepl
         public string Get(string key) => throw new NotImplementedException();
     }
 
+    /// <summary>
+    /// Корень всех баз данных.
+    /// </summary>
     public class BDsNode : NodeConfig
     {
+        public BDsNode()
+        {
+            typ = TypeNodeConfig.BD;
+        }
     }
 
+    /// <summary>
+    /// Настройки запуска опроса: where server mode publishes its reader.
+    /// </summary>
     public class StarterNode : NodeConfig
     {
-        public string remotingHost;
-        public int remotingPort;
+        public StarterNode()
+        {
+            typ = TypeNodeConfig.Driver;
+        }
+
+        public string remotingHost = "127.0.0.1";
+        public int remotingPort = 8090;
+
+        protected internal override void Store(NodeProperties properties)
+        {
+            base.Store(properties);
+            properties.Set(nameof(remotingHost), remotingHost);
+            properties.Set(nameof(remotingPort), remotingPort);
+        }
+
+        protected internal override void Restore(NodeProperties properties)
+        {
+            base.Restore(properties);
+            remotingHost = properties.Get(nameof(remotingHost), remotingHost);
+            remotingPort = properties.GetInt(nameof(remotingPort), remotingPort);
+        }
     }
 
     public class DeviceParametrType
@@ -148,6 +413,9 @@ namespace BDConfigTepl
         public DeviceParametr Deviceparametr;
     }
 
+    /// <summary>
+    /// Тип подключения (справочник).
+    /// </summary>
     public class ConnectType : NodeConfig
     {
         public enum enTypeConnect
@@ -164,41 +432,171 @@ namespace BDConfigTepl
             AlfaOPTO
         }
 
+        public ConnectType()
+        {
+            typ = TypeNodeConfig.Call;
+        }
+
         public enTypeConnect TypeConnect;
 
         public static bool IsSingleConfiguration(enTypeConnect type) => throw new NotImplementedException();
+
+        protected internal override void Store(NodeProperties properties)
+        {
+            base.Store(properties);
+            properties.Set(nameof(TypeConnect), TypeConnect);
+        }
+
+        protected internal override void Restore(NodeProperties properties)
+        {
+            base.Restore(properties);
+            TypeConnect = properties.GetEnum<enTypeConnect>(nameof(TypeConnect));
+        }
     }
 
+    /// <summary>
+    /// Подключение: a link to the devices of its configurations.
+    /// </summary>
     public class ConnectNode : NodeConfig
     {
+        public ConnectNode()
+        {
+            typ = TypeNodeConfig.ConnectNode;
+        }
+
         public bool MobileUsage;
         public ConnectType.enTypeConnect TypeConnect;
-        public int Count;
-        public ConnectType Type;
+        /// <summary>
+        /// Конфигурации подключения.
+        /// </summary>
+        public int Count => ChildCount;
+        /// <summary>
+        /// The dictionary entry of the connection's type.
+        /// </summary>
+        public ConnectType Type => Utils.Navigator.FindDictonarys(this)?.TypesConnect.ChildNod.OfType<ConnectType>().FirstOrDefault(t => t.TypeConnect == TypeConnect);
 
-        public ConnectConfigNode NewCongiguration() => throw new NotImplementedException();
+        /// <summary>
+        /// Adds a configuration to the connection.
+        /// </summary>
+        public ConnectConfigNode NewCongiguration()
+        {
+            var configuration = new ConnectConfigNode();
+            AddChild(configuration);
+            return configuration;
+        }
+
+        protected internal override void Store(NodeProperties properties)
+        {
+            base.Store(properties);
+            properties.Set(nameof(TypeConnect), TypeConnect);
+            properties.Set(nameof(MobileUsage), MobileUsage);
+        }
+
+        protected internal override void Restore(NodeProperties properties)
+        {
+            base.Restore(properties);
+            TypeConnect = properties.GetEnum<ConnectType.enTypeConnect>(nameof(TypeConnect));
+            MobileUsage = properties.GetBool(nameof(MobileUsage));
+        }
     }
 
+    /// <summary>
+    /// Группа подключений.
+    /// </summary>
     public class ConnectsNode : NodeConfig
     {
-        public ConnectNode NewConnection(ConnectType.enTypeConnect type) => throw new NotImplementedException();
+        public ConnectsNode()
+        {
+            typ = TypeNodeConfig.Connects;
+        }
+
+        /// <summary>
+        /// Adds a connection of the given type.
+        /// </summary>
+        public ConnectNode NewConnection(ConnectType.enTypeConnect type)
+        {
+            var connection = new ConnectNode { TypeConnect = type };
+            connection.Name = connection.Type?.DisplayName ?? type.ToString();
+            AddChild(connection);
+            return connection;
+        }
     }
 
+    /// <summary>
+    /// Конфигурация подключения: the devices polled together on a connection.
+    /// </summary>
     public class ConnectConfigNode : NodeConfig
     {
-        public DeviceNode NewDevice(int typeId) => throw new NotImplementedException();
+        public ConnectConfigNode()
+        {
+            typ = TypeNodeConfig.GROUP_DEVICES;
+        }
+
+        /// <summary>
+        /// Adds a device of the given dictionary type.
+        /// </summary>
+        public DeviceNode NewDevice(int typeId)
+        {
+            var device = new DeviceNode { DeviceType = Utils.Navigator.FindDictonarys(this)?.TypesDevice.ChildNod.OfType<Dictionary.TypeDevice>().FirstOrDefault(t => t.id == typeId) };
+            device.Name = device.DeviceType?.DisplayName ?? string.Empty;
+            AddChild(device);
+            return device;
+        }
     }
 
+    /// <summary>
+    /// Устройство (прибор учета) of a configuration.
+    /// </summary>
     public class DeviceNode : NodeConfig
     {
-        public ConnectConfigNode ParentConfigNode;
-        public string Numbe;
+        public DeviceNode()
+        {
+            typ = TypeNodeConfig.DeviceNode;
+        }
+
+        public ConnectConfigNode ParentConfigNode => ParentNode as ConnectConfigNode;
+        private string numbe = string.Empty;
+
+        /// <summary>
+        /// Серийный номер.
+        /// </summary>
+        public string Numbe
+        {
+            get => numbe;
+            set
+            {
+                numbe = value ?? string.Empty;
+                RaisePropertyChanged(nameof(Numbe));
+            }
+        }
+        public Dictionary.TypeDevice DeviceType;
+
+        public override string DisplayName => string.IsNullOrEmpty(Numbe) ? Name : Name + " №" + Numbe;
 
         public void ReadOff(DirectReador reader, DateTime date) => throw new NotImplementedException();
+
+        protected internal override void Store(NodeProperties properties)
+        {
+            base.Store(properties);
+            properties.Set(nameof(Numbe), Numbe);
+            properties.Set(nameof(DeviceType), DeviceType);
+        }
+
+        protected internal override void Restore(NodeProperties properties)
+        {
+            base.Restore(properties);
+            Numbe = properties.Get(nameof(Numbe), string.Empty);
+            DeviceType = properties.GetNode<Dictionary.TypeDevice>(nameof(DeviceType));
+        }
     }
 
-    public class USPDNode : NodeConfig
+    public class USPDNode : ConnectsNode
     {
+        public USPDNode()
+        {
+            typ = TypeNodeConfig.USPDNODE;
+        }
+
         public bool SlaveOn;
         public IPEndPoint PriorityIP;
         public int MaxRepeat;
@@ -207,8 +605,13 @@ namespace BDConfigTepl
         public XmlDocument GetStruct() => throw new NotImplementedException();
     }
 
-    public class USPDNode2 : NodeConfig
+    public class USPDNode2 : ConnectsNode
     {
+        public USPDNode2()
+        {
+            typ = TypeNodeConfig.USPDNODE;
+        }
+
         public XmlDocument GetStruct() => throw new NotImplementedException();
     }
 
@@ -256,9 +659,32 @@ namespace BDConfigTepl
         public int Period;
     }
 
+    /// <summary>
+    /// Задания опроса параметра: one task of each type.
+    /// </summary>
     public class TaskParametr
     {
-        public Dictionary<TaskTypes, TaskItem> tsk;
+        public Dictionary<TaskTypes, TaskItem> tsk = ((TaskTypes[])Enum.GetValues(typeof(TaskTypes))).ToDictionary(t => t, t => new TaskItem());
+
+        internal void Store(NodeProperties properties)
+        {
+            foreach (var task in tsk)
+            {
+                properties.Set("Task" + (int)task.Key + ".DateStart", task.Value.DateStart);
+                properties.Set("Task" + (int)task.Key + ".Activ", task.Value.Activ);
+                properties.Set("Task" + (int)task.Key + ".Period", task.Value.Period);
+            }
+        }
+
+        internal void Restore(NodeProperties properties)
+        {
+            foreach (var task in tsk)
+            {
+                task.Value.DateStart = properties.GetDate("Task" + (int)task.Key + ".DateStart");
+                task.Value.Activ = properties.GetBool("Task" + (int)task.Key + ".Activ");
+                task.Value.Period = properties.GetInt("Task" + (int)task.Key + ".Period");
+            }
+        }
     }
 
     public class AnalyticsParametersNode : NodeConfig
@@ -266,14 +692,72 @@ namespace BDConfigTepl
     }
 
     /// <summary>
-    /// Соединение с базой данных конфигурации (PostgreSQL).
+    /// Соединение с базой данных конфигурации (PostgreSQL): its connection and its properties
+    /// table.
     /// </summary>
     public class ConnectBDConfig
     {
-        public StorageResponce Connect(BDConnectInfo info) => throw new NotImplementedException();
-        public StringDictionary GetBDProperties() => throw new NotImplementedException();
-        public void RefreshBDProperties(string[] keys, string[] values) => throw new NotImplementedException();
-        public void Close() => throw new NotImplementedException();
+        public IDbConnection Connection { get; private set; }
+
+        public StorageResponce Connect(BDConnectInfo info)
+        {
+            Connection = PostgresHelper.Open(info.Host, info.Port, info.BDName, info.LoginAdmin, info.PasswordAdm);
+            return Connection != null ? StorageResponce.SUC : StorageResponce.Error;
+        }
+
+        public StringDictionary GetBDProperties()
+        {
+            var properties = new StringDictionary();
+            using (IDbCommand command = CreateCommand("SELECT key, value FROM bd_properties"))
+            using (IDataReader reader = command.ExecuteReader())
+                while (reader.Read())
+                    properties[reader.GetString(0)] = reader.IsDBNull(1) ? null : reader.GetString(1);
+            return properties;
+        }
+
+        /// <summary>
+        /// Writes the given properties, adding those that are missing.
+        /// </summary>
+        public void RefreshBDProperties(string[] keys, string[] values)
+        {
+            for (int i = 0; i < keys.Length; i++)
+                Execute(null, "INSERT INTO bd_properties (key, value) VALUES (@key, @value) ON CONFLICT (key) DO UPDATE SET value = EXCLUDED.value", "key", keys[i], "value", values[i]);
+        }
+
+        public void Close()
+        {
+            Connection?.Close();
+            Connection = null;
+        }
+
+        protected IDbCommand CreateCommand(string sql, IDbTransaction transaction = null)
+        {
+            IDbCommand command = Connection.CreateCommand();
+            command.CommandText = sql;
+            command.Transaction = transaction;
+            return command;
+        }
+
+        protected static void AddParameter(IDbCommand command, string name, object value)
+        {
+            IDbDataParameter parameter = command.CreateParameter();
+            parameter.ParameterName = name;
+            parameter.Value = value ?? DBNull.Value;
+            command.Parameters.Add(parameter);
+        }
+
+        /// <summary>
+        /// Runs a statement with parameters given as name, value pairs.
+        /// </summary>
+        protected void Execute(IDbTransaction transaction, string sql, params object[] parameters)
+        {
+            using (IDbCommand command = CreateCommand(sql, transaction))
+            {
+                for (int i = 0; i + 1 < parameters.Length; i += 2)
+                    AddParameter(command, (string)parameters[i], parameters[i + 1]);
+                command.ExecuteNonQuery();
+            }
+        }
     }
 
     public class BDConnectPostGre1 : ConnectBDConfig

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 
 namespace BDConfigTepl
 {
@@ -10,15 +11,26 @@ namespace BDConfigTepl
     public class NodeConfig
     {
         /// <summary>
-        /// Типы узлов конфигурации.
+        /// Типы узлов конфигурации. The trees' placement rules (AssessmentPanel) name some of them
+        /// by number; the menus and editors name a node type under its class name or under a
+        /// device-taxonomy name, and both names stand for the same value.
         /// </summary>
         public enum TypeNodeConfig
         {
-            AISKUE_ROOT,
-            AddressNode,
+            /// <summary>База данных: the root of one database's configuration.</summary>
+            BDNode = 1,
+            /// <summary>Корень мест учета (Places).</summary>
+            USPD = 8,
+            /// <summary>Место учета.</summary>
+            TERMINAL_USPD = 9,
+            /// <summary>Подключение.</summary>
+            ConnectNode = 20,
+            /// <summary>Группа подключений.</summary>
+            Connects = 22,
+            ENTERPRISE = 72,
+            AddressNode = 100,
             ArchiveNode,
             BD,
-            BDNode,
             BDOffer,
             BDViewObj,
             BDViewObjReport,
@@ -39,8 +51,6 @@ namespace BDConfigTepl
             CPUSTM,
             Call,
             Component,
-            ConnectNode,
-            Connects,
             ContractValues,
             DSTableParametr,
             DataMemberParam,
@@ -50,14 +60,11 @@ namespace BDConfigTepl
             DocNode,
             Driver,
             DriverTerminal,
-            ENTERPRISE,
             ETHERNET_DEVICE,
             Elevator,
             ExpandTree,
             FolderOption,
-            GPS_USPD,
             GROUP_DEVICES,
-            GSM_MODEM,
             GlobalHandlerMeter,
             GlobalTreeHandlerMeter,
             Group,
@@ -70,9 +77,7 @@ namespace BDConfigTepl
             InputOutIndicationControl,
             LINE,
             LINE_FROM_IVK,
-            LOW_BORDER_DEVICE,
             LinkNode,
-            MODEM,
             MODEM_ETHERNET,
             MODEM_ETHERNET_FROM_IVK,
             MODEM_GSM,
@@ -105,8 +110,6 @@ namespace BDConfigTepl
             ReportQueryForm,
             ReportQueryPMF,
             Resource,
-            ResourceGroupNode,
-            ResourceNode,
             ResourceParameter,
             SOUCOM8MOXA,
             SOURCCOM8MOXA,
@@ -122,21 +125,26 @@ namespace BDConfigTepl
             SerialPort,
             Shablon,
             ShablonData,
-            TERMINAL_USPD,
             TerminalIndicationControl,
             TerminalPort,
             ToolNode,
             TypeProperty,
             UDF,
             UNKNOWCPU,
-            USPD,
             USPD32,
-            USPDNODE,
             User,
             UserValues,
             VDevNode,
             View,
             VirtualDevices,
+            AISKUE_ROOT = Connects,
+            MODEM = ConnectNode,
+            GSM_MODEM = ResourceParameter,
+            LOW_BORDER_DEVICE = Resource,
+            ResourceNode = Resource,
+            ResourceGroupNode = PRIBOR_USPD,
+            GPS_USPD = DeviceNode,
+            USPDNODE = PREDPRIATIE,
         }
 
         public class PropertyChangeArg : EventArgs
@@ -160,32 +168,235 @@ namespace BDConfigTepl
             bool CanMoveTo(NodeConfig node);
         }
 
+        private readonly List<NodeConfig> children = new List<NodeConfig>();
+        private string name = string.Empty;
+        /// <summary>
+        /// The property and its value before the last InvokeChange, for InvokeClearChange.
+        /// </summary>
+        private PropertyDescriptor undoProperty;
+        private object undoValue;
+
         public TypeNodeConfig typ;
+        /// <summary>
+        /// The node's row in the database; 0 while it was never saved.
+        /// </summary>
         public int id;
-        public string Id;
-        public string Name { get; set; }
+        public string Id => id.ToString();
+        public string Name
+        {
+            get => name;
+            set
+            {
+                if (name == (value ?? string.Empty))
+                    return;
+                name = value ?? string.Empty;
+                RaisePropertyChanged(nameof(Name));
+            }
+        }
         public virtual string DisplayName => Name;
         public NodeConfig ParentNode;
-        public NodeConfig ParentConnects;
-        public IEnumerable<NodeConfig> ChildNod => throw new NotImplementedException();
-        public int ChildCount => throw new NotImplementedException();
+        /// <summary>
+        /// The group of connections this node belongs to: its nearest ConnectsNode ancestor.
+        /// </summary>
+        public NodeConfig ParentConnects
+        {
+            get
+            {
+                NodeConfig node = ParentNode;
+                while (node != null && !(node is ConnectsNode))
+                    node = node.ParentNode;
+                return node;
+            }
+        }
+        public IEnumerable<NodeConfig> ChildNod => children.ToArray();
+        public int ChildCount => children.Count;
         public object GuiNode { get; set; }
         public bool SubLocked;
         public bool Locked;
-        public bool IsNew;
+        /// <summary>
+        /// Created in this session and not saved yet.
+        /// </summary>
+        public bool IsNew = true;
+        /// <summary>
+        /// Changed in this session (renamed, or its children changed) and not saved yet.
+        /// </summary>
         public bool IsChanged;
 
         public event EventHandler ChangPropertyHandler;
         public event EventHandler AddChildHandler;
         public event EventHandler DeleteChildHandler;
 
-        public PropertyDescriptor TryGetNameProperty(string name) => throw new NotImplementedException();
-        public string InvokeChange(string property, object value) => throw new NotImplementedException();
-        public void InvokeClearChange() => throw new NotImplementedException();
-        public void RemovNоdeBase(NodeConfig node) => throw new NotImplementedException();
-        public void RemoveFull() => throw new NotImplementedException();
-        public void AddChild(NodeConfig node) => throw new NotImplementedException();
-        public string ToShortInfoString(string separator) => throw new NotImplementedException();
-        public static string GetEnumDiscription(Type type, object value) => throw new NotImplementedException();
+        /// <summary>
+        /// The property that the given row text shows, for editing it in place: the name, unless
+        /// the node is locked.
+        /// </summary>
+        public PropertyDescriptor TryGetNameProperty(string name)
+        {
+            if (Locked)
+                return null;
+            return TypeDescriptor.GetProperties(this)[nameof(Name)];
+        }
+
+        /// <summary>
+        /// Sets a property by name and reports the change; returns the new value as text. The
+        /// old value is kept for InvokeClearChange.
+        /// </summary>
+        public string InvokeChange(string property, object value)
+        {
+            PropertyDescriptor descriptor = TypeDescriptor.GetProperties(this)[property];
+            if (descriptor == null)
+                throw new ArgumentException(property);
+            if (value is string text && descriptor.PropertyType != typeof(string))
+                value = descriptor.Converter.ConvertFromString(text);
+            undoProperty = descriptor;
+            undoValue = descriptor.GetValue(this);
+            descriptor.SetValue(this, value);
+            IsChanged = true;
+            RaisePropertyChanged(property);
+            return Convert.ToString(descriptor.GetValue(this));
+        }
+
+        /// <summary>
+        /// Takes back the last InvokeChange.
+        /// </summary>
+        public void InvokeClearChange()
+        {
+            if (undoProperty == null)
+                return;
+            undoProperty.SetValue(this, undoValue);
+            RaisePropertyChanged(undoProperty.Name);
+            undoProperty = null;
+            undoValue = null;
+        }
+
+        /// <summary>
+        /// Reports a changed property to the tree: the name of a node with an icon renews the
+        /// icon, any other property the row's text.
+        /// </summary>
+        protected void RaisePropertyChanged(string property)
+        {
+            bool icon = property == nameof(Name) && (this is IconNodeConfig || (this as IconNodeConfig.IFriendlyIconConfig)?.GetIconConfig() != null);
+            ChangPropertyHandler?.Invoke(this, new PropertyChangeArg
+            {
+                PropertyTagetAtrebute = new PropertyNames { id = (int)(icon ? PropertyNames.NameProperty.Name : PropertyNames.NameProperty.Value) },
+                IsDisplayName = true
+            });
+        }
+
+        /// <summary>
+        /// Takes a child node out of this node with its whole subtree; each node of it reports
+        /// its deletion, and a saved node is deleted from the database on the next save.
+        /// </summary>
+        public void RemovNоdeBase(NodeConfig node)
+        {
+            if (!children.Remove(node))
+                return;
+            Utils.Navigator.FindBDNode(this)?.MarkDeleted(node);
+            node.ParentNode = null;
+            IsChanged = true;
+            node.Deleted();
+        }
+
+        private void Deleted()
+        {
+            foreach (NodeConfig child in children)
+                child.Deleted();
+            DeleteChildHandler?.Invoke(this, new NodeConfigArg { NOD = this });
+        }
+
+        /// <summary>
+        /// Removes this node from its parent.
+        /// </summary>
+        public void RemoveFull()
+        {
+            ParentNode?.RemovNоdeBase(this);
+        }
+
+        /// <summary>
+        /// Adds a child node at the end and reports it; a node that has a parent moves here.
+        /// </summary>
+        public void AddChild(NodeConfig node)
+        {
+            if (node.ParentNode != null)
+            {
+                // A node moved from another parent leaves its old place in the views first.
+                node.ParentNode.children.Remove(node);
+                node.ParentNode.IsChanged = node.IsChanged = true;
+                node.Deleted();
+            }
+            node.ParentNode = this;
+            children.Add(node);
+            if (node.IsNew)
+                IsChanged = true;
+            AddChildHandler?.Invoke(this, new NodeConfigArg { NOD = node });
+        }
+
+        /// <summary>
+        /// Hangs a child read from the database under this node, without reporting it.
+        /// </summary>
+        internal void Attach(NodeConfig node)
+        {
+            node.ParentNode = this;
+            children.Add(node);
+        }
+
+        /// <summary>
+        /// A new node of the class stored under this name, or null for an unknown name.
+        /// </summary>
+        internal static NodeConfig Create(string name)
+        {
+            Type type = typeof(NodeConfig).Assembly.GetTypes().FirstOrDefault(t => t.Name == name && typeof(NodeConfig).IsAssignableFrom(t) && t.Namespace != null && t.Namespace.StartsWith(nameof(BDConfigTepl)));
+            return type == null ? null : (NodeConfig)Activator.CreateInstance(type, true);
+        }
+
+        /// <summary>
+        /// The first child of the given class, or null.
+        /// </summary>
+        public T FindChild<T>() where T : NodeConfig
+        {
+            return children.OfType<T>().FirstOrDefault();
+        }
+
+        /// <summary>
+        /// A node in a list or a choice box shows its display name.
+        /// </summary>
+        public override string ToString() => DisplayName;
+
+        /// <summary>
+        /// The node's type and name, for a tooltip.
+        /// </summary>
+        public string ToShortInfoString(string separator)
+        {
+            return string.Join(separator, GetEnumDiscription(typeof(TypeNodeConfig), typ), DisplayName);
+        }
+
+        /// <summary>
+        /// The Description of an enum value, else its name.
+        /// </summary>
+        public static string GetEnumDiscription(Type type, object value)
+        {
+            string name = Enum.GetName(type, value) ?? Convert.ToString(value);
+            var field = type.GetField(name);
+            var description = field == null ? null : (DescriptionAttribute)Attribute.GetCustomAttribute(field, typeof(DescriptionAttribute));
+            return description != null ? description.Description : name;
+        }
+
+        /// <summary>
+        /// Writes the node's own settings into its stored properties.
+        /// </summary>
+        protected internal virtual void Store(NodeProperties properties)
+        {
+            properties.Set(nameof(Locked), Locked);
+            properties.Set(nameof(SubLocked), SubLocked);
+        }
+
+        /// <summary>
+        /// Reads the node's own settings back from its stored properties.
+        /// </summary>
+        protected internal virtual void Restore(NodeProperties properties)
+        {
+            Locked = properties.GetBool(nameof(Locked));
+            SubLocked = properties.GetBool(nameof(SubLocked));
+        }
     }
 }

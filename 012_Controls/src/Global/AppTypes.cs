@@ -92,23 +92,74 @@ public class HistoryForm : Control
 
 public static class Предметные_Области_и_Прикладные_Задачи_ПО
 {
-    public static string CheckStartConditions(Action<string> progress) => throw new NotImplementedException();
+    /// <summary>
+    /// The program's own folders must exist before it starts: they are made here when missing.
+    /// Returns the error text, or null.
+    /// </summary>
+    public static string CheckStartConditions(Action<string> progress)
+    {
+        try
+        {
+            Program.EnsureDirectories();
+            return null;
+        }
+        catch (Exception ex)
+        {
+            Logging.Logger.Error(ex, ex.Message);
+            return ex.Message;
+        }
+    }
 }
 
 public static class EnumHelper<T>
 {
-    public static string FriendlyName(T value) => throw new NotImplementedException();
+    /// <summary>
+    /// The value's Description, else its name.
+    /// </summary>
+    public static string FriendlyName(T value) => NodeConfig.GetEnumDiscription(typeof(T), value);
 }
 
+/// <summary>
+/// Шаблон вывода блока: the tree whose root takes the nodes of one block type.
+/// </summary>
 public class BlockOutputTemplate
 {
-    public TreeNode GetTemplateType() => throw new NotImplementedException();
+    private readonly TreeNode root;
+
+    public BlockOutputTemplate(ViewContext view)
+    {
+        root = new ConfigTreeNode(view);
+        view.SetRootNode(root);
+    }
+
+    public TreeNode GetTemplateType() => root;
 }
 
+/// <summary>
+/// Вкладка общей конфигурации: the tree of one block type's template.
+/// </summary>
 public class TabContent : Control
 {
-    public BlockOutputTemplate GetBlockOutputTemplate() => throw new NotImplementedException();
-    public void ConfSelectedNode(object panel) => throw new NotImplementedException();
+    private readonly ViewContext view;
+    private readonly BlockOutputTemplate template;
+
+    public TabContent()
+    {
+        view = new ViewContext { Dock = DockStyle.Fill, View = View.Details, VirtualMode = true, OwnerDraw = true, ShowGroups = false };
+        template = new BlockOutputTemplate(view);
+        Controls.Add(view);
+    }
+
+    public BlockOutputTemplate GetBlockOutputTemplate() => template;
+
+    /// <summary>
+    /// Shows the template's nodes of the panel's configuration.
+    /// </summary>
+    public void ConfSelectedNode(object panel)
+    {
+        view.SmallImageList = Program.GetMainForm()?.BuildImageList();
+        template.GetTemplateType().RefreshView(view);
+    }
 }
 
 public class TaskListItem : NodeEditorBase

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using Npgsql;
 
 namespace Storgs
 {
@@ -9,7 +10,11 @@ namespace Storgs
     public enum StorageResponce
     {
         SUC,
-        Connected
+        Connected,
+        /// <summary>
+        /// The server or database could not be reached.
+        /// </summary>
+        Error
     }
 
     public class InfoConnectPostGr
@@ -38,6 +43,27 @@ namespace Storgs
     public static class PostgresHelper
     {
         public const string DB_INITIAL_NAME = "postgres";
+
+        /// <summary>
+        /// An open connection to the database, or null (the reason is logged) when it cannot be
+        /// opened.
+        /// </summary>
+        public static IDbConnection Open(string host, int port, string database, string user, string password)
+        {
+            var builder = new NpgsqlConnectionStringBuilder { Host = host, Port = port, Database = database, Username = user, Password = password, Pooling = false };
+            var connection = new NpgsqlConnection(builder.ConnectionString);
+            try
+            {
+                connection.Open();
+                return connection;
+            }
+            catch (Exception ex)
+            {
+                connection.Dispose();
+                Logging.Logger.Error(ex, string.Format("{0}:{1}/{2}", host, port, database));
+                return null;
+            }
+        }
 
         public static void StripBOM(string file) => throw new NotImplementedException();
         public static bool RestoreDump(string binDir, string file, BDConfigTepl.BDConnectInfo info) => throw new NotImplementedException();

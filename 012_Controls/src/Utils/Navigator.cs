@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using BDConfigTepl;
 using BDConfigTepl.Assessment;
 using BDConfigTepl.Dictionary;
@@ -11,12 +12,57 @@ namespace Utils
     /// </summary>
     public static class Navigator
     {
-        public static BDNode FindBDNode(NodeConfig node) => throw new NotImplementedException();
-        public static DictionariesNode FindDictonarys(NodeConfig node) => throw new NotImplementedException();
-        public static NodeConfig FindParent(NodeConfig node, NodeConfig.TypeNodeConfig type) => throw new NotImplementedException();
-        public static void ReqursiveLoop(NodeConfig node, Action<NodeConfig> action) => throw new NotImplementedException();
-        public static void ReqursiveLoop(NodeConfig node, Func<NodeConfig, bool> action) => throw new NotImplementedException();
-        public static void ReqursiveLoopFix(NodeConfig node, Func<NodeConfig, bool> action) => throw new NotImplementedException();
+        /// <summary>
+        /// The database node the node belongs to, or null.
+        /// </summary>
+        public static BDNode FindBDNode(NodeConfig node)
+        {
+            while (node != null && !(node is BDNode))
+                node = node.ParentNode;
+            return (BDNode)node;
+        }
+
+        public static DictionariesNode FindDictonarys(NodeConfig node) => FindBDNode(node)?.Dictionaries;
+
+        /// <summary>
+        /// The nearest ancestor of the given type, or null.
+        /// </summary>
+        public static NodeConfig FindParent(NodeConfig node, NodeConfig.TypeNodeConfig type)
+        {
+            for (node = node?.ParentNode; node != null; node = node.ParentNode)
+                if (node.typ == type)
+                    return node;
+            return null;
+        }
+
+        /// <summary>
+        /// Calls the action for the node and every node under it, parents first.
+        /// </summary>
+        public static void ReqursiveLoop(NodeConfig node, Action<NodeConfig> action)
+        {
+            action(node);
+            foreach (NodeConfig child in node.ChildNod)
+                ReqursiveLoop(child, action);
+        }
+
+        /// <summary>
+        /// Calls the function for the node and the nodes under it, parents first, until it
+        /// returns true for one of them; true when that happened.
+        /// </summary>
+        public static bool ReqursiveLoop(NodeConfig node, Func<NodeConfig, bool> action)
+        {
+            return action(node) || node.ChildNod.Any(child => ReqursiveLoop(child, action));
+        }
+
+        /// <summary>
+        /// ReqursiveLoop over the children each node had when the walk reached it, so the
+        /// function may add or remove nodes.
+        /// </summary>
+        public static bool ReqursiveLoopFix(NodeConfig node, Func<NodeConfig, bool> action)
+        {
+            NodeConfig[] children = node.ChildNod.ToArray();
+            return action(node) || children.Any(child => ReqursiveLoopFix(child, action));
+        }
         public static ResourceParameter[] GetResourceParamFromObjects(NodeConfig.TypeNodeConfig type, NodeConfig[] nodes) => throw new NotImplementedException();
         public static IList<T2> FilterRange<T1, T2>(IList<T1> items, Func<T1, bool> filter) => throw new NotImplementedException();
     }

@@ -1,60 +1,195 @@
 using System;
+using System.Linq;
 using BDConfigTepl.Dictionary;
 using ReaderTepl;
 
 namespace BDConfigTepl.Assessment
 {
     /// <summary>
-    /// Корень мест учета.
+    /// Корень мест учета: the points of a database and its group of connections.
     /// </summary>
-    public class Nodes : NodeConfig
+    public class Nodes : Node
     {
-        public NodeConfig Connects;
-        public BDNode ParentBDNode;
+        public Nodes()
+        {
+            typ = TypeNodeConfig.USPD;
+        }
 
-        public void AddConnectionGroup(bool value) => throw new NotImplementedException();
+        public BDNode ParentBDNode => ParentNode as BDNode;
     }
 
     /// <summary>
-    /// Место учета.
+    /// Место учета: its resources, its connections and its concentrators.
     /// </summary>
-    public class Node : NodeConfig
+    public class Node : NodeConfig, IconNodeConfig.IFriendlyIconConfig
     {
-        public Node(string name, string p2, TypePlaceNode type) => throw new NotImplementedException();
+        internal Node()
+        {
+            typ = TypeNodeConfig.TERMINAL_USPD;
+        }
 
-        public ConnectsNode Connects;
-        public Resource[] Resource;
-        public NodeConfig USPD2;
+        public Node(string name, string address, TypePlaceNode type) : this()
+        {
+            Name = name;
+            Address = address;
+            TypePlace = type;
+        }
 
-        public void AddConnectionGroup(bool value) => throw new NotImplementedException();
-        public Resource NewResource(TypeResource type) => throw new NotImplementedException();
-        public NodeConfig AddUSPD() => throw new NotImplementedException();
-        public NodeConfig AddUSPD2() => throw new NotImplementedException();
+        /// <summary>
+        /// Адрес места учета.
+        /// </summary>
+        public string Address = string.Empty;
+        /// <summary>
+        /// Тип места учета.
+        /// </summary>
+        public TypePlaceNode TypePlace;
+
+        public ConnectsNode Connects => ChildNod.OfType<ConnectsNode>().FirstOrDefault(c => !(c is USPDNode) && !(c is USPDNode2));
+        public Resource[] Resource => ChildNod.OfType<Resource>().ToArray();
+        public NodeConfig USPD2 => FindChild<USPDNode2>();
+
+        /// <summary>
+        /// The point shows the icon of its place type.
+        /// </summary>
+        public IconNodeConfig GetIconConfig() => TypePlace;
+
+        /// <summary>
+        /// Adds the group of connections when the point has none.
+        /// </summary>
+        public void AddConnectionGroup(bool value)
+        {
+            if (Connects == null)
+                AddChild(new ConnectsNode());
+        }
+
+        /// <summary>
+        /// Adds a resource of the given type.
+        /// </summary>
+        public Resource NewResource(TypeResource type)
+        {
+            var resource = new Resource { Type = type, Name = type.Name };
+            AddChild(resource);
+            return resource;
+        }
+
+        public NodeConfig AddUSPD()
+        {
+            var uspd = new USPDNode();
+            AddChild(uspd);
+            return uspd;
+        }
+
+        public NodeConfig AddUSPD2()
+        {
+            var uspd = new USPDNode2();
+            AddChild(uspd);
+            return uspd;
+        }
+
         public NodeConfig FindConfig() => throw new NotImplementedException();
+
+        protected internal override void Store(NodeProperties properties)
+        {
+            base.Store(properties);
+            properties.Set(nameof(Address), Address);
+            properties.Set(nameof(TypePlace), TypePlace);
+        }
+
+        protected internal override void Restore(NodeProperties properties)
+        {
+            base.Restore(properties);
+            Address = properties.Get(nameof(Address), string.Empty);
+            TypePlace = properties.GetNode<TypePlaceNode>(nameof(TypePlace));
+        }
     }
 
+    /// <summary>
+    /// Ресурс места учета.
+    /// </summary>
     public class Resource : NodeConfig
     {
-        public TypeResource Type;
-        public ResourceGroup[] GroupParametrs;
-        public Node ParentNod;
+        public Resource()
+        {
+            typ = TypeNodeConfig.Resource;
+        }
 
-        public ResourceGroup NewResourceGroup(TypeResourceGroup type) => throw new NotImplementedException();
+        public TypeResource Type;
+        public ResourceGroup[] GroupParametrs => ChildNod.OfType<ResourceGroup>().ToArray();
+        public Node ParentNod => ParentNode as Node;
+
+        /// <summary>
+        /// Adds a group of parameters of the given type.
+        /// </summary>
+        public ResourceGroup NewResourceGroup(TypeResourceGroup type)
+        {
+            var group = new ResourceGroup { Type = type, Name = type.Name };
+            AddChild(group);
+            return group;
+        }
+
         public ResourceParameter GetPriorityResourceParameter(NodeConfig node, bool deprecateTask) => throw new NotImplementedException();
+
+        protected internal override void Store(NodeProperties properties)
+        {
+            base.Store(properties);
+            properties.Set(nameof(Type), Type);
+        }
+
+        protected internal override void Restore(NodeProperties properties)
+        {
+            base.Restore(properties);
+            Type = properties.GetNode<TypeResource>(nameof(Type));
+        }
     }
 
+    /// <summary>
+    /// Группа параметров ресурса.
+    /// </summary>
     public class ResourceGroup : NodeConfig
     {
-        public TypeResourceGroup Type;
-        public Resource ParentResource;
+        public ResourceGroup()
+        {
+            typ = TypeNodeConfig.ResourceGroupNode;
+        }
 
-        public ResourceParameter NewResourceParametr(TypeResourceParameter type) => throw new NotImplementedException();
+        public TypeResourceGroup Type;
+        public Resource ParentResource => ParentNode as Resource;
+
+        /// <summary>
+        /// Adds a parameter of the given type.
+        /// </summary>
+        public ResourceParameter NewResourceParametr(TypeResourceParameter type)
+        {
+            var parameter = new ResourceParameter { Type = type, Name = type.Name };
+            AddChild(parameter);
+            return parameter;
+        }
+
+        protected internal override void Store(NodeProperties properties)
+        {
+            base.Store(properties);
+            properties.Set(nameof(Type), Type);
+        }
+
+        protected internal override void Restore(NodeProperties properties)
+        {
+            base.Restore(properties);
+            Type = properties.GetNode<TypeResourceGroup>(nameof(Type));
+        }
     }
 
+    /// <summary>
+    /// Параметр ресурса: what is read, and its polling tasks.
+    /// </summary>
     public class ResourceParameter : NodeConfig
     {
+        public ResourceParameter()
+        {
+            typ = TypeNodeConfig.ResourceParameter;
+        }
+
         public TypeResourceParameter Type;
-        public TaskParametr ParametrTasks;
+        public TaskParametr ParametrTasks = new TaskParametr();
         public PointNode PointNod;
         public bool componentTask;
         public DirectReador TaskReadInterface;
@@ -65,10 +200,38 @@ namespace BDConfigTepl.Assessment
         public bool Regpod;
         public bool Utro;
         public bool Month;
-        public ResourceGroup ParentResourceGroup;
+        public ResourceGroup ParentResourceGroup => ParentNode as ResourceGroup;
 
         public void WriteRegister(DirectReador reader) => throw new NotImplementedException();
         public ResourceParameter GetPriorityResourceParameter(NodeConfig node, bool deprecateTask) => throw new NotImplementedException();
+
+        protected internal override void Store(NodeProperties properties)
+        {
+            base.Store(properties);
+            properties.Set(nameof(Type), Type);
+            properties.Set(nameof(ReadingTime), ReadingTime);
+            properties.Set(nameof(Flag), Flag);
+            properties.Set(nameof(CRC), CRC);
+            properties.Set(nameof(TimeSync), TimeSync);
+            properties.Set(nameof(Regpod), Regpod);
+            properties.Set(nameof(Utro), Utro);
+            properties.Set(nameof(Month), Month);
+            ParametrTasks.Store(properties);
+        }
+
+        protected internal override void Restore(NodeProperties properties)
+        {
+            base.Restore(properties);
+            Type = properties.GetNode<TypeResourceParameter>(nameof(Type));
+            ReadingTime = properties.GetDate(nameof(ReadingTime));
+            Flag = properties.GetBool(nameof(Flag));
+            CRC = properties.GetBool(nameof(CRC));
+            TimeSync = properties.GetBool(nameof(TimeSync));
+            Regpod = properties.GetBool(nameof(Regpod));
+            Utro = properties.GetBool(nameof(Utro));
+            Month = properties.GetBool(nameof(Month));
+            ParametrTasks.Restore(properties);
+        }
     }
 
     public class ScalesResourceParameter : ResourceParameter
