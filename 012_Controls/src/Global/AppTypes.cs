@@ -43,18 +43,73 @@ public enum TabState
 internal delegate void ListAdapterCallback(ViewContext view, ConfigTreeNode[] nodes);
 
 /// <summary>
-/// Заставка с ходом запуска поверх главного окна.
+/// Заставка с ходом запуска поверх главного окна: the status text centred, an error in red.
+/// The main window starts fully transparent, so the overlay makes its form opaque once it is
+/// placed on it.
 /// </summary>
 public class ProgressOverlay : Control
 {
-    public void SetStatus(string text, bool showAsError) => throw new NotImplementedException();
-    public void SetStatus(string text) => throw new NotImplementedException();
-    public void SetStatus(BDNode node) => throw new NotImplementedException();
+    private string statusText = string.Empty;
+    private bool statusIsError;
+
+    public ProgressOverlay()
+    {
+        SetStyle(ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer | ControlStyles.ResizeRedraw, true);
+    }
+
+    /// <summary>
+    /// May be called from any thread; it is shown on the UI thread.
+    /// </summary>
+    public void SetStatus(string text, bool showAsError)
+    {
+        if (InvokeRequired)
+        {
+            Invoke(new Action<string, bool>(SetStatus), text, showAsError);
+            return;
+        }
+        statusText = text ?? string.Empty;
+        statusIsError = showAsError;
+        Invalidate();
+    }
+
+    public void SetStatus(string text)
+    {
+        SetStatus(text, false);
+    }
+
+    /// <summary>
+    /// Показывает подключаемую базу данных.
+    /// </summary>
+    public void SetStatus(BDNode node)
+    {
+        SetStatus(node.DisplayName, false);
+    }
+
+    protected override void OnParentChanged(EventArgs e)
+    {
+        base.OnParentChanged(e);
+        Form form = Parent as Form;
+        if (form != null)
+            form.Opacity = 1;
+    }
+
+    protected override void OnPaint(PaintEventArgs e)
+    {
+        base.OnPaint(e);
+        TextRenderer.DrawText(e.Graphics, statusText, Font, ClientRectangle, statusIsError ? Color.Red : ForeColor,
+            TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.WordBreak);
+    }
 }
 
+/// <summary>
+/// Логотип активности сессии в строке состояния (пустая заглушка).
+/// </summary>
 public class ActiveStatusLogo
 {
-    public ActiveStatusLogo(ToolStripStatusLabel label) => throw new NotImplementedException();
+    public ActiveStatusLogo(ToolStripStatusLabel label)
+    {
+        label.Image = new Bitmap(16, 16);
+    }
 }
 
 public class SessionTransponder : IDisposable
