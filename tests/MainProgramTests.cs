@@ -74,7 +74,8 @@ public class MainProgramTests
                 .Invoke(null, new object[] { AppDomain.CurrentDomain.BaseDirectory });
             var store = (XmlSettings)program.GetType("LayoutHelper").GetMethod("GetSettingsStore").Invoke(null, null);
 
-            var parameters = store.GetExternalDatabaseParams(out var state);
+            // The program's store is read once a process; its file is the launcher's.
+            var parameters = new XmlSettings(true, store.FileName).GetExternalDatabaseParams(out var state);
             Assert.True(state.HasFlag(LiteSharedTools.DatabaseState.Allowed));
             Assert.True(state.HasFlag(LiteSharedTools.DatabaseState.PartOfAssessmentOnline));
             Assert.Equal("admin@db.local:5432/askue", parameters.ToString());
@@ -120,7 +121,8 @@ public class MainProgramTests
         try
         {
             FillConfiguration(database);
-            using (MainForm2 form = MainWindow.Start(database))
+            MainForm2 form = MainWindow.Start(database);
+            try
             {
                 var panel = MainWindow.Get<AssessmentPanel>(form, "assessmentPanel");
                 Assert.Same(panel, form.Controls[0]);
@@ -129,6 +131,10 @@ public class MainProgramTests
                 Assert.Equal(new[] { "Котельная 1", " Теплоэнергия", "Котельная 2", " Теплоэнергия" }, MainWindow.Rows(MainWindow.Get<ViewContext>(panel, "tableBD")));
                 Assert.Equal(new[] { "HAND", " Конфигурация", "  Pulsar №1001", "  Pulsar №1002" }, MainWindow.Rows(MainWindow.Get<ViewContext>(panel, "tableConnects")));
                 Assert.NotNull(form.GetCurrentView());
+            }
+            finally
+            {
+                MainWindow.Close(form);
             }
         }
         finally
@@ -143,12 +149,18 @@ public class MainProgramTests
         string database = MainWindow.CreateDatabase();
         try
         {
-            using (MainForm2 form = MainWindow.Start(database, "wrong"))
+            MainForm2 form = MainWindow.Start(database, "wrong");
+            try
             {
                 var overlay = MainWindow.Get<ProgressOverlay>(form, "progressOverlay");
                 Assert.Same(overlay, form.Controls[0]);
-                Assert.Contains("Не выполнены условия старта программы!", overlay.Controls.Cast<Control>().Select(c => c.Text).Concat(new[] { overlay.Text }));
+                Assert.Equal("Не выполнены условия старта программы!", MainWindow.Get<string>(overlay, "statusText"));
+                Assert.True(MainWindow.Get<bool>(overlay, "statusIsError"));
                 Assert.True(MainWindow.Get<AssessmentPanel>(form, "assessmentPanel").IsDisposed);
+            }
+            finally
+            {
+                MainWindow.Close(form);
             }
         }
         finally
@@ -173,8 +185,7 @@ public class MainProgramTests
             typeof(BrightIdeasSoftware.ObjectListView).GetMethod("FinishCellEdit", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(tree, new object[] { false });
             MainWindow.WaitFor(() => ((TreeNode)tree.GetModelObject(0)).GetText() == "Котельная 1А");
 
-            form.Close();
-            MainWindow.WaitFor(() => form.IsDisposed);
+            MainWindow.Close(form);
             Assert.Equal(new[] { "Котельная 1А", "Котельная 2" }, MainWindow.Load(database).Places.ChildNod.OfType<Node>().Select(n => n.Name));
         }
         finally

@@ -45,7 +45,7 @@ static class MainWindow
     {
         NpgsqlConnection.ClearAllPools();
         using (var server = Open("postgres"))
-        using (var command = new NpgsqlCommand("DROP DATABASE IF EXISTS " + name, server))
+        using (var command = new NpgsqlCommand("DROP DATABASE IF EXISTS " + name + " WITH (FORCE)", server))
             command.ExecuteNonQuery();
     }
 
@@ -80,6 +80,8 @@ static class MainWindow
         ConfigTreeNode.MenuProvider = null;
         ConfigTreeNode.TypeSets.Clear();
         LayoutHelper.SetConfirmSaveOnExit(false);
+        // The launcher's folder of the settings file, under the same root.
+        Directory.CreateDirectory(AppPath + "Data");
         // The embedded server's install directory, which the external mode keeps its tools in.
         Directory.CreateDirectory((string)typeof(EmbeddedServer).GetField("sWorkPath", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null));
 
@@ -91,6 +93,7 @@ static class MainWindow
         CallStatic(typeof(Program), "SetExternalDbMode", state.HasFlag(LiteSharedTools.DatabaseState.PartOfAssessmentOnline));
         if (!applicationMade)
         {
+            AppDomain.CurrentDomain.ExecuteAssembly(Path.Combine(AppPath, "TestEntry.exe"));
             new PlatformTools.BelriniaApplication(Ks.se11142258f2ec7dbafac63c8);
             applicationMade = true;
         }
@@ -101,6 +104,15 @@ static class MainWindow
         form.Show();
         WaitFor(() => Get<ProgressOverlay>(form, "progressOverlay")?.Tag == null);
         return form;
+    }
+
+    /// <summary>
+    /// Closes the window as its user does, and waits until it is gone.
+    /// </summary>
+    internal static void Close(MainForm2 form)
+    {
+        form.Close();
+        WaitFor(() => form.IsDisposed);
     }
 
     /// <summary>

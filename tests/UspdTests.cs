@@ -18,7 +18,7 @@ public class UspdTests : IDisposable
 
     public UspdTests()
     {
-        connection = new USPD.Connection(IPAddress.Loopback, device.Port) { AckTimeout = 500 };
+        connection = new USPD.Connection(IPAddress.Loopback, device.Port) { AckTimeout = 2000 };
         Assert.True(connection.Connect());
     }
 

@@ -92,17 +92,11 @@ internal sealed partial class ConfigTreeNode
         }
 
         /// <summary>
-        /// After the rows were rebuilt, ends the in-place edits that are over, so that the nodes
-        /// can be renamed again.
+        /// A drag that began on the old rows does not go on over the new ones.
         /// </summary>
         private void OnItemsChanged(object sender, EventArgs e)
         {
-            // Queued behind the delayed change of an edit that the rebuild has just finished.
-            UiBackgroundProcess.DelayExecute(view, () =>
-            {
-                for (int i = 0; i < view.GetItemCount(); i++)
-                    (view.GetModelObject(i) as ConfigTreeNode)?.SetDescriptor(null);
-            }, 0);
+            dragIndex = -1;
         }
 
         /// <summary>

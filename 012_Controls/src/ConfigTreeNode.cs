@@ -556,8 +556,9 @@ internal sealed partial class ConfigTreeNode : TreeNode
         {
             object M = a.GetDescriptor().GetValue(a.GetConfig());
             string Mes = null;
-            // An unchanged value does nothing, so no spurious change is recorded.
-            if (Object.Equals(F.NewValue, M)) return;
+            // An unchanged value does nothing, so no spurious change is recorded. Either way the
+            // edit is over, and the node can be edited again.
+            if (Object.Equals(F.NewValue, M)) { a.SetDescriptor(null); return; }
             try
             {
                 String Erch = a.GetDescriptor().GetValue(a.GetConfig()) as String;
@@ -570,6 +571,7 @@ internal sealed partial class ConfigTreeNode : TreeNode
             {
                 Mes = exey.Message + "\n Проверьте дополнительные свойства текущей станции";
             }
+            a.SetDescriptor(null);
             if (Mes != null) MessageBox.Show(Mes);
         }, 0);
     }
