@@ -126,11 +126,15 @@ public class MainProgramTests
             {
                 var panel = MainWindow.Get<AssessmentPanel>(form, "assessmentPanel");
                 Assert.Same(panel, form.Controls[0]);
+                Assert.True(panel.IsHandleCreated);
+                Assert.Equal(form.ClientSize, panel.Size);
                 Assert.Equal(1.0, form.Opacity);
                 Assert.EndsWith("(Сервер: iaskue@127.0.0.1:5432/" + database + ")", form.Text);
                 Assert.Equal(new[] { "Котельная 1", " Теплоэнергия", "Котельная 2", " Теплоэнергия" }, MainWindow.Rows(MainWindow.Get<ViewContext>(panel, "tableBD")));
                 Assert.Equal(new[] { "HAND", " Конфигурация", "  Pulsar №1001", "  Pulsar №1002" }, MainWindow.Rows(MainWindow.Get<ViewContext>(panel, "tableConnects")));
                 Assert.NotNull(form.GetCurrentView());
+                BDNode bd = panel.CurrentNode.ParentBDNode;
+                Assert.False(bd.bdconnect.HasChanges(bd));
             }
             finally
             {

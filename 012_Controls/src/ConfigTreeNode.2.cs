@@ -100,11 +100,12 @@ internal sealed partial class ConfigTreeNode
         }
 
         /// <summary>
-        /// Reports the selected nodes to the binder's subscribers.
+        /// Reports the selected nodes to the binder's subscribers, null when none is selected.
         /// </summary>
         private void OnSelectionChanged(object sender, EventArgs e)
         {
-            Adapted?.Invoke(view, GetSelectedNodes());
+            ConfigTreeNode[] nodes = GetSelectedNodes();
+            Adapted?.Invoke(view, nodes.Length > 0 ? nodes : null);
         }
 
         /// <summary>

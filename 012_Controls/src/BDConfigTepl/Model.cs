@@ -227,10 +227,10 @@ namespace BDConfigTepl
                 if (row.Item2.HasValue && nodes.TryGetValue(row.Item2.Value, out NodeConfig parent))
                     parent.Attach(row.Item1);
             foreach (var row in rows)
-                savedRows[row.Item1] = RowOf(row.Item1);
-            foreach (var row in rows)
                 if (!row.Item2.HasValue)
                     bdNode.AddChild(row.Item1);
+            foreach (var row in rows)
+                savedRows[row.Item1] = RowOf(row.Item1);
         }
 
         /// <summary>
