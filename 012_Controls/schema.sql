@@ -27,8 +27,12 @@ INSERT INTO nodes (id, parent_id, position, type, properties) VALUES
     (5, 2, 2, 'TypesResourceNode', ''),
     (6, 2, 3, 'TypesDeviceNode', ''),
     (7, 2, 4, 'AnalyticsParametersNode', ''),
-    (8, NULL, 2, 'StarterNode', '');
-SELECT setval('nodes_id_seq', 8);
+    (8, NULL, 2, 'StarterNode', ''),
+    (9, 2, 5, 'TypesSensor', ''),
+    (10, 2, 6, 'MetrologicalValuesNode', ''),
+    (11, 2, 7, 'UserValuesNode', ''),
+    (12, 2, 8, 'ContractValuesNode', '');
+SELECT setval('nodes_id_seq', 12);
 INSERT INTO nodes (parent_id, position, type, name, properties)
     SELECT 3, t.position, 'ConnectType', t.name, '<props><p n="TypeConnect">' || t.name || '</p></props>'
     FROM (VALUES (0, 'GSM'), (1, 'HAND'), (2, 'LPT'), (3, 'Modbus'), (4, 'USPD'), (5, 'HandGSM'),

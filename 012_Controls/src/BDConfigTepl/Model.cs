@@ -439,7 +439,13 @@ namespace BDConfigTepl
 
         public enTypeConnect TypeConnect;
 
-        public static bool IsSingleConfiguration(enTypeConnect type) => throw new NotImplementedException();
+        /// <summary>
+        /// A dial-up connection polls one configuration a call.
+        /// </summary>
+        public static bool IsSingleConfiguration(enTypeConnect type)
+        {
+            return type == enTypeConnect.GSM || type == enTypeConnect.HandGSM || type == enTypeConnect.IscraModem;
+        }
 
         protected internal override void Store(NodeProperties properties)
         {
@@ -457,7 +463,7 @@ namespace BDConfigTepl
     /// <summary>
     /// Подключение: a link to the devices of its configurations.
     /// </summary>
-    public class ConnectNode : NodeConfig
+    public class ConnectNode : NodeConfig, NodeConfig.IMoveable
     {
         public ConnectNode()
         {
@@ -474,6 +480,11 @@ namespace BDConfigTepl
         /// The dictionary entry of the connection's type.
         /// </summary>
         public ConnectType Type => Utils.Navigator.FindDictonarys(this)?.TypesConnect.ChildNod.OfType<ConnectType>().FirstOrDefault(t => t.TypeConnect == TypeConnect);
+
+        /// <summary>
+        /// Configurations move between connections.
+        /// </summary>
+        public bool CanMoveTo(NodeConfig node) => node is ConnectConfigNode;
 
         /// <summary>
         /// Adds a configuration to the connection.
@@ -503,12 +514,17 @@ namespace BDConfigTepl
     /// <summary>
     /// Группа подключений.
     /// </summary>
-    public class ConnectsNode : NodeConfig
+    public class ConnectsNode : NodeConfig, NodeConfig.IMoveable
     {
         public ConnectsNode()
         {
             typ = TypeNodeConfig.Connects;
         }
+
+        /// <summary>
+        /// Connections move between groups.
+        /// </summary>
+        public bool CanMoveTo(NodeConfig node) => node is ConnectNode;
 
         /// <summary>
         /// Adds a connection of the given type.
@@ -525,12 +541,17 @@ namespace BDConfigTepl
     /// <summary>
     /// Конфигурация подключения: the devices polled together on a connection.
     /// </summary>
-    public class ConnectConfigNode : NodeConfig
+    public class ConnectConfigNode : NodeConfig, NodeConfig.IMoveable
     {
         public ConnectConfigNode()
         {
             typ = TypeNodeConfig.GROUP_DEVICES;
         }
+
+        /// <summary>
+        /// Devices move between configurations.
+        /// </summary>
+        public bool CanMoveTo(NodeConfig node) => node is DeviceNode;
 
         /// <summary>
         /// Adds a device of the given dictionary type.
@@ -590,6 +611,9 @@ namespace BDConfigTepl
         }
     }
 
+    /// <summary>
+    /// УСПД: a data concentrator that polls its own connections and answers on its address.
+    /// </summary>
     public class USPDNode : ConnectsNode
     {
         public USPDNode()
@@ -598,13 +622,44 @@ namespace BDConfigTepl
         }
 
         public bool SlaveOn;
-        public IPEndPoint PriorityIP;
-        public int MaxRepeat;
-        public int TimeOutSend;
+        public IPEndPoint PriorityIP = new IPEndPoint(IPAddress.Loopback, 5555);
+        public int MaxRepeat = 3;
+        public int TimeOutSend = 1000;
 
-        public XmlDocument GetStruct() => throw new NotImplementedException();
+        /// <summary>
+        /// The concentrator's structure: its settings, connections, configurations and devices.
+        /// </summary>
+        public XmlDocument GetStruct()
+        {
+            var document = new XmlDocument();
+            document.LoadXml(ToXml().ToString());
+            return document;
+        }
+
+        protected internal override void Store(NodeProperties properties)
+        {
+            base.Store(properties);
+            properties.Set(nameof(SlaveOn), SlaveOn);
+            properties.Set(nameof(PriorityIP), PriorityIP);
+            properties.Set(nameof(MaxRepeat), MaxRepeat);
+            properties.Set(nameof(TimeOutSend), TimeOutSend);
+        }
+
+        protected internal override void Restore(NodeProperties properties)
+        {
+            base.Restore(properties);
+            SlaveOn = properties.GetBool(nameof(SlaveOn));
+            string[] address = properties.Get(nameof(PriorityIP), string.Empty).Split(':');
+            if (address.Length == 2 && IPAddress.TryParse(address[0], out IPAddress ip) && int.TryParse(address[1], out int port))
+                PriorityIP = new IPEndPoint(ip, port);
+            MaxRepeat = properties.GetInt(nameof(MaxRepeat), MaxRepeat);
+            TimeOutSend = properties.GetInt(nameof(TimeOutSend), TimeOutSend);
+        }
     }
 
+    /// <summary>
+    /// УСПД второй версии: a concentrator whose structure is only its connections.
+    /// </summary>
     public class USPDNode2 : ConnectsNode
     {
         public USPDNode2()
@@ -612,26 +667,94 @@ namespace BDConfigTepl
             typ = TypeNodeConfig.USPDNODE;
         }
 
-        public XmlDocument GetStruct() => throw new NotImplementedException();
+        public XmlDocument GetStruct()
+        {
+            var document = new XmlDocument();
+            document.LoadXml(ToXml().ToString());
+            return document;
+        }
     }
 
     public class SensorConfig : NodeConfig
     {
     }
 
+    /// <summary>
+    /// Метрологические значения.
+    /// </summary>
     public class MetrologicalValuesNode : NodeConfig
     {
-        public NodeConfig NewMetrologicalValueNode() => throw new NotImplementedException();
+        public MetrologicalValuesNode()
+        {
+            typ = TypeNodeConfig.MetrologicalValues;
+        }
+
+        public NodeConfig NewMetrologicalValueNode()
+        {
+            var value = new MetrologicalValue { Name = "Метрологическое значение" };
+            AddChild(value);
+            return value;
+        }
     }
 
+    public class MetrologicalValue : NodeConfig
+    {
+        public MetrologicalValue()
+        {
+            typ = TypeNodeConfig.POINTS_LINE_FROM_IVK;
+        }
+    }
+
+    /// <summary>
+    /// Пользовательские значения.
+    /// </summary>
     public class UserValuesNode : NodeConfig
     {
-        public NodeConfig NewUserValueNode() => throw new NotImplementedException();
+        public UserValuesNode()
+        {
+            typ = TypeNodeConfig.UserValues;
+        }
+
+        public NodeConfig NewUserValueNode()
+        {
+            var value = new UserValue { Name = "Пользовательское значение" };
+            AddChild(value);
+            return value;
+        }
     }
 
+    public class UserValue : NodeConfig
+    {
+        public UserValue()
+        {
+            typ = TypeNodeConfig.MODEM_ETHERNET_FROM_IVK;
+        }
+    }
+
+    /// <summary>
+    /// Договорные значения.
+    /// </summary>
     public class ContractValuesNode : NodeConfig
     {
-        public NodeConfig NewContractValueNode() => throw new NotImplementedException();
+        public ContractValuesNode()
+        {
+            typ = TypeNodeConfig.ContractValues;
+        }
+
+        public NodeConfig NewContractValueNode()
+        {
+            var value = new ContractValue { Name = "Договорное значение" };
+            AddChild(value);
+            return value;
+        }
+    }
+
+    public class ContractValue : NodeConfig
+    {
+        public ContractValue()
+        {
+            typ = TypeNodeConfig.BORDER_DEVICE_FROM_IVK;
+        }
     }
 
     public class RadioChannelNode : NodeConfig

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Xml.Linq;
 
 namespace BDConfigTepl
 {
@@ -35,7 +36,6 @@ namespace BDConfigTepl
             BDViewObj,
             BDViewObjReport,
             BLOCK,
-            BORDER_DEVICE,
             BORDER_DEVICE_FROM_IVK,
             BuildingRegion,
             COMPUSPD,
@@ -78,7 +78,6 @@ namespace BDConfigTepl
             LINE,
             LINE_FROM_IVK,
             LinkNode,
-            MODEM_ETHERNET,
             MODEM_ETHERNET_FROM_IVK,
             MODEM_GSM,
             MODEM_GSM_FROM_IVK,
@@ -86,7 +85,6 @@ namespace BDConfigTepl
             Metrology,
             Network,
             Option,
-            POINTS_LINE,
             POINTS_LINE_FROM_IVK,
             PREDPRIATIE,
             PRIBOR_USPD,
@@ -96,11 +94,9 @@ namespace BDConfigTepl
             ParamSett,
             ParameterNode,
             ParameterSettingItem,
-            Parametr,
             ParametrDevice,
             ParametrManageData,
             PeriodicData,
-            Port,
             Property,
             ROOT,
             ReCreate,
@@ -122,7 +118,6 @@ namespace BDConfigTepl
             ScriptFolder,
             ScriptImages,
             ScriptQuery,
-            SerialPort,
             Shablon,
             ShablonData,
             TerminalIndicationControl,
@@ -145,6 +140,12 @@ namespace BDConfigTepl
             ResourceGroupNode = PRIBOR_USPD,
             GPS_USPD = DeviceNode,
             USPDNODE = PREDPRIATIE,
+            SerialPort = BDNode,
+            Port = ConnectNode,
+            Parametr = DeviceParametr,
+            POINTS_LINE = MetrologicalValues,
+            MODEM_ETHERNET = UserValues,
+            BORDER_DEVICE = ContractValues,
         }
 
         public class PropertyChangeArg : EventArgs
@@ -355,6 +356,31 @@ namespace BDConfigTepl
         public T FindChild<T>() where T : NodeConfig
         {
             return children.OfType<T>().FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The node with its settings and its subtree, as XML.
+        /// </summary>
+        public XElement ToXml()
+        {
+            var properties = new NodeProperties(null, null);
+            Store(properties);
+            return new XElement("node", new XAttribute("type", GetType().Name), new XAttribute("name", Name),
+                XElement.Parse(properties.ToString()), children.Select(child => child.ToXml()));
+        }
+
+        /// <summary>
+        /// A new copy of a node written by ToXml; resolve finds the nodes its settings refer to by
+        /// id.
+        /// </summary>
+        public static NodeConfig FromXml(XElement element, Func<int, NodeConfig> resolve)
+        {
+            NodeConfig node = Create((string)element.Attribute("type"));
+            node.Name = (string)element.Attribute("name");
+            node.Restore(new NodeProperties(element.Element("props").ToString(SaveOptions.DisableFormatting), resolve));
+            foreach (XElement child in element.Elements("node"))
+                node.Attach(FromXml(child, resolve));
+            return node;
         }
 
         /// <summary>

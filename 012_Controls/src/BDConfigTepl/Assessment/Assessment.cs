@@ -21,7 +21,7 @@ namespace BDConfigTepl.Assessment
     /// <summary>
     /// Место учета: its resources, its connections and its concentrators.
     /// </summary>
-    public class Node : NodeConfig, IconNodeConfig.IFriendlyIconConfig
+    public class Node : NodeConfig, IconNodeConfig.IFriendlyIconConfig, NodeConfig.IMoveable
     {
         internal Node()
         {
@@ -47,6 +47,19 @@ namespace BDConfigTepl.Assessment
         public ConnectsNode Connects => ChildNod.OfType<ConnectsNode>().FirstOrDefault(c => !(c is USPDNode) && !(c is USPDNode2));
         public Resource[] Resource => ChildNod.OfType<Resource>().ToArray();
         public NodeConfig USPD2 => FindChild<USPDNode2>();
+
+        /// <summary>
+        /// Points move into points, and resources between points.
+        /// </summary>
+        public bool CanMoveTo(NodeConfig node) => (node is Node && !(node is Nodes) || node is Resource) && !IsUnder(node);
+
+        private bool IsUnder(NodeConfig node)
+        {
+            for (NodeConfig parent = ParentNode; parent != null; parent = parent.ParentNode)
+                if (parent == node)
+                    return true;
+            return false;
+        }
 
         /// <summary>
         /// The point shows the icon of its place type.
@@ -106,7 +119,7 @@ namespace BDConfigTepl.Assessment
     /// <summary>
     /// Ресурс места учета.
     /// </summary>
-    public class Resource : NodeConfig
+    public class Resource : NodeConfig, NodeConfig.IMoveable
     {
         public Resource()
         {
@@ -115,6 +128,11 @@ namespace BDConfigTepl.Assessment
 
         public TypeResource Type;
         public ResourceGroup[] GroupParametrs => ChildNod.OfType<ResourceGroup>().ToArray();
+
+        /// <summary>
+        /// Groups of parameters move between resources.
+        /// </summary>
+        public bool CanMoveTo(NodeConfig node) => node is ResourceGroup;
         public Node ParentNod => ParentNode as Node;
 
         /// <summary>
@@ -145,7 +163,7 @@ namespace BDConfigTepl.Assessment
     /// <summary>
     /// Группа параметров ресурса.
     /// </summary>
-    public class ResourceGroup : NodeConfig
+    public class ResourceGroup : NodeConfig, NodeConfig.IMoveable
     {
         public ResourceGroup()
         {
@@ -154,6 +172,11 @@ namespace BDConfigTepl.Assessment
 
         public TypeResourceGroup Type;
         public Resource ParentResource => ParentNode as Resource;
+
+        /// <summary>
+        /// Parameters move between groups.
+        /// </summary>
+        public bool CanMoveTo(NodeConfig node) => node is ResourceParameter;
 
         /// <summary>
         /// Adds a parameter of the given type.

@@ -18,6 +18,10 @@ namespace BDConfigTepl.Dictionary
         public NodeConfig TypesResource => FindChild<TypesResourceNode>();
         public TypesDeviceNode TypesDevice => FindChild<TypesDeviceNode>();
         public AnalyticsParametersNode AnalyticsParameters => FindChild<AnalyticsParametersNode>();
+        public TypesSensor TypesSensor => FindChild<TypesSensor>();
+        public MetrologicalValuesNode MetrologicalValues => FindChild<MetrologicalValuesNode>();
+        public UserValuesNode UserValues => FindChild<UserValuesNode>();
+        public ContractValuesNode ContractValues => FindChild<ContractValuesNode>();
 
         /// <summary>
         /// Adds the groups that the database does not have yet.
@@ -34,6 +38,14 @@ namespace BDConfigTepl.Dictionary
                 AddChild(new TypesDeviceNode());
             if (AnalyticsParameters == null)
                 AddChild(new AnalyticsParametersNode());
+            if (TypesSensor == null)
+                AddChild(new TypesSensor());
+            if (MetrologicalValues == null)
+                AddChild(new MetrologicalValuesNode());
+            if (UserValues == null)
+                AddChild(new UserValuesNode());
+            if (ContractValues == null)
+                AddChild(new ContractValuesNode());
         }
     }
 
@@ -99,11 +111,20 @@ namespace BDConfigTepl.Dictionary
             typ = TypeNodeConfig.LINE;
         }
 
-        public NodeConfig NewTypePlace() => throw new NotImplementedException();
+        /// <summary>
+        /// Adds a place type with its group of additional properties.
+        /// </summary>
+        public NodeConfig NewTypePlace()
+        {
+            var type = new TypePlaceNode { Name = "Тип места учета" };
+            type.Attach(new TypePlaceAdditionProperties { Name = "Дополнительные свойства" });
+            AddChild(type);
+            return type;
+        }
     }
 
     /// <summary>
-    /// Тип места учета, with the icon its points show.
+    /// Тип места учета, with the icon its points show and its additional properties.
     /// </summary>
     public class TypePlaceNode : IconNodeConfig
     {
@@ -111,16 +132,60 @@ namespace BDConfigTepl.Dictionary
         {
             typ = TypeNodeConfig.LINE_FROM_IVK;
         }
+
+        public TypePlaceAdditionProperties AdditionProperties => FindChild<TypePlaceAdditionProperties>();
     }
 
+    /// <summary>
+    /// Дополнительные свойства мест учета одного типа.
+    /// </summary>
     public class TypePlaceAdditionProperties : NodeConfig
     {
-        public NodeConfig NewPropertyTypePlace() => throw new NotImplementedException();
+        public TypePlaceAdditionProperties()
+        {
+            typ = TypeNodeConfig.MODEM_GSM;
+        }
+
+        public NodeConfig NewPropertyTypePlace()
+        {
+            var property = new PropertyTypePlace { Name = "Свойство" };
+            AddChild(property);
+            return property;
+        }
     }
 
+    public class PropertyTypePlace : NodeConfig
+    {
+        public PropertyTypePlace()
+        {
+            typ = TypeNodeConfig.MODEM_GSM_FROM_IVK;
+        }
+    }
+
+    /// <summary>
+    /// Типы датчиков.
+    /// </summary>
     public class TypesSensor : NodeConfig
     {
-        public NodeConfig NewTypeSensor() => throw new NotImplementedException();
+        public TypesSensor()
+        {
+            typ = TypeNodeConfig.HIGHT_BORDER_DEVICE;
+        }
+
+        public NodeConfig NewTypeSensor()
+        {
+            var type = new TypeSensor { Name = "Тип датчика" };
+            AddChild(type);
+            return type;
+        }
+    }
+
+    public class TypeSensor : NodeConfig
+    {
+        public TypeSensor()
+        {
+            typ = TypeNodeConfig.HIGHT_BORDER_DEVICE_FROM_IVK;
+        }
     }
 
     /// <summary>
