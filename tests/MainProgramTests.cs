@@ -86,41 +86,13 @@ public class MainProgramTests
         }
     }
 
-    /// <summary>
-    /// Two points with a resource each, and a connection with a configuration of two devices.
-    /// </summary>
-    static void FillConfiguration(string database)
-    {
-        BDNode bd = MainWindow.Load(database);
-        var placeType = new TypePlaceNode { Name = "Котельная" };
-        bd.Dictionaries.TypesPlace.AddChild(placeType);
-        var resourceType = new TypeResource { Name = "Теплоэнергия" };
-        bd.Dictionaries.TypesResource.AddChild(resourceType);
-        var deviceType = new TypeDevice { Name = "Pulsar", Model = 1 };
-        bd.Dictionaries.TypesDevice.AddChild(deviceType);
-        foreach (string name in new[] { "Котельная 1", "Котельная 2" })
-        {
-            var point = new Node(name, "", placeType);
-            bd.Places.AddChild(point);
-            point.NewResource(resourceType);
-        }
-        bd.Places.AddConnectionGroup(true);
-        ConnectConfigNode configuration = bd.Places.Connects.NewConnection(ConnectType.enTypeConnect.HAND).NewCongiguration();
-        configuration.Name = "Конфигурация";
-        bd.bdconnect.Save(bd);
-        configuration.NewDevice(deviceType.id).Numbe = "1001";
-        configuration.NewDevice(deviceType.id).Numbe = "1002";
-        bd.bdconnect.Save(bd);
-        bd.bdconnect.Close();
-    }
-
     [Fact]
     public void WindowStartsOnTheDatabaseAndShowsBothTrees()
     {
         string database = MainWindow.CreateDatabase();
         try
         {
-            FillConfiguration(database);
+            MainWindow.Fill(database);
             MainForm2 form = MainWindow.Start(database);
             try
             {
@@ -179,7 +151,7 @@ public class MainProgramTests
         string database = MainWindow.CreateDatabase();
         try
         {
-            FillConfiguration(database);
+            MainWindow.Fill(database);
             MainForm2 form = MainWindow.Start(database);
             var tree = MainWindow.Get<ViewContext>(MainWindow.Get<AssessmentPanel>(form, "assessmentPanel"), "tableBD");
             tree.SelectedIndices.Add(0);

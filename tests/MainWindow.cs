@@ -57,6 +57,38 @@ static class MainWindow
     }
 
     /// <summary>
+    /// Two points with a resource each, and a connection with a configuration of two devices;
+    /// the dictionaries describe the resource's group and parameter.
+    /// </summary>
+    internal static void Fill(string database)
+    {
+        BDNode bd = Load(database);
+        var placeType = new BDConfigTepl.Dictionary.TypePlaceNode { Name = "Котельная" };
+        bd.Dictionaries.TypesPlace.AddChild(placeType);
+        var resourceType = new BDConfigTepl.Dictionary.TypeResource { Name = "Теплоэнергия" };
+        bd.Dictionaries.TypesResource.AddChild(resourceType);
+        var groupType = new BDConfigTepl.Dictionary.TypeResourceGroup { Name = "Текущие" };
+        resourceType.AddChild(groupType);
+        groupType.AddChild(new BDConfigTepl.Dictionary.TypeResourceParameter { Name = "Q" });
+        var deviceType = new BDConfigTepl.Dictionary.TypeDevice { Name = "Pulsar", Model = 1 };
+        bd.Dictionaries.TypesDevice.AddChild(deviceType);
+        foreach (string name in new[] { "Котельная 1", "Котельная 2" })
+        {
+            var point = new BDConfigTepl.Assessment.Node(name, "", placeType);
+            bd.Places.AddChild(point);
+            point.NewResource(resourceType);
+        }
+        bd.Places.AddConnectionGroup(true);
+        ConnectConfigNode configuration = bd.Places.Connects.NewConnection(ConnectType.enTypeConnect.HAND).NewCongiguration();
+        configuration.Name = "Конфигурация";
+        bd.bdconnect.Save(bd);
+        configuration.NewDevice(deviceType.id).Numbe = "1001";
+        configuration.NewDevice(deviceType.id).Numbe = "1002";
+        bd.bdconnect.Save(bd);
+        bd.bdconnect.Close();
+    }
+
+    /// <summary>
     /// The database's configuration as the program reads it.
     /// </summary>
     internal static BDNode Load(string database)
@@ -132,6 +164,33 @@ static class MainWindow
     }
 
     /// <summary>
+    /// The right-click menu of the tree's rows of these nodes, as it opens.
+    /// </summary>
+    internal static ToolStripItemCollection Menu(ViewContext view, params NodeConfig[] rows)
+    {
+        Rows(view);
+        view.SelectedIndices.Clear();
+        foreach (NodeConfig row in rows)
+            view.SelectedIndices.Add(view.IndexOf(ConfigTreeNode.GetNodeOf(row)));
+        view.ContextMenuStrip.Show(view, System.Drawing.Point.Empty);
+        view.ContextMenuStrip.Close();
+        return view.ContextMenuStrip.Items;
+    }
+
+    /// <summary>
+    /// Clicks the menu item with this text, looking into the submenus too.
+    /// </summary>
+    internal static void Click(ToolStripItemCollection items, string text)
+    {
+        ToolStripMenuItem item = Find(items, text) ?? throw new InvalidOperationException(text);
+        item.PerformClick();
+        Application.DoEvents();
+    }
+
+    internal static ToolStripMenuItem Find(ToolStripItemCollection items, string text) =>
+        items.OfType<ToolStripMenuItem>().Select(i => i.Text == text ? i : Find(i.DropDownItems, text)).FirstOrDefault(i => i != null);
+
+    /// <summary>
     /// The texts of a tree's rows after every branch was opened.
     /// </summary>
     internal static string[] Rows(ViewContext view)
@@ -139,5 +198,74 @@ static class MainWindow
         for (int i = 0; i < view.GetItemCount(); i++)
             view.Expand(view.GetModelObject(i));
         return Enumerable.Range(0, view.GetItemCount()).Select(i => new string(' ', ((TreeNode)view.GetModelObject(i)).GetLevel() - 1) + ((TreeNode)view.GetModelObject(i)).GetText()).ToArray();
+    }
+}
+
+/// <summary>
+/// Answers the modal dialogs the program opens while a test uses it: message boxes are kept in
+/// Messages and answered yes; each other dialog goes, once, to the next handler.
+/// </summary>
+sealed class Dialogs : IDisposable
+{
+    readonly System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
+    readonly System.Collections.Generic.HashSet<Form> seen = new System.Collections.Generic.HashSet<Form>();
+    readonly System.Collections.Generic.Queue<Action<Form>> handlers;
+    public readonly System.Collections.Generic.List<string> Messages = new System.Collections.Generic.List<string>();
+
+    public Dialogs(params Action<Form>[] handlers)
+    {
+        this.handlers = new System.Collections.Generic.Queue<Action<Form>>(handlers);
+        timer.Tick += (sender, e) =>
+        {
+            foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+            {
+                if (!form.Modal || !form.Visible || !seen.Add(form))
+                    continue;
+                if (form.GetType().Name == "MessageBoxForm")
+                {
+                    Messages.Add(MainWindow.Get<string>(form, "msgbox_text"));
+                    form.DialogResult = DialogResult.Yes;
+                }
+                else if (this.handlers.Count > 0)
+                    this.handlers.Dequeue()(form);
+            }
+        };
+        timer.Start();
+    }
+
+    /// <summary>
+    /// Fills an InputDialog's fields in order (a text, number, flag, date, the text of the choice,
+    /// or a file) and presses OK.
+    /// </summary>
+    public static Action<Form> Fill(params object[] values) => form =>
+    {
+        Control[] inputs = form.Controls.Cast<Control>().Where(c => !(c is Label) && !(c is Panel)).ToArray();
+        for (int i = 0; i < values.Length; i++)
+        {
+            switch (inputs[i])
+            {
+                case TextBox box when values[i] is FileInfo file: box.Tag = file; break;
+                case TextBox box: box.Text = (string)values[i]; break;
+                case NumericUpDown number: number.Value = (int)values[i]; break;
+                case CheckBox flag: flag.Checked = (bool)values[i]; break;
+                case DateTimePicker date: date.Value = (DateTime)values[i]; break;
+                case ComboBox choice: choice.SelectedItem = choice.Items.Cast<object>().First(item => item.ToString() == (string)values[i]); break;
+            }
+        }
+        form.DialogResult = DialogResult.OK;
+    };
+
+    /// <summary>
+    /// Types the file's name into a file dialog and presses its save or open button.
+    /// </summary>
+    public static Action<Form> SaveAs(string file) => form =>
+    {
+        form.Controls.OfType<ComboBox>().First(box => box.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
+        form.Controls.OfType<Button>().First(button => button.Text == "Save" || button.Text == "Open").PerformClick();
+    };
+
+    public void Dispose()
+    {
+        timer.Dispose();
     }
 }

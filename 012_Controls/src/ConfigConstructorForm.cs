@@ -19,7 +19,48 @@ internal sealed class ConfigStore : ActionMenuItem
     /// Shared configuration root for the whole process, held in static state.
     /// </summary>
     /// <param name="copy">true - copy the selected nodes, false - paste them.</param>
-    public ConfigStore(bool copy) : base(nameof(ConfigStore), null, false, (string)null, true) => throw new NotImplementedException();
+    public ConfigStore(bool copy)
+        : base(copy ? "Копировать конфигурацию" : "Вставить конфигурацию", copy ? Resources2.GetBitmap12() : Resources2.GetBitmap13(), false,
+            copy ? "Запомнить настройки и вложенные узлы" : "Добавить запомненные настройки и вложенные узлы", false)
+    {
+        onApply = copy ? new Action<NodeConfig[]>(Copy) : Paste;
+    }
+
+    /// <summary>
+    /// Remembers the first node's configuration: its settings and subtree as they are now.
+    /// </summary>
+    static void Copy(NodeConfig[] nodes)
+    {
+        if (nodes.Length == 0)
+            return;
+        SetConfig(nodes[0]);
+        xdoc = new XmlDocument();
+        xdoc.LoadXml(nodes[0].ToXml().ToString());
+    }
+
+    /// <summary>
+    /// Gives each node the remembered settings (its name stays) and copies of the remembered
+    /// subtree.
+    /// </summary>
+    static void Paste(NodeConfig[] nodes)
+    {
+        if (xdoc == null)
+            return;
+        foreach (NodeConfig node in nodes)
+        {
+            BDNode bd = Navigator.FindBDNode(node);
+            Func<int, NodeConfig> resolve = id =>
+            {
+                NodeConfig found = null;
+                Navigator.ReqursiveLoop(bd, (NodeConfig n) => { if (n.id == id && id != 0) found = n; });
+                return found;
+            };
+            NodeConfig copy = NodeConfig.FromXml(System.Xml.Linq.XElement.Parse(xdoc.OuterXml), resolve);
+            node.Restore(new NodeProperties(System.Xml.Linq.XElement.Parse(xdoc.OuterXml).Element("props").ToString(System.Xml.Linq.SaveOptions.DisableFormatting), resolve));
+            foreach (NodeConfig child in copy.ChildNod)
+                node.AddChild(child);
+        }
+    }
 
     static NodeConfig m_root;
     static XmlDocument xdoc;

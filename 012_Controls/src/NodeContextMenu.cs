@@ -1147,8 +1147,8 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		foreach (ConnectNode connectNode in nodes)
 		{
 			// A connection type limited to one configuration gets a message instead of a new
-			// configuration once Count exceeds 1. Other selected nodes are still processed.
-			if (connectNode.Count > 1 && ConnectType.IsSingleConfiguration(connectNode.TypeConnect))
+			// configuration once it has one. Other selected nodes are still processed.
+			if (connectNode.Count >= 1 && ConnectType.IsSingleConfiguration(connectNode.TypeConnect))
 			{
 				PlatformTools.ext.GuiHelper.ShowDialog(string.Format("Тип подключения '{0}' '{1}' позволяет использовать только одну конфигурацию на подключение.", connectNode.Name, ((NodeConfig)connectNode.Type).DisplayName), showAsError: false);
 			}
@@ -1201,7 +1201,7 @@ internal sealed class NodeContextMenu : NodeTypeBase
 			return;
 		}
 		BDConfigTepl.Dictionary.DictionariesNode dictionariesNode = Utils.Navigator.FindDictonarys(nodes[0]);
-		object[] array = InputDialog.Show("Добавить устройство", new object[] { "Тип", dictionariesNode.TypesDevice.ChildNod, "Файл каталога адресов", new FileInfo("\\ИАСКУЭ Лайт\\шаблон_адресов.txt"), "Очистить пароль", null });
+		object[] array = InputDialog.Show("Добавить устройство", new object[] { "Тип", dictionariesNode.TypesDevice.ChildNod, "Файл каталога адресов", new FileInfo("\\ИАСКУЭ Лайт\\шаблон_адресов.txt"), "Очистить пароль", false });
 		if (array == null)
 		{
 			return;

@@ -397,20 +397,95 @@ namespace BDConfigTepl
 
     public class DeviceParametrType
     {
-        public bool CurrentDataRead;
+        /// <summary>
+        /// The device answers the parameter's current value.
+        /// </summary>
+        public bool CurrentDataRead = true;
     }
 
+    /// <summary>
+    /// Параметр устройства: a channel the device's driver reads, named as the driver names it.
+    /// </summary>
     public class DeviceParametr : NodeConfig
     {
+        public DeviceParametr()
+        {
+            typ = TypeNodeConfig.DeviceParametr;
+        }
+
+        /// <summary>
+        /// The last value read, while the program runs.
+        /// </summary>
         public object DataHolder;
+        /// <summary>
+        /// The link to the resource parameter that this channel feeds.
+        /// </summary>
         public PointNode PointNod;
-        public DeviceParametrType Type;
+        public DeviceParametrType Type = new DeviceParametrType();
+
+        protected internal override void Store(NodeProperties properties)
+        {
+            base.Store(properties);
+            properties.Set(nameof(Type.CurrentDataRead), Type.CurrentDataRead);
+        }
+
+        protected internal override void Restore(NodeProperties properties)
+        {
+            base.Restore(properties);
+            Type.CurrentDataRead = properties.Get(nameof(Type.CurrentDataRead), bool.TrueString) == bool.TrueString;
+        }
     }
 
+    /// <summary>
+    /// Точка опроса: the link of a resource parameter (its parent) to the device parameter read
+    /// for it.
+    /// </summary>
     public class PointNode : NodeConfig
     {
-        public Assessment.ResourceParameter ResourceParameter;
-        public DeviceParametr Deviceparametr;
+        private DeviceParametr deviceparametr;
+
+        public PointNode()
+        {
+            typ = TypeNodeConfig.ParametrDevice;
+        }
+
+        public Assessment.ResourceParameter ResourceParameter => ParentNode as Assessment.ResourceParameter;
+
+        public DeviceParametr Deviceparametr
+        {
+            get => deviceparametr;
+            set
+            {
+                if (deviceparametr != null && deviceparametr.PointNod == this)
+                    deviceparametr.PointNod = null;
+                deviceparametr = value;
+                if (value != null)
+                    value.PointNod = this;
+            }
+        }
+
+        protected internal override void Store(NodeProperties properties)
+        {
+            base.Store(properties);
+            properties.Set(nameof(Deviceparametr), Deviceparametr);
+        }
+
+        protected internal override void Restore(NodeProperties properties)
+        {
+            base.Restore(properties);
+            Deviceparametr = properties.GetNode<DeviceParametr>(nameof(Deviceparametr));
+        }
+    }
+
+    /// <summary>
+    /// Адрес: a node of an address tree.
+    /// </summary>
+    public class AddressNode : NodeConfig
+    {
+        public AddressNode()
+        {
+            typ = TypeNodeConfig.AddressNode;
+        }
     }
 
     /// <summary>

@@ -286,14 +286,14 @@ namespace BDConfigTepl
 
         /// <summary>
         /// Takes a child node out of this node with its whole subtree; each node of it reports
-        /// its deletion, and a saved node is deleted from the database on the next save.
+        /// its deletion, and a saved node is deleted from the database on the next save. The
+        /// node keeps its parent as it was, so what it belonged to can still be found.
         /// </summary>
         public void RemovNоdeBase(NodeConfig node)
         {
             if (!children.Remove(node))
                 return;
             Utils.Navigator.FindBDNode(this)?.MarkDeleted(node);
-            node.ParentNode = null;
             IsChanged = true;
             node.Deleted();
         }
@@ -318,10 +318,9 @@ namespace BDConfigTepl
         /// </summary>
         public void AddChild(NodeConfig node)
         {
-            if (node.ParentNode != null)
+            if (node.ParentNode != null && node.ParentNode.children.Remove(node))
             {
                 // A node moved from another parent leaves its old place in the views first.
-                node.ParentNode.children.Remove(node);
                 node.ParentNode.IsChanged = node.IsChanged = true;
                 node.Deleted();
             }
@@ -329,6 +328,8 @@ namespace BDConfigTepl
             children.Add(node);
             if (node.IsNew)
                 IsChanged = true;
+            else
+                Utils.Navigator.FindBDNode(this)?.DeletedIds.Remove(node.id);
             AddChildHandler?.Invoke(this, new NodeConfigArg { NOD = node });
         }
 

@@ -213,7 +213,10 @@ namespace BDConfigTepl.Assessment
 
         public TypeResourceParameter Type;
         public TaskParametr ParametrTasks = new TaskParametr();
-        public PointNode PointNod;
+        /// <summary>
+        /// The link to the device parameter read for this one.
+        /// </summary>
+        public PointNode PointNod => FindChild<PointNode>();
         public bool componentTask;
         public DirectReador TaskReadInterface;
         public DateTime ReadingTime;
