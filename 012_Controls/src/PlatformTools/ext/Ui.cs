@@ -565,9 +565,144 @@ namespace PlatformTools.ext
         }
     }
 
+    /// <summary>
+    /// Окно внешней программы: starts the given process with its output redirected, shows its
+    /// output lines as they come, and stops it with the stop button or when the window closes.
+    /// </summary>
     public class ExternalExecuteForm : Form
     {
-        public ExternalExecuteForm(System.Diagnostics.Process process) => throw new NotImplementedException();
+        private readonly System.Diagnostics.Process process;
+        private readonly TextBox output;
+        private readonly Button stopButton;
+        /// <summary>
+        /// Lines read on the process's threads, shown by the timer on the window's thread.
+        /// </summary>
+        private readonly System.Collections.Concurrent.ConcurrentQueue<string> lines = new System.Collections.Concurrent.ConcurrentQueue<string>();
+        private readonly System.Windows.Forms.Timer timer;
+        private bool started;
+        private bool exitShown;
+        /// <summary>
+        /// Output and error streams that reached their end.
+        /// </summary>
+        private int endedStreams;
+
+        /// <summary>
+        /// The caller sets the process's FileName and Arguments; the window redirects its output.
+        /// </summary>
+        public ExternalExecuteForm(System.Diagnostics.Process process)
+        {
+            this.process = process;
+            process.StartInfo.UseShellExecute = false;
+            process.StartInfo.RedirectStandardOutput = true;
+            process.StartInfo.RedirectStandardError = true;
+            process.StartInfo.CreateNoWindow = true;
+            process.OutputDataReceived += Process_DataReceived;
+            process.ErrorDataReceived += Process_DataReceived;
+
+            Text = Path.GetFileName(process.StartInfo.FileName) + " " + process.StartInfo.Arguments;
+            ClientSize = new Size(600, 360);
+            StartPosition = FormStartPosition.CenterParent;
+            ShowInTaskbar = false;
+
+            output = new TextBox
+            {
+                Multiline = true,
+                ReadOnly = true,
+                ScrollBars = ScrollBars.Both,
+                WordWrap = false,
+                Dock = DockStyle.Fill
+            };
+            var buttons = new Panel { Dock = DockStyle.Bottom, Size = new Size(ClientSize.Width, 36) };
+            stopButton = new Button { Text = "Остановить", Size = new Size(90, 23), Location = new Point(ClientSize.Width - 181, 6), Anchor = AnchorStyles.Top | AnchorStyles.Right };
+            stopButton.Click += (sender, e) => Stop();
+            var closeButton = new Button { Text = "Закрыть", DialogResult = DialogResult.Cancel, Size = new Size(83, 23), Location = new Point(ClientSize.Width - 89, 6), Anchor = AnchorStyles.Top | AnchorStyles.Right };
+            buttons.Controls.Add(stopButton);
+            buttons.Controls.Add(closeButton);
+            Controls.Add(buttons);
+            Controls.Add(output);
+            output.BringToFront();
+            CancelButton = closeButton;
+
+            timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += Timer_Tick;
+        }
+
+        protected override void OnShown(EventArgs e)
+        {
+            base.OnShown(e);
+            try
+            {
+                process.Start();
+            }
+            catch (Exception ex)
+            {
+                output.AppendText("Не удалось запустить " + process.StartInfo.FileName + ": " + ex.Message + Environment.NewLine);
+                stopButton.Enabled = false;
+                return;
+            }
+            started = true;
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            timer.Start();
+        }
+
+        protected override void OnFormClosed(FormClosedEventArgs e)
+        {
+            timer.Stop();
+            Stop();
+            base.OnFormClosed(e);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                timer.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        /// <summary>
+        /// Ends the process when it is still running.
+        /// </summary>
+        private void Stop()
+        {
+            if (started && !process.HasExited)
+            {
+                process.Kill();
+            }
+        }
+
+        private void Process_DataReceived(object sender, System.Diagnostics.DataReceivedEventArgs e)
+        {
+            if (e.Data != null)
+            {
+                lines.Enqueue(e.Data);
+            }
+            else
+            {
+                Interlocked.Increment(ref endedStreams);
+            }
+        }
+
+        /// <summary>
+        /// Shows the lines read so far, then the exit code once the process has ended and its
+        /// output was read to the end.
+        /// </summary>
+        private void Timer_Tick(object sender, EventArgs e)
+        {
+            bool ended = endedStreams == 2 && process.HasExited;
+            while (lines.TryDequeue(out string line))
+            {
+                output.AppendText(line + Environment.NewLine);
+            }
+            if (!exitShown && ended)
+            {
+                exitShown = true;
+                stopButton.Enabled = false;
+                output.AppendText("Процесс завершен, код " + process.ExitCode + Environment.NewLine);
+            }
+        }
     }
 
     /// <summary>
