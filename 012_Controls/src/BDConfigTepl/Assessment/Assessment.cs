@@ -35,14 +35,34 @@ namespace BDConfigTepl.Assessment
             TypePlace = type;
         }
 
+        private string address = string.Empty;
+        private TypePlaceNode typePlace;
+
         /// <summary>
         /// Адрес места учета.
         /// </summary>
-        public string Address = string.Empty;
+        public string Address
+        {
+            get => address;
+            set
+            {
+                address = value ?? string.Empty;
+                RaisePropertyChanged(nameof(Address));
+            }
+        }
+
         /// <summary>
-        /// Тип места учета.
+        /// Тип места учета: the point shows its icon.
         /// </summary>
-        public TypePlaceNode TypePlace;
+        public TypePlaceNode TypePlace
+        {
+            get => typePlace;
+            set
+            {
+                typePlace = value;
+                RaisePropertyChanged(nameof(Name));
+            }
+        }
 
         public ConnectsNode Connects => ChildNod.OfType<ConnectsNode>().FirstOrDefault(c => !(c is USPDNode) && !(c is USPDNode2));
         public Resource[] Resource => ChildNod.OfType<Resource>().ToArray();
