@@ -178,6 +178,28 @@ static class MainWindow
     }
 
     /// <summary>
+    /// Selects the nodes in the tree as a click does, opens the editor tab with this title
+    /// that the panel builds for them, and waits until it loaded; its control is in Content.
+    /// </summary>
+    internal static ExtTabControl.TabItem OpenTab(AssessmentPanel panel, ViewContext view, string title, params NodeConfig[] nodes)
+    {
+        Rows(view);
+        view.SelectedIndices.Clear();
+        foreach (NodeConfig node in nodes)
+            view.SelectedIndices.Add(view.IndexOf(ConfigTreeNode.GetNodeOf(node)));
+        typeof(AssessmentPanel).GetMethod("Table_MouseUp", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(ViewContext), typeof(bool) }, null)
+            .Invoke(panel, new object[] { view, false });
+        view.Reset();
+        var tabs = Get<ExtTabControl>(panel, "tableTemporaryWorkTabControl");
+        Func<ExtTabControl.TabItem> tab = () => Enumerable.Range(0, tabs.TabCount).Select(i => tabs[i])
+            .FirstOrDefault(t => ((NodeEditorBase)t.Tag).GetTitle() == title && Get<NodeConfig[]>(Get<object>(panel, "selection"), "_nodes")?.SequenceEqual(nodes) == true);
+        WaitFor(() => tab() != null);
+        tabs.SelectedIndex = tabs.GetTabIndex(tab());
+        WaitFor(() => ((NodeEditorBase)tab().Tag).GetHost() == TabState.Loaded);
+        return tab();
+    }
+
+    /// <summary>
     /// Clicks the menu item with this text, looking into the submenus too.
     /// </summary>
     internal static void Click(ToolStripItemCollection items, string text)

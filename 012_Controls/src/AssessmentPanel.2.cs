@@ -32,7 +32,20 @@ internal sealed partial class AssessmentPanel
 
     private sealed partial class TabCloseContext
     {
-        public void OnLoaded(Control content) => throw new NotImplementedException();
+        /// <summary>
+        /// The editor's own window closed: while the same nodes are selected it goes back to a
+        /// tab, else it is released.
+        /// </summary>
+        public void OnLoaded(Control content)
+        {
+            if (!owner.IsDisposed && owner.selection.GetChangeCount() == changeCount)
+                owner.CreateTabPageEx(this.content, content);
+            else
+            {
+                this.content.OnRelease();
+                content.Dispose();
+            }
+        }
     }
 
     private sealed partial class ListSelectContext

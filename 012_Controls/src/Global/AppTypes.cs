@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using BDConfigTepl;
+using PlatformTools.ext;
 
 /// <summary>
 /// Режим работы программы.
@@ -122,11 +123,45 @@ public class SessionTransponder : IDisposable
     public void Dispose() => throw new NotImplementedException();
 }
 
+/// <summary>
+/// Загрузчик содержимого: shows an editor taken out of its tab in a window of its own, loading it
+/// first when it was not loaded; the callback gets the editor's control back when the window
+/// closes.
+/// </summary>
 public class ContentLoader
 {
-    public ContentLoader(NodeEditorBase editor, Control host, string caption) => throw new NotImplementedException();
+    private readonly NodeEditorBase editor;
+    private readonly Control host;
+    private readonly string caption;
 
-    public void Start(PlatformTools.ext.ContentPanelBase.LoadedCallback callback) => throw new NotImplementedException();
+    public ContentLoader(NodeEditorBase editor, Control host, string caption)
+    {
+        this.editor = editor;
+        this.host = host;
+        this.caption = caption ?? editor.GetTitle();
+    }
+
+    public Form Window { get; private set; }
+
+    public void Start(PlatformTools.ext.ContentPanelBase.LoadedCallback callback)
+    {
+        Window = new Form { Text = caption, Owner = GuiHelper.MainForm, Size = new Size(640, 480), StartPosition = FormStartPosition.CenterParent, ShowInTaskbar = false };
+        var panel = new ContentPanelBase(Window, DockStyle.Fill) { Text = caption };
+        host.Dock = DockStyle.Fill;
+        host.Parent = panel;
+        Window.FormClosed += (sender, e) =>
+        {
+            host.Parent = null;
+            callback(host);
+            Window.Dispose();
+        };
+        Window.Show();
+        if (editor.GetHost() == TabState.NotLoaded)
+        {
+            editor.SetHost(TabState.Loading);
+            new UiBackgroundProcess(Window, editor.Commit, null, success => editor.SetHost(success ? TabState.Loaded : TabState.NotLoaded), caption, true);
+        }
+    }
 }
 
 public class SettingsForm : Form
@@ -135,14 +170,6 @@ public class SettingsForm : Form
 
 public class AboutForm : Form
 {
-}
-
-public class HistoryForm : Control
-{
-    public bool isHistory;
-
-    public void UpdateTable(NodeConfig[] nodes) => throw new NotImplementedException();
-    public void RebaseTable() => throw new NotImplementedException();
 }
 
 public static class Предметные_Области_и_Прикладные_Задачи_ПО
@@ -217,59 +244,6 @@ public class TabContent : Control
     }
 }
 
-public class TaskListItem : NodeEditorBase
-{
-    public TaskListItem(TaskParametr[] tasks) : base(null, null) => throw new NotImplementedException();
-
-    public override Control BuildControl(Control existingControl, ViewContext context, NodeConfig[] nodes) => throw new NotImplementedException();
-    public override void Commit() => throw new NotImplementedException();
-    public override bool IsReadOnlyView() => throw new NotImplementedException();
-    public override bool UsesGridLayout() => throw new NotImplementedException();
-}
-
-public interface GridNode
-{
-    bool IsSeparator { get; }
-    string HeaderText { get; }
-    GridNode NextColumn();
-}
-
-/// <summary>
-/// Структура многоуровневых заголовков колонок таблицы.
-/// </summary>
-public class GridStructure : GridNode
-{
-    public GridStructure(DataGridView grid) => throw new NotImplementedException();
-
-    public bool IsMerge;
-    public bool IsSeparator => throw new NotImplementedException();
-    public string HeaderText => throw new NotImplementedException();
-
-    public GridNode NextColumn() => throw new NotImplementedException();
-    public void rw(Func<GridNode, int, bool> visitor) => throw new NotImplementedException();
-    public void Clear() => throw new NotImplementedException();
-}
-
-public class ColumnNode : DataGridViewColumn, GridNode
-{
-    public int? aeg;
-    public bool IsSeparator => throw new NotImplementedException();
-    public string HeaderText => throw new NotImplementedException();
-
-    public GridNode NextColumn() => throw new NotImplementedException();
-}
-
-public class DataGridViewEx : DataGridView
-{
-    public int lineWidth;
-
-    public void SetCellComparer(Comparison<DataGridViewCell> comparer) => throw new NotImplementedException();
-    public void SuspendHandleCreated() => throw new NotImplementedException();
-    public void ResumeHandleCreated() => throw new NotImplementedException();
-    public GridStructure GetColumnHeaders() => throw new NotImplementedException();
-    public void AdjustColumnsWidth(int width) => throw new NotImplementedException();
-}
-
 public enum SlideOrientation
 {
     Horizontal,
@@ -285,47 +259,4 @@ public enum CanvasFlags
     Control = 4,
     Back = 8,
     MButton = 16
-}
-
-public static class CommonMethod
-{
-    public static void SetupAccuracy(int? accuracy) => throw new NotImplementedException();
-}
-
-public static class Calculator
-{
-    public class ConverterTo2<T>
-    {
-        public T Value;
-    }
-}
-
-/// <summary>
-/// Таблица аналитических параметров с фильтрами и страницами.
-/// </summary>
-public class dt : Control
-{
-    public dt(AnalyticsParametersNode node) => throw new NotImplementedException();
-
-    public void aly(int documentId) => throw new NotImplementedException();
-    public void aly(string groupType) => throw new NotImplementedException();
-    public void aly(bool locked) => throw new NotImplementedException();
-    public void aly(DateTime from) => throw new NotImplementedException();
-    public bool aly(BDConnectBase connection, bool value) => throw new NotImplementedException();
-    public void alz(int resourceType) => throw new NotImplementedException();
-    public void alz(DateTime to) => throw new NotImplementedException();
-    public void ama(int toolId) => throw new NotImplementedException();
-    public int amb() => throw new NotImplementedException();
-    public void amb(int pageIndex) => throw new NotImplementedException();
-    public int amc() => throw new NotImplementedException();
-    public void amc(int pageSize) => throw new NotImplementedException();
-    public int? amd() => throw new NotImplementedException();
-    public void amd(int sortOrder) => throw new NotImplementedException();
-    public DateTime bkq() => throw new NotImplementedException();
-    public DateTime bkv() => throw new NotImplementedException();
-    public bool bkr() => throw new NotImplementedException();
-    public bool bkx() => throw new NotImplementedException();
-    public void bld() => throw new NotImplementedException();
-    public void ble() => throw new NotImplementedException();
-    public void blh(bool value) => throw new NotImplementedException();
 }

@@ -63,7 +63,39 @@ namespace Utils
             NodeConfig[] children = node.ChildNod.ToArray();
             return action(node) || children.Any(child => ReqursiveLoopFix(child, action));
         }
-        public static ResourceParameter[] GetResourceParamFromObjects(NodeConfig.TypeNodeConfig type, NodeConfig[] nodes) => throw new NotImplementedException();
-        public static IList<T2> FilterRange<T1, T2>(IList<T1> items, Func<T1, bool> filter) => throw new NotImplementedException();
+        /// <summary>
+        /// The resource parameters of the selected nodes and under them, each once, in tree
+        /// order.
+        /// </summary>
+        public static ResourceParameter[] GetResourceParamFromObjects(NodeConfig.TypeNodeConfig type, NodeConfig[] nodes)
+        {
+            var parameters = new List<ResourceParameter>();
+            foreach (NodeConfig node in nodes)
+                ReqursiveLoop(node, (NodeConfig n) =>
+                {
+                    if (n is ResourceParameter parameter && !parameters.Contains(parameter))
+                        parameters.Add(parameter);
+                });
+            return parameters.ToArray();
+        }
+
+        /// <summary>
+        /// Takes the items the filter accepts out of the list, in their order, and returns them.
+        /// </summary>
+        public static IList<T2> FilterRange<T1, T2>(IList<T1> items, Func<T1, bool> filter)
+        {
+            var range = new List<T2>();
+            for (int i = 0; i < items.Count; )
+            {
+                if (filter(items[i]))
+                {
+                    range.Add((T2)(object)items[i]);
+                    items.RemoveAt(i);
+                }
+                else
+                    i++;
+            }
+            return range;
+        }
     }
 }
