@@ -12,6 +12,15 @@ CREATE TABLE nodes (
     properties text NOT NULL DEFAULT ''
 );
 
+-- The values read for the resource parameters, with their quality (192: a good value).
+CREATE TABLE parameter_values (
+    parameter_id integer NOT NULL REFERENCES nodes (id) ON DELETE CASCADE,
+    time timestamp NOT NULL,
+    value double precision,
+    quality integer NOT NULL DEFAULT 192,
+    PRIMARY KEY (parameter_id, time)
+);
+
 -- The database's own properties, such as its structure version.
 CREATE TABLE bd_properties (
     key text PRIMARY KEY,
