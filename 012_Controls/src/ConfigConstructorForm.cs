@@ -126,11 +126,10 @@ internal sealed partial class MapViewPanel : NodeEditorBase
        var addCoordinate = new Action<BDConfigTepl.Assessment.Node, BDConfigTepl.Assessment.Node>((n, p) =>
         {
             var node = n.FindConfig();
-            var tprops = Navigator.FindBDNode(node).TypePlaceProperties;
-            var lat = (TypePlaceHasGEO(tprops));
+            var lat = (TypePlaceHasGEO(n, "Широта"));
             if (lat == null)
                 return;
-            var lng = (TypePlaceHasGEO(tprops));
+            var lng = (TypePlaceHasGEO(n, "Долгота"));
             if (lng == null)
                 return;
             // Converter values are turned into plain strings so both kinds can be parsed the same

@@ -339,7 +339,6 @@ namespace BDConfigTepl
         public IDbConnection BDConnection => bdconnect.Connection;
         public bool Connected;
         public Dictionary.DictionariesNode Dictionaries;
-        public object TypePlaceProperties;
     }
 
     /// <summary>

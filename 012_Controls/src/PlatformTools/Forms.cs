@@ -482,12 +482,114 @@ namespace PlatformTools
     /// <summary>
     /// Список задач опроса.
     /// </summary>
+    /// <summary>
+    /// Задания опроса: the polling tasks of the resource parameters of the nodes shown, a row a
+    /// task with its parameter, type, start, period and next run, as the configuration holds them.
+    /// </summary>
     public class TaskBrowser : Control
     {
-        public void Ready(DirectReador reader, bool value) => throw new NotImplementedException();
-        public void ShowTasks(NodeConfig[] nodes, NodeConfig.TypeNodeConfig type, bool value) => throw new NotImplementedException();
-        public void Resume() => throw new NotImplementedException();
-        public void Suspend() => throw new NotImplementedException();
+        private readonly ListView list = new ListView { Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true, GridLines = true };
+        private readonly Timer timer = new Timer { Interval = 1000 };
+        /// <summary>
+        /// The reader that polls the database. The tasks it actually runs and their state come
+        /// with the reader; the rows show the configuration's tasks.
+        /// </summary>
+        private DirectReador reader;
+
+        public TaskBrowser()
+        {
+            list.Columns.Add("Параметр", 260);
+            list.Columns.Add("Задание", 70);
+            list.Columns.Add("Активно", 60);
+            list.Columns.Add("Начало", 130);
+            list.Columns.Add("Период, с", 70);
+            list.Columns.Add("Следующий запуск", 130);
+            Controls.Add(list);
+            timer.Tick += (sender, e) => UpdateNextRuns();
+        }
+
+        /// <summary>
+        /// Takes the reader of the nodes' database.
+        /// </summary>
+        public void Ready(DirectReador reader, bool value)
+        {
+            this.reader = reader;
+        }
+
+        /// <summary>
+        /// Lists the tasks of the resource parameters under the nodes and of those that the
+        /// devices' parameters under them feed.
+        /// </summary>
+        public void ShowTasks(NodeConfig[] nodes, NodeConfig.TypeNodeConfig type, bool value)
+        {
+            var parameters = new List<ResourceParameter>();
+            foreach (NodeConfig node in nodes)
+                Utils.Navigator.ReqursiveLoop(node, (NodeConfig n) =>
+                {
+                    ResourceParameter parameter = n as ResourceParameter ?? (n as DeviceParametr)?.PointNod?.ResourceParameter;
+                    if (parameter != null && !parameters.Contains(parameter))
+                        parameters.Add(parameter);
+                });
+            list.BeginUpdate();
+            list.Items.Clear();
+            foreach (ResourceParameter parameter in parameters)
+            {
+                foreach (var task in parameter.ParametrTasks.tsk)
+                {
+                    list.Items.Add(new ListViewItem(new[]
+                    {
+                        ParameterNames.Path(parameter),
+                        EnumHelper<TaskTypes>.FriendlyName(task.Key),
+                        task.Value.Activ ? "да" : "нет",
+                        task.Value.DateStart == DateTime.MinValue ? string.Empty : task.Value.DateStart.ToString("dd.MM.yyyy HH:mm:ss"),
+                        task.Value.Period.ToString(),
+                        string.Empty
+                    }) { Tag = task.Value });
+                }
+            }
+            UpdateNextRuns();
+            list.EndUpdate();
+        }
+
+        /// <summary>
+        /// The next runs follow the clock until Suspend.
+        /// </summary>
+        public void Resume()
+        {
+            UpdateNextRuns();
+            timer.Start();
+        }
+
+        public void Suspend()
+        {
+            timer.Stop();
+        }
+
+        /// <summary>
+        /// An active task runs at its start and then every period: the first of these times not
+        /// yet past.
+        /// </summary>
+        private void UpdateNextRuns()
+        {
+            DateTime now = DateTime.Now;
+            foreach (ListViewItem item in list.Items)
+            {
+                var task = (TaskItem)item.Tag;
+                DateTime next = task.DateStart;
+                if (next < now && task.Period > 0)
+                    next = next.AddSeconds(Math.Ceiling((now - next).TotalSeconds / task.Period) * task.Period);
+                string text = task.Activ && next >= now ? next.ToString("dd.MM.yyyy HH:mm:ss") : string.Empty;
+                if (item.SubItems[5].Text != text)
+                    item.SubItems[5].Text = text;
+            }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                timer.Dispose();
+            base.Dispose(disposing);
+        }
     }
 }
 

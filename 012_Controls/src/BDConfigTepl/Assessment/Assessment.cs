@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Xml.Linq;
 using BDConfigTepl.Dictionary;
 using ReaderTepl;
 
@@ -37,6 +39,11 @@ namespace BDConfigTepl.Assessment
 
         private string address = string.Empty;
         private TypePlaceNode typePlace;
+
+        /// <summary>
+        /// The point's values of its place type's additional properties, by property name.
+        /// </summary>
+        public Dictionary<string, string> PropertyValues = new Dictionary<string, string>();
 
         /// <summary>
         /// Адрес места учета.
@@ -119,13 +126,18 @@ namespace BDConfigTepl.Assessment
             return uspd;
         }
 
-        public NodeConfig FindConfig() => throw new NotImplementedException();
+        /// <summary>
+        /// The node whose settings describe the point: the point itself.
+        /// </summary>
+        public NodeConfig FindConfig() => this;
 
         protected internal override void Store(NodeProperties properties)
         {
             base.Store(properties);
             properties.Set(nameof(Address), Address);
             properties.Set(nameof(TypePlace), TypePlace);
+            properties.Set(nameof(PropertyValues), PropertyValues.Count == 0 ? null
+                : new XElement(nameof(PropertyValues), PropertyValues.Select(v => new XElement("v", new XAttribute("n", v.Key), v.Value))).ToString(SaveOptions.DisableFormatting));
         }
 
         protected internal override void Restore(NodeProperties properties)
@@ -133,6 +145,9 @@ namespace BDConfigTepl.Assessment
             base.Restore(properties);
             Address = properties.Get(nameof(Address), string.Empty);
             TypePlace = properties.GetNode<TypePlaceNode>(nameof(TypePlace));
+            string values = properties.Get(nameof(PropertyValues));
+            PropertyValues = values == null ? new Dictionary<string, string>()
+                : XElement.Parse(values).Elements("v").ToDictionary(v => (string)v.Attribute("n"), v => v.Value);
         }
     }
 
