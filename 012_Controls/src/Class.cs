@@ -109,9 +109,10 @@ internal abstract partial class NodeGridPage : NodeEditorBase
             else
                 dataGridViewColumn = new DataGridViewTextBoxColumn();
 
+            // No DataPropertyName: a column bound to the data source would read and write the
+            // nodes past the cell handlers below, and so past the lock of a row.
             dataGridViewColumn.Name = propertyDescriptor.Name;
             dataGridViewColumn.ReadOnly = false;
-            dataGridViewColumn.DataPropertyName = propertyDescriptor.Name;
             dataGridViewColumn.HeaderText = propertyDescriptor.DisplayName;
             grid.Columns.Add(dataGridViewColumn);
         }
@@ -422,7 +423,9 @@ internal abstract partial class NodeGridPage : NodeEditorBase
             grid.CellValuePushed += OnCellValuePushed;
             grid.CellClick += OnCellClick;
             grid.CellPainting += OnCellPainting;
-            grid.CellDoubleClick += OnCellDoubleClick;
+            // Mono raises CellDoubleClick for data cells only, so a header double-click is taken
+            // from the mouse (OnHeaderDoubleClick).
+            grid.MouseDoubleClick += OnHeaderDoubleClick;
         }
         else
         {
@@ -482,7 +485,7 @@ internal abstract partial class NodeGridPage : NodeEditorBase
         grid.CellValuePushed -= OnCellValuePushed;
         grid.CellClick -= OnCellClick;
         grid.CellPainting -= OnCellPainting;
-        grid.CellDoubleClick -= OnCellDoubleClick;
+        grid.MouseDoubleClick -= OnHeaderDoubleClick;
         grid.Dispose();
         grid = null;
     }

@@ -213,7 +213,7 @@ namespace BDConfigTepl
         public int ChildCount => children.Count;
         public object GuiNode { get; set; }
         public bool SubLocked;
-        public bool Locked;
+        public bool Locked { get; set; }
         /// <summary>
         /// Created in this session and not saved yet.
         /// </summary>
