@@ -41,12 +41,27 @@ static class MainWindow
         return name;
     }
 
+    /// <summary>
+    /// Drops the test database; a server process of its own (autovacuum) may hold it a moment,
+    /// and a database that stays is left for the server's next clean-up.
+    /// </summary>
     internal static void DropDatabase(string name)
     {
         NpgsqlConnection.ClearAllPools();
-        using (var server = Open("postgres"))
-        using (var command = new NpgsqlCommand("DROP DATABASE IF EXISTS " + name + " WITH (FORCE)", server))
-            command.ExecuteNonQuery();
+        for (int attempt = 0; attempt < 10; attempt++)
+        {
+            try
+            {
+                using (var server = Open("postgres"))
+                using (var command = new NpgsqlCommand("DROP DATABASE IF EXISTS " + name + " WITH (FORCE)", server))
+                    command.ExecuteNonQuery();
+                return;
+            }
+            catch (PostgresException)
+            {
+                Thread.Sleep(300);
+            }
+        }
     }
 
     internal static NpgsqlConnection Open(string database)
@@ -193,7 +208,7 @@ static class MainWindow
         var tabs = Get<ExtTabControl>(panel, "tableTemporaryWorkTabControl");
         Func<ExtTabControl.TabItem> tab = () => Enumerable.Range(0, tabs.TabCount).Select(i => tabs[i])
             .FirstOrDefault(t => ((NodeEditorBase)t.Tag).GetTitle() == title && Get<NodeConfig[]>(Get<object>(panel, "selection"), "_nodes")?.SequenceEqual(nodes) == true);
-        WaitFor(() => tab() != null);
+        try { WaitFor(() => tab() != null, 5000); } catch (TimeoutException) { throw new Exception("DBG tabs=" + string.Join("|", Enumerable.Range(0, tabs.TabCount).Select(i => ((NodeEditorBase)tabs[i].Tag).GetTitle())) + " sel=" + string.Join(",", Get<NodeConfig[]>(Get<object>(panel, "selection"), "_nodes")?.Select(n => n.Name) ?? new string[0])); }
         tabs.SelectedIndex = tabs.GetTabIndex(tab());
         WaitFor(() => ((NodeEditorBase)tab().Tag).GetHost() == TabState.Loaded);
         return tab();
@@ -278,10 +293,12 @@ sealed class Dialogs : IDisposable
     };
 
     /// <summary>
-    /// Types the file's name into a file dialog and presses its save or open button.
+    /// Types the file's name into a file dialog and presses its save or open button; Mono's
+    /// dialog refuses while the folder it opened in (the desktop) is missing.
     /// </summary>
     public static Action<Form> SaveAs(string file) => form =>
     {
+        Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
         form.Controls.OfType<ComboBox>().First(box => box.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
         form.Controls.OfType<Button>().First(button => button.Text == "Save" || button.Text == "Open").PerformClick();
     };

@@ -29,7 +29,7 @@ public sealed partial class ParameterGridForm : BaseControl
     private Button btnExec;
     private Button btnSave;
     private Panel pnlMain;
-    private DataGridViewEx dgvPrmList;
+    private ProportionalColumnGrid dgvPrmList;
     private Timer timer1;
     private ProgressBar pbar;
     private Label label1;
@@ -119,22 +119,22 @@ public sealed partial class ParameterGridForm : BaseControl
         // Заполняем таблицу
         if (cnt == 0 && dgvPrmList.ColumnCount <= 0)
         {
-            dgvPrmList.SuspendHandleCreated();
+            dgvPrmList.BeginSuspend();
             try
             {
-                dgvPrmList.GetColumnHeaders().Clear();
+                dgvPrmList.GetStructure().Clear();
 
-                new ColumnHeader(dgvPrmList.GetColumnHeaders(), 0, "Узел");
+                new ColumnHeader(dgvPrmList.GetStructure(), 0, "Узел");
 
-                new ColumnHeader(dgvPrmList.GetColumnHeaders(), 0, "Ресурс");
+                new ColumnHeader(dgvPrmList.GetStructure(), 0, "Ресурс");
 
-                new ColumnHeader(dgvPrmList.GetColumnHeaders(), 0, "Параметр ресурса");
+                new ColumnHeader(dgvPrmList.GetStructure(), 0, "Параметр ресурса");
 
-                new ColumnHeader(dgvPrmList.GetColumnHeaders(), 0, "Значение");
+                new ColumnHeader(dgvPrmList.GetStructure(), 0, "Значение");
             }
             finally
             {
-                dgvPrmList.ResumeHandleCreated();
+                dgvPrmList.EndSuspend();
             }
         }
 
@@ -449,7 +449,7 @@ public sealed partial class ParameterGridForm : BaseControl
         if (sender == this.timer1)
         {
             this.timer1.Enabled = false;
-            this.dgvPrmList.AdjustColumnsWidth(this.pnlMain.ClientSize.Width);
+            this.dgvPrmList.ApplyWidth(this.pnlMain.ClientSize.Width);
             return;
         }
 
@@ -572,7 +572,7 @@ public sealed partial class ParameterGridForm : BaseControl
             {
                 AddExtension = true,
                 DefaultExt = ReportSynonyms.EXCEL_SYN,
-                Filter = string.Format("Файл EXCEL{0}*.{0}{0}{0}", ReportSynonyms.EXCEL_SYN),
+                Filter = string.Format("Файл EXCEL|*.{0}", ReportSynonyms.EXCEL_SYN),
                 FileName = this.isMultiNode
                     ? "Многоузловая выгрузка"
                     : rep.FriendlyFileName
@@ -679,7 +679,7 @@ public sealed partial class ParameterGridForm : BaseControl
         this.btnSave = new System.Windows.Forms.Button();
         this.btnExec = new System.Windows.Forms.Button();
         this.pnlMain = new System.Windows.Forms.Panel();
-        this.dgvPrmList = new DataGridViewEx();
+        this.dgvPrmList = new ProportionalColumnGrid();
         this.timer1 = new System.Windows.Forms.Timer(this.components);
         this.pnlTop.SuspendLayout();
         this.pnlMain.SuspendLayout();
@@ -823,7 +823,7 @@ public sealed partial class ParameterGridForm : BaseControl
         dgvStyleNoSel.WrapMode = System.Windows.Forms.DataGridViewTriState.False;
         this.dgvPrmList.DefaultCellStyle = dgvStyleNoSel;
         this.dgvPrmList.Location = new System.Drawing.Point(0, 0);
-        this.dgvPrmList.lineWidth = 100;
+        this.dgvPrmList.ColumnPadding = 100;
         this.dgvPrmList.Name = "dgvPrmList";
         this.dgvPrmList.ReadOnly = true;
         this.dgvPrmList.RowHeadersVisible = false;

@@ -395,17 +395,17 @@ public sealed partial class ProportionalColumnGrid : DataGridView
 				this.CanMergeCells(dataGridViewCell, this[columnIndex, rowIndex]); // проверить можно ли ячейки объединять по строкам/столбцам
 		});
 		// X counts matching cells on the lower-index side and Y counts the whole span, including
-		// this cell. With matches only at -1 and +1, Y is 3 and X is 1 once num reaches 2. The
-		// loop then runs until num is 4 and stops because 3 < 4.
+		// this cell. Each side stops at its first cell that does not match, so with matches only
+		// at -1 and +1, Y is 3 and X is 1.
 		int num = 1;
-		while(true)
+		bool lower = true, upper = true;
+		while(lower || upper)
 		{
-			if (func(-num)) {
+			if (lower = lower && func(-num)) {
 				point.Y++;
 				point.X++;
 			}
-			if (func(num)) point.Y++;
-			if (point.Y < num) break;
+			if (upper = upper && func(num)) point.Y++;
 			++num;
 		}
 		
@@ -438,10 +438,10 @@ public sealed partial class ProportionalColumnGrid : DataGridView
 		// merged block. If the field name differs at runtime, GetField returns null and this line
 		// throws.
 		args.GetType().GetField("cellBounds", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(args, cellBounds);
-		// The Selected flag is cleared through the private "state" field, so the merged block is
-		// always painted unselected.
+		// The Selected flag is cleared through the private "cellState" field, so the merged block
+		// is always painted unselected.
 		DataGridViewElementStates state = args.State & ~DataGridViewElementStates.Selected;
-		args.GetType().GetField("state", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(args, state);
+		args.GetType().GetField("cellState", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(args, state);
 		args.PaintBackground(cellBounds, false);
 		args.PaintContent(cellBounds);
 		args.Handled = true;
