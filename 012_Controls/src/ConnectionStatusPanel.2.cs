@@ -1,9 +1,28 @@
-using System;
+using System.Linq;
 using ReaderTepl;
 
 public sealed partial class ConnectionStatusPanel
 {
-    private void ExecuteReadAction(object sender, ConnectRead read) => throw new NotImplementedException();
-    private bool IsNotOneOfOnlyCout(ConnParToConnRead read) => throw new NotImplementedException();
-    public int bhi() => throw new NotImplementedException();
+    /// <summary>
+    /// Starts or stops polling the connection, or takes its link anew and polls again.
+    /// </summary>
+    private void ExecuteReadAction(object sender, ConnectRead read)
+    {
+        if (sender == miRestart)
+            read.Reconnect();
+        else if (read.State == ConnectRead.StateConnectRead.Working)
+            read.End();
+        else
+            read.Begin();
+    }
+
+    /// <summary>
+    /// The connection has sent queries, so its counters say something.
+    /// </summary>
+    private bool IsNotOneOfOnlyCout(ConnParToConnRead read) => read.TotalCountQueries > 0;
+
+    /// <summary>
+    /// The number of connections being polled.
+    /// </summary>
+    public int bhi() => GetReader() == null ? 0 : GetReader().ConnectReads.Concat(GetReader().UspdReads).Count(r => r.State == ConnectRead.StateConnectRead.Working);
 }

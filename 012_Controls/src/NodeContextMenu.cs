@@ -446,8 +446,8 @@ internal sealed class NodeContextMenu : NodeTypeBase
 				List<DeviceNode> list2 = new List<DeviceNode>();
 				foreach (BDConfigTepl.Assessment.ResourceParameter item2 in resourceParams)
 				{
-					DeviceNode deviceNode = (DeviceNode)Utils.Navigator.FindParent(item2, TypeNodeConfig.DeviceNode);
-					if (!list2.Contains(deviceNode))
+					DeviceNode deviceNode = item2.PointNod?.Deviceparametr?.ParentNode as DeviceNode;
+					if (deviceNode != null && !list2.Contains(deviceNode))
 					{
 						list2.Add(deviceNode);
 					}
@@ -511,7 +511,7 @@ internal sealed class NodeContextMenu : NodeTypeBase
 			list.Add(true);
 		}
 		list.Add("Дата опроса");
-		list.Add(null);
+		list.Add(DateTime.Now);
 		list.Add("Быстрый");
 		list.Add(true);
 		list.Add("Авария");
@@ -531,6 +531,9 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		{
 			return;
 		}
+		// The dialog returns a value a field: without the leading field, index 0 is the date and 1
+		// to 7 the flags; with it, every index is one higher.
+		int first = includeFlag ? 1 : 0;
 		if (includeFlag)
 		{
 			includeFlag = (bool)result[0];
@@ -571,18 +574,15 @@ internal sealed class NodeContextMenu : NodeTypeBase
 				{
 					foreach (BDConfigTepl.Assessment.ResourceParameter item in paramList)
 					{
-						// Result indices follow the dialog's label/value pairs. Without the
-						// leading field, index 0 is the date and indices 2 to 12 step by 2 for the
-						// flags; with it, every index is one higher.
-						item.ReadingTime = (DateTime)result[includeFlag ? 1 : 0];
+						item.ReadingTime = (DateTime)result[first];
 						if (canAddDefault)
 						{
-							item.Flag = (bool)result[includeFlag ? 11 : 10];
-							item.CRC = (bool)result[includeFlag ? 9 : 8];
-							item.TimeSync = (bool)result[includeFlag ? 3 : 2];
-							item.Regpod = (bool)result[includeFlag ? 13 : 12];
-							item.Utro = (bool)result[includeFlag ? 5 : 4];
-							item.Month = (bool)result[includeFlag ? 7 : 6];
+							item.Flag = (bool)result[first + 5];
+							item.CRC = (bool)result[first + 4];
+							item.TimeSync = (bool)result[first + 1];
+							item.Regpod = (bool)result[first + 6];
+							item.Utro = (bool)result[first + 2];
+							item.Month = (bool)result[first + 3];
 						}
 						item.WriteRegister(reader);
 					}
@@ -1256,7 +1256,13 @@ internal sealed class NodeContextMenu : NodeTypeBase
 	}
 
 	/// <summary>
-	/// Удаляет данные параметра ресурса до даты окончания (все, когда она не задана).
+	/// Удаляет данные параметра ресурса после даты окончания (все, когда она не задана), чтобы
+	/// они были прочитаны заново: when the parameter's flag of this pass (componentTask) is set,
+	/// or always in the special mode.
 	/// </summary>
-	private void DelResource(BDConfigTepl.Assessment.ResourceParameter parameter, DateTime? endDate, bool special) => throw new NotImplementedException();
+	private void DelResource(BDConfigTepl.Assessment.ResourceParameter parameter, DateTime? endDate, bool special)
+	{
+		if (parameter.componentTask || special)
+			parameter.TaskReadInterface?.DeleteValues(parameter, endDate);
+	}
 }

@@ -544,6 +544,7 @@ public sealed partial class ParameterGridForm : BaseControl
             this.btnExec.Text = "Отмена";
             this.btnExec.Enabled = true;
             this.btnExec.Image = Resources3.Image05();
+            new UiBackgroundProcess(this, this.WaitAllResourceData, null, this.OnTasksFinished, "Чтение параметров", true);
             return;
         }
 

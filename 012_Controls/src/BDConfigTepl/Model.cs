@@ -668,7 +668,10 @@ namespace BDConfigTepl
 
         public override string DisplayName => string.IsNullOrEmpty(Numbe) ? Name : Name + " №" + Numbe;
 
-        public void ReadOff(DirectReador reader, DateTime date) => throw new NotImplementedException();
+        /// <summary>
+        /// Reads the device's archives off, up to the date, through the reader.
+        /// </summary>
+        public void ReadOff(DirectReador reader, DateTime date) => reader.ReadOff(this, date);
 
         protected internal override void Store(NodeProperties properties)
         {

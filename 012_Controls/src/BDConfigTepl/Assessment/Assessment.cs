@@ -180,7 +180,11 @@ namespace BDConfigTepl.Assessment
             return group;
         }
 
-        public ResourceParameter GetPriorityResourceParameter(NodeConfig node, bool deprecateTask) => throw new NotImplementedException();
+        /// <summary>
+        /// The first of the resource's parameters that are read for it (see the parameter's).
+        /// </summary>
+        public ResourceParameter GetPriorityResourceParameter(NodeConfig node, bool deprecateTask) =>
+            ChildNod.SelectMany(group => group.ChildNod).OfType<ResourceParameter>().Select(p => p.GetPriorityResourceParameter(node, deprecateTask)).FirstOrDefault(p => p != null);
 
         protected internal override void Store(NodeProperties properties)
         {
@@ -263,8 +267,17 @@ namespace BDConfigTepl.Assessment
         public bool Month;
         public ResourceGroup ParentResourceGroup => ParentNode as ResourceGroup;
 
-        public void WriteRegister(DirectReador reader) => throw new NotImplementedException();
-        public ResourceParameter GetPriorityResourceParameter(NodeConfig node, bool deprecateTask) => throw new NotImplementedException();
+        /// <summary>
+        /// Writes the parameter's polling date to its device through the reader.
+        /// </summary>
+        public void WriteRegister(DirectReador reader) => reader.WriteSettings(this);
+
+        /// <summary>
+        /// The parameter itself when a device's channel is read for it and, unless its tasks are
+        /// set aside (deprecateTask), it has an active task; otherwise null.
+        /// </summary>
+        public ResourceParameter GetPriorityResourceParameter(NodeConfig node, bool deprecateTask) =>
+            PointNod?.Deviceparametr != null && (deprecateTask || ParametrTasks.tsk.Values.Any(t => t.Activ)) ? this : null;
 
         protected internal override void Store(NodeProperties properties)
         {
