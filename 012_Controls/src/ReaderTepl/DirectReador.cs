@@ -180,7 +180,8 @@ namespace ReaderTepl
 
         /// <summary>
         /// Reads the device's hourly archives of its linked parameters, from the parameter's
-        /// polling date (or its last kept value, or today) up to the date or now, and keeps them.
+        /// polling date (or its last kept value, or today) up to the date or now, and keeps them;
+        /// the reader counts as loading meanwhile.
         /// </summary>
         internal void ReadOff(DeviceNode device, DateTime until)
         {
@@ -201,7 +202,16 @@ namespace ReaderTepl
                 }
                 if (archives.Count == 0)
                     return;
-                EventReadArg result = read.Run(device, reader => reader.StartReadArhiv(read.Link, archives.ToArray(), DeviceTools.DeviceInitializer.Init(device.DeviceType?.Model ?? 0, read.Link)), archives.Sum(a => a.NameP1.Length));
+                TaskControl.AsyncLoadWorking = true;
+                EventReadArg result;
+                try
+                {
+                    result = read.Run(device, reader => reader.StartReadArhiv(read.Link, archives.ToArray(), DeviceTools.DeviceInitializer.Init(device.DeviceType?.Model ?? 0, read.Link)), archives.Sum(a => a.NameP1.Length));
+                }
+                finally
+                {
+                    TaskControl.AsyncLoadWorking = false;
+                }
                 if (result == null || result.ErrorCode != 0)
                     return;
                 for (int i = 0; i < archives.Count; i++)
