@@ -73,9 +73,9 @@ namespace ReaderTepl
         /// </summary>
         internal void Connect()
         {
+            Stop();
             lock (this)
             {
-                Stop();
                 connectReads.Clear();
                 uspdReads.Clear();
                 values = values ?? Storgs.PostgresHelper.Open(DbNode.BdIndo.ConnectInfo.Host, DbNode.BdIndo.ConnectInfo.Port, DbNode.BdIndo.ConnectInfo.BDName, DbNode.BdIndo.ConnectInfo.LoginAdmin, DbNode.BdIndo.ConnectInfo.PasswordAdm);
@@ -370,8 +370,9 @@ namespace ReaderTepl
                 thread = null;
             }
             wake.Set();
+            // A poll handing a result to the window may wait for it, so the wait is bounded.
             if (stopped != null && stopped != Thread.CurrentThread)
-                stopped.Join();
+                stopped.Join(5000);
         }
 
         /// <summary>
