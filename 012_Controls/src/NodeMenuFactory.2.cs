@@ -1,5 +1,14 @@
 using BDConfigTepl;
+using Microsoft.Data.Sqlite;
+using Storgs;
 using System;
+using System.Data;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Xml;
+using System.Xml.Linq;
 using System.Drawing;
 using System.Windows.Forms;
 using sg = System.Collections.Generic;
@@ -226,19 +235,254 @@ internal static partial class NodeMenuFactory
 
     private sealed partial class FileMenuEntry
     {
-        public void SaveByTemplate(NodeConfig[] nodes) => throw new NotImplementedException();
+        /// <summary>
+        /// Fills the template (an xml file) with the configuration: every element whose type
+        /// attribute names a node class gets the nodes of that class, and saves it to a file.
+        /// </summary>
+        public void SaveByTemplate(NodeConfig[] nodes)
+        {
+            XElement template = XElement.Load(FilePath);
+            var all = new sg.List<NodeConfig>();
+            Utils.Navigator.ReqursiveLoop(nodes[0], (NodeConfig n) => all.Add(n));
+            foreach (XElement element in template.DescendantsAndSelf().Where(e => e.Attribute("type") != null).ToArray())
+                element.Add(all.Where(n => n.GetType().Name == (string)element.Attribute("type")).Select(n => n.ToXml()));
+            NodeActions.SaveXml(template, Path.GetFileNameWithoutExtension(FilePath));
+        }
     }
 
     private sealed partial class NodeActions
     {
-        public void AddTable(NodeConfig[] nodes) => throw new NotImplementedException();
-        public void AddTableFromFile(NodeConfig[] nodes) => throw new NotImplementedException();
-        public void RestoreDatabase(NodeConfig[] nodes) => throw new NotImplementedException();
-        public void RestoreDatabaseStructure(NodeConfig[] nodes) => throw new NotImplementedException();
-        public void SaveDatabase(NodeConfig[] nodes) => throw new NotImplementedException();
-        public void SaveIl3500Data(NodeConfig[] nodes) => throw new NotImplementedException();
-        public void SaveIl5000Data(NodeConfig[] nodes) => throw new NotImplementedException();
-        public void ExitApplication(NodeConfig[] nodes) => throw new NotImplementedException();
-        public void RestartApplication(NodeConfig[] nodes) => throw new NotImplementedException();
+        private static bool sqliteProviderSet;
+
+        private static BDNode Bd(NodeConfig[] nodes) => Utils.Navigator.FindBDNode(nodes[0]);
+
+        private static string Quote(string identifier) => "\"" + identifier.Replace("\"", "\"\"") + "\"";
+
+        /// <summary>
+        /// Creates an empty table of text columns in the configuration database.
+        /// </summary>
+        public void AddTable(NodeConfig[] nodes)
+        {
+            object[] result = InputDialog.Show("Новая таблица", new object[] { "Наименование", string.Empty, "Столбцы (через запятую)", string.Empty });
+            if (result == null || string.IsNullOrEmpty((string)result[0]))
+                return;
+            string[] columns = ((string)result[1]).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(c => c.Trim()).Where(c => c.Length > 0).ToArray();
+            try
+            {
+                Execute(Bd(nodes).BDConnection, null, "CREATE TABLE " + Quote((string)result[0]) + " (" + string.Join(", ", columns.Select(c => Quote(c) + " text")) + ")");
+            }
+            catch (System.Data.Common.DbException ex)
+            {
+                PlatformTools.ext.GuiHelper.ShowDialog(ex.Message, true);
+            }
+        }
+
+        /// <summary>
+        /// Copies a table of a SQLite file, its columns and rows, into a new table of the same
+        /// name in the configuration database.
+        /// </summary>
+        public void AddTableFromFile(NodeConfig[] nodes)
+        {
+            string file = ChooseFile(new OpenFileDialog { CheckFileExists = true, DefaultExt = "sqlite", Filter = "Файлы SQLite|*.sqlite|Все файлы|*.*" });
+            if (file == null)
+                return;
+            if (!sqliteProviderSet)
+            {
+                SQLitePCL.raw.SetProvider(new SQLitePCL.SQLite3Provider_sqlite3());
+                sqliteProviderSet = true;
+            }
+            using (var sqlite = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = file, Mode = SqliteOpenMode.ReadOnly }.ToString()))
+            {
+                sqlite.Open();
+                var tables = new sg.List<object>();
+                using (SqliteCommand command = new SqliteCommand("SELECT name FROM sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite_%' ORDER BY name", sqlite))
+                using (SqliteDataReader reader = command.ExecuteReader())
+                    while (reader.Read())
+                        tables.Add(reader.GetString(0));
+                object[] result = InputDialog.Show("Таблица из файла", new object[] { "Таблица", tables.ToArray() });
+                if (result == null || result[0] == null)
+                    return;
+                string table = (string)result[0];
+                IDbConnection connection = Bd(nodes).BDConnection;
+                int count = 0;
+                using (SqliteCommand command = new SqliteCommand("SELECT * FROM " + Quote(table), sqlite))
+                using (SqliteDataReader reader = command.ExecuteReader())
+                using (IDbTransaction transaction = connection.BeginTransaction())
+                {
+                    // Columns get the types of their SQLite affinity; values of a text column are
+                    // written as text whatever SQLite kept them as.
+                    var types = Enumerable.Range(0, reader.FieldCount).Select(i => PostgresType(reader.GetDataTypeName(i))).ToArray();
+                    var names = Enumerable.Range(0, reader.FieldCount).Select(i => Quote(reader.GetName(i))).ToArray();
+                    Execute(connection, transaction, "CREATE TABLE " + Quote(table) + " (" + string.Join(", ", names.Select((n, i) => n + " " + types[i])) + ")");
+                    string insert = "INSERT INTO " + Quote(table) + " (" + string.Join(", ", names) + ") VALUES (" + string.Join(", ", names.Select((n, i) => "@p" + i)) + ")";
+                    while (reader.Read())
+                    {
+                        object[] values = new object[reader.FieldCount * 2];
+                        for (int i = 0; i < reader.FieldCount; i++)
+                        {
+                            values[i * 2] = "p" + i;
+                            values[i * 2 + 1] = types[i] == "text" && !reader.IsDBNull(i) ? Convert.ToString(reader.GetValue(i), CultureInfo.InvariantCulture) : reader.GetValue(i);
+                        }
+                        Execute(connection, transaction, insert, values);
+                        count++;
+                    }
+                    transaction.Commit();
+                }
+                PlatformTools.ext.GuiHelper.ShowDialog(string.Format("Таблица \"{0}\" добавлена, строк: {1}.", table, count), false);
+            }
+        }
+
+        /// <summary>
+        /// The PostgreSQL type of a SQLite column by the affinity rules of its declared type.
+        /// </summary>
+        private static string PostgresType(string declared)
+        {
+            declared = (declared ?? string.Empty).ToUpperInvariant();
+            if (declared.Contains("INT"))
+                return "bigint";
+            if (declared.Contains("REAL") || declared.Contains("FLOA") || declared.Contains("DOUB"))
+                return "double precision";
+            if (declared.Contains("BLOB"))
+                return "bytea";
+            return "text";
+        }
+
+        /// <summary>
+        /// Runs a statement with parameters given as name, value pairs.
+        /// </summary>
+        private static void Execute(IDbConnection connection, IDbTransaction transaction, string sql, params object[] parameters)
+        {
+            using (IDbCommand command = connection.CreateCommand())
+            {
+                command.CommandText = sql;
+                command.Transaction = transaction;
+                for (int i = 0; i + 1 < parameters.Length; i += 2)
+                {
+                    IDbDataParameter parameter = command.CreateParameter();
+                    parameter.ParameterName = (string)parameters[i];
+                    parameter.Value = parameters[i + 1];
+                    command.Parameters.Add(parameter);
+                }
+                command.ExecuteNonQuery();
+            }
+        }
+
+        /// <summary>
+        /// The file chosen in the dialog, or null.
+        /// </summary>
+        private static string ChooseFile(FileDialog dialog)
+        {
+            using (dialog)
+                return dialog.ShowDialog() == DialogResult.OK ? dialog.FileName : null;
+        }
+
+        private static string ChooseBackup(FileDialog dialog)
+        {
+            dialog.DefaultExt = "backup";
+            dialog.Filter = "Резервные копии базы данных|*.backup|Все файлы|*.*";
+            return ChooseFile(dialog);
+        }
+
+        /// <summary>
+        /// Runs a PostgreSQL tool (from PATH) on the database; its output when it failed, else
+        /// null.
+        /// </summary>
+        private static string RunTool(string tool, string arguments, BDConnectInfo info)
+        {
+            string output = null;
+            int code = PlatformTools.ext.ProcessHelper.ExecuteProgram(tool, string.Format("-h {0} -p {1} -U {2} {3}", info.Host, info.Port, info.LoginAdmin, arguments),
+                new sg.Dictionary<string, string> { { "PGPASSWORD", info.PasswordAdm } }, ref output);
+            if (code == 0)
+                return null;
+            Logging.Logger.Error(output);
+            return output;
+        }
+
+        public void RestoreDatabase(NodeConfig[] nodes)
+        {
+            Restore(nodes, null);
+        }
+
+        /// <summary>
+        /// Only the tables and other objects of the backup, without their data.
+        /// </summary>
+        public void RestoreDatabaseStructure(NodeConfig[] nodes)
+        {
+            Restore(nodes, "-s");
+        }
+
+        /// <summary>
+        /// Replaces the database (or its structure) by the backup's; the program then restarts
+        /// to read the configuration anew, without writing its own over it.
+        /// </summary>
+        private static void Restore(NodeConfig[] nodes, string options)
+        {
+            string file = ChooseBackup(new OpenFileDialog { CheckFileExists = true });
+            if (file == null || !PlatformTools.ext.GuiHelper.ShowDialogQuery("Данные базы данных будут заменены данными из файла. Продолжить?", false))
+                return;
+            BDConnectInfo info = Bd(nodes).BdIndo.ConnectInfo;
+            bool restored = options == null ? PostgresHelper.RestoreDump(null, file, info)
+                : RunTool("pg_restore", string.Format("{0} --clean --if-exists -d {1} \"{2}\"", options, info.BDName, file), info) == null;
+            if (!restored)
+            {
+                PlatformTools.ext.GuiHelper.ShowDialog(string.Format("Не удалось восстановить базу данных из файла \"{0}\" (см. журнал).", file), true);
+                return;
+            }
+            PlatformTools.ext.GuiHelper.ShowDialog("База данных восстановлена. Программа будет перезапущена.", false);
+            PlatformTools.ext.ProcessHelper.Restart();
+        }
+
+        public void SaveDatabase(NodeConfig[] nodes)
+        {
+            string file = ChooseBackup(new SaveFileDialog { AddExtension = true });
+            if (file == null)
+                return;
+            BDConnectInfo info = Bd(nodes).BdIndo.ConnectInfo;
+            string error = RunTool("pg_dump", string.Format("-Fc -f \"{0}\" {1}", file, info.BDName), info);
+            if (error != null)
+                PlatformTools.ext.GuiHelper.ShowDialog(error, true);
+        }
+
+        /// <summary>
+        /// Saves the xml to a file the user chooses, in the encoding of the program's other xml
+        /// files.
+        /// </summary>
+        internal static void SaveXml(XElement xml, string name)
+        {
+            string file = ChooseFile(new SaveFileDialog { AddExtension = true, FileName = name, DefaultExt = "xml", Filter = "Конфигурационные файлы|*.xml|Все файлы|*.*" });
+            if (file == null)
+                return;
+            using (var writer = new XmlTextWriter(file, Encoding.GetEncoding(1251)) { Formatting = Formatting.Indented })
+                xml.Save(writer);
+        }
+
+        /// <summary>
+        /// The IL3500's polling area: the connections with their devices, and the dictionaries
+        /// as its templates.
+        /// </summary>
+        public void SaveIl3500Data(NodeConfig[] nodes)
+        {
+            BDNode bd = Bd(nodes);
+            SaveXml(new XElement("IL3500", bd.Places.Connects?.ToXml(), bd.Dictionaries.ToXml()), "IL3500");
+        }
+
+        /// <summary>
+        /// The IL5000's: the whole places' tree (with the connections) and the dictionaries.
+        /// </summary>
+        public void SaveIl5000Data(NodeConfig[] nodes)
+        {
+            BDNode bd = Bd(nodes);
+            SaveXml(new XElement("IL5000", bd.Places.ToXml(), bd.Dictionaries.ToXml()), "IL5000");
+        }
+
+        public void ExitApplication(NodeConfig[] nodes)
+        {
+            Program.GetMainForm().ExitApplication();
+        }
+
+        public void RestartApplication(NodeConfig[] nodes)
+        {
+            PlatformTools.ext.ProcessHelper.Restart();
+        }
     }
 }

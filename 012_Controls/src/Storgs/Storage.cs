@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
+using System.IO;
+using System.Text;
 using Npgsql;
+using PlatformTools.ext;
 
 namespace Storgs
 {
@@ -66,6 +70,26 @@ namespace Storgs
         }
 
         public static void StripBOM(string file) => throw new NotImplementedException();
-        public static bool RestoreDump(string binDir, string file, BDConfigTepl.BDConnectInfo info) => throw new NotImplementedException();
+
+        /// <summary>
+        /// Restores into the database a backup made by pg_dump -Fc (pg_restore, replacing the
+        /// objects it holds) or a SQL script (psql); binDir is the tools' folder, null or empty
+        /// for PATH. False (the tool's output logged) when it failed.
+        /// </summary>
+        public static bool RestoreDump(string binDir, string file, BDConfigTepl.BDConnectInfo info)
+        {
+            byte[] head = new byte[5];
+            using (FileStream stream = File.OpenRead(file))
+                stream.Read(head, 0, head.Length);
+            bool archive = Encoding.ASCII.GetString(head) == "PGDMP";
+            string tool = archive ? "pg_restore" : "psql";
+            string output = null;
+            int code = ProcessHelper.ExecuteProgram(string.IsNullOrEmpty(binDir) ? tool : Path.Combine(binDir, tool),
+                string.Format("-h {0} -p {1} -U {2} -d {3} {4} \"{5}\"", info.Host, info.Port, info.LoginAdmin, info.BDName, archive ? "--clean --if-exists" : "-q -v ON_ERROR_STOP=1 -f", file),
+                new Dictionary<string, string> { { "PGPASSWORD", info.PasswordAdm } }, ref output);
+            if (code != 0)
+                Logging.Logger.Error(output);
+            return code == 0;
+        }
     }
 }

@@ -45,11 +45,14 @@ namespace PlatformTools.ext
         }
 
         /// <summary>
-        /// Starts a new copy of the program with the same arguments, then ends this one. Under
-        /// Mono the process is the mono runtime, so the entry assembly's path goes first.
+        /// Starts a new copy of the program with the same arguments, then ends this one, once the
+        /// quit hook agrees as for a Quit. Under Mono the process is the mono runtime, so the entry
+        /// assembly's path goes first.
         /// </summary>
         public static void Restart()
         {
+            if (quitHook != null && !quitHook())
+                return;
             string[] args = Environment.GetCommandLineArgs();
             string fileName = Assembly.GetEntryAssembly().Location;
             var arguments = new StringBuilder();
