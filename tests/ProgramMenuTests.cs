@@ -134,6 +134,7 @@ public class ProgramMenuTests : IDisposable
     [Fact]
     public void TemplateAndIl3500DataAreSavedThenExitClosesTheWindow()
     {
+        bool backupPathExisted = Directory.Exists(Program.GetBackupPath());
         string templates = Program.GetBackupPath() + "/Struct";
         string template = Path.Combine(templates, StringLookup.Get(-1511628258));
         Directory.CreateDirectory(templates);
@@ -150,6 +151,8 @@ public class ProgramMenuTests : IDisposable
         finally
         {
             File.Delete(template);
+            if (!backupPathExisted)
+                Directory.Delete(Program.GetBackupPath(), true);
         }
         Assert.Equal(new[] { "1001", "1002" }, XElement.Load(saved).Element("Устройства").Elements("node").Select(n => n.Element("props").Elements("p").Single(p => (string)p.Attribute("n") == "Numbe").Value));
         var connections = XElement.Load(il3500).Elements("node").First();
