@@ -159,7 +159,8 @@ internal static partial class EmbeddedServer
 
 	internal static BDConnectInfo CreateDefaultConnectInfo()
 	{
-		return new BDConnectInfo(StringLookup.Get(-1511623443), serverListenPort, sAdminLogin, sAdminPassword, sAdminPassword);
+		// The database is named after the admin, who logs in with the admin password.
+		return new BDConnectInfo(StringLookup.Get(-1511623443), serverListenPort, sAdminLogin, sAdminLogin, sAdminPassword);
 	}
 	#endregion
 

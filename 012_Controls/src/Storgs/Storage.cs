@@ -31,13 +31,90 @@ namespace Storgs
     /// </summary>
     public class PostGR1
     {
-        public PostGR1(IDbConnection connection) => throw new NotImplementedException();
+        private IDbConnection connection;
 
-        public StorageResponce Connect(InfoConnectPostGr info) => throw new NotImplementedException();
-        public bool GetDatabaseList(out string[] names) => throw new NotImplementedException();
-        public bool New(string name) => throw new NotImplementedException();
-        public void Drop(string name) => throw new NotImplementedException();
-        public void Disconnect() => throw new NotImplementedException();
+        public PostGR1(IDbConnection connection)
+        {
+            this.connection = connection;
+        }
+
+        public StorageResponce Connect(InfoConnectPostGr info)
+        {
+            connection = PostgresHelper.Open(info.HostName, info.Port, info.BDName, info.UserName, info.Password);
+            return connection != null ? StorageResponce.SUC : StorageResponce.Error;
+        }
+
+        /// <summary>
+        /// The names of the server's databases, templates left out; false (the reason is logged)
+        /// when they cannot be read.
+        /// </summary>
+        public bool GetDatabaseList(out string[] names)
+        {
+            names = null;
+            try
+            {
+                var list = new System.Collections.Generic.List<string>();
+                using (IDbCommand command = connection.CreateCommand())
+                {
+                    command.CommandText = "SELECT datname FROM pg_database WHERE NOT datistemplate";
+                    using (IDataReader reader = command.ExecuteReader())
+                        while (reader.Read())
+                            list.Add(reader.GetString(0));
+                }
+                names = list.ToArray();
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Logging.Logger.Error(ex);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Creates the database, owned by the connected user; false (the reason is logged) when it
+        /// cannot be created, also when it exists.
+        /// </summary>
+        public bool New(string name)
+        {
+            try
+            {
+                Execute("CREATE DATABASE " + Quote(name));
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Logging.Logger.Error(ex, name);
+                return false;
+            }
+        }
+
+        public void Drop(string name)
+        {
+            Execute("DROP DATABASE " + Quote(name));
+        }
+
+        public void Disconnect()
+        {
+            connection?.Close();
+            connection = null;
+        }
+
+        private void Execute(string sql)
+        {
+            using (IDbCommand command = connection.CreateCommand())
+            {
+                command.CommandText = sql;
+                command.ExecuteNonQuery();
+            }
+        }
+
+        // A database name is an identifier, not a value, so it is quoted instead of passed as a
+        // parameter; it keeps its case, as GetDatabaseList lists it.
+        private static string Quote(string name)
+        {
+            return "\"" + name.Replace("\"", "\"\"") + "\"";
+        }
     }
 
     public static class PostgresHelper
@@ -65,7 +142,15 @@ namespace Storgs
             }
         }
 
-        public static void StripBOM(string file) => throw new NotImplementedException();
+        /// <summary>
+        /// Removes the UTF-8 byte order mark from the start of the file, if it has one.
+        /// </summary>
+        public static void StripBOM(string file)
+        {
+            byte[] content = System.IO.File.ReadAllBytes(file);
+            if (content.Length >= 3 && content[0] == 0xEF && content[1] == 0xBB && content[2] == 0xBF)
+                System.IO.File.WriteAllBytes(file, System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Skip(content, 3)));
+        }
         public static bool RestoreDump(string binDir, string file, BDConfigTepl.BDConnectInfo info) => throw new NotImplementedException();
     }
 }
