@@ -1,6 +1,8 @@
 using System;
 using System.Windows.Forms;
 using BDConfigTepl;
+using PlatformTools.ext;
+using ReaderTepl;
 
 internal sealed partial class AssessmentPanel
 {
@@ -27,7 +29,15 @@ internal sealed partial class AssessmentPanel
 
     private sealed partial class LoadState
     {
-        public void Load() => throw new NotImplementedException();
+        /// <summary>
+        /// Loads what the reader read into the database, as closing does with SaveDataOnExit;
+        /// the error text stays in loadError.
+        /// </summary>
+        public void Load()
+        {
+            DirectReador reader = Program.GetMainForm().GetCurrentView()?.GetReader();
+            loadError = reader?.WriteAllData();
+        }
     }
 
     private sealed partial class TabCloseContext
@@ -79,17 +89,37 @@ internal sealed partial class AssessmentPanel
     {
         internal sealed partial class WatcherContext
         {
-            public void UpdateStatus() => throw new NotImplementedException();
+            /// <summary>
+            /// Shows the licence's icon: granted, refused, or the server did not answer.
+            /// </summary>
+            public void UpdateStatus()
+            {
+                statusLabel.Image = images.Images[!license.LicenseInfo.Loaded ? 2 : license.CheckLicense() ? 0 : 1];
+            }
         }
 
         internal sealed partial class DescriptionRequest
         {
-            public void ShowDescription() => throw new NotImplementedException();
+            /// <summary>
+            /// The licence state in the status bar, its hint in the tooltip that a click shows.
+            /// </summary>
+            public void ShowDescription()
+            {
+                state.context.statusLabel.Text = "Лицензия: " + description;
+                state.context.statusLabel.ToolTipText = hint;
+            }
         }
 
         internal sealed partial class ActionCache
         {
-            public void OnInvalidLicense() => throw new NotImplementedException();
+            /// <summary>
+            /// The licence does not cover the program: it says so and ends.
+            /// </summary>
+            public void OnInvalidLicense()
+            {
+                GuiHelper.ShowDialog("Лицензия недействительна: " + SharedLicenseState.licenseDescription, true);
+                Program.GetMainForm().ExitApplication();
+            }
         }
     }
 }

@@ -329,6 +329,11 @@ internal static class LayoutHelper
         return settings.GetKeyString("LicensingHost", Logging.LSettings.defaultLicensingHost);
     }
 
+    public static void SetLicensingHost(String value)
+    {
+        settings.SetKeyValue("LicensingHost", value);
+    }
+
     public static Boolean GetUseProxy()
     {
         return settings.GetKeyBool("ShowModem", false);
@@ -400,6 +405,11 @@ internal static class LayoutHelper
         return Int32.TryParse(settings.GetKeyString("AnalyticsAccuracy", null), out value) ? value : (Int32?)null;
     }
 
+    public static void SetAnalyticsAccuracy(Int32? value)
+    {
+        settings.SetKeyValue("AnalyticsAccuracy", value);
+    }
+
     /// <summary>
     /// The analytics table loads every parameter of the database, not only those of the
     /// selection.
@@ -407,6 +417,11 @@ internal static class LayoutHelper
     public static Boolean bet()
     {
         return settings.GetKeyBool("AnalyticsLoadAll", false);
+    }
+
+    public static void SetAnalyticsLoadAll(Boolean value)
+    {
+        settings.SetKeyValue("AnalyticsLoadAll", value);
     }
 
     public static XmlSettings GetSettingsStore()

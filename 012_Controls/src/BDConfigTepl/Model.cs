@@ -346,13 +346,33 @@ namespace BDConfigTepl
     /// </summary>
     public class ProjectItem
     {
-        public System.IO.FileInfo GetFile() => throw new NotImplementedException();
-        public ProjectSettings GetSettings() => throw new NotImplementedException();
+        private readonly System.IO.FileInfo file;
+
+        /// <summary>
+        /// The project's settings file, in the folder of the project.
+        /// </summary>
+        public ProjectItem(System.IO.FileInfo file)
+        {
+            this.file = file;
+        }
+
+        public System.IO.FileInfo GetFile() => file;
+        public ProjectSettings GetSettings() => new ProjectSettings(file.FullName);
     }
 
+    /// <summary>
+    /// Настройки проекта: the keys of its settings file, a missing one null.
+    /// </summary>
     public class ProjectSettings
     {
-        public string Get(string key) => throw new NotImplementedException();
+        private readonly PlatformTools.ext.XmlSettings settings;
+
+        public ProjectSettings(string fileName)
+        {
+            settings = new PlatformTools.ext.XmlSettings(true, fileName);
+        }
+
+        public string Get(string key) => settings.GetKeyString(key, null);
     }
 
     /// <summary>

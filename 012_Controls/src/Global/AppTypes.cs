@@ -164,12 +164,95 @@ public class ContentLoader
     }
 }
 
+/// <summary>
+/// Параметры программы: the settings of the settings file that the program reads; OK writes them
+/// to the file.
+/// </summary>
 public class SettingsForm : Form
 {
+    private readonly CheckBox hideToTray = new CheckBox { Text = "Сворачивать в область уведомлений при закрытии", Checked = LayoutHelper.HideToTrayOnClose() };
+    private readonly CheckBox confirmSave = new CheckBox { Text = "Спрашивать о сохранении настроек при выходе", Checked = LayoutHelper.ConfirmSaveOnExit() };
+    private readonly CheckBox saveData = new CheckBox { Text = "Записывать данные в БД при выходе", Checked = LayoutHelper.SaveDataOnExit() };
+    private readonly CheckBox showInput = new CheckBox { Text = "Показывать диалоги ввода", Checked = LayoutHelper.ber() };
+    private readonly CheckBox analyticsAll = new CheckBox { Text = "Аналитика по всем параметрам базы", Checked = LayoutHelper.bet() };
+    private readonly ComboBox accuracy = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
+    private readonly TextBox licensingHost = new TextBox { Text = LayoutHelper.GetLicensingHost() };
+    private readonly NumericUpDown licensingPort = new NumericUpDown { Minimum = 1, Maximum = 65535, Value = LayoutHelper.GetPortNumber() };
+
+    public SettingsForm()
+    {
+        Text = "Параметры";
+        FormBorderStyle = FormBorderStyle.FixedDialog;
+        StartPosition = FormStartPosition.CenterParent;
+        MaximizeBox = MinimizeBox = ShowInTaskbar = false;
+        AutoSize = true;
+        AutoSizeMode = AutoSizeMode.GrowAndShrink;
+        // The analytics decimals: the parameters' own, or 0 to 6.
+        accuracy.Items.Add("Как в параметре");
+        for (int i = 0; i <= 6; i++)
+            accuracy.Items.Add(i.ToString());
+        accuracy.SelectedIndex = LayoutHelper.bni().HasValue ? Math.Min(LayoutHelper.bni().Value, 6) + 1 : 0;
+
+        var table = new TableLayoutPanel { ColumnCount = 2, AutoSize = true, Dock = DockStyle.Fill, Padding = new Padding(8) };
+        foreach (CheckBox box in new[] { hideToTray, confirmSave, saveData, showInput, analyticsAll })
+        {
+            box.AutoSize = true;
+            table.Controls.Add(box);
+            table.SetColumnSpan(box, 2);
+        }
+        foreach (var row in new[] { Tuple.Create("Точность аналитики", (Control)accuracy), Tuple.Create("Сервер лицензий", (Control)licensingHost), Tuple.Create("Порт сервера лицензий", (Control)licensingPort) })
+        {
+            table.Controls.Add(new Label { Text = row.Item1, AutoSize = true, Anchor = AnchorStyles.Left });
+            table.Controls.Add(row.Item2);
+        }
+        var ok = new Button { Text = "OK", DialogResult = DialogResult.OK };
+        var cancel = new Button { Text = "Отмена", DialogResult = DialogResult.Cancel };
+        ok.Click += Ok_Click;
+        var buttons = new FlowLayoutPanel { FlowDirection = FlowDirection.RightToLeft, AutoSize = true, Dock = DockStyle.Fill };
+        buttons.Controls.AddRange(new Control[] { cancel, ok });
+        table.Controls.Add(buttons);
+        table.SetColumnSpan(buttons, 2);
+        Controls.Add(table);
+        AcceptButton = ok;
+        CancelButton = cancel;
+    }
+
+    private void Ok_Click(object sender, EventArgs e)
+    {
+        LayoutHelper.SetHideToTrayOnClose(hideToTray.Checked);
+        LayoutHelper.SetConfirmSaveOnExit(confirmSave.Checked);
+        LayoutHelper.SetSaveDataOnExit(saveData.Checked);
+        LayoutHelper.beq(showInput.Checked);
+        LayoutHelper.SetAnalyticsLoadAll(analyticsAll.Checked);
+        LayoutHelper.SetAnalyticsAccuracy(accuracy.SelectedIndex > 0 ? accuracy.SelectedIndex - 1 : (int?)null);
+        LayoutHelper.SetLicensingHost(licensingHost.Text.Trim());
+        LayoutHelper.SetPortNumber((int)licensingPort.Value);
+        if (!LayoutHelper.SaveAll())
+            GuiHelper.ShowDialog("При сохранении настроек программы произошла ошибка (см. журнал)!", false);
+    }
 }
 
+/// <summary>
+/// О программе: the product name and version of the program's assembly, with its icon.
+/// </summary>
 public class AboutForm : Form
 {
+    public AboutForm()
+    {
+        var assembly = typeof(AboutForm).Assembly;
+        string product = ((System.Reflection.AssemblyProductAttribute)Attribute.GetCustomAttribute(assembly, typeof(System.Reflection.AssemblyProductAttribute)))?.Product ?? assembly.GetName().Name;
+        Text = "О программе";
+        FormBorderStyle = FormBorderStyle.FixedDialog;
+        StartPosition = FormStartPosition.CenterParent;
+        MaximizeBox = MinimizeBox = ShowInTaskbar = false;
+        ClientSize = new Size(320, 110);
+        Icon = Icon.ExtractAssociatedIcon(System.Reflection.Assembly.GetEntryAssembly().Location);
+        Controls.Add(new PictureBox { Image = Icon?.ToBitmap(), Location = new Point(12, 12), Size = new Size(32, 32), SizeMode = PictureBoxSizeMode.Zoom });
+        Controls.Add(new Label { Text = product + Environment.NewLine + "Версия " + assembly.GetName().Version, Location = new Point(56, 12), AutoSize = true });
+        var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Location = new Point(233, 75) };
+        Controls.Add(ok);
+        AcceptButton = CancelButton = ok;
+    }
 }
 
 public static class Предметные_Области_и_Прикладные_Задачи_ПО

@@ -67,6 +67,11 @@ namespace PlatformTools.Protection
         public BelriniaLicenseInfo LicenseInfo { get; private set; } = new BelriniaLicenseInfo();
 
         /// <summary>
+        /// The server's last answer, null while it did not answer.
+        /// </summary>
+        private string answer;
+
+        /// <summary>
         /// Asks the licence server for the licensed products. Without an answer the information
         /// stays not loaded, and no product is licensed.
         /// </summary>
@@ -84,6 +89,7 @@ namespace PlatformTools.Protection
                     writer.WriteLine("PRODUCTS");
                     string answer = new StreamReader(stream).ReadLine() ?? throw new IOException("Сервер лицензий закрыл соединение");
                     info.Loaded = true;
+                    this.answer = answer;
                     if (answer.StartsWith("GRANTED "))
                         info.Products = new BelriniaLicenseProducts(answer.Substring(8).Split(',')
                             .Select(p => Enum.TryParse(p.Trim(), out BelriniaProduct product) ? (BelriniaProduct?)product : null)
@@ -97,9 +103,39 @@ namespace PlatformTools.Protection
             LicenseInfo = info;
         }
 
-        public bool PrepeaInfoProject(BelriniaSourceTest source, BDNode node) => throw new NotImplementedException();
-        public void TestLicense() => throw new NotImplementedException();
-        public BelriniaLicenseDescription LicenseDescription(BDNode node) => throw new NotImplementedException();
-        public bool CheckLicense() => throw new NotImplementedException();
+        /// <summary>
+        /// The licence is checked for a database the program is connected to.
+        /// </summary>
+        public bool PrepeaInfoProject(BelriniaSourceTest source, BDNode node) => node != null && node.Connected;
+
+        /// <summary>
+        /// Asks the server once more when its information did not load, so a passing network
+        /// failure does not stand until the next check.
+        /// </summary>
+        public void TestLicense()
+        {
+            if (!LicenseInfo.Loaded)
+                LoadLicensInfo();
+        }
+
+        /// <summary>
+        /// The licence state for the status bar: the products granted, the server's refusal, or
+        /// that it did not answer; the hint names the server, the database and the answer.
+        /// </summary>
+        public BelriniaLicenseDescription LicenseDescription(BDNode node)
+        {
+            string hint = string.Format("Сервер лицензий {0}:{1}, база {2}: ", LicensingHost, LicensingPort, node.BdIndo.ConnectInfo);
+            if (!LicenseInfo.Loaded)
+                return new BelriniaLicenseDescription { Description = "Сервер лицензий недоступен", Hint = hint + "нет ответа" };
+            // Both "GRANTED " and "REFUSED " are 8 characters long.
+            string text = answer.Length > 8 ? answer.Substring(8) : answer;
+            return new BelriniaLicenseDescription { Description = (answer.StartsWith("GRANTED ") ? "Выдана: " : "Отказано: ") + text, Hint = hint + answer };
+        }
+
+        /// <summary>
+        /// The product the program runs as is licensed; AppMode lists the products in the order
+        /// of BelriniaProduct after None.
+        /// </summary>
+        public bool CheckLicense() => LicenseInfo.Products[(BelriniaProduct)(Program.GetStartupMode() - AppMode.AssessmentOnline)];
     }
 }
