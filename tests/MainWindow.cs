@@ -208,7 +208,7 @@ static class MainWindow
         var tabs = Get<ExtTabControl>(panel, "tableTemporaryWorkTabControl");
         Func<ExtTabControl.TabItem> tab = () => Enumerable.Range(0, tabs.TabCount).Select(i => tabs[i])
             .FirstOrDefault(t => ((NodeEditorBase)t.Tag).GetTitle() == title && Get<NodeConfig[]>(Get<object>(panel, "selection"), "_nodes")?.SequenceEqual(nodes) == true);
-        try { WaitFor(() => tab() != null, 5000); } catch (TimeoutException) { throw new Exception("DBG tabs=" + string.Join("|", Enumerable.Range(0, tabs.TabCount).Select(i => ((NodeEditorBase)tabs[i].Tag).GetTitle())) + " sel=" + string.Join(",", Get<NodeConfig[]>(Get<object>(panel, "selection"), "_nodes")?.Select(n => n.Name) ?? new string[0])); }
+        WaitFor(() => tab() != null);
         tabs.SelectedIndex = tabs.GetTabIndex(tab());
         WaitFor(() => ((NodeEditorBase)tab().Tag).GetHost() == TabState.Loaded);
         return tab();
