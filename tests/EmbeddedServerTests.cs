@@ -170,7 +170,7 @@ public class EmbeddedServerTests : IDisposable
         Assert.Equal(Encoding.ASCII.GetBytes("SELECT 1;"), File.ReadAllBytes(script));
 
         // A server that cannot be reached is an error.
-        Connect(database, FreePort());
+        Connect(database, MainWindow.FreePort());
         Assert.Equal(StringLookup.Get(-1511634237), EmbeddedServer.ApplyVersionUpgrades(null));
     }
 
@@ -207,18 +207,9 @@ public class EmbeddedServerTests : IDisposable
         Assert.Single(labels);
 
         // No server to connect to, or none running, is an error.
-        Connect(existing, FreePort());
+        Connect(existing, MainWindow.FreePort());
         Assert.Equal(StringLookup.Get(-1511621237), Call("CreateDatabase", (Action<string>)null));
         EmbeddedServer.SetConnectInfo(null);
         Assert.Equal(StringLookup.Get(-1511621490), Call("CreateDatabase", (Action<string>)null));
-    }
-
-    static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
     }
 }

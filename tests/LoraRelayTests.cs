@@ -23,15 +23,6 @@ public class LoraRelayTests
         public override string ReadLine() => Lines.Take();
     }
 
-    static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
-    }
-
     static int Post(int port, string body)
     {
         var request = (HttpWebRequest)WebRequest.Create($"http://127.0.0.1:{port}/relay");
@@ -47,7 +38,7 @@ public class LoraRelayTests
     [Fact]
     public void RelaysUplinksToTcpClient()
     {
-        int httpPort = FreePort(), tcpPort = FreePort();
+        int httpPort = MainWindow.FreePort(), tcpPort = MainWindow.FreePort();
         var input = new QueueReader();
         Console.SetIn(input);
         var main = typeof(ConsoleChirpHandler).Assembly.GetType("Pulsar.LORA.Console.Program")

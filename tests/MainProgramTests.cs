@@ -22,10 +22,7 @@ public class MainProgramTests
     [Fact]
     public void RefusedLicenceEndsProgramBeforeAnyWindow()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
+        int port = MainWindow.FreePort();
 
         string dir = AppDomain.CurrentDomain.BaseDirectory;
         using (var licenceServer = Start(Path.Combine(dir, "LicenseServer.exe"), port.ToString()))

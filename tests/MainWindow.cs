@@ -64,6 +64,18 @@ static class MainWindow
         }
     }
 
+    /// <summary>
+    /// A loopback TCP port that was free a moment ago.
+    /// </summary>
+    internal static int FreePort()
+    {
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
     internal static NpgsqlConnection Open(string database)
     {
         var connection = new NpgsqlConnection(new NpgsqlConnectionStringBuilder { Host = Host, Port = Port, Database = database, Username = Login, Password = Password, Pooling = false }.ConnectionString);

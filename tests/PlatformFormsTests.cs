@@ -341,10 +341,7 @@ public class PlatformFormsTests : IDisposable
     [Fact]
     public void Server104RunsInTheOutputWindowUntilItCloses()
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
+        int port = MainWindow.FreePort();
         var process = new Process { StartInfo = { FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Server104.exe"), Arguments = "/Slave " + port + " 127.0.0.1 3 1000" } };
         using (var window = new ExternalExecuteForm(process))
         {

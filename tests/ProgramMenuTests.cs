@@ -28,10 +28,7 @@ public class ProgramMenuTests : IDisposable
         MainWindow.Fill(database);
         // A port of its own for the reader the window publishes, beside other test runs.
         BDNode bd = MainWindow.Load(database);
-        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        listener.Start();
-        bd.Starter.remotingPort = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
+        bd.Starter.remotingPort = MainWindow.FreePort();
         bd.bdconnect.Save(bd);
         bd.bdconnect.Close();
         form = MainWindow.Start(database);

@@ -48,10 +48,7 @@ public class UspdTests : IDisposable
     [Fact]
     public void ConnectsToADeviceThatCallsIn()
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
+        int port = MainWindow.FreePort();
 
         var listening = new USPD.Connection(port);
         var connect = Task.Run(() => listening.Connect());

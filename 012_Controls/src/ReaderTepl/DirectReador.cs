@@ -137,7 +137,7 @@ namespace ReaderTepl
             return ConnectReads.Concat(UspdReads).FirstOrDefault(r => r.OwnerConnect == connect);
         }
 
-        private static DeviceNode DeviceOf(ResourceParameter parameter) => parameter.PointNod?.Deviceparametr?.ParentNode as DeviceNode;
+        internal static DeviceNode DeviceOf(ResourceParameter parameter) => parameter.PointNod?.Deviceparametr?.ParentNode as DeviceNode;
 
         /// <summary>
         /// Queues a read of the parameter's current value, done by its connection's next poll
@@ -433,7 +433,7 @@ namespace ReaderTepl
             TaskInfo[] tasks;
             lock (queue)
             {
-                tasks = queue.Where(t => DeviceOf(t.Parameter) == device).ToArray();
+                tasks = queue.Where(t => DirectReador.DeviceOf(t.Parameter) == device).ToArray();
                 queue.RemoveAll(tasks.Contains);
             }
             foreach (TaskInfo late in tasks.Where(t => t.Canceled || t.Until < now))
@@ -476,8 +476,6 @@ namespace ReaderTepl
             }
             return false;
         }
-
-        private static DeviceNode DeviceOf(ResourceParameter parameter) => parameter.PointNod?.Deviceparametr?.ParentNode as DeviceNode;
 
         /// <summary>
         /// Runs one exchange with the device on the link through 003's ThreadRead and waits for
