@@ -32,7 +32,7 @@ public class EditorTabsTests : IDisposable
     {
         MainWindow.Fill(database);
         BDNode bd = MainWindow.Load(database);
-        var placeType = (TypePlaceNode)bd.Dictionaries.TypesPlace.ChildNod.Single();
+        var placeType = (TypePlaceNode)bd.Dictionaries.TypesPlace.ChildNod.Last();
         var additions = new TypePlaceAdditionProperties { Name = "Дополнительные свойства" };
         placeType.AddChild(additions);
         additions.AddChild(new PropertyTypePlace { Name = "Широта" });
@@ -44,8 +44,8 @@ public class EditorTabsTests : IDisposable
         first.PropertyValues["Долгота"] = 27.5.ToString();
         third.PropertyValues["Широта"] = 59.9.ToString();
         third.PropertyValues["Долгота"] = 30.3.ToString();
-        var groupType = (TypeResourceGroup)bd.Dictionaries.TypesResource.ChildNod.Single().ChildNod.Single();
-        var parameter = new ScalesResourceParameter { Type = (TypeResourceParameter)groupType.ChildNod.Single(), Name = "Q" };
+        var groupType = (TypeResourceGroup)bd.Dictionaries.TypesResource.ChildNod.First().ChildNod.Single();
+        var parameter = new ScalesResourceParameter { Type = (TypeResourceParameter)groupType.ChildNod.First(), Name = "Q" };
         first.Resource.Single().NewResourceGroup(groupType).AddChild(parameter);
         parameter.ParametrTasks.tsk[TaskTypes.T1] = new TaskItem { Activ = true, DateStart = Start, Period = 900 };
         bd.bdconnect.Save(bd);

@@ -84,28 +84,23 @@ static class MainWindow
     }
 
     /// <summary>
-    /// Two points with a resource each, and a connection with a configuration of two devices;
-    /// the dictionaries describe the resource's group and parameter.
+    /// A place type "Котельная" with two points, each with a resource of the schema's first type
+    /// (Теплоэнергия: Текущие: Q, V), and a connection with a configuration of two devices of
+    /// the schema's Pulsar type (model 1).
     /// </summary>
     internal static void Fill(string database)
     {
         BDNode bd = Load(database);
         var placeType = new BDConfigTepl.Dictionary.TypePlaceNode { Name = "Котельная" };
         bd.Dictionaries.TypesPlace.AddChild(placeType);
-        var resourceType = new BDConfigTepl.Dictionary.TypeResource { Name = "Теплоэнергия" };
-        bd.Dictionaries.TypesResource.AddChild(resourceType);
-        var groupType = new BDConfigTepl.Dictionary.TypeResourceGroup { Name = "Текущие" };
-        resourceType.AddChild(groupType);
-        groupType.AddChild(new BDConfigTepl.Dictionary.TypeResourceParameter { Name = "Q" });
-        var deviceType = new BDConfigTepl.Dictionary.TypeDevice { Name = "Pulsar", Model = 1 };
-        bd.Dictionaries.TypesDevice.AddChild(deviceType);
+        var resourceType = (BDConfigTepl.Dictionary.TypeResource)bd.Dictionaries.TypesResource.ChildNod.First();
+        var deviceType = (BDConfigTepl.Dictionary.TypeDevice)bd.Dictionaries.TypesDevice.ChildNod.First(t => t.Name == "Pulsar");
         foreach (string name in new[] { "Котельная 1", "Котельная 2" })
         {
             var point = new BDConfigTepl.Assessment.Node(name, "", placeType);
             bd.Places.AddChild(point);
             point.NewResource(resourceType);
         }
-        bd.Places.AddConnectionGroup(true);
         ConnectConfigNode configuration = bd.Places.Connects.NewConnection(ConnectType.enTypeConnect.HAND).NewCongiguration();
         configuration.Name = "Конфигурация";
         bd.bdconnect.Save(bd);

@@ -15,7 +15,7 @@ using Xunit;
 [Collection("AppDir")]
 public class NodeActionsTests : IDisposable
 {
-    readonly string database = MainWindow.CreateDatabase();
+    string database = MainWindow.CreateDatabase();
     MainForm2 form;
     AssessmentPanel panel;
     ViewContext places, connects;
@@ -23,6 +23,11 @@ public class NodeActionsTests : IDisposable
     public NodeActionsTests()
     {
         MainWindow.Fill(database);
+        Start();
+    }
+
+    void Start()
+    {
         form = MainWindow.Start(database);
         panel = MainWindow.Get<AssessmentPanel>(form, "assessmentPanel");
         places = MainWindow.Get<ViewContext>(panel, "tableBD");
@@ -54,6 +59,29 @@ public class NodeActionsTests : IDisposable
     {
         MainWindow.Close(form);
         return MainWindow.Load(database);
+    }
+
+    [Fact]
+    public void NewDatabaseBringsTheEntriesThePointResourceConnectionAndDeviceAreAddedFrom()
+    {
+        MainWindow.Close(form);
+        MainWindow.DropDatabase(database);
+        database = MainWindow.CreateDatabase();
+        Start();
+        using (new Dialogs(Dialogs.Fill("Объект 1", "Место учета"), Dialogs.Fill("Электроэнергия"), Dialogs.Fill("Линия", "К1", "LPT"), Dialogs.Fill("PulsarM", "2001")))
+        {
+            MainWindow.Click(TableMenu(), "FULL_REQUEST");
+            MainWindow.Click(MainWindow.Menu(places, Point("Объект 1")), "I_READ_DATA");
+            MainWindow.Click(TableMenu(), "EDIT_PROPERTES");
+            MainWindow.Click(MainWindow.Menu(connects, panel.CurrentNode.Connects.ChildNod.Single().ChildNod.Single()), StringLookup.Get(-1511604392));
+        }
+        Assert.Equal(new[] { "Объект 1", " Электроэнергия" }, MainWindow.Rows(places));
+        Assert.Equal(new[] { "Линия", " К1", "  PulsarM №2001" }, MainWindow.Rows(connects));
+
+        BDNode read = CloseAndReload();
+        Assert.Equal(new[] { "Широта", "Долгота" }, read.Places.ChildNod.OfType<Node>().Single().TypePlace.AdditionProperties.ChildNod.Select(n => n.Name));
+        var device = (DeviceNode)read.Places.Connects.ChildNod.Single().ChildNod.Single().ChildNod.Single();
+        Assert.NotNull(DeviceTools.DeviceInitializer.Init(device.DeviceType.Model, null));
     }
 
     [Fact]
@@ -147,7 +175,7 @@ public class NodeActionsTests : IDisposable
         MainWindow.Click(items, "ONLY_MODEM_INIT");
 
         var read = CloseAndReload().Dictionaries;
-        Assert.Equal(new[] { "Котельная", "Тип места учета" }, read.TypesPlace.ChildNod.Select(n => n.Name));
+        Assert.Equal(new[] { "Место учета", "Котельная", "Тип места учета" }, read.TypesPlace.ChildNod.Select(n => n.Name));
         Assert.Equal("Свойство", read.TypesPlace.ChildNod.Cast<BDConfigTepl.Dictionary.TypePlaceNode>().Last().AdditionProperties.ChildNod.Single().Name);
         Assert.Equal(new[] { "Тип датчика", "Метрологическое значение", "Пользовательское значение", "Договорное значение" },
             new NodeConfig[] { read.TypesSensor, read.MetrologicalValues, read.UserValues, read.ContractValues }.Select(n => n.ChildNod.Single().Name));

@@ -47,9 +47,9 @@ public class ParameterGridTests : IDisposable
     void AddParameters()
     {
         BDNode bd = MainWindow.Load(database);
-        var resourceType = (BDConfigTepl.Dictionary.TypeResource)bd.Dictionaries.TypesResource.ChildNod.Single();
+        var resourceType = (BDConfigTepl.Dictionary.TypeResource)bd.Dictionaries.TypesResource.ChildNod.First();
         var current = (BDConfigTepl.Dictionary.TypeResourceGroup)resourceType.ChildNod.Single();
-        var q = (BDConfigTepl.Dictionary.TypeResourceParameter)current.ChildNod.Single();
+        var q = (BDConfigTepl.Dictionary.TypeResourceParameter)current.ChildNod.First();
         var p = new BDConfigTepl.Dictionary.TypeResourceParameter { Name = "P" };
         current.AddChild(p);
         var archive = new BDConfigTepl.Dictionary.TypeResourceGroup { Name = "Архивные" };

@@ -45,12 +45,16 @@ public class PlatformFormsTests : IDisposable
     }
 
     /// <summary>
-    /// A new database with a place type, a resource type of one group of two parameters, a device
-    /// type and two points, the first with that resource; saved, so references have ids.
+    /// A new database whose place, resource and device types are two place types, a resource type
+    /// of one group of two parameters and one without, a device type; two points, the first with
+    /// that resource; saved, so references have ids.
     /// </summary>
     BDNode Open()
     {
         database = MainWindow.CreateDatabase();
+        using (var connection = MainWindow.Open(database))
+        using (var command = new Npgsql.NpgsqlCommand("DELETE FROM nodes WHERE parent_id IN (SELECT id FROM nodes WHERE type IN ('TypesPlaceNode', 'TypesResourceNode', 'TypesDeviceNode'))", connection))
+            command.ExecuteNonQuery();
         bd = MainWindow.Load(database);
         bd.Dictionaries.TypesPlace.AddChild(new TypePlaceNode { Name = "Котельная" });
         bd.Dictionaries.TypesPlace.AddChild(new TypePlaceNode { Name = "ЦТП" });

@@ -55,7 +55,7 @@ public class PropertyGridTests : IDisposable
     void AddParameters()
     {
         BDNode bd = MainWindow.Load(database);
-        var groupType = (TypeResourceGroup)bd.Dictionaries.TypesResource.ChildNod.Single().ChildNod.Single();
+        var groupType = (TypeResourceGroup)bd.Dictionaries.TypesResource.ChildNod.First().ChildNod.Single();
         foreach (Node point in bd.Places.ChildNod.OfType<Node>())
         {
             ResourceGroup group = point.Resource.Single().NewResourceGroup(groupType);

@@ -43,7 +43,7 @@ public class ReaderTests : IDisposable
     {
         MainWindow.Fill(database);
         BDNode bd = MainWindow.Load(database);
-        var groupType = (TypeResourceGroup)bd.Dictionaries.TypesResource.ChildNod.Single().ChildNod.Single();
+        var groupType = (TypeResourceGroup)bd.Dictionaries.TypesResource.ChildNod.First().ChildNod.Single();
         var configuration = (ConnectConfigNode)bd.Places.Connects.ChildNod.Single().ChildNod.Single();
         var noDriver = new TypeDevice { Name = "Модель 18", Model = 18 };
         bd.Dictionaries.TypesDevice.AddChild(noDriver);
@@ -51,13 +51,13 @@ public class ReaderTests : IDisposable
         var concentrated = new DeviceNode { Name = "Pulsar", DeviceType = configuration.ChildNod.Cast<DeviceNode>().First().DeviceType, Numbe = "1004" };
         bd.Places.Connects.NewConnection(ConnectType.enTypeConnect.USPD).NewCongiguration().AddChild(concentrated);
         DeviceNode[] devices = configuration.ChildNod.Cast<DeviceNode>().Where(d => d.Numbe != "1002").Concat(new[] { concentrated }).ToArray();
-        var third = new Node("Котельная 3", "", (TypePlaceNode)bd.Dictionaries.TypesPlace.ChildNod.Single());
+        var third = new Node("Котельная 3", "", (TypePlaceNode)bd.Dictionaries.TypesPlace.ChildNod.Last());
         bd.Places.AddChild(third);
-        third.NewResource((TypeResource)bd.Dictionaries.TypesResource.ChildNod.Single());
+        third.NewResource((TypeResource)bd.Dictionaries.TypesResource.ChildNod.First());
         Node[] points = bd.Places.ChildNod.OfType<Node>().ToArray();
         for (int i = 0; i < 3; i++)
         {
-            ResourceParameter parameter = points[i].Resource.Single().NewResourceGroup(groupType).NewResourceParametr((TypeResourceParameter)groupType.ChildNod.Single());
+            ResourceParameter parameter = points[i].Resource.Single().NewResourceGroup(groupType).NewResourceParametr((TypeResourceParameter)groupType.ChildNod.First());
             parameter.ParametrTasks.tsk[TaskTypes.T1] = new TaskItem { Activ = true, DateStart = DateTime.Now.AddHours(-1), Period = 3600 };
             var channel = new DeviceParametr { Name = "energy" };
             devices[i].AddChild(channel);
