@@ -105,7 +105,10 @@ public class ReaderTests : IDisposable
     {
         var rows = MainWindow.Get<ListView>(form.GetCurrentView(), "lvConnectReads");
         var lineless = (ConnParToConnRead)reader.ConnectReads.Last();
-        MainWindow.WaitFor(() => Kept(Parameter(0)).Length > 0 && read.TotalCountMissingQueries > 0 && lineless.TotalCountQueries > 0 && rows.Items.Count == 2);
+        // the panel's traffic totals add up its rows' traffic
+        var received = MainWindow.Get<Label>(form.GetCurrentView(), "stmInputCnt");
+        MainWindow.WaitFor(() => Kept(Parameter(0)).Length > 0 && read.TotalCountMissingQueries > 0 && lineless.TotalCountQueries > 0 && rows.Items.Count == 2
+            && received.Text == "Входящий трафик: " + rows.Items[0].SubItems[3].Text && read.RxBytes > 0);
 
         (DateTime time, double? value, int quality) = Kept(Parameter(0)).Single();
         Assert.InRange(Math.Abs(value.Value - (double)Meter.Read("energy", time)), 0, 0.0015);

@@ -495,12 +495,19 @@ namespace PlatformTools.ext
         }
 
         /// <summary>
-        /// Число из строки, 0 когда строка не разбирается.
+        /// Число из строки, также количество байт с единицей, как его пишет ToTrafficString;
+        /// 0 когда строка не разбирается.
         /// </summary>
         public static int ToInt32(this string text)
         {
             int value;
-            return int.TryParse(text, out value) ? value : 0;
+            if (int.TryParse(text, out value))
+                return value;
+            string[] units = { "Б", "КБ", "МБ", "ГБ" };
+            string[] parts = (text ?? string.Empty).Split(' ');
+            int unit = parts.Length == 2 ? Array.IndexOf(units, parts[1]) : -1;
+            double number;
+            return unit >= 0 && double.TryParse(parts[0], out number) ? (int)(number * Math.Pow(1024, unit)) : 0;
         }
     }
 
