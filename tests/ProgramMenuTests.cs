@@ -98,20 +98,24 @@ public class ProgramMenuTests : IDisposable
     [Fact]
     public void TablesAreAddedEmptyOrFromASqliteFile()
     {
-        string file = Path.Combine(folder, "readings.sqlite");
+        string file = Path.Combine(folder, "readings.sqlite"), text = Path.Combine(folder, "notes.sqlite");
+        File.WriteAllText(text, "это не база данных");
         SQLitePCL.raw.SetProvider(new SQLitePCL.SQLite3Provider_sqlite3());
         using (var sqlite = new SqliteConnection("Data Source=" + file))
         {
             sqlite.Open();
             new SqliteCommand("CREATE TABLE readings (id INTEGER, name TEXT, value REAL, note);" +
-                "INSERT INTO readings VALUES (1, 'Q', 1.5, 'a''b'), (2, NULL, NULL, 7)", sqlite).ExecuteNonQuery();
+                "INSERT INTO readings VALUES (1, 'Q', 1.5, NULL), (2, NULL, NULL, 7), (3, 'V', 2, 'a''b')", sqlite).ExecuteNonQuery();
         }
 
-        using (var dialogs = new Dialogs(Dialogs.Fill("Журнал", "Дата, Текст"), Dialogs.SaveAs(file), Dialogs.Fill("readings")))
+        using (var dialogs = new Dialogs(Dialogs.Fill("Журнал", "Дата, Текст"), Dialogs.SaveAs(file), Dialogs.Fill("readings"), Dialogs.SaveAs(text)))
         {
             MainWindow.Click(ProgramMenu(), "Добавить таблицу ");
             MainWindow.Click(ProgramMenu(), "Добавить таблицу из файла *.sqlite");
-            Assert.Equal("Таблица \"readings\" добавлена, строк: 2.", dialogs.Messages.Single());
+            // a column declared without a type keeps its values, a NULL first among them
+            Assert.Equal("Таблица \"readings\" добавлена, строк: 3.", dialogs.Messages.Single());
+            MainWindow.Click(ProgramMenu(), "Добавить таблицу из файла *.sqlite");
+            Assert.Contains("file is not a database", dialogs.Messages.Last());
         }
 
         using (var connection = MainWindow.Open(database))
@@ -119,12 +123,16 @@ public class ProgramMenuTests : IDisposable
             using (var reader = new NpgsqlCommand("SELECT id, name, value, note FROM readings ORDER BY id", connection).ExecuteReader())
             {
                 Assert.True(reader.Read());
-                Assert.Equal((1L, "Q", 1.5, "a'b"), (reader.GetInt64(0), reader.GetString(1), reader.GetDouble(2), reader.GetString(3)));
+                Assert.Equal((1L, "Q", 1.5, true), (reader.GetInt64(0), reader.GetString(1), reader.GetDouble(2), reader.IsDBNull(3)));
                 Assert.True(reader.Read());
                 Assert.Equal((2L, true, true, "7"), (reader.GetInt64(0), reader.IsDBNull(1), reader.IsDBNull(2), reader.GetString(3)));
+                Assert.True(reader.Read());
+                Assert.Equal("a'b", reader.GetString(3));
             }
             var columns = new NpgsqlCommand("SELECT string_agg(column_name || ' ' || data_type, ', ' ORDER BY ordinal_position) FROM information_schema.columns WHERE table_name = 'Журнал'", connection).ExecuteScalar();
             Assert.Equal("Дата text, Текст text", columns);
+            var tables = new NpgsqlCommand("SELECT string_agg(table_name, ', ' ORDER BY table_name) FROM information_schema.tables WHERE table_schema = 'public'", connection).ExecuteScalar();
+            Assert.Equal("bd_properties, nodes, parameter_values, readings, Журнал", tables);
         }
     }
 

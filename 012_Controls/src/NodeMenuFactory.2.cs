@@ -291,6 +291,21 @@ internal static partial class NodeMenuFactory
                 SQLitePCL.raw.SetProvider(new SQLitePCL.SQLite3Provider_sqlite3());
                 sqliteProviderSet = true;
             }
+            try
+            {
+                CopyTable(nodes, file);
+            }
+            catch (System.Data.Common.DbException ex)
+            {
+                PlatformTools.ext.GuiHelper.ShowDialog(ex.Message, true);
+            }
+        }
+
+        /// <summary>
+        /// Copies the table chosen of those of the SQLite file.
+        /// </summary>
+        private static void CopyTable(NodeConfig[] nodes, string file)
+        {
             using (var sqlite = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = file, Mode = SqliteOpenMode.ReadOnly }.ToString()))
             {
                 sqlite.Open();
@@ -305,13 +320,19 @@ internal static partial class NodeMenuFactory
                 string table = (string)result[0];
                 IDbConnection connection = Bd(nodes).BDConnection;
                 int count = 0;
+                var declared = new sg.List<string>();
+                using (SqliteCommand command = new SqliteCommand("PRAGMA table_info(" + Quote(table) + ")", sqlite))
+                using (SqliteDataReader reader = command.ExecuteReader())
+                    while (reader.Read())
+                        declared.Add(reader.GetString(2));
                 using (SqliteCommand command = new SqliteCommand("SELECT * FROM " + Quote(table), sqlite))
                 using (SqliteDataReader reader = command.ExecuteReader())
                 using (IDbTransaction transaction = connection.BeginTransaction())
                 {
-                    // Columns get the types of their SQLite affinity; values of a text column are
-                    // written as text whatever SQLite kept them as.
-                    var types = Enumerable.Range(0, reader.FieldCount).Select(i => PostgresType(reader.GetDataTypeName(i))).ToArray();
+                    // Columns get the types of their SQLite affinity by their declared types (a
+                    // column declared without one keeps any value: text); values of a text column
+                    // are written as text whatever SQLite kept them as.
+                    var types = declared.Select(PostgresType).ToArray();
                     var names = Enumerable.Range(0, reader.FieldCount).Select(i => Quote(reader.GetName(i))).ToArray();
                     Execute(connection, transaction, "CREATE TABLE " + Quote(table) + " (" + string.Join(", ", names.Select((n, i) => n + " " + types[i])) + ")");
                     string insert = "INSERT INTO " + Quote(table) + " (" + string.Join(", ", names) + ") VALUES (" + string.Join(", ", names.Select((n, i) => "@p" + i)) + ")";
