@@ -206,6 +206,18 @@ public class EmbeddedServerTests : IDisposable
         Assert.Null(Call("CreateDatabase", (Action<string>)labels.Add));
         Assert.Single(labels);
 
+        // A new database whose initial dump is missing is dropped again.
+        string undumped = "iaskue_test_" + Guid.NewGuid().ToString("N").Substring(0, 12);
+        databases.Add(undumped);
+        Connect(undumped);
+        Assert.Equal(StringLookup.Get(-1511622588), Call("CreateDatabase", (Action<string>)null));
+        using (var server = MainWindow.Open(PostgresHelper.DB_INITIAL_NAME))
+        using (var command = new Npgsql.NpgsqlCommand("SELECT count(*) FROM pg_database WHERE datname = @name", server))
+        {
+            command.Parameters.AddWithValue("name", undumped);
+            Assert.Equal(0L, command.ExecuteScalar());
+        }
+
         // No server to connect to, or none running, is an error.
         Connect(existing, MainWindow.FreePort());
         Assert.Equal(StringLookup.Get(-1511621237), Call("CreateDatabase", (Action<string>)null));

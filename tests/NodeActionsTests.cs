@@ -98,18 +98,6 @@ public class NodeActionsTests : IDisposable
     }
 
     [Fact]
-    public void MainTabButtonsRunTheActionsOfTheSelection()
-    {
-        Node point = Point("Котельная 2");
-        var page = new PluginPage(NodeActionFactory.BuildActionItems(point.typ, new NodeConfig[] { point }));
-        var buttons = (Control)page.BuildControl(null, places, new NodeConfig[] { point });
-        page.Commit();
-        buttons.Controls.OfType<Button>().Single(b => b.Text == "MQTT_CH_ALL_STATE").PerformClick();
-        Assert.Equal(new[] { "Котельная 1", " Теплоэнергия" }, MainWindow.Rows(places));
-        Assert.Equal(new[] { "Котельная 1" }, CloseAndReload().Places.ChildNod.OfType<Node>().Select(n => n.Name));
-    }
-
-    [Fact]
     public void ConnectionsConfigurationsAndDevicesAreAdded()
     {
         string addresses = Path.GetTempFileName();

@@ -147,10 +147,13 @@ namespace Storgs
         }
 
         /// <summary>
-        /// Removes the UTF-8 byte order mark from the start of the file, if it has one.
+        /// Removes the UTF-8 byte order mark from the start of the file, if it has one; a missing
+        /// file has none.
         /// </summary>
         public static void StripBOM(string file)
         {
+            if (!File.Exists(file))
+                return;
             byte[] content = System.IO.File.ReadAllBytes(file);
             if (content.Length >= 3 && content[0] == 0xEF && content[1] == 0xBB && content[2] == 0xBF)
                 System.IO.File.WriteAllBytes(file, System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Skip(content, 3)));
@@ -159,10 +162,15 @@ namespace Storgs
         /// <summary>
         /// Restores into the database a backup made by pg_dump -Fc (pg_restore, replacing the
         /// objects it holds) or a SQL script (psql); binDir is the tools' folder, null or empty
-        /// for PATH. False (the tool's output logged) when it failed.
+        /// for PATH. False (the tool's output logged) when it failed, or the file is missing.
         /// </summary>
         public static bool RestoreDump(string binDir, string file, BDConfigTepl.BDConnectInfo info)
         {
+            if (!File.Exists(file))
+            {
+                Logging.Logger.Error(string.Format("Файл \"{0}\" не найден", file));
+                return false;
+            }
             byte[] head = new byte[5];
             using (FileStream stream = File.OpenRead(file))
                 stream.Read(head, 0, head.Length);
