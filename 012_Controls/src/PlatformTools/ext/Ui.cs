@@ -477,17 +477,21 @@ namespace PlatformTools.ext
         public static string ToTrafficString(this long bytes)
         {
             if (Math.Abs(bytes) < 1024)
-                return bytes + " Б";
-            string[] units = { "КБ", "МБ", "ГБ" };
+                return bytes + " " + TrafficUnits[0];
             double value = bytes / 1024.0;
-            int unit = 0;
-            while (Math.Abs(value) >= 1024 && unit < units.Length - 1)
+            int unit = 1;
+            while (Math.Abs(value) >= 1024 && unit < TrafficUnits.Length - 1)
             {
                 value /= 1024;
                 unit++;
             }
-            return value.ToString("0.0") + " " + units[unit];
+            return value.ToString("0.0") + " " + TrafficUnits[unit];
         }
+
+        /// <summary>
+        /// The units of ToTrafficString, each 1024 times the one before.
+        /// </summary>
+        private static readonly string[] TrafficUnits = { "Б", "КБ", "МБ", "ГБ" };
 
         public static string ToTrafficString(this int bytes)
         {
@@ -503,9 +507,8 @@ namespace PlatformTools.ext
             int value;
             if (int.TryParse(text, out value))
                 return value;
-            string[] units = { "Б", "КБ", "МБ", "ГБ" };
             string[] parts = (text ?? string.Empty).Split(' ');
-            int unit = parts.Length == 2 ? Array.IndexOf(units, parts[1]) : -1;
+            int unit = parts.Length == 2 ? Array.IndexOf(TrafficUnits, parts[1]) : -1;
             double number;
             return unit >= 0 && double.TryParse(parts[0], out number) ? (int)(number * Math.Pow(1024, unit)) : 0;
         }
