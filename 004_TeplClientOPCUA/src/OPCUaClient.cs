@@ -53,11 +53,6 @@ namespace TeplClientOPC_UA
             m_configuration.SecurityConfiguration.ApplicationCertificate.SubjectName = appName;
             m_appCertificate = m_configuration.SecurityConfiguration.ApplicationCertificate.Find();
             m_configuration.SecurityConfiguration.ApplicationCertificate.Certificate = m_appCertificate;
-            m_configuration.SecurityConfiguration.AddTrustedPeer(m_endpoint.Description.ServerCertificate);
-            
-            CertificateIdentifier cert = new CertificateIdentifier(m_endpoint.Description.ServerCertificate);
-           ((List<CertificateIdentifier>)m_configuration.SecurityConfiguration.TrustedPeerCertificates.TrustedCertificates).Add(cert);
-            ((List<CertificateIdentifier>)m_configuration.SecurityConfiguration.TrustedIssuerCertificates.TrustedCertificates).Add(cert);            
             m_configuration.CertificateValidator = new CertificateValidator();
             m_configuration.CertificateValidator.Update(m_configuration);
         }
@@ -106,6 +101,12 @@ namespace TeplClientOPC_UA
             catch (Exception e)
             {
                 Logger.AddMessage(e);
+                if (!connected)
+                {
+                    if (m_session != null) m_session.Dispose();     // the session disposes its channel
+                    else if (m_channel != null) m_channel.Dispose();
+                    m_session = null;
+                }
                 return false;
             }
 
