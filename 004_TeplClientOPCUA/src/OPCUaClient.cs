@@ -265,52 +265,56 @@ namespace TeplClientOPC_UA
                     ExtensionObject data = new ExtensionObject(NodeId.ToExpandedNodeId(nodeId, m_session.NamespaceUris));
                     data.Body = details;
 
-                   ResponseHeader responseHeader = this.m_session.HistoryRead(
-                        requestHeader,
-                        data,
-                        TimestampsToReturn.Source,
-                        false,
-                        nodesToRead,
-                        out results,
-                        out diagnosticInfos);
-
                     ArrayList arrayArh = new ArrayList();
-                    for (int i = 0; i <results.Count; i++)
+                    do
                     {
-                        if (StatusCode.IsBad(results[i].StatusCode))
-                        {
-                            ServiceResult result = ClientBase.GetResult(results[i].StatusCode, i, diagnosticInfos, responseHeader);
-                            Logger.AddMessage(String.Format("History Read Failed for {0} Error: {1}", nodesToRead[i].NodeId, result.ToLongString()));
-                           
-                        }
-                        else
-                        {
-                            HistoryData values = (HistoryData)results[i].HistoryData.Body;
+                       ResponseHeader responseHeader = this.m_session.HistoryRead(
+                            requestHeader,
+                            data,
+                            TimestampsToReturn.Source,
+                            false,
+                            nodesToRead,
+                            out results,
+                            out diagnosticInfos);
 
-                            Logger.AddMessage("Arhivs for " + nodesToRead[i].NodeId);
-                          
-                            foreach (DataValue value in values.DataValues)
+                        for (int i = 0; i <results.Count; i++)
+                        {
+                            if (StatusCode.IsBad(results[i].StatusCode))
                             {
-                                if (StatusCode.IsGood(value.StatusCode))
-                                {
-                                    if (value.SourceTimestamp > startdate)
-                                    {
-                                            ParametrValue arhValue = new ParametrValue();
-                                            arhValue.Time = value.SourceTimestamp;
-                                            arhValue.Value = value.Value;
-                                            arhValue.Qualit = 192;
-
-                                            arrayArh.Add(arhValue);
-                                            
-                                        Logger.AddMessage(String.Format("History Readed Value: {0} | SourceTimestamp: {1} | StatusCode: {2}", value.Value, value.SourceTimestamp, value.StatusCode));
-                                        
-                                    }
-                                    
-                                }
+                                ServiceResult result = ClientBase.GetResult(results[i].StatusCode, i, diagnosticInfos, responseHeader);
+                                Logger.AddMessage(String.Format("History Read Failed for {0} Error: {1}", nodesToRead[i].NodeId, result.ToLongString()));
                            
                             }
+                            else
+                            {
+                                HistoryData values = (HistoryData)results[i].HistoryData.Body;
+
+                                Logger.AddMessage("Arhivs for " + nodesToRead[i].NodeId);
+                          
+                                foreach (DataValue value in values.DataValues)
+                                {
+                                    if (StatusCode.IsGood(value.StatusCode))
+                                    {
+                                        if (value.SourceTimestamp > startdate)
+                                        {
+                                                ParametrValue arhValue = new ParametrValue();
+                                                arhValue.Time = value.SourceTimestamp;
+                                                arhValue.Value = value.Value;
+                                                arhValue.Qualit = 192;
+
+                                                arrayArh.Add(arhValue);
+                                            
+                                            Logger.AddMessage(String.Format("History Readed Value: {0} | SourceTimestamp: {1} | StatusCode: {2}", value.Value, value.SourceTimestamp, value.StatusCode));
+                                        
+                                        }
+                                    
+                                    }
+                           
+                                }
+                            }
+                            nodesToRead[i].ContinuationPoint = results[i].ContinuationPoint;   // the server sent part of the period: the rest is read from here
                         }
-                    }
+                    } while (nodesToRead.Exists(n => n.ContinuationPoint?.Length > 0));
 
                     arrTemp = FilterByTypeArh(arrayArh, typeArh);
                 }

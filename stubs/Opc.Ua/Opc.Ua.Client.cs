@@ -35,7 +35,9 @@ namespace Opc.Ua.Client
         }
 
         /// <summary>
-        /// Reads the raw history of each node between the details' start and end times.
+        /// Reads the raw history of each node between the details' start and end times, from the node's
+        /// continuation point when it has one. A result that leaves values for another read has the
+        /// continuation point to read them from (the ticks of the next value).
         /// </summary>
         public ResponseHeader HistoryRead(RequestHeader requestHeader, ExtensionObject historyReadDetails, TimestampsToReturn timestamps,
             bool releaseContinuationPoints, HistoryReadValueIdCollection nodesToRead, out HistoryReadResultCollection results,
@@ -49,7 +51,9 @@ namespace Opc.Ua.Client
                 var result = new HistoryReadResult();
                 try
                 {
-                    int count = int.Parse(channel.Ask(string.Join("\t", "HISTORY " + node.NodeId, details.StartTime.Ticks, details.EndTime.Ticks)));
+                    long start = node.ContinuationPoint?.Length > 0 ? BitConverter.ToInt64(node.ContinuationPoint, 0) : details.StartTime.Ticks;
+                    string[] answer = channel.Ask(string.Join("\t", "HISTORY " + node.NodeId, start, details.EndTime.Ticks)).Split(' ');
+                    int count = int.Parse(answer[0]);
                     var data = new HistoryData();
                     for (int i = 0; i < count; i++)
                     {
@@ -62,6 +66,7 @@ namespace Opc.Ua.Client
                         });
                     }
                     result.HistoryData = new ExtensionObject(null) { Body = data };
+                    if (answer.Length > 1) result.ContinuationPoint = BitConverter.GetBytes(long.Parse(answer[1]));
                 }
                 catch (ServiceResultException ex) when (ex.StatusCode == StatusCodes.BadNodeIdUnknown)
                 {

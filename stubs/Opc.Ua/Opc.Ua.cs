@@ -223,6 +223,7 @@ namespace Opc.Ua
     public class HistoryReadValueId
     {
         public NodeId NodeId;
+        public byte[] ContinuationPoint;
     }
 
     public class HistoryReadValueIdCollection : List<HistoryReadValueId> { }
@@ -230,6 +231,7 @@ namespace Opc.Ua
     public class HistoryReadResult
     {
         public StatusCode StatusCode;
+        public byte[] ContinuationPoint;
         public ExtensionObject HistoryData;
     }
 

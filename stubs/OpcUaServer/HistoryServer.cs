@@ -15,6 +15,7 @@ namespace OpcUaServer
     public class HistoryServer : IDisposable
     {
         private const string Path = "/history";
+        private const int MaxValuesPerReply = 100;
         private const string BadUserAccessDenied = "801F0000", BadNodeIdUnknown = "80340000", BadTcpEndpointUrlInvalid = "80830000", BadSessionNotActivated = "80270000";
         private readonly TcpListener listener;
         private readonly string user, password;
@@ -91,15 +92,20 @@ namespace OpcUaServer
             }
         }
 
-        /// <summary>The raw values from start to end: "OK n", then "ticks value status" lines.</summary>
+        /// <summary>
+        /// The raw values from start to end, at most MaxValuesPerReply of them: "OK n", then "ticks value status"
+        /// lines; when values are left, "OK n next" with the ticks of the next one, to ask again from.
+        /// </summary>
         private string History(string nodeId, DateTime start, DateTime end)
         {
             lock (variables)
             {
                 if (!variables.TryGetValue(nodeId, out var history))
                     return "ERR " + BadNodeIdUnknown + "\n";
-                var values = history.Where(v => v.Key >= start && v.Key <= end).ToList();
-                return string.Concat(new[] { "OK " + values.Count + "\n" }.Concat(values.Select(v =>
+                var values = history.Where(v => v.Key >= start && v.Key <= end).Take(MaxValuesPerReply + 1).ToList();
+                string next = values.Count > MaxValuesPerReply ? " " + values[MaxValuesPerReply].Key.Ticks : "";
+                values = values.Take(MaxValuesPerReply).ToList();
+                return string.Concat(new[] { "OK " + values.Count + next + "\n" }.Concat(values.Select(v =>
                     string.Format(CultureInfo.InvariantCulture, "{0}\t{1:R}\t00000000\n", v.Key.Ticks, v.Value))));
             }
         }
