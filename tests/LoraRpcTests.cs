@@ -74,10 +74,10 @@ public class LoraRpcTests
     {
         var data = Enumerable.Range(0, 20).Select(i => (byte)i).ToArray();
         var client = new LoraClient("");
-        client.sx_slave_lora_send_crypto("2b7e151628aed2a6abf7158809cf4f3c", LoraClient.proto_lwan_dir_t.PROTO_LWAN_DIR_UP, 0x1234, data);
-        Assert.Equal("906ee68c634cede69d3a34f95f20251ad09f1d3a", string.Concat(data.Select(b => b.ToString("x2"))));
+        client.sx_slave_lora_send_crypto("2b7e151628aed2a6abf7158809cf4f3c", LoraClient.proto_lwan_dir_t.PROTO_LWAN_DIR_UP, 0x01002000, 0x1234, data);
+        Assert.Equal("f25c147effcb9ce1b96c2d9a5451864dc9fe423c", string.Concat(data.Select(b => b.ToString("x2"))));
 
-        client.sx_slave_lora_send_crypto("2b7e151628aed2a6abf7158809cf4f3c", LoraClient.proto_lwan_dir_t.PROTO_LWAN_DIR_UP, 0x1234, data);
+        client.sx_slave_lora_send_crypto("2b7e151628aed2a6abf7158809cf4f3c", LoraClient.proto_lwan_dir_t.PROTO_LWAN_DIR_UP, 0x01002000, 0x1234, data);
         Assert.Equal(Enumerable.Range(0, 20).Select(i => (byte)i), data);
     }
 

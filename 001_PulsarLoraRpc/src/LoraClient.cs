@@ -394,16 +394,18 @@ namespace Pulsar.LoraRpc
             }
         }
 
-        protected void sx_slave_lora_vector_init(byte[] dest, byte magic, proto_lwan_dir_t dir, ushort counter)
+        protected void sx_slave_lora_vector_init(byte[] dest, byte magic, proto_lwan_dir_t dir, uint devaddr, ushort counter)
         {
             dest[SX_SLAVE_LORA_OFFSET_VEC_MAGIC] = magic;
             dest[SX_SLAVE_LORA_OFFSET_VEC_ZERO1] = dest[SX_SLAVE_LORA_OFFSET_VEC_ZERO1 + 1] = dest[SX_SLAVE_LORA_OFFSET_VEC_ZERO1 + 2] = dest[SX_SLAVE_LORA_OFFSET_VEC_ZERO1 + 3] = dest[SX_SLAVE_LORA_OFFSET_VEC_ZERO2] = 0;
             dest[5] = (byte)dir;
+            for (int k = 0; k < PROTO_LWAN_DEVICE_ADDRESS_SIZE; k++)
+                dest[SX_SLAVE_LORA_OFFSET_VEC_DEVADDR + k] = (byte)(devaddr >> (8 * k));
             dest[SX_SLAVE_LORA_OFFSET_VEC_FCNT] = (byte)counter;
             dest[SX_SLAVE_LORA_OFFSET_VEC_FCNT + 1] = (byte)(counter >> 8);
         }
 
-        public void sx_slave_lora_send_crypto(string key, proto_lwan_dir_t dir, ushort counter, byte[] data)
+        public void sx_slave_lora_send_crypto(string key, proto_lwan_dir_t dir, uint devaddr, ushort counter, byte[] data)
         {
 
             byte[] buf = new byte[PROTO_LWAN_AI_SIZE + CRYPTO_AES128_BLOCK_SIZE];
@@ -412,7 +414,7 @@ namespace Pulsar.LoraRpc
             aes.Padding = System.Security.Cryptography.PaddingMode.None;
             aes.Key = Enumerable.Range(0, key.Length / 2).Select(k => Convert.ToByte(key.Substring(k * 2, 2), 16)).ToArray();
 
-            this.sx_slave_lora_vector_init(buf, PROTO_LWAN_AI_MAGIC, dir, counter);
+            this.sx_slave_lora_vector_init(buf, PROTO_LWAN_AI_MAGIC, dir, devaddr, counter);
 
             byte len = (byte)(data.Length / CRYPTO_AES128_BLOCK_SIZE);
             if ((data.Length % CRYPTO_AES128_BLOCK_SIZE) != 0)
