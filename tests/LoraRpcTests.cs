@@ -67,6 +67,11 @@ public class LoraRpcTests
         var frame = Client().Getframes("70b3d5002d000000");
         Assert.Equal(-87, frame.result.uplinkFrame.rxInfo[0].rssi);
         Assert.Contains("\"fCnt\":100", frame.result.uplinkFrame.phyPayloadJSON);
+
+        var heard = Client().Getframes("70b3d5002d000011").result.uplinkFrame.rxInfo;   // four gateways: over 1 KB
+        Assert.Equal(new[] { -91, -104, -112, -118 }, heard.Select(r => r.rssi));
+        Assert.Equal(53.9006, heard[0].location.latitude);
+        Assert.Equal(27.559, heard[0].location.longitude);
     }
 
     [Fact]

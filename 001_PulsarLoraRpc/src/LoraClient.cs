@@ -380,9 +380,16 @@ namespace Pulsar.LoraRpc
                 if (cws.State == WebSocketState.Open)
                 {
                     ArraySegment<byte> buffer = new ArraySegment<byte>(new byte[1024]);
-                    cws.ReceiveAsync(buffer, CancellationToken.None).Wait();
+                    System.IO.MemoryStream message = new System.IO.MemoryStream();
+                    WebSocketReceiveResult received;
+                    do
+                    {
+                        received = cws.ReceiveAsync(buffer, CancellationToken.None).Result;
+                        message.Write(buffer.Array, 0, received.Count);
+                    }
+                    while (!received.EndOfMessage);
 
-                    ResponseFrame frame = ResponseFrame.DeserializeJSON(System.Text.Encoding.UTF8.GetString(buffer.Array, 0, buffer.Count));
+                    ResponseFrame frame = ResponseFrame.DeserializeJSON(System.Text.Encoding.UTF8.GetString(message.ToArray()));
 
                     return frame;
                 }
@@ -391,6 +398,10 @@ namespace Pulsar.LoraRpc
             catch
             {
                 return null;
+            }
+            finally
+            {
+                cws.Dispose();
             }
         }
 

@@ -59,9 +59,9 @@ namespace Pulsar.LoraRpc.Output
 
             public class Response_location
             {
-                public int latitude;
-                public int longitude;
-                public int altitude;
+                public double latitude;
+                public double longitude;
+                public double altitude;
                 public string source;
                 public int accuracy;
 
