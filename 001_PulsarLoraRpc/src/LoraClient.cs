@@ -166,7 +166,7 @@ namespace Pulsar.LoraRpc
         /// <param name="appName">application name created on the lora server</param>
         public int GetApplicationID(string appName)
         {
-            string address = "http://" + Uri + "/api/applications?limit=10&search=" + appName;
+            string address = "http://" + Uri + "/api/applications?limit=10&search=" + System.Uri.EscapeDataString(appName);
             httpClient.DefaultRequestHeaders.Authorization = this.authentication;
 
             try
@@ -277,7 +277,7 @@ namespace Pulsar.LoraRpc
             foreach (string name in Name_EUI.Keys)
             {
                 
-                if (name.IndexOf(numbe) >= 0)
+                if (numbe.Length > 0 && name.IndexOf(numbe) >= 0)
                     return Name_EUI[name];
             }
 
@@ -337,6 +337,7 @@ namespace Pulsar.LoraRpc
             }
             catch
             {
+                Status = HttpStatusCode.InternalServerError;
                 return null;
             }
         }
@@ -360,6 +361,7 @@ namespace Pulsar.LoraRpc
             }
             catch
             {
+                Status = HttpStatusCode.InternalServerError;
                 return null;
             }
 
