@@ -130,6 +130,24 @@ public class DeviceToolsTests
     }
 
     [Fact]
+    public void CorrectTimeStopsAtFailedWrite()
+    {
+        var dev = DeviceInitializer.Init(14, link);
+        var clock = new[] { new ParamVal { NameP1 = StandInMeter.ClockChannel, val = new ParametrValue() } };
+        var events = Run(r =>
+        {
+            r.OnWriteCurrent += (s, e) => dev.ComPort = null;     // the link drops after the first write
+            r.StartTimeCorrect = DateTime.Now.AddHours(-3);
+            r.StartCorrectTime(link, clock, dev);
+        });
+
+        var codes = new System.Collections.Generic.List<int>();
+        while (events.TryTake(out var e, 2000))
+            codes.Add(e.ErrorCode);
+        Assert.Equal(new[] { 0, 1, 1 }, codes);                 // -3 h, the failed -2 h, then now
+    }
+
+    [Fact]
     public void ErrorCodeReportsModelWithoutDriver()
     {
         var e = Next(Run(r => r.StartRead(link, new[] { new ParamVal { NameP1 = "energy" } }, 18)));

@@ -115,6 +115,9 @@ namespace DeviceWork
             do
             {
                 this.currentparvals[0].val.Value = StepTimeArhive;
+                // A write that throws leaves the quality as it was, so the last step's 192 is
+                // cleared first.
+                this.currentparvals[0].val.Qualit = 0;
                 this.WriteCurrent();
                 // WriteCurrent swallows exceptions, so a failed write shows up only through the
                 // quality check.
