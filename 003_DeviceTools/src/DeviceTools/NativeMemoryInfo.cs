@@ -68,8 +68,8 @@ namespace DeviceTools
 
             //Выводим статистику по всем интересующим нас элементам
             StringBuilder sb = new StringBuilder();
-            // Indexes returns the live key collection outside the lock. An allocation during this
-            // loop can make the enumeration throw.
+            // Indexes returns a copy of the keys taken under the lock, so an allocation during this
+            // loop does not disturb the enumeration.
             foreach (int id in memSpy.Indexes)
             {
                 MemorySpy.Block block = memSpy[id];
@@ -294,7 +294,7 @@ namespace DeviceTools
                 {
                     //Входим в синхро-секцию
                     lock (this)
-                        return blocks.Keys;
+                        return new List<int>(blocks.Keys);
                 }
             }
 
