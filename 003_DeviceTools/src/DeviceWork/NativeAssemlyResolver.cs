@@ -167,12 +167,11 @@ namespace DeviceWork
 
             //Определяем путь к сборке
             string fullPath = null;
-            // Keys are matched by prefix, in dictionary order, and the first match wins. A key
-            // "Dev" would also catch "DeviceCPPExtract", so keys that overlap as prefixes are
-            // ambiguous.
+            // Keys are matched by the whole simple name, so "Foo" catches neither "Foo.resources"
+            // nor "FooBar".
             lock (NativeAssemlyResolver.assembies)
                 foreach (string key in NativeAssemlyResolver.assembies.Keys)
-                    if (assemblyName.IndexOf(key) == 0)
+                    if (assemblyName == key)
                     {
                         AssemblyItem item = NativeAssemlyResolver.assembies[key];
                         StringBuilder sb = new StringBuilder(AbsolutePath);
