@@ -23,6 +23,12 @@ public class LoraRelayTests
         public override string ReadLine() => Lines.Take();
     }
 
+    class Log : Pulsar.LORA.Utils.Interfaces.ILogger
+    {
+        public readonly BlockingCollection<string> Lines = new BlockingCollection<string>();
+        public void Commit(string message) => Lines.Add(message);
+    }
+
     static int Post(int port, string body)
     {
         var request = (HttpWebRequest)WebRequest.Create($"http://127.0.0.1:{port}/relay");
@@ -70,6 +76,20 @@ public class LoraRelayTests
 
         input.Lines.Add("exit");
         Assert.True(program.Join(5000));
+    }
+
+    [Fact]
+    public void StopEndsWaitingForClient()
+    {
+        var log = new Log();
+        var repeater = new TcpRepeater(log);
+        repeater.Start(IPAddress.Loopback, (ushort)MainWindow.FreePort());
+        while (log.Lines.Take() != "Ожидание подключения клиента RadioLink...") { }
+        Thread.Sleep(200);   // the loop waits in the accept
+
+        repeater.Stop();
+        Assert.True(log.Lines.TryTake(out var line, 5000));
+        Assert.Equal("Операция прослушивания TCP отменена.", line);
     }
 
     [Fact]

@@ -114,8 +114,10 @@ namespace Pulsar.LORA.Utils
                     // an OperationCanceledException.
                     Thread.Sleep(100);
                 }
-                catch (OperationCanceledException)
+                catch (Exception ex) when (ex is OperationCanceledException || cancellationToken.IsCancellationRequested)
                 {
+                    // Stop also stops the listener, which ends a pending accept with an exception
+                    // of its own.
                     CommitEvent("Операция прослушивания TCP отменена.");
                     break;
                 }
