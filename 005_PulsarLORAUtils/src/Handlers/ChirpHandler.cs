@@ -23,7 +23,7 @@ namespace Pulsar.LORA.Utils.Handlers
 
                 // Non-JSON bodies are acknowledged with 200 and ignored, so the network server
                 // does not see an error.
-                if (Request.ContentType == null || !Request.ContentType.ToUpper().Equals("application/json".ToUpper()))
+                if (Request.ContentType == null || !Request.ContentType.Split(';')[0].Trim().ToUpper().Equals("application/json".ToUpper()))
                 {
                     base.Finish(200);
                     return;
