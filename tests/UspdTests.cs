@@ -132,6 +132,9 @@ public class UspdTests : IDisposable
         string hex = Path.GetTempFileName();
         File.WriteAllLines(hex, new[] { HexRecord(0, 0, 1, 2, 3), ":0400000500000100F6", HexRecord(3, 0, 4), HexRecord(0, 1) });
         Assert.Equal(new byte[] { 1, 2, 3, 4 }, new BootLoader(hex).FirmwareData);
+
+        File.WriteAllLines(hex, new[] { HexRecord(0, 0, 1, 2, 3), HexRecord(0, 2, 0, 1), HexRecord(0, 0, 4), HexRecord(0, 1) });   // segment 1: 0x10
+        Assert.Equal(new byte[] { 1, 2, 3 }.Concat(Enumerable.Repeat((byte)0xFF, 13)).Concat(new byte[] { 4 }), new BootLoader(hex).FirmwareData);
     }
 
     [Fact]

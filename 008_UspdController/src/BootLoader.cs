@@ -129,6 +129,11 @@ namespace UspdController
                     // 00 02 the base is 0x20000.
                     LBA = (uint)(data[0] << 8 | data[1]) << 16;
                 }
+                else if (recordType == 2)
+                {
+                    // An extended segment address: the base is the segment times 16.
+                    LBA = (uint)(data[0] << 8 | data[1]) << 4;
+                }
                 else if (recordType == 0)
                 {
                     uint currentPtr = LBA + offset;
