@@ -138,6 +138,36 @@ public class UspdTests : IDisposable
     }
 
     [Fact]
+    public void SendErrorsEndTheConnection()
+    {
+        var remote = new IPEndPoint(IPAddress.Loopback, device.Port);
+        Func<USPD.Connection> link = () => { var c = new USPD.Connection(remote) { AckTimeout = 300 }; Assert.True(c.Connect()); return c; };
+        // Each send fails once the port is 0.
+
+        var acking = link();                                        // the acknowledgement of an answer
+        Assert.True(acking.SendTestConnection());
+        Thread.Sleep(300);
+        remote.Port = 0;
+        acking.DoEvents(0);
+        Assert.Equal(USPD.ConnectionState.Disconnected, acking.State);
+
+        remote.Port = device.Port;
+        var resending = link();                                     // the resend of an unanswered request
+        remote.Port = MainWindow.FreePort();
+        Assert.True(resending.SendTestConnection());
+        remote.Port = 0;
+        resending.WaitCondition(() => true);
+        Assert.Equal(USPD.ConnectionState.Disconnected, resending.State);
+
+        remote.Port = device.Port;
+        var uploading = link();                                     // the last block of an upload
+        Assert.Throws<USPD.TransactException>(() => uploading.SendFile(USPD.FileType.Firmware, new byte[2000], (done, total) =>
+        {
+            if (done == 1000) remote.Port = 0;
+        }));
+    }
+
+    [Fact]
     public void UploadFailsWhenTheLinkDrops()
     {
         connection.AckTimeout = 200;

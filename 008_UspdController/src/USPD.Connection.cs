@@ -778,7 +778,7 @@ namespace UspdController
                     {
                         if (i >= fileData.Length)
                         {
-                            if (requestMessages.Count != 0) break;
+                            if (requestMessages.Count != 0 || State != ConnectionState.Connected) break;
                             return; // Отправлено
                         }
 
@@ -825,7 +825,7 @@ namespace UspdController
             {
                 lock (asyncQueue)
                 {
-                    foreach (var e in asyncQueue)
+                    foreach (var e in asyncQueue.ToArray())
                     {
                         if (e == null)
                         {
@@ -963,7 +963,7 @@ namespace UspdController
                 if (!SocketOpened) return;
                 // Проверяем таймауты
                 DateTime? MinSate = null;
-                foreach (var r in requestMessages)
+                foreach (var r in requestMessages.ToArray())
                 {
                     if (r.Message.State == MessageState.Initial) SendCommand(r);
                     // Проверка подтверждений
