@@ -350,6 +350,7 @@ namespace UspdController
                             Log(
                                 string.Format("Сететвая ошибка при завершении асинхронной операции. {0}",
                                     ex.Message), LogLevel.Warning);
+                            udp.Close();
                             asyncQueue.Add(null);
                             return;
                         }
@@ -952,7 +953,7 @@ namespace UspdController
                         }
                         finally
                         {
-                            LastMessageTime = DateTime.Now;
+                            if (response.ConnectionID == ConnectionID) LastMessageTime = DateTime.Now;
                             WakeUpEventLoop();
                         }
                     } // foreach IN asyncQueue

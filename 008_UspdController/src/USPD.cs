@@ -397,7 +397,8 @@ namespace UspdController
 						{
 							var xml = new XmlDocument();
 							xml.Load(fileName);
-							return Encoding.ASCII.GetBytes(xml.OuterXml);
+							var declaration = xml.FirstChild as XmlDeclaration;
+							return Encoding.GetEncoding(string.IsNullOrEmpty(declaration?.Encoding) ? "utf-8" : declaration.Encoding).GetBytes(xml.OuterXml);
 						}
 						catch (IOException)
 						{
