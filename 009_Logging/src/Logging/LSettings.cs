@@ -256,16 +256,18 @@ namespace Logging
                 XmlSerializer xs = new XmlSerializer(typeof(Settings));
                 // OpenOrCreate creates an empty file when none exists, and deserialising it then
                 // throws. LoadSettings only calls this after File.Exists.
-                FileStream fs = new FileStream(file, FileMode.OpenOrCreate);
-                o = (Settings)xs.Deserialize(fs);
-                fs.Close();
+                using (FileStream fs = new FileStream(file, FileMode.OpenOrCreate))
+                {
+                    o = (Settings)xs.Deserialize(fs);
+                }
             }
             public static void ReadSettings(ref ArrayList o, string file)
             {
                 XmlSerializer xs = new XmlSerializer(typeof(ArrayList));
-                FileStream fs = new FileStream(file, FileMode.OpenOrCreate);
-                o = (ArrayList)xs.Deserialize(fs);
-                fs.Close();
+                using (FileStream fs = new FileStream(file, FileMode.OpenOrCreate))
+                {
+                    o = (ArrayList)xs.Deserialize(fs);
+                }
             }
             #endregion
         }
