@@ -14,6 +14,7 @@ public class OfficeTests
         int group = input.AddTopGroup("Тепло", new[] { "backgroundColor=Yellow" });
         int q = input.AddElement(group, "Q", new[] { "fontSize=14", "columnWidth=20", "textAlign=left" });
         int t = input.AddElement(group, "T", new[] { "wrapText=true", "textColor=Red" });
+        input.AddElement(input.AddTopGroup("Вода", new string[0]), "V", new string[0]);   // a second group on the same row
         input.AddElementValue(q, "01.03.2024", "12", new string[0]);
         input.AddElementValue(t, "01.03.2024", "@007", new string[0]);
         input.AddElementValue(q, "02.03.2024", "13", new string[0]);

@@ -33,7 +33,7 @@ namespace BELRINIA.Office
             {
                 // This adds at most one row per call. That is enough because Import goes down one
                 // level at a time.
-                if (this.content.Count <= rowNumber)
+                if (this.content.Count < rowNumber)
                 {
                     this.content.Add(new ArrayList());
                 }
