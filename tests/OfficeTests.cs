@@ -63,6 +63,7 @@ public class OfficeTests
             var sheet = package.Workbook.Worksheets.Add("Шаблон");
             sheet.Cells[1, 1].Value = "$ObjectName$";
             sheet.Cells[2, 1].Value = "$Custom$";
+            sheet.Cells[3, 1].Value = "$DateStart$&\" - \"&$DateEnd$";
             sheet.Cells[4, 2].Value = "$DataTable$";
             package.SaveAs(new FileInfo(template));
         }
@@ -73,6 +74,9 @@ public class OfficeTests
         app.LoadTemplate(template);
         app.Parameters["$ObjectName$"] = "Котельная 1";
         app.Parameters["$Custom$"] = "42";
+        Assert.True(app.Parameters.ContainsKey("$DateStart$") && app.Parameters.ContainsKey("$DateEnd$"));
+        app.Parameters["$DateStart$"] = "01.03.2024";
+        app.Parameters["$DateEnd$"] = "02.03.2024";
         app.CreateDocument(Input(), path, new List<KeyValuePair<string, string>>());
 
         using (var package = new ExcelPackage(new FileInfo(path)))
@@ -80,6 +84,8 @@ public class OfficeTests
             var sheet = package.Workbook.Worksheets[1];
             Assert.Equal("Котельная 1", sheet.Cells[1, 1].Value);
             Assert.Equal(42d, sheet.Cells[2, 1].Value);
+            sheet.Calculate();
+            Assert.Equal("01.03.2024 - 02.03.2024", sheet.Cells[3, 1].Value);
             Assert.Equal("Дата", sheet.Cells[4, 2].Text);
             Assert.Contains("C4:D4", sheet.MergedCells);
             Assert.Equal("01.03.2024", sheet.Cells[6, 2].Text);

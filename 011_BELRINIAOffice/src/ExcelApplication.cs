@@ -64,11 +64,19 @@ namespace BELRINIA.Office
                     string result;
                     var range = this.excelSheet.CreateRange(new Rectangle(point, new Size(1, 1)));
                     result = range.Text;
-                    // Takes the span from the first '$' to the last '$' in the cell. For example,
-                    // "Period: $DATE_START$ ..." gives "$DATE_START$". If the cell has no '$',
-                    // IndexOf returns -1 and Substring throws.
-                    int beginIndex = result.IndexOf('$');
+                    // Takes the span from the parameter to the last '$' before the next parameter
+                    // in the cell, or to the last '$' in the cell. For example, "Period: $DATE_START$
+                    // ..." gives "$DATE_START$", and "$DateStart$ - $DateEnd$" gives each its own.
+                    int beginIndex = result.IndexOf((string)param);
                     int endIndex = result.LastIndexOf('$');
+                    foreach (string next in AvailableParameters)
+                    {
+                        int nextIndex = result.IndexOf(next, beginIndex + ((string)param).Length);
+                        if (nextIndex >= 0 && nextIndex < endIndex)
+                        {
+                            endIndex = result.LastIndexOf('$', nextIndex - 1);
+                        }
+                    }
                     result = result.Substring(beginIndex, endIndex - beginIndex + 1);
                     templateParameters[result] = result;
                     point = this.excelSheet.FindNext();
@@ -112,19 +120,20 @@ namespace BELRINIA.Office
                         // first.
                         if (param.ToUpper() != result.ToUpper().Trim())
                         {
+                            string text = range.Text.Replace(param, "\"" + value + "\"");
                             result = result.ToUpper().Replace(param.ToUpper(), "\"" + value + "\"");
-                            // If no '$' is left after the substitution, the result gets "="
-                            // prepended. Otherwise it is assigned as is.
-                            if (result.IndexOf('$') == -1)
+                            // When no placeholder is left after the substitution, the result is
+                            // written as the formula, which is given without "=". Otherwise the
+                            // cell keeps its text, in its own case, so that the next search still
+                            // finds the placeholder left.
+                            if (!templateParameters.Keys.Cast<string>().Any(key => text.Contains(key)))
                             {
-                                value = "=" + result;
+                                excelRange.Formula = result;
                             }
                             else
                             {
-                                value = result;
+                                excelRange.Text = text;
                             }
-
-                            excelRange.Formula = value;
 
                             // Date placeholders get a day.month.year display format on the formula
                             // cell.
