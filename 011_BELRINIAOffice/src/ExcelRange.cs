@@ -71,9 +71,8 @@ namespace BELRINIA.Office
         {
             get
             {
-                // Throws an InvalidCastException if the cell holds a non-string value such as a
-                // number.
-                return (string)this.content.Value;
+                // A number or date comes back as the sheet shows it.
+                return this.content.Text;
             }
 
             set
@@ -123,14 +122,14 @@ namespace BELRINIA.Office
                         {
                             Double doubleValue;
                             // Numeric strings are stored as doubles. A leading '@' is removed from
-                            // other strings.
-                            if (Double.TryParse((string)dato, out doubleValue)) // Проверка является ли значение числом 
+                            // other strings; other values are stored as they are.
+                            if (Double.TryParse(dato as string, out doubleValue)) // Проверка является ли значение числом 
                             {
                                 this.content.Worksheet.Cells[this.content.Start.Row + i, this.content.Start.Column + j].Value = doubleValue;
                             }
                             else
                             {
-                                var stringValue = dato.ToString();
+                                var stringValue = Convert.ToString(dato);
                                 if (stringValue.Length > 0 && stringValue[0] == '@')
                                 {
                                     stringValue = stringValue.Remove(0, 1);
@@ -141,11 +140,9 @@ namespace BELRINIA.Office
                             }
                             this.content.Worksheet.Cells[this.content.Start.Row + i, this.content.Start.Column + j].Style.Border.BorderAround(ExcelBorderStyle.Thin);
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
-                            // On any failure, writing stops at that cell and the remaining cells
-                            // are left empty.
-                            return;
+                            throw new Exception(@"Texts", ex);
                         }
                     }
                 }

@@ -11,7 +11,7 @@ namespace BELRINIA.Office
         /// </summary>
         internal static Color ConvertFormString(String colorName, Color defaultColor)
         {
-            Color result = Color.FromName(colorName);
+            Color result = Color.FromName(colorName ?? String.Empty);
             if (!result.IsKnownColor )
             {
                 result=defaultColor;
