@@ -255,8 +255,8 @@ namespace BELRINIA.Office
                                         if (cell.Value != null && cell.Value is double)
                                         {
                                             // For example, decimals=3 gives the format "0.000",
-                                            // and decimals=0 gives "0.".
-                                            cell.Style.Numberformat.Format = "0." + new string('0', decimals);
+                                            // and decimals=0 gives "0".
+                                            cell.Style.Numberformat.Format = decimals > 0 ? "0." + new string('0', decimals) : "0";
                                         }
                                     }
                                 }

@@ -178,7 +178,7 @@ namespace BELRINIA.Office
 
         /// <summary>
         /// These fields are static, so they are shared across all ranges and reports in the
-        /// process.
+        /// process; ResetColumnNumbers clears both for each report.
         /// </summary>
         private static bool widthHasBeenSet = false;
 
@@ -209,6 +209,7 @@ namespace BELRINIA.Office
         public static void ResetColumnNumbers()
         {
             columnNumbers.Clear();
+            widthHasBeenSet = false;
         }
 
 

@@ -103,15 +103,12 @@ namespace BELRINIA.Office
         /// </summary>
         public void AddDateElement(int parentGroupId, String name, String[] properties)
         {
-            if (!isDateElementExist)
-            {
-                isDateElementExist = true;
-            }
-            else
+            if (isDateElementExist)
             {
                 throw new Exception("DateElement в объекте может быть только один.");
             }
             this.AddNodeToHead(parentGroupId, "element", dateID, name, properties);
+            isDateElementExist = true;
         }
 
 
