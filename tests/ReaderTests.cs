@@ -107,8 +107,10 @@ public class ReaderTests : IDisposable
         var lineless = (ConnParToConnRead)reader.ConnectReads.Last();
         // the panel's traffic totals add up its rows' traffic
         var received = MainWindow.Get<Label>(form.GetCurrentView(), "stmInputCnt");
+        var sent = MainWindow.Get<Label>(form.GetCurrentView(), "stmTotalSentQueryCnt");
         MainWindow.WaitFor(() => Kept(Parameter(0)).Length > 0 && read.TotalCountMissingQueries > 0 && lineless.TotalCountQueries > 0 && rows.Items.Count == 2
-            && received.Text == "Входящий трафик: " + rows.Items[0].SubItems[3].Text && read.RxBytes > 0);
+            && received.Text == "Входящий трафик: " + rows.Items[0].SubItems[3].Text && read.RxBytes > 0
+            && sent.Text == "Запросов ТУ отправлено: " + (read.TotalCountQueries + lineless.TotalCountQueries));
 
         (DateTime time, double? value, int quality) = Kept(Parameter(0)).Single();
         Assert.InRange(Math.Abs(value.Value - (double)Meter.Read("energy", time)), 0, 0.0015);
@@ -120,6 +122,9 @@ public class ReaderTests : IDisposable
         Assert.Equal(2, read.TotalCountQueries);
         Assert.Equal((1, 1), (read.AmountApuQueries, read.CurrentMissingQueries));
         Assert.Equal(reader.ConnectReads.Select(r => r.OwnerConnect.DisplayName), rows.Items.Cast<ListViewItem>().Select(r => r.Text));
+        // each row shows its state, queries and losses; the panel adds up those of both rows
+        Assert.Equal(new[] { "Опрашивается 2 1", "Опрашивается 1 1" }, rows.Items.Cast<ListViewItem>().Select(r => r.SubItems[1].Text + " " + r.SubItems[2].Text + " " + r.SubItems[5].Text));
+        Assert.Equal("Запросов ТУ потеряно: 2", MainWindow.Get<Label>(form.GetCurrentView(), "stmTotalMissingQueryCnt").Text);
         Assert.True(File.Exists(Path.Combine(Program.GetReportsPath(), "LogSettings.xml")));
 
         // stopped from its menu, it polls no more; the task that is due ran once

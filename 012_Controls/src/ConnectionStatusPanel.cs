@@ -228,29 +228,29 @@ public sealed partial class ConnectionStatusPanel : ContentPanelBase
                         {
                             var fatherTec = item as ConnParToConnRead;
                             // Only reads of this type add query counts; for other reads only the
-                            // byte columns are refreshed.
+                            // state and byte columns are refreshed.
                             if (null != fatherTec && IsNotOneOfOnlyCout(fatherTec))
                             {
                                 int apuQuery = fatherTec.AmountApuQueries;
                                 // Received queries are those not reported missing, e.g. 120
                                 // queries with 5 missing give 115.
                                 int receivedApuQueries = apuQuery - fatherTec.CountMissingPackets;
-                                stuct.totalTrafic[0] = apuQuery;
-                                stuct.totalTrafic[1] = fatherTec.TotalCountQueries;
-                                stuct.totalTrafic[2] = fatherTec.TotalCountMissingQueries;
+                                stuct.totalTrafic[0] += apuQuery;
+                                stuct.totalTrafic[1] += fatherTec.TotalCountQueries;
+                                stuct.totalTrafic[2] += fatherTec.TotalCountMissingQueries;
                                 stuct.currentTrafic[0] = receivedApuQueries;
                                 stuct.currentTrafic[1] = fatherTec.CurrentMissingQueries;
                                 stuct.currentTrafic[2] = p.SubItems[2].Text.ToInt32() + fatherTec.CurrentMissingQueries;
+                                p.SubItems[2].Text = fatherTec.TotalCountQueries.ToString();
+                                p.SubItems[5].Text = fatherTec.TotalCountMissingQueries.ToString();
                             }
+                            p.SubItems[1].Text = item.State == ConnectRead.StateConnectRead.Working ? "Опрашивается" : "Остановлено";
                             p.SubItems[3].Text = item.RxBytes.ToTrafficString();
                             p.SubItems[4].Text = item.TxBytes.ToTrafficString();
-                            // Adds each row's cell values into the panel totals; empty cells on a
-                            // new row are read as numbers before anything is written to them.
-                            for (int i = 0; i != stuct.totalTrafic.Length; ++i)
-                            {
-                                stuct.totalTrafic[i] += p.SubItems[i].Text.ToInt32();
-                                stuct.currentTrafic[i] += stuct.totalTrafic[i];
-                            }
+                            // Adds the read's own byte counts, not the rounded cell text, into the
+                            // panel totals.
+                            stuct.totalTrafic[3] += (int)item.RxBytes;
+                            stuct.totalTrafic[4] += (int)item.TxBytes;
                         }
                     };
                 // Rows are matched by reference through Tag, so a read object is never shown
