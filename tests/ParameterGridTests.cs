@@ -294,6 +294,13 @@ public class ParameterGridTests : IDisposable
             grid.BeginSuspend();
             grid.EndSuspend();
             Assert.Equal(0, grid.ColumnCount);
+
+            // an invisible column stays hidden, and the visible ones share the width
+            grid.BeginSuspend();
+            foreach (string text in new[] { "Узел", "Скрытый", "Ресурс" })
+                header.Add(new ColumnNode { HeaderText = text, CellTemplate = new ExtDataGridViewCell(), Visible = text != "Скрытый" }, 0);
+            grid.EndSuspend();
+            Assert.Equal(new[] { 150, 150 }, grid.Columns.Cast<DataGridViewColumn>().Where(c => c.Visible).Select(c => c.Width));
         }
     }
 }

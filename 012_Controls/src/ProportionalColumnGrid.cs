@@ -128,6 +128,10 @@ public sealed partial class ProportionalColumnGrid : DataGridView
 			return;
 		}
 		List<ColumnNode> list = new List<ColumnNode>();
+		// The grid column of each visible node: the header makes a grid column of every column
+		// node in this order, invisible ones too.
+		List<int> indexes = new List<int>();
+		int columnIndex = 0;
 		this.GetStructure()
 		.rw(delegate (GridNode x, int depth)
 		{
@@ -135,6 +139,11 @@ public sealed partial class ProportionalColumnGrid : DataGridView
 			if (column != null && column.Visible)
 			{
 				list.Add(column);
+				indexes.Add(columnIndex);
+			}
+			if (x is DataGridViewColumn)
+			{
+				columnIndex++;
 			}
 			return false;
 		});
@@ -174,11 +183,11 @@ public sealed partial class ProportionalColumnGrid : DataGridView
 			int num6 = 0;
 			for (int j = 0; j < array.Length; j++)
 			{
-				base.Columns[j].Width = (int)(array[j] * ((float)num5 / ((float)num)));
-				num6 += base.Columns[j].Width;
+				base.Columns[indexes[j]].Width = (int)(array[j] * ((float)num5 / ((float)num)));
+				num6 += base.Columns[indexes[j]].Width;
 				if (j >= array.Length - 1)
 				{
-					base.Columns[j].Width += num5 - num6;
+					base.Columns[indexes[j]].Width += num5 - num6;
 				}
 			}
 			base.Width = width;
@@ -189,7 +198,7 @@ public sealed partial class ProportionalColumnGrid : DataGridView
 		base.Width = num + 1;
 		for (int k = 0; k < array.Length; k++)
 		{
-			base.Columns[k].Width = array[k];
+			base.Columns[indexes[k]].Width = array[k];
 		}
 	}
 
@@ -208,6 +217,7 @@ public sealed partial class ProportionalColumnGrid : DataGridView
 				DataGridViewColumn dataGridViewColumn = new DataGridViewColumn();
 				dataGridViewColumn.CellTemplate = column.CellTemplate;
 				dataGridViewColumn.ReadOnly = column.ReadOnly;
+				dataGridViewColumn.Visible = column.Visible;
 				dataGridViewColumn.HeaderText = column.HeaderText;
 				dataGridViewColumn.Tag = column.Tag;
 				dataGridViewColumn.HeaderCell.Tag = column.HeaderCell.Tag;
@@ -324,7 +334,7 @@ public sealed partial class ProportionalColumnGrid : DataGridView
 			}
 			args.Graphics.FillRectangle(brushBack, left + 1, 2, num3, GroupLevel(column) * HeaderScale);
 
-			args.Graphics.DrawString(column.HeaderText, Font, brushFore, new Rectangle(3, 2, num3, base.RowCount * 50), format);
+			args.Graphics.DrawString(column.HeaderText, Font, brushFore, new Rectangle(left + 1, 2, num3, GroupLevel(column) * HeaderScale), format);
 			return new CellSpanInfo { firstIndex = left + num3, lastIndex = num2, extent = GroupLevel(column) == 1 && suspendCount == 0 && RowCount > 0 ? Rows[RowCount - 1].Height : 0 };
 		}
 		: (Func<GridNode, int, int, CellSpanInfo>)delegate (GridNode column, int left, int num3)
@@ -348,7 +358,7 @@ public sealed partial class ProportionalColumnGrid : DataGridView
 
 			int num45 = 0;
 
-			args.Graphics.DrawString(column.HeaderText, Font, brushFore, new Rectangle(4 + left, num45, num3 - 8, RowCount * 50), format);
+			args.Graphics.DrawString(column.HeaderText, Font, brushFore, new Rectangle(4 + left, num45, num3 - 8, ColumnHeadersHeight), format);
 			return new CellSpanInfo { firstIndex = left + num3, lastIndex = num2, extent = 0 };
 		};
 		func((GridNode)GetStructure(), 0, (RowHeadersVisible ? RowHeadersWidth : 0) + 1 - num2);
