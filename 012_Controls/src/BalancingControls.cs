@@ -207,6 +207,7 @@ public sealed class WaveformGraph : PlatformTools.ext.BaseControl
         }
         if (this._back_buffer == null || this._back_buffer.Width != base.Width || this._back_buffer.Height != base.Height)
         {
+            this._back_buffer?.Dispose();
             this._back_buffer = new Bitmap(base.Width, base.Height);
         }
         using (Graphics graphics = Graphics.FromImage(this._back_buffer))
@@ -267,6 +268,10 @@ public sealed class WaveformGraph : PlatformTools.ext.BaseControl
         if (disposing && this.components != null)
         {
             this.components.Dispose();
+        }
+        if (disposing)
+        {
+            this._back_buffer?.Dispose();
         }
         base.Dispose(disposing);
     }

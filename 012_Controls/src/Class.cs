@@ -364,6 +364,8 @@ internal abstract partial class NodeGridPage : NodeEditorBase
             // default drawing.
             e.Graphics.DrawString(e.Value.ToString(), dataGridView.ColumnHeadersDefaultCellStyle.Font, textBrush,
                 e.CellBounds, headerFormat);
+            textBrush.Dispose();
+            backBrush.Dispose();
             e.Handled = true;
             return;
         }
