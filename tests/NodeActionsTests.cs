@@ -90,11 +90,24 @@ public class NodeActionsTests : IDisposable
         var devices = Configuration.ChildNod.ToArray();
         using (var dialogs = new Dialogs())
         {
-            MainWindow.Click(MainWindow.Menu(connects, devices), "Сортировать");
+            MainWindow.Click(MainWindow.Menu(connects, devices), "Удалить");
             Assert.Equal(new[] { "Удалить устройства: \r\n'Pulsar №1001' 'Pulsar №1002'", "Удалить пустые конфигурации: \r\n'Конфигурация'" }, dialogs.Messages);
         }
         Assert.Equal(new[] { "HAND" }, MainWindow.Rows(connects));
         Assert.Empty(CloseAndReload().Places.Connects.ChildNod.Single().ChildNod);
+    }
+
+    [Fact]
+    public void PollingDateIsSetUnderAPointWithASecondConcentrator()
+    {
+        Node point = Point("Котельная 1");
+        point.AddUSPD2();
+        var groupType = (BDConfigTepl.Dictionary.TypeResourceGroup)point.Resource.Single().Type.ChildNod.Single();
+        ResourceParameter q = point.Resource.Single().NewResourceGroup(groupType).NewResourceParametr((BDConfigTepl.Dictionary.TypeResourceParameter)groupType.ChildNod.First());
+        DateTime date = DateTime.Today.AddHours(-3);
+        using (new Dialogs(Dialogs.Fill(date)))
+            MainWindow.Click(MainWindow.Menu(places, point), "Установить дату опроса");
+        Assert.Equal(date, q.ReadingTime);
     }
 
     [Fact]

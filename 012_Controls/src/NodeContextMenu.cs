@@ -554,7 +554,7 @@ internal sealed class NodeContextMenu : NodeTypeBase
 				}
 				else if ((r is BDConfigTepl.Assessment.Node && ((BDConfigTepl.Assessment.Node)r).USPD2 != null) || r.typ == TypeNodeConfig.Resource)
 				{
-					BDConfigTepl.Assessment.ResourceParameter priorityResourceParameter = ((BDConfigTepl.Assessment.Resource)r).GetPriorityResourceParameter(node, deprecateTask: true);
+					BDConfigTepl.Assessment.ResourceParameter priorityResourceParameter = (r as BDConfigTepl.Assessment.Resource)?.GetPriorityResourceParameter(node, deprecateTask: true);
 					if (priorityResourceParameter != null)
 					{
 						paramList.Add(priorityResourceParameter);
@@ -626,9 +626,8 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		}
 		if (deleteDescription != null)
 		{
-			// The delete action is added only when a description is given, and it is shown under
-			// the "Сортировать" caption.
-			ActionMenuItem deleteItem = new ActionMenuItem("Сортировать", Resources2.GetBitmap21(), false, DeleteSelectedNodes, deleteDescription, false);
+			// The delete action is added only when a description is given.
+			ActionMenuItem deleteItem = new ActionMenuItem("Удалить", Resources2.GetBitmap21(), false, DeleteSelectedNodes, deleteDescription, false);
 			deleteItem.SetModified(true);
 			menuItems.Add(deleteItem);
 		}
