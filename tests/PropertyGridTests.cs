@@ -236,6 +236,18 @@ public class PropertyGridTests : IDisposable
     }
 
     [Fact]
+    public void AnalyticsTableOfANodeOutsideADatabaseShowsTheError()
+    {
+        var table = new AnalyticsParametersPanel();
+        table.BuildControl(null, places, new NodeConfig[] { new Node("Котельная 9", "", null) });
+        using (var dialogs = new Dialogs())
+        {
+            table.Commit();
+            Assert.Single(dialogs.Messages);
+        }
+    }
+
+    [Fact]
     public void AnalyticsPagesDatesAndSortAreKeptInTheSettingsFile()
     {
         ResetSavedState();
