@@ -83,8 +83,11 @@ public class EmbeddedServerTests : IDisposable
             Assert.Equal("server", File.ReadAllText(Path.Combine(work, "readme.txt")));
             Assert.Single(labels);
 
-            // An existing file is replaced only on overwrite.
-            var package = new ZipPackage(archive);
+            // An existing file is replaced only on overwrite. The package is only read, so it
+            // loads while another reader has it open.
+            ZipPackage package;
+            using (File.OpenRead(archive))
+                package = new ZipPackage(archive);
             Assert.Equal(3, package.GetEntryCount());
             File.WriteAllText(Path.Combine(work, "readme.txt"), "changed");
             package[2].Unpack(work, false);

@@ -375,6 +375,7 @@ public class PlatformFormsTests : IDisposable
             TextBox box = Find<TextBox>(form, t => t.Tag is FileInfo);
             Drive(() => Click(box), fileForm => Assert.Equal(folder, AnswerFileDialog(fileForm, chosen).InitialDirectory));
             Assert.Equal("..csv File Selected (Double-Click to Change)", box.Text);
+            Assert.NotEqual(box.BackColor.ToArgb(), box.ForeColor.ToArgb());
             Ok(form);
         });
         Assert.Equal(chosen, ((FileInfo)result[0]).FullName);

@@ -112,7 +112,7 @@ internal sealed partial class InputDialog : Form
                         Tag = linkState.LinkedFile,
                         ReadOnly = true,
                         Cursor = Cursors.Hand,
-                        ForeColor = SystemColors.Control,
+                        ForeColor = SystemColors.HotTrack,
                         Text = string.Format(
                             ".{0} File Selected (Double-Click to Change)",
                             linkState.LinkedFile.Extension)

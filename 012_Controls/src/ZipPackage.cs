@@ -11,7 +11,7 @@ sealed class ZipPackage
             public ZipPackage(string path)
             {
                 // Reads all entries at once, so a later lookup by index needs no open file.
-                using (ZipInputStream zipStream = new ZipInputStream(new FileStream(path, FileMode.Open)))
+                using (ZipInputStream zipStream = new ZipInputStream(new FileStream(path, FileMode.Open, FileAccess.Read)))
                 {
                     List<ZipEntryData> entryList = new List<ZipEntryData>();
                     ZipEntry entry;
