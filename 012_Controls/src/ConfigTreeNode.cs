@@ -540,7 +540,7 @@ internal sealed partial class ConfigTreeNode : TreeNode
         HIs.SetDescriptor(HIs.GetConfig().TryGetNameProperty(VLI.Text));
         if (HIs.GetDescriptor() == null) return;
         k.Cancel = false;
-        k.NewValue = (string)HIs.GetDescriptor().GetValue(HIs.GetConfig()); // назначим отображаемое значение в момент создания ячейки параметра
+        k.NewValue = HIs.GetDescriptor().GetValue(HIs.GetConfig()); // назначим отображаемое значение в момент создания ячейки параметра
     }
     // Обработка завершения редактирования ячейки свойств.
     private static void FinishCellEdit(object l, BrightIdeasSoftware.CellEditEventArgs k)
@@ -550,6 +550,8 @@ internal sealed partial class ConfigTreeNode : TreeNode
         var Item = F.ListViewItem;
         var a = Item.RowObject as ConfigTreeNode;
         if (a.GetDescriptor() == null) return;
+        // A cancelled edit changes nothing; the node can be edited again.
+        if (F.Cancel) { a.SetDescriptor(null); return; }
         // The change is applied through a delayed callback, so the edit control finishes closing
         // before the config raises its events.
         UiBackgroundProcess.DelayExecute(JFE, () =>

@@ -16,8 +16,8 @@ static partial class FontHelper
         static private readonly PrivateFontCollection privateFonts = new PrivateFontCollection();
 
         /// <summary>
-        /// The unmanaged copy is freed in every case; any failure to add the font gives false
-        /// instead of throwing.
+        /// The unmanaged copy stays while the collection holds the font and is freed when adding
+        /// fails; any failure to add the font gives false instead of throwing.
         /// </summary>
         static public bool RegisterFont(byte[] fontData)
         {
@@ -29,6 +29,7 @@ static partial class FontHelper
                 try
                 {
                     privateFonts.AddMemoryFont(buffer, length);
+                    buffer = IntPtr.Zero;
                     return true;
                 }
                 catch
