@@ -166,7 +166,7 @@ internal sealed partial class AssessmentPanel : BaseControl
         var session = new SessionContext();
         session.owner = this;
 
-        base.OnPaddingChanged(e);
+        base.OnParentChanged(e);
 
         if (Parent == null)
             return;

@@ -158,6 +158,7 @@ internal sealed partial class MainForm2 : Form
         // Assumes the dimming PictureBox is still the front control at index 0.
         System.Windows.Forms.Control control = Controls[0];
         control.Parent = null;
+        (control as PictureBox)?.Image?.Dispose();
         control.Dispose();
         PlatformTools.ext.ProcessHelper.ThreadIdle();
     }

@@ -71,8 +71,8 @@ internal sealed partial class NodeTypeTabsForm : Form
             ConfigTreeNode.TypeSets.Add(new NodeTypeSet(currentPanel.GetBlockOutputTemplate().GetTemplateType(),
                 NodeConfig.TypeNodeConfig.BLOCK, toAdd[i],
                 alreadyAdded[i], null));
-            // The tab's Tag holds its source type; on Shown it picks the tab image.
-            currentAddedTab.Tag = alreadyAdded[i];
+            // The tab's Tag holds its device type; on Shown it picks the tab image.
+            currentAddedTab.Tag = toAdd[i];
             panels.Add(currentPanel);
         }
         // Loads the config into every panel, not only the visible one, so all tabs stay current.
