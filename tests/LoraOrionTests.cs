@@ -27,6 +27,7 @@ public class LoraOrionTests
         Assert.Equal("0102030405060708", data.dataList[0].devEui);
         Assert.Equal((sbyte)-87, data.dataList[0].rssi);
         Assert.Null(data.dataList[0].ack);
+        Assert.Equal(-131, LoraOrion_Base.DeserializeJSON<LoraOrion_DataResponse>("{\"dataList\":[{\"rssi\":-131}]}").dataList[0].rssi.Value);
 
         var connected = LoraOrion_Base.DeserializeJSON<LoraOrion_Response_connected>(
             "{\"status\":2,\"error_code\":2,\"clients_count\":4,\"consumer_count\":1}");

@@ -59,9 +59,9 @@ namespace LoraOrion
             public float?   lsnr;
             public UInt32?  gatewayId;
             /// <summary>
-            /// Signal strength stored as signed byte, so only values from -128 to 127 fit.
+            /// Signal strength in dBm, stored as Int16 so that values weaker than -128 fit.
             /// </summary>
-            public sbyte?   rssi;           
+            public Int16?   rssi;           
             public float?   freq;           
             public string   data;           
             public UInt64?  id;
