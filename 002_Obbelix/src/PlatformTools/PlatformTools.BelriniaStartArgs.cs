@@ -19,7 +19,7 @@ namespace PlatformTools
                 // The argument is split on '=' with empty parts dropped, so "a=b=c" gives key "a"
                 // and value "b", and "c" is ignored.
                 var splits = arg.Trim().Split("=".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-                string key = splits[0];
+                string key = splits[0].Trim();
                 if (string.IsNullOrWhiteSpace(key))
                     continue;
                 string value = (splits.Length < 2) ? string.Empty : splits[1].Trim();
