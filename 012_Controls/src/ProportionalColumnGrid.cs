@@ -362,6 +362,9 @@ public sealed partial class ProportionalColumnGrid : DataGridView
 			return new CellSpanInfo { firstIndex = left + num3, lastIndex = num2, extent = 0 };
 		};
 		func((GridNode)GetStructure(), 0, (RowHeadersVisible ? RowHeadersWidth : 0) + 1 - num2);
+		format.Dispose();
+		brushFore.Dispose();
+		brushBack.Dispose();
 	}
 
 	protected override void OnCellPainting(DataGridViewCellPaintingEventArgs args)
