@@ -470,7 +470,8 @@ internal sealed partial class AssessmentPanel : BaseControl
     private void panelTemporary_Paint(object o, PaintEventArgs e)
     {
         Rectangle header = new Rectangle(0, 0, panelTemporary.Width - 2, panelTemporary.Padding.Top);
-        e.Graphics.FillRectangle(new SolidBrush(panelTemporary.BackColor), header);
+        using (var background = new SolidBrush(panelTemporary.BackColor))
+            e.Graphics.FillRectangle(background, header);
 
         Point[] border =
         {
@@ -481,7 +482,8 @@ internal sealed partial class AssessmentPanel : BaseControl
             new Point(header.Width, 1),
             new Point(header.Width, header.Height)
         };
-        e.Graphics.FillPolygon(new LinearGradientBrush(new Point(0, 0), new Point(0, header.Height), panelTemporary.BackColor, tableBD.BackColor), border);
+        using (var gradient = new LinearGradientBrush(new Point(0, 0), new Point(0, header.Height), panelTemporary.BackColor, tableBD.BackColor))
+            e.Graphics.FillPolygon(gradient, border);
         e.Graphics.DrawLines(ExtTabControl.BorderPen, border);
 
         // Shows the marked-node count in the header while a marking sequence is active, and a

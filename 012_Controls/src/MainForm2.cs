@@ -133,7 +133,8 @@ internal sealed partial class MainForm2 : Form
             graphics.CopyFromScreen(location, System.Drawing.Point.Empty, rectangle.Size);
             // Alpha 100 out of 255 darkens the captured image by about 40%, so the form looks
             // dimmed behind the modal dialog.
-            graphics.FillRectangle(new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(100, System.Drawing.Color.Black)), new System.Drawing.Rectangle(0, 0, rectangle.Width, rectangle.Height));
+            using (System.Drawing.SolidBrush shade = new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(100, System.Drawing.Color.Black)))
+                graphics.FillRectangle(shade, new System.Drawing.Rectangle(0, 0, rectangle.Width, rectangle.Height));
         }
         PictureBox pictureBox = new PictureBox
         {

@@ -892,9 +892,11 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		{
 			return;
 		}
-		// The temp file is renamed to .xml by path only, and the original .tmp file that
-		// GetTempFileName created is left in place.
-		string text = Path.ChangeExtension(Path.GetTempFileName(), "xml");
+		// The .tmp file that GetTempFileName created only gives the name of the .xml file; both go
+		// once the structure was shown.
+		string tempFile = Path.GetTempFileName();
+		string text = Path.ChangeExtension(tempFile, "xml");
+		File.Delete(tempFile);
 		try
 		{
 			// The structure is written in code page 1251 so that Cyrillic text keeps the same
@@ -911,7 +913,14 @@ internal sealed class NodeContextMenu : NodeTypeBase
 			Logger.Error(error, "Ошибка записи структуры USPD во временный файл");
 			return;
 		}
-		PlatformTools.UspdUploadForm.ShowStructure(uSPDNode, text);
+		try
+		{
+			PlatformTools.UspdUploadForm.ShowStructure(uSPDNode, text);
+		}
+		finally
+		{
+			File.Delete(text);
+		}
 	}
 
 	public void UploadFirmware(NodeConfig[] nodes)
