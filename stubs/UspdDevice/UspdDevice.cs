@@ -116,6 +116,10 @@ namespace UspdDevice
                 {
                     Trace("bad message: " + ex.Message);
                 }
+                catch (ObjectDisposedException)
+                {
+                    return;                                          // closed while answering
+                }
             }
         }
 
