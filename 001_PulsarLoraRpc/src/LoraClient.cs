@@ -411,7 +411,7 @@ namespace Pulsar.LoraRpc
         {
             dest[SX_SLAVE_LORA_OFFSET_VEC_MAGIC] = magic;
             dest[SX_SLAVE_LORA_OFFSET_VEC_ZERO1] = dest[SX_SLAVE_LORA_OFFSET_VEC_ZERO1 + 1] = dest[SX_SLAVE_LORA_OFFSET_VEC_ZERO1 + 2] = dest[SX_SLAVE_LORA_OFFSET_VEC_ZERO1 + 3] = dest[SX_SLAVE_LORA_OFFSET_VEC_ZERO2] = 0;
-            dest[5] = (byte)dir;
+            dest[SX_SLAVE_LORA_OFFSET_VEC_DIR] = (byte)dir;
             for (int k = 0; k < PROTO_LWAN_DEVICE_ADDRESS_SIZE; k++)
                 dest[SX_SLAVE_LORA_OFFSET_VEC_DEVADDR + k] = (byte)(devaddr >> (8 * k));
             dest[SX_SLAVE_LORA_OFFSET_VEC_FCNT] = (byte)counter;
