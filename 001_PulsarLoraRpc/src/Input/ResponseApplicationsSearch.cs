@@ -13,7 +13,6 @@ namespace Pulsar.LoraRpc.Input
 
         public static ResponseApplicationsSearch DeserializeJSON(string json_string)
         {
-            ResponseApplicationsSearch o = new ResponseApplicationsSearch();
             try
             {
                 return JsonConvert.DeserializeObject<ResponseApplicationsSearch>(json_string);

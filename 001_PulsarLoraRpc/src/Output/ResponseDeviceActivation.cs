@@ -8,7 +8,6 @@ namespace Pulsar.LoraRpc.Output
 
         public static ResponseDeviceActivation DeserializeJSON(string data_json)
         {
-            ResponseDeviceActivation r = new ResponseDeviceActivation();
             try
             {
                 return JsonConvert.DeserializeObject<ResponseDeviceActivation>(data_json);

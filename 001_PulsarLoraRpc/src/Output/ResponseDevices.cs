@@ -11,7 +11,6 @@ namespace Pulsar.LoraRpc.Output
 
         public static ResponseDevices DeserializeJSON(string data_json)
         {
-            ResponseDevices r = new ResponseDevices();
             try
             {
                 return JsonConvert.DeserializeObject<ResponseDevices>(data_json);

@@ -167,7 +167,6 @@ namespace Pulsar.LoraRpc.Output
 
         public static ResponseFrame DeserializeJSON(string data_json)
         {
-            ResponseFrame r = new ResponseFrame();
             try
             {
                 return JsonConvert.DeserializeObject<ResponseFrame>(data_json);

@@ -10,7 +10,6 @@ namespace Pulsar.LoraRpc.Output
 
         public static ResponseLogin DeserializeJSON(string json_string)
         {
-            ResponseLogin o = new ResponseLogin();
             try
             {
                 return JsonConvert.DeserializeObject<ResponseLogin>(json_string);

@@ -9,7 +9,6 @@ namespace Pulsar.LoraRpc.Output
 
         public static ResponsePostQueue DeserializeJSON(string json_string)
         {
-            ResponsePostQueue o = new ResponsePostQueue();
             try
             {
                 return JsonConvert.DeserializeObject<ResponsePostQueue>(json_string);
