@@ -218,7 +218,7 @@ namespace Pulsar.LoraRpc
             do
             {
                 int page_offset = offset;
-                string address = String.Format("http://{0}/api/devices?limit={1}&offset={2}&applicationID={3}", Uri, SX_SLAVE_LORA_OFFSET_VEC_FCNT, offset, app_id.ToString());
+                string address = String.Format("http://{0}/api/devices?limit=10&offset={1}&applicationID={2}", Uri, offset, app_id.ToString());
                 try
                 {
                     HttpResponseMessage msg = httpClient.GetAsync(address).Result;
