@@ -314,8 +314,7 @@ namespace Pulsar.LoraRpc
 
         public int SetQueue(string eui, byte[] respons)
         {
-            string response_ = Convert.ToBase64String(respons);
-            return this.SetQueue(eui, response_);
+            return this.SetQueue(eui, Convert.ToBase64String(respons));
         }
 
         public deviceQueueIt[] GetQueue(string eui)
@@ -391,9 +390,7 @@ namespace Pulsar.LoraRpc
                     }
                     while (!received.EndOfMessage);
 
-                    ResponseFrame frame = ResponseFrame.DeserializeJSON(System.Text.Encoding.UTF8.GetString(message.ToArray()));
-
-                    return frame;
+                    return ResponseFrame.DeserializeJSON(System.Text.Encoding.UTF8.GetString(message.ToArray()));
                 }
                 return null;
             }

@@ -11,9 +11,7 @@ namespace Pulsar.LoraRpc.Output
 
         public static ResponseQueue DeserializeJSON(string json_string)
         {
-            
-            ResponseQueue r = JsonConvert.DeserializeObject<ResponseQueue>(json_string);
-            return r;
+            return JsonConvert.DeserializeObject<ResponseQueue>(json_string);
         }
     }
 
