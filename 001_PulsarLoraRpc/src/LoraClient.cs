@@ -265,30 +265,30 @@ namespace Pulsar.LoraRpc
         /// Method to filter the Pulsar lora serial number
         /// Example: I015190043443-02156
         /// </summary>
-        public string SearchPulsarEUI(Dictionary<string, string> Name_EUI, string numbe)
+        public string SearchPulsarEUI(Dictionary<string, string> Name_EUI, string number)
         {
-            while (numbe.Length > 0)
+            while (number.Length > 0)
             {
-                if (numbe[0] != '0')
+                if (number[0] != '0')
                     break;
-                numbe = numbe.Remove(0, 1);
+                number = number.Remove(0, 1);
             }
 
             foreach (string name in Name_EUI.Keys)
             {
                 
-                if (numbe.Length > 0 && name.IndexOf(numbe) >= 0)
+                if (number.Length > 0 && name.IndexOf(number) >= 0)
                     return Name_EUI[name];
             }
 
             return "";
         }
 
-        protected int SetQueue(string eui, string respons)
+        protected int SetQueue(string eui, string response)
         {
 
             string address = String.Format("http://{0}/api/devices/{1}/queue", Uri, eui);
-            string data = new QueueItem { deviceQueueItem = { confirmed = true, data = respons, devEUI = eui, fCnt = 0, fPort = 22, jsonObject = "" } }.ToString();
+            string data = new QueueItem { deviceQueueItem = { confirmed = true, data = response, devEUI = eui, fCnt = 0, fPort = 22, jsonObject = "" } }.ToString();
             httpClient.DefaultRequestHeaders.Authorization = this.authentication;
 
             try
@@ -312,9 +312,9 @@ namespace Pulsar.LoraRpc
             }
         }
 
-        public int SetQueue(string eui, byte[] respons)
+        public int SetQueue(string eui, byte[] response)
         {
-            return this.SetQueue(eui, Convert.ToBase64String(respons));
+            return this.SetQueue(eui, Convert.ToBase64String(response));
         }
 
         public deviceQueueIt[] GetQueue(string eui)
