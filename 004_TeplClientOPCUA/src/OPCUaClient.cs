@@ -112,7 +112,7 @@ namespace TeplClientOPC_UA
 
         }
 
-        public void CanсelAllTasks()
+        public void CancelAllTasks()
         {
            
         }
