@@ -130,7 +130,7 @@ namespace UspdController
 				get
 				{
 					var data = MessageData;
-					var buf = new byte[data == null ? 6 : data.Length + 10];
+					var buf = new byte[data == null ? 6 : data.Length + OFFSET_DATA];
 					protoSaveUInt16(buf, OFFSET_CON_ID, ConnectionID);
 					protoSaveUInt16(buf, OFFSET_PCK_ID, PacketID);
 					protoSaveUInt16(buf, OFFSET_N_PACK, 0);
