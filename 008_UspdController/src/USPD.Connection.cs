@@ -751,7 +751,7 @@ namespace UspdController
                 {
                     StartAddress = 0,
                     DataType = fileType == FileType.Firmware ? (byte) 0 : (byte) 1,
-                    BlockSize = 1000,
+                    BlockSize = RequestCommandBaseGetFile.DEFAULT_BLOCK_SIZE,
                     DataSize = fileData.Length,
                     CRC = crc >= 0 ? (ushort) crc : crc16(fileData)
                 });
@@ -783,9 +783,9 @@ namespace UspdController
                             return; // Отправлено
                         }
 
-                        if (fileData.Length - i < 1000 && requestMessages.Count > 0) break;
+                        if (fileData.Length - i < RequestCommandBaseGetFile.DEFAULT_BLOCK_SIZE && requestMessages.Count > 0) break;
                         if (progressCallback != null) progressCallback(i, fileData.Length);
-                        var block = new byte[Math.Min(1000, fileData.Length - i)];
+                        var block = new byte[Math.Min(RequestCommandBaseGetFile.DEFAULT_BLOCK_SIZE, fileData.Length - i)];
 
                         Array.Copy(fileData, i, block, 0, block.Length);
                         i += block.Length;
