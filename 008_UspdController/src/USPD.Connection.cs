@@ -963,7 +963,7 @@ namespace UspdController
 
                 if (!SocketOpened) return;
                 // Проверяем таймауты
-                DateTime? MinSate = null;
+                DateTime? minSendTime = null;
                 foreach (var r in requestMessages.ToArray())
                 {
                     if (r.Message.State == MessageState.Initial) SendCommand(r);
@@ -992,12 +992,12 @@ namespace UspdController
                         SendCommand(r);
                     }
 
-                    if (!MinSate.HasValue || MinSate.Value > r.SendTime) MinSate = r.SendTime;
+                    if (!minSendTime.HasValue || minSendTime.Value > r.SendTime) minSendTime = r.SendTime;
                 } // foreach Request
 
                 // Ожидание
-                var interval = MinSate.HasValue
-                    ? AckTimeout - (int) DateTime.Now.Subtract(MinSate.Value).TotalMilliseconds
+                var interval = minSendTime.HasValue
+                    ? AckTimeout - (int) DateTime.Now.Subtract(minSendTime.Value).TotalMilliseconds
                     : idleWaitTime;
                 if (interval >= 0) primaryEvent.WaitOne(interval);
             } // DoEvents
