@@ -105,7 +105,7 @@ namespace BELRINIA.Office
 
                 foreach (string param in templateParameters.Keys)
                 {
-                    var paramPoint = excelSheet.Find((string)param);
+                    var paramPoint = excelSheet.Find(param);
                     while (!paramPoint.IsEmpty)
                     {
                         string value = templateParameters[param].ToString();
@@ -148,9 +148,9 @@ namespace BELRINIA.Office
                             // Known parameters and the address, property and device-name prefixes
                             // are always written as text, so values such as numeric codes are not
                             // turned into numbers.
-                            if(TemplateParameters.Parameters.Contains((string)param) || ((string)param).StartsWith(TemplateParameters.Address) || ((string)param).StartsWith(TemplateParameters.DeviceProperty) 
-                            || ((string)param).StartsWith(TemplateParameters.SensorProperty) || ((string)param).StartsWith(TemplateParameters.PlaceProperty)
-                            || ((string)param).StartsWith(TemplateParameters.DeviceName))
+                            if(TemplateParameters.Parameters.Contains(param) || param.StartsWith(TemplateParameters.Address) || param.StartsWith(TemplateParameters.DeviceProperty) 
+                            || param.StartsWith(TemplateParameters.SensorProperty) || param.StartsWith(TemplateParameters.PlaceProperty)
+                            || param.StartsWith(TemplateParameters.DeviceName))
                             {
                                 excelRange.Text = value;
                             }

@@ -124,7 +124,7 @@ namespace BELRINIA.Office
             if (book.Worksheets.Count > 0)
             {
                 // EPPlus worksheet indexes here start at 1, so this is the first sheet.
-                this.content = (ExcelWorksheet)book.Worksheets[1];
+                this.content = book.Worksheets[1];
             }
             else
             {
