@@ -287,13 +287,13 @@ namespace BELRINIA.Office
             {
                 Rectangle rect = new Rectangle(left, top, width, height);
 
-                ExcelRange range1 = excel_sheet.CreateRange(rect);
-                range1.TextBold = true;
-                range1.WrapText = false;
-                range1.AddBorder();
-                range1.HorizontalAlign = OfficeOpenXml.Style.ExcelHorizontalAlignment.Center;
-                range1.VerticalAlign = OfficeOpenXml.Style.ExcelVerticalAlignment.Center;
-                range1.Close();
+                ExcelRange range = excel_sheet.CreateRange(rect);
+                range.TextBold = true;
+                range.WrapText = false;
+                range.AddBorder();
+                range.HorizontalAlign = OfficeOpenXml.Style.ExcelHorizontalAlignment.Center;
+                range.VerticalAlign = OfficeOpenXml.Style.ExcelVerticalAlignment.Center;
+                range.Close();
             }
             catch (Exception ex)
             {
@@ -381,11 +381,11 @@ namespace BELRINIA.Office
 
                     Rectangle rect = new Rectangle(startX, startY, ids.Length, rowCounter - startY);
 
-                    ExcelRange range2 = excel_sheet.CreateRange(rect);
-                    range2.Texts = datas;
-                    range2.AddBorder();
-                    range2.HorizontalAlign = OfficeOpenXml.Style.ExcelHorizontalAlignment.Center;
-                    range2.Close();
+                    ExcelRange range = excel_sheet.CreateRange(rect);
+                    range.Texts = datas;
+                    range.AddBorder();
+                    range.HorizontalAlign = OfficeOpenXml.Style.ExcelHorizontalAlignment.Center;
+                    range.Close();
 
                     // Column properties come from the last header row, which holds the leaf
                     // columns.

@@ -186,17 +186,17 @@ namespace BELRINIA.Office
             foreach (RangeHolder rangeHolder in (ArrayList)this.content[this.content.Count - 1])
             {
                 Rectangle rect = new Rectangle(left + rangeHolder.Position - 1, top, 1, rowCount);
-                ExcelRange range1 = excelSheet.CreateRange(rect);
+                ExcelRange range = excelSheet.CreateRange(rect);
 
                 Property property = new Property();
-                property.Apply(range1, rangeHolder.Data);
+                property.Apply(range, rangeHolder.Data);
 
                 if (head)
                 {
-                    range1.HorizontalAlign = OfficeOpenXml.Style.ExcelHorizontalAlignment.Center;
-                    range1.VerticalAlign = OfficeOpenXml.Style.ExcelVerticalAlignment.Center;
+                    range.HorizontalAlign = OfficeOpenXml.Style.ExcelHorizontalAlignment.Center;
+                    range.VerticalAlign = OfficeOpenXml.Style.ExcelVerticalAlignment.Center;
                 }
-                range1.Close();
+                range.Close();
             }
         }
 
