@@ -171,7 +171,7 @@ sealed partial class AnalyticsParametersPanel : NodeEditorBase
      /// </summary>
      static SavedState()
        { 
-	      wb(); 
+	      SetDefaults(); 
        } 
     } 
 }

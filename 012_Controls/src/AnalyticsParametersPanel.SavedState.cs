@@ -8,7 +8,7 @@ internal sealed partial class AnalyticsParametersPanel
         /// <summary>
         /// Starts every saved field at its default.
         /// </summary>
-        private static void wb()
+        private static void SetDefaults()
         {
             SavedPageIndex = 0;
             SavedPageSize = 0;
