@@ -211,23 +211,23 @@ internal sealed partial class AssessmentPanel : BaseControl
     {
         tab.Tag = content;
         // The close button state depends on whether the editor uses a grid layout.
-        tab.CloseButton.State = content.UsesGridLayout() ? (ExtTabControl.TabObjectState)1 : (ExtTabControl.TabObjectState)0;
+        tab.CloseButton.State = content.UsesGridLayout() ? ExtTabControl.TabObjectState.Visible : ExtTabControl.TabObjectState.Hidden;
     }
 
-    private ExtTabControl.TabItem CreateTabPageEx(NodeEditorBase prc, Control cntControl)
+    private ExtTabControl.TabItem CreateTabPageEx(NodeEditorBase content, Control control)
     {
-        var pn = tableTemporaryWorkTabControl.AddTab(cntControl, prc.GetTitle(), prc.GetImage());
-        pn.CloseButton.OnClick += CloseButton_Click;
-        InitTab(pn, prc);
-        return pn;
+        var tab = tableTemporaryWorkTabControl.AddTab(control, content.GetTitle(), content.GetImage());
+        tab.CloseButton.OnClick += CloseButton_Click;
+        InitTab(tab, content);
+        return tab;
     }
 
-    private void RemoveTableTemporaryWork(ExtTabControl.TabItem pn)
+    private void RemoveTableTemporaryWork(ExtTabControl.TabItem tab)
     {
-        NodeEditorBase prc = pn.Tag as NodeEditorBase;
-        prc?.OnRelease();
+        NodeEditorBase content = tab.Tag as NodeEditorBase;
+        content?.OnRelease();
 
-        int index = tableTemporaryWorkTabControl.GetTabIndex(pn);
+        int index = tableTemporaryWorkTabControl.GetTabIndex(tab);
         if (index >= 0)
             tableTemporaryWorkTabControl.RemoveTab(index, true);
     }
@@ -343,10 +343,10 @@ internal sealed partial class AssessmentPanel : BaseControl
             while (ConfigurationTableMenu.DropDownItems.Count > 1)
                 ConfigurationTableMenu.DropDownItems.RemoveAt(0);
 
-            var b = new Action<NodeConfig, ViewContext>(FillConfigurationTableMenu);
-            b.Invoke(CurrentNode, tableBD);
+            var fill = new Action<NodeConfig, ViewContext>(FillConfigurationTableMenu);
+            fill.Invoke(CurrentNode, tableBD);
             if (CurrentNode.Connects != null)
-                b.Invoke(CurrentNode.Connects, tableConnects);
+                fill.Invoke(CurrentNode.Connects, tableConnects);
         }
         else if (o == StartConfigurationTableMenu)
             _nodeTypeTabsForm.ShowDialog();
