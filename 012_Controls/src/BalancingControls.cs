@@ -147,25 +147,25 @@ public sealed class WaveformGraph : PlatformTools.ext.BaseControl
     /// </summary>
     public int GetMaxValue()
     {
-        int num = 0;
-        int val = 0;
+        int index = 0;
+        int value = 0;
         int max = 0;
         // Only as many samples as there are pixel columns are scanned; older ones would be drawn
         // off the left edge anyway.
-        int width = (int)Math.Min(this.loc.Y, base.Width);
+        int width = Math.Min(this.loc.Y, base.Width);
         for (int i = 0; i < width; i++)
         {
-            num = this.loc.X - i;
+            index = this.loc.X - i;
             // Wraps backwards around the ring; with loc.Y = 5 and loc.X = 1, i = 3 gives 1 - 3 + 5
             // = 3.
-            if (num < 0)
+            if (index < 0)
             {
-                num += this.loc.Y;
+                index += this.loc.Y;
             }
-            val = Math.Max(this.m_points[num].X, this.m_points[num].Y);
-            if (val > max)
+            value = Math.Max(this.m_points[index].X, this.m_points[index].Y);
+            if (value > max)
             {
-                max = val;
+                max = value;
             }
         }
         return max;
@@ -190,9 +190,9 @@ public sealed class WaveformGraph : PlatformTools.ext.BaseControl
     /// </summary>
     void PaintPoint(Graphics gr, int pen, int x, int y, int range)
     {
-        int num = base.Height;
+        int height = base.Height;
         x = base.Width - x - 1;
-        gr.DrawLine(this.pens[pen], new Point(x, num), new Point(x, num - y * num / range));
+        gr.DrawLine(this.pens[pen], new Point(x, height), new Point(x, height - y * height / range));
     }
     /// <summary>
     /// Redraws the whole back buffer from the samples; with invalidate set it also asks the control
@@ -220,15 +220,15 @@ public sealed class WaveformGraph : PlatformTools.ext.BaseControl
             {
                 return;
             }
-            int val2 = (int)Math.Min(this.loc.Y, base.Width);
-            for (int i = 0; i < val2; i++)
+            int width = Math.Min(this.loc.Y, base.Width);
+            for (int i = 0; i < width; i++)
             {
-                int num3 = this.loc.X - i;
-                if (num3 < 0)
+                int index = this.loc.X - i;
+                if (index < 0)
                 {
-                    num3 += this.loc.Y;
+                    index += this.loc.Y;
                 }
-                Point point = this.Points[num3];
+                Point point = this.Points[index];
                 // The higher of the two values is drawn first in the third or second pen, then the
                 // lower one over it in the first pen, so both heights stay visible.
                 if (point.X < point.Y)
