@@ -8,7 +8,7 @@ static partial class Closures
     /// Start gate: loads every assembly the program references, on a worker thread of its own.
     /// False when one of them cannot be loaded, so the program does not start half-installed.
     /// </summary>
-    internal static bool bhx()
+    internal static bool LoadReferencedAssemblies()
     {
         var check = new BoolHolder();
         var holder = new ThreadHolder();

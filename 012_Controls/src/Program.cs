@@ -30,7 +30,7 @@ static partial class Program
         {
             // Startup gate: when it reports false, the process exits before logging, licence
             // checks or any window is created.
-            if (!Closures.bhx())
+            if (!Closures.LoadReferencedAssemblies())
                 return;
             try
             {
