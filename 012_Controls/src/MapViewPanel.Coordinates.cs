@@ -11,7 +11,7 @@ internal sealed partial class MapViewPanel
     /// ends with ("S"/"W" make it negative), else null. Null when the place type has no such
     /// property or the point no value for it.
     /// </summary>
-    private static object[] TypePlaceHasGEO(BDConfigTepl.Assessment.Node point, string name)
+    private static object[] FindCoordinate(BDConfigTepl.Assessment.Node point, string name)
     {
         var property = point.TypePlace?.AdditionProperties?.ChildNod.FirstOrDefault(p => p.Name == name);
         if (property == null || !point.PropertyValues.TryGetValue(name, out string text))

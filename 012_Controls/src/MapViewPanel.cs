@@ -93,7 +93,7 @@ internal sealed partial class MapViewPanel : NodeEditorBase
 
     public override bool UsesGridLayout() { return true; }
 
-    public override Control BuildControl(Control prev, ViewContext cfg, NodeConfig[] targetPanels)
+    public override Control BuildControl(Control prev, ViewContext context, NodeConfig[] selectedNodes)
     {
         if (prev == null)
         {
@@ -107,7 +107,7 @@ internal sealed partial class MapViewPanel : NodeEditorBase
 
         frame.SetDefaultDataProvider();
         frame.TileManager.MinZoom = 3;
-        this.nodes = targetPanels;
+        this.nodes = selectedNodes;
         this.coordinates = null;
         this.LastClickCoordinate = null;
         this.frame.Tag = null;
@@ -126,10 +126,10 @@ internal sealed partial class MapViewPanel : NodeEditorBase
        var addCoordinate = new Action<BDConfigTepl.Assessment.Node, BDConfigTepl.Assessment.Node>((n, p) =>
         {
             var node = n.FindConfig();
-            var lat = (TypePlaceHasGEO(n, "Широта"));
+            var lat = (FindCoordinate(n, "Широта"));
             if (lat == null)
                 return;
-            var lng = (TypePlaceHasGEO(n, "Долгота"));
+            var lng = (FindCoordinate(n, "Долгота"));
             if (lng == null)
                 return;
             // Converter values are turned into plain strings so both kinds can be parsed the same
@@ -287,7 +287,7 @@ internal sealed class TaskBrowserPanel : NodeEditorBase
 
 	public override bool UsesGridLayout() { return true; }
 
-	public override Control BuildControl(Control prev, ViewContext cfg, NodeConfig[] targetPanels)
+	public override Control BuildControl(Control prev, ViewContext context, NodeConfig[] selectedNodes)
 	{
 		if (prev == null)
 		{
@@ -298,7 +298,7 @@ internal sealed class TaskBrowserPanel : NodeEditorBase
 		{
 			this.taskBrowser = (PlatformTools.TaskBrowser)prev;
 		}
-        this.nodes = targetPanels;
+        this.nodes = selectedNodes;
 		return taskBrowser;
 	}
 
