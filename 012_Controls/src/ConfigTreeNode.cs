@@ -30,8 +30,8 @@ internal sealed partial class ConfigTreeNode : TreeNode
     private Nullable<Color> rowColor;
 
     // Экземпляр Класса
-    public ConfigTreeNode(ViewContext Tre)
-        :base(Tre)
+    public ConfigTreeNode(ViewContext tree)
+        :base(tree)
     {
         // Each node is bound to exactly one NodeConfig, so even a tree root gets an empty one, so
         // that GetConfig never returns null for a live node.
@@ -78,7 +78,7 @@ internal sealed partial class ConfigTreeNode : TreeNode
     }
 
     public bool GetIsMarked() {return isMarked;}
-    public void SetIsMarked(bool FlagInitInvoke) {isMarked = FlagInitInvoke;}
+    public void SetIsMarked(bool value) {isMarked = value;}
 
 
     public bool HasSavedChildren() {return savedChildren != null;}
@@ -89,11 +89,11 @@ internal sealed partial class ConfigTreeNode : TreeNode
     /// <summary>
     /// метод создает обёртку для входного узла и привязывает к дереву редактирования
     /// </summary>
-    public ConfigTreeNode CreateChild(NodeConfig ToNOD)
+    public ConfigTreeNode CreateChild(NodeConfig childConfig)
     {
-        ConfigTreeNode NEW = new ConfigTreeNode(ToNOD);
-        bool IncludeLevel = false;
-        bool Show = false;
+        ConfigTreeNode child = new ConfigTreeNode(childConfig);
+        bool rehomed = false;
+        bool skipped = false;
         // The rules are only consulted when this node's config has a parent, because the second
         // rule compares against that parent's type.
         if (this.GetConfig().ParentNode != null)
@@ -101,26 +101,26 @@ internal sealed partial class ConfigTreeNode : TreeNode
         {
                 // A child of a third type is neither rehomed nor attached here; it stays without a
                 // parent until something else places it.
-                if (ToNOD.typ == info.thirdType) // вывод не обрабатывается
+                if (childConfig.typ == info.thirdType) // вывод не обрабатывается
                 {
-                    Show = true;
+                    skipped = true;
                     break;
                 }
                 // When the child type and this node's parent type match a rule, the child goes
                 // under the rule's host node. If the filter rejects it, it gets no parent at all,
                 // yet it still counts as handled.
-                if ((ToNOD.typ == info.secondType) && (this.GetConfig().ParentNode.typ == info.firstType))
+                if ((childConfig.typ == info.secondType) && (this.GetConfig().ParentNode.typ == info.firstType))
                 {
-                    if ((info.filter == null) || (info.filter(ToNOD))) 
-                        NEW.SetParent(info.hostNode);
-                    IncludeLevel = true;
+                    if ((info.filter == null) || (info.filter(childConfig))) 
+                        child.SetParent(info.hostNode);
+                    rehomed = true;
                     break;
                 }
         }
         // Default case: no rule matched, so the child hangs under this node.
-        if (!IncludeLevel && !Show) NEW.SetParent(this);
-        NEW.SubscribeEvents();
-        return NEW;
+        if (!rehomed && !skipped) child.SetParent(this);
+        child.SubscribeEvents();
+        return child;
     }
     public void SubscribeEvents()
     {
@@ -137,9 +137,9 @@ internal sealed partial class ConfigTreeNode : TreeNode
     {
         // With Dispose false only this node is unlinked, and its children stay attached to it.
         // With Dispose true the whole subtree is released bottom-up.
-        if (Dispose) foreach (TreeNode xn in this.GetChildren()) ((ConfigTreeNode)xn).ReleaseNode(Dispose);
-        BDConfigTepl.IconNodeConfig ind = this.GetConfig() as BDConfigTepl.IconNodeConfig;
-        if (ind != null) RemoveIcon(ind);
+        if (Dispose) foreach (TreeNode child in this.GetChildren()) ((ConfigTreeNode)child).ReleaseNode(Dispose);
+        BDConfigTepl.IconNodeConfig iconConfig = this.GetConfig() as BDConfigTepl.IconNodeConfig;
+        if (iconConfig != null) RemoveIcon(iconConfig);
         this.GetConfig().ChangPropertyHandler -= this.OnPropertyChanged;
         this.GetConfig().AddChildHandler -= this.OnChildAdded;
         this.GetConfig().DeleteChildHandler -= this.OnChildDeleted;
@@ -149,7 +149,7 @@ internal sealed partial class ConfigTreeNode : TreeNode
         this.SetConfig(null);
     }
 
-    private void BuildChildren(Action<NodeConfig, TreeNode> info, Func<NodeConfig, bool> Exclude) 
+    private void BuildChildren(Action<NodeConfig, TreeNode> onBuilt, Func<NodeConfig, bool> Exclude) 
     {
         foreach (NodeConfig SubNode in this.GetConfig().ChildNod)
         {
@@ -157,11 +157,11 @@ internal sealed partial class ConfigTreeNode : TreeNode
             // is wrapped once and never shown twice.
             if (ConfigTreeNode.GetNodeOf(SubNode) != null) continue; // Дубляж обьекта
             if (Exclude!=null) if (Exclude(SubNode)) continue; // Это исключение
-            ConfigTreeNode SubX = this.CreateChild(SubNode); // создаем обертку
+            ConfigTreeNode child = this.CreateChild(SubNode); // создаем обертку
             // Children are built depth-first, and the callback runs only after a node's own
             // subtree exists.
-            SubX.BuildChildren(info, Exclude);
-            if (info != null) info(SubNode, SubX); // выполняем обработку
+            child.BuildChildren(onBuilt, Exclude);
+            if (onBuilt != null) onBuilt(SubNode, child); // выполняем обработку
         }
     }
     /// <summary>
@@ -169,17 +169,17 @@ internal sealed partial class ConfigTreeNode : TreeNode
     /// starting at (0, total). If there is no main form or image list it returns at once and the
     /// queue stays as it is.
     /// </summary>
-    public static void FlushUiQueue(bool Close, Action<int, int> Show)
+    public static void FlushUiQueue(bool refreshHosts, Action<int, int> progress)
     {
         if (Program.GetMainForm() ==null) return;
         if (Program.GetMainForm().BuildImageList() == null) return;
         if (Program.GetMainForm().InvokeRequired)
         {
             // The call re-enters itself through Invoke, so everything below runs on the UI thread.
-            Program.GetMainForm().Invoke(new Action<bool, Action<int,int>>(FlushUiQueue), Close, Show);
+            Program.GetMainForm().Invoke(new Action<bool, Action<int,int>>(FlushUiQueue), refreshHosts, progress);
             return;
         }
-        if (Close) // сброс панели
+        if (refreshHosts) // сброс панели
             foreach (NodeTypeSet info in nodeTypeSets)
             {
                 info.hostNode.RefreshView(null);
@@ -187,11 +187,11 @@ internal sealed partial class ConfigTreeNode : TreeNode
             }
         lock (uiQueue)
         {
-            if (Show!=null) Show(0, uiQueue.Count);
+            if (progress!=null) progress(0, uiQueue.Count);
             for (int i = 0; i < uiQueue.Count; i++)
             {
                 uiQueue[i]();
-                if (Show != null) Show(i+1, uiQueue.Count);
+                if (progress != null) progress(i+1, uiQueue.Count);
             }
             // The queue is cleared only after every action has run, so an action that throws
             // leaves the queue intact for the next flush.
@@ -201,7 +201,7 @@ internal sealed partial class ConfigTreeNode : TreeNode
 
     public void ClearMarks() {
         this.SetIsMarked(false);
-        foreach (TreeNode neme in this.GetChildren()) ((ConfigTreeNode)neme).ClearMarks();
+        foreach (TreeNode child in this.GetChildren()) ((ConfigTreeNode)child).ClearMarks();
     }
 
     /// <summary>
@@ -209,18 +209,18 @@ internal sealed partial class ConfigTreeNode : TreeNode
     /// many nodes were detached. savedChildren records the original order, with null marking a kept
     /// child. A second call before RestoreChildren returns 0 and changes nothing.
     /// </summary>
-    public int DetachChildrenExcept(NodeConfig[] Hidden)
+    public int DetachChildrenExcept(NodeConfig[] kept)
     {
         if (this.HasSavedChildren()) return 0;
-        int W = 0;
+        int count = 0;
         savedChildren = new List<ConfigTreeNode>();
-        foreach (TreeNode SXnd in this.GetChildren())
+        foreach (TreeNode child in this.GetChildren())
         {
-            ConfigTreeNode SX = (ConfigTreeNode)SXnd;
-            bool Goin = false;
-            for (int j=0; j< Hidden.Length; j++) if (Hidden[j] == SX.GetConfig()) {Goin = true; break;}
-            W = W + SX.DetachChildrenExcept(Hidden);
-            if (Goin)
+            ConfigTreeNode node = (ConfigTreeNode)child;
+            bool keep = false;
+            for (int j=0; j< kept.Length; j++) if (kept[j] == node.GetConfig()) {keep = true; break;}
+            count = count + node.DetachChildrenExcept(kept);
+            if (keep)
             {
                 // The null entry marks the slot of a child that stayed attached, so
                 // RestoreChildren can rebuild the original order.
@@ -228,12 +228,12 @@ internal sealed partial class ConfigTreeNode : TreeNode
             }
             else
             {
-                savedChildren.Add(SX);
-                SXnd.SetParent(null);
-                W++;
+                savedChildren.Add(node);
+                child.SetParent(null);
+                count++;
             }
         }
-        return W;
+        return count;
     }
     /// <summary>
     /// Rebuilds the original child order: each null slot takes the next child that is still
@@ -243,25 +243,25 @@ internal sealed partial class ConfigTreeNode : TreeNode
     public void RestoreChildren()
     {
         if (!this.HasSavedChildren()) return;
-        TreeNode[] Nodes = this.GetChildren().ToArray();
-        int u = 0;
+        TreeNode[] remaining = this.GetChildren().ToArray();
+        int next = 0;
         // The remaining children are captured and detached first, so re-adding them in saved order
         // does not append them after themselves.
         ClearChildren();
-        foreach (ConfigTreeNode Node in savedChildren)
+        foreach (ConfigTreeNode saved in savedChildren)
         {
-            ConfigTreeNode Node1 = Node != null ? Node : (ConfigTreeNode)Nodes[u++];
-            Node1.SetParent(this);
-            Node1.RestoreChildren();
+            ConfigTreeNode node = saved != null ? saved : (ConfigTreeNode)remaining[next++];
+            node.SetParent(this);
+            node.RestoreChildren();
         }
         savedChildren = null;
     }
 
-    private static void RefreshTagControl(Control X)
+    private static void RefreshTagControl(Control control)
     {
-        if (X == null) return;
-        Control XC = X.Tag as Control;
-        if (XC != null)  XC.Refresh();
+        if (control == null) return;
+        Control tagControl = control.Tag as Control;
+        if (tagControl != null)  tagControl.Refresh();
     }
 
     /// <summary>
@@ -270,30 +270,30 @@ internal sealed partial class ConfigTreeNode : TreeNode
     /// </summary>
     public override bool HasChildren() { return base.HasChildren() || this.GetConfig().SubLocked || this.GetConfig().IsNew || this.GetConfig().IsChanged;}
 
-    public static NodeConfig[] ToNodeConfigs(ConfigTreeNode[] Otrav)
+    public static NodeConfig[] ToNodeConfigs(ConfigTreeNode[] nodes)
     {
-        NodeConfig[] Ot = new NodeConfig[Otrav.Length];
-        for (int i=0; i < Otrav.Length; i++) Ot[i] = Otrav[i].GetConfig();
-        return Ot;
+        NodeConfig[] configs = new NodeConfig[nodes.Length];
+        for (int i=0; i < nodes.Length; i++) configs[i] = nodes[i].GetConfig();
+        return configs;
     }
 
-    public static ConfigTreeNode GetNodeOf(NodeConfig ND)
+    public static ConfigTreeNode GetNodeOf(NodeConfig nodeConfig)
     {
-        return ND.GuiNode as ConfigTreeNode;
+        return nodeConfig.GuiNode as ConfigTreeNode;
     }
-    public static bool SelectInView(NodeConfig ND, bool ResetProperty)
+    public static bool SelectInView(NodeConfig nodeConfig, bool ResetProperty)
     {
-        ConfigTreeNode In = ConfigTreeNode.GetNodeOf(ND);
-        if (In == null) return false;
+        ConfigTreeNode node = ConfigTreeNode.GetNodeOf(nodeConfig);
+        if (node == null) return false;
         // A reset is forced either on request or when the node is already selected, because
         // selecting it again raises no change.
-        bool Refresh = ResetProperty || In.IsSelected();
-        ViewContext TE = In.GetTree();
-        if (TE == null) return false;
-        TE.SelectedIndices.Clear();
-        In.SetSelected(true);
-        TE.Focus();
-        if (Refresh) TE.Reset();
+        bool reset = ResetProperty || node.IsSelected();
+        ViewContext view = node.GetTree();
+        if (view == null) return false;
+        view.SelectedIndices.Clear();
+        node.SetSelected(true);
+        view.Focus();
+        if (reset) view.Reset();
 
         return true;
     }
@@ -335,22 +335,22 @@ internal sealed partial class ConfigTreeNode : TreeNode
     private void OnChildAdded(object sender, System.EventArgs e)
     {
         NodeConfig.NodeConfigArg ev = (NodeConfig.NodeConfigArg)e;
-        ConfigTreeNode Wr = this.CreateChild(ev.NOD);
+        ConfigTreeNode child = this.CreateChild(ev.NOD);
         if (ev.NOD is IconNodeConfig)
         {
-            IconNodeConfig Icon = (IconNodeConfig)ev.NOD;
-            Wr.SetImageKey(Icon.GetIconListName());
-            AddIcon(Icon);
+            IconNodeConfig iconConfig = (IconNodeConfig)ev.NOD;
+            child.SetImageKey(iconConfig.GetIconListName());
+            AddIcon(iconConfig);
         }
         if (ev.NOD is IconNodeConfig.IFriendlyIconConfig)
         {
             BDConfigTepl.IconNodeConfig icnConf = ((IconNodeConfig.IFriendlyIconConfig)ev.NOD).GetIconConfig();
-            if (icnConf != null) Wr.SetImageKey(icnConf.GetIconListName());
+            if (icnConf != null) child.SetImageKey(icnConf.GetIconListName());
         }
-        Wr.BuildChildren(null, null);
+        child.BuildChildren(null, null);
         // Selection is only done on the UI thread; when the add comes from another thread the new
         // row is left unselected.
-        if (!Program.GetMainForm().InvokeRequired) Wr.SetSelected(true);
+        if (!Program.GetMainForm().InvokeRequired) child.SetSelected(true);
     }
     private void OnChildDeleted(object sender, System.EventArgs e)
     {
@@ -454,52 +454,52 @@ internal sealed partial class ConfigTreeNode : TreeNode
         if (String.IsNullOrEmpty(this.GetImageKey()))
             this.SetImageIndex(ConfigTreeNode.GetImageIndex(this.GetConfig().typ, Off));
     }
-    private static void AddIcon(BDConfigTepl.IconNodeConfig ICN)
+    private static void AddIcon(BDConfigTepl.IconNodeConfig iconConfig)
     {
         if (GetIconList() == null) return;
         if (Program.GetMainForm().InvokeRequired)
         {
             lock (uiQueue)
             {
-                uiQueue.Add(() => AddIcon(ICN));
+                uiQueue.Add(() => AddIcon(iconConfig));
             }
             return;
         }
-        int u = ConfigTreeNode.GetIconList().Images.IndexOfKey(ICN.GetIconListName());
-        Image IMG = ICN.Icon;
+        int index = ConfigTreeNode.GetIconList().Images.IndexOfKey(iconConfig.GetIconListName());
+        Image image = iconConfig.Icon;
         // An icon config with no image of its own reuses a copy of its type's stock icon, or image
         // 0 when the type has none, so that the key always exists in the list.
-        if (IMG == null)
+        if (image == null)
         {
-            int ind = GetImageIndex(((NodeConfig)ICN).typ, 0);
-            if (ind < 0) ind = 0;
-            IMG = new Bitmap(ConfigTreeNode.GetIconList().Images[ind]);
+            int stockIndex = GetImageIndex(((NodeConfig)iconConfig).typ, 0);
+            if (stockIndex < 0) stockIndex = 0;
+            image = new Bitmap(ConfigTreeNode.GetIconList().Images[stockIndex]);
         }
-        if (u < 0)
+        if (index < 0)
         {
-            u = ConfigTreeNode.GetIconList().Images.Count;
-            ConfigTreeNode.GetIconList().Images.Add(ICN.GetIconListName(), IMG);
+            index = ConfigTreeNode.GetIconList().Images.Count;
+            ConfigTreeNode.GetIconList().Images.Add(iconConfig.GetIconListName(), image);
         }
         else
         {
             // An existing key is replaced in place, so that rows already using that index pick up
             // the new image.
-            ConfigTreeNode.GetIconList().Images[u] = IMG; // Обновляем значек
+            ConfigTreeNode.GetIconList().Images[index] = image; // Обновляем значек
         }
     }
-    private void RemoveIcon(BDConfigTepl.IconNodeConfig ICN)
+    private void RemoveIcon(BDConfigTepl.IconNodeConfig iconConfig)
     {
         if (GetIconList() == null) return;
         if (Program.GetMainForm().InvokeRequired)
         {
             lock (uiQueue)
             {
-                uiQueue.Add(() => this.RemoveIcon(ICN));
+                uiQueue.Add(() => this.RemoveIcon(iconConfig));
             }
             return;
         }
-        int u = ConfigTreeNode.GetIconList().Images.IndexOfKey(ICN.GetIconListName());
-        if (u >= 0)    ConfigTreeNode.GetIconList().Images.RemoveAt(u);
+        int index = ConfigTreeNode.GetIconList().Images.IndexOfKey(iconConfig.GetIconListName());
+        if (index >= 0)    ConfigTreeNode.GetIconList().Images.RemoveAt(index);
     }
 
     /// <summary>
@@ -517,111 +517,110 @@ internal sealed partial class ConfigTreeNode : TreeNode
         }
 
         if (SelfOnly) return; // остановим распространение на потомков
-        foreach (TreeNode FE in this)
+        foreach (TreeNode child in this)
         {
-            ((ConfigTreeNode)FE).UpdateRowColor(false);
+            ((ConfigTreeNode)child).UpdateRowColor(false);
         }
     }
 
 
     /// Обработка событий колонки свойств
-    private static void StartCellEdit(object l, BrightIdeasSoftware.CellEditEventArgs k)
+    private static void StartCellEdit(object sender, BrightIdeasSoftware.CellEditEventArgs e)
     {
         // Editing is cancelled by default and only allowed once a writable descriptor is found for
         // the cell text. An edit already in progress (descriptor set) or a locked config blocks a
         // new one.
-        k.Cancel = true;
-        ViewContext VIt = (ViewContext)l;
-        BrightIdeasSoftware.OLVListItem VLI = k.ListViewItem;
-        ConfigTreeNode HIs = VLI.RowObject as ConfigTreeNode;
-        if (HIs == null) return;
-        if (HIs.GetDescriptor() != null) return;
-        if (HIs.GetConfig().SubLocked) return;
-        HIs.SetDescriptor(HIs.GetConfig().TryGetNameProperty(VLI.Text));
-        if (HIs.GetDescriptor() == null) return;
-        k.Cancel = false;
-        k.NewValue = HIs.GetDescriptor().GetValue(HIs.GetConfig()); // назначим отображаемое значение в момент создания ячейки параметра
+        e.Cancel = true;
+        ViewContext view = (ViewContext)sender;
+        BrightIdeasSoftware.OLVListItem item = e.ListViewItem;
+        ConfigTreeNode node = item.RowObject as ConfigTreeNode;
+        if (node == null) return;
+        if (node.GetDescriptor() != null) return;
+        if (node.GetConfig().SubLocked) return;
+        node.SetDescriptor(node.GetConfig().TryGetNameProperty(item.Text));
+        if (node.GetDescriptor() == null) return;
+        e.Cancel = false;
+        e.NewValue = node.GetDescriptor().GetValue(node.GetConfig()); // назначим отображаемое значение в момент создания ячейки параметра
     }
     // Обработка завершения редактирования ячейки свойств.
-    private static void FinishCellEdit(object l, BrightIdeasSoftware.CellEditEventArgs k)
+    private static void FinishCellEdit(object sender, BrightIdeasSoftware.CellEditEventArgs e)
     {
-        var F = k;
-        var JFE = (ViewContext)l;
-        var Item = F.ListViewItem;
-        var a = Item.RowObject as ConfigTreeNode;
-        if (a.GetDescriptor() == null) return;
+        var view = (ViewContext)sender;
+        var item = e.ListViewItem;
+        var node = item.RowObject as ConfigTreeNode;
+        if (node.GetDescriptor() == null) return;
         // A cancelled edit changes nothing; the node can be edited again.
-        if (F.Cancel) { a.SetDescriptor(null); return; }
+        if (e.Cancel) { node.SetDescriptor(null); return; }
         // The change is applied through a delayed callback, so the edit control finishes closing
         // before the config raises its events.
-        UiBackgroundProcess.DelayExecute(JFE, () =>
+        UiBackgroundProcess.DelayExecute(view, () =>
         {
-            object M = a.GetDescriptor().GetValue(a.GetConfig());
-            string Mes = null;
+            object current = node.GetDescriptor().GetValue(node.GetConfig());
+            string error = null;
             // An unchanged value does nothing, so no spurious change is recorded. Either way the
             // edit is over, and the node can be edited again.
-            if (Object.Equals(F.NewValue, M)) { a.SetDescriptor(null); return; }
+            if (Object.Equals(e.NewValue, current)) { node.SetDescriptor(null); return; }
             try
             {
-                String Erch = a.GetDescriptor().GetValue(a.GetConfig()) as String;
-                string sde1 = a.GetConfig().InvokeChange(a.GetDescriptor().Name, F.NewValue);
-                if ((Erch != null) && (String.IsNullOrEmpty(sde1))) a.GetConfig().InvokeClearChange(); // Если мы получаем пустую строку а неверное свойство по умолчанию, то очистим Invoke
-                if (Erch != null) ConfigTreeNode.SelectInView(a.GetConfig(), false);
-                else JFE.Refresh();
+                String oldText = node.GetDescriptor().GetValue(node.GetConfig()) as String;
+                string result = node.GetConfig().InvokeChange(node.GetDescriptor().Name, e.NewValue);
+                if ((oldText != null) && (String.IsNullOrEmpty(result))) node.GetConfig().InvokeClearChange(); // Если мы получаем пустую строку а неверное свойство по умолчанию, то очистим Invoke
+                if (oldText != null) ConfigTreeNode.SelectInView(node.GetConfig(), false);
+                else view.Refresh();
             }
-            catch (Exception exey)
+            catch (Exception ex)
             {
-                Mes = exey.Message + "\n Проверьте дополнительные свойства текущей станции";
+                error = ex.Message + "\n Проверьте дополнительные свойства текущей станции";
             }
-            a.SetDescriptor(null);
-            if (Mes != null) MessageBox.Show(Mes);
+            node.SetDescriptor(null);
+            if (error != null) MessageBox.Show(error);
         }, 0);
     }
     /// <summary>
     /// // Раскрывает и закрывает дерево при нажатии на пробел
     /// </summary>
-    private static void ExpandOnSpace(object VIt, KeyPressEventArgs e)
+    private static void ExpandOnSpace(object sender, KeyPressEventArgs e)
     {
-        ViewContext TE = (ViewContext)VIt;
-        ConfigTreeNode busy = TE.SelectedObject as ConfigTreeNode;
-        if (busy == null) return;
+        ViewContext view = (ViewContext)sender;
+        ConfigTreeNode node = view.SelectedObject as ConfigTreeNode;
+        if (node == null) return;
         if (e.KeyChar == ' ')
         {
-            if (TE.IsExpanded(busy)) TE.Collapse(busy);
-            else TE.Expand(busy);                    
+            if (view.IsExpanded(node)) view.Collapse(node);
+            else view.Expand(node);                    
         }
     }
-    private static void SelectOnRightClick(object Sender, MouseEventArgs E) {
-        ViewContext TL = (ViewContext)Sender;
-        if (E.Button == MouseButtons.Right) {
-            ListViewItem it = TL.GetItemAt(E.X, E.Y);
-            if (it == null) return;
-            if (it.Index < 0) return;
+    private static void SelectOnRightClick(object sender, MouseEventArgs e) {
+        ViewContext view = (ViewContext)sender;
+        if (e.Button == MouseButtons.Right) {
+            ListViewItem item = view.GetItemAt(e.X, e.Y);
+            if (item == null) return;
+            if (item.Index < 0) return;
             // A right click adds the clicked row to the current selection instead of replacing it,
             // so a context menu can act on several rows.
-            System.Collections.ArrayList arr = new System.Collections.ArrayList(TL.SelectedObjects);
-            arr.Add(TL.GetModelObject(it.Index));
-            TL.SelectObjects(arr);
+            System.Collections.ArrayList selection = new System.Collections.ArrayList(view.SelectedObjects);
+            selection.Add(view.GetModelObject(item.Index));
+            view.SelectObjects(selection);
         }
     }
     /// <summary>
     /// поиск узла в позиции drop операции
     /// </summary>
-    private static ConfigTreeNode FindDropTarget(ViewContext Sender, DragEventArgs E)
+    private static ConfigTreeNode FindDropTarget(ViewContext view, DragEventArgs e)
     { //drag drop operation
 
-        var pt = Sender.PointToClient(new Point(E.X, E.Y)); //Gets the cursor position relative to the tree
-        var TI = Sender.HitTest(pt).Item as BrightIdeasSoftware.OLVListItem; //Gets the item under the cursor position (works only when items already exist in your tree)
-        if (TI == null)
+        var pt = view.PointToClient(new Point(e.X, e.Y)); //Gets the cursor position relative to the tree
+        var item = view.HitTest(pt).Item as BrightIdeasSoftware.OLVListItem; //Gets the item under the cursor position (works only when items already exist in your tree)
+        if (item == null)
         {
             // A drop on empty space inside the control targets the root; a point outside the
             // control gives no target.
-            if ((pt.X >=0) && ((pt.Y >= 0)) && (pt.X <= Sender.Width) && (pt.Y <= Sender.Height))  
-                return Sender.GetRootNode() as ConfigTreeNode;
+            if ((pt.X >=0) && ((pt.Y >= 0)) && (pt.X <= view.Width) && (pt.Y <= view.Height))  
+                return view.GetRootNode() as ConfigTreeNode;
             else 
                 return null;
         }
-        return TI.RowObject as ConfigTreeNode; //Tree item that is target of drop
+        return item.RowObject as ConfigTreeNode; //Tree item that is target of drop
     }
 
     /// <summary>
