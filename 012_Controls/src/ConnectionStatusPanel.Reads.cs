@@ -19,7 +19,7 @@ public sealed partial class ConnectionStatusPanel
     /// <summary>
     /// The connection has sent queries, so its counters say something.
     /// </summary>
-    private bool IsNotOneOfOnlyCout(ConnParToConnRead read) => read.TotalCountQueries > 0;
+    private bool HasSentQueries(ConnParToConnRead read) => read.TotalCountQueries > 0;
 
     /// <summary>
     /// The number of connections being polled.

@@ -196,7 +196,7 @@ public sealed partial class ConnectionStatusPanel : ContentPanelBase
     {
         // Five counters in column order: accepted, sent and lost queries, then incoming and
         // outgoing bytes. They are rebuilt from zero every tick.
-        var stuct = new
+        var counters = new
         {
             totalTrafic = new[] { 0, 0, 0, 0, 0 },
             currentTrafic = new[] { 0, 0, 0, 0, 0 },
@@ -217,40 +217,40 @@ public sealed partial class ConnectionStatusPanel : ContentPanelBase
             allReads.AddRange(GetReader().UspdReads);
             // Marks which existing rows are still matched this tick; any row left unmarked is
             // removed below.
-            var allPackages = new bool[lvConnectReads.Items.Count];
+            var matchedRows = new bool[lvConnectReads.Items.Count];
 
             foreach (var item in allReads)
             {
                 //Object was updated?
                 var notNew = false;
-                Action<ListViewItem> report = p =>
+                Action<ListViewItem> report = row =>
                     {
                         {
-                            var fatherTec = item as ConnParToConnRead;
+                            var queryRead = item as ConnParToConnRead;
                             // Only reads of this type add query counts; for other reads only the
                             // state and byte columns are refreshed.
-                            if (null != fatherTec && IsNotOneOfOnlyCout(fatherTec))
+                            if (null != queryRead && HasSentQueries(queryRead))
                             {
-                                int apuQuery = fatherTec.AmountApuQueries;
+                                int apuQuery = queryRead.AmountApuQueries;
                                 // Received queries are those not reported missing, e.g. 120
                                 // queries with 5 missing give 115.
-                                int receivedApuQueries = apuQuery - fatherTec.CountMissingPackets;
-                                stuct.totalTrafic[0] += apuQuery;
-                                stuct.totalTrafic[1] += fatherTec.TotalCountQueries;
-                                stuct.totalTrafic[2] += fatherTec.TotalCountMissingQueries;
-                                stuct.currentTrafic[0] = receivedApuQueries;
-                                stuct.currentTrafic[1] = fatherTec.CurrentMissingQueries;
-                                stuct.currentTrafic[2] = p.SubItems[2].Text.ToInt32() + fatherTec.CurrentMissingQueries;
-                                p.SubItems[2].Text = fatherTec.TotalCountQueries.ToString();
-                                p.SubItems[5].Text = fatherTec.TotalCountMissingQueries.ToString();
+                                int receivedApuQueries = apuQuery - queryRead.CountMissingPackets;
+                                counters.totalTrafic[0] += apuQuery;
+                                counters.totalTrafic[1] += queryRead.TotalCountQueries;
+                                counters.totalTrafic[2] += queryRead.TotalCountMissingQueries;
+                                counters.currentTrafic[0] = receivedApuQueries;
+                                counters.currentTrafic[1] = queryRead.CurrentMissingQueries;
+                                counters.currentTrafic[2] = row.SubItems[2].Text.ToInt32() + queryRead.CurrentMissingQueries;
+                                row.SubItems[2].Text = queryRead.TotalCountQueries.ToString();
+                                row.SubItems[5].Text = queryRead.TotalCountMissingQueries.ToString();
                             }
-                            p.SubItems[1].Text = item.State == ConnectRead.StateConnectRead.Working ? "Опрашивается" : "Остановлено";
-                            p.SubItems[3].Text = item.RxBytes.ToTrafficString();
-                            p.SubItems[4].Text = item.TxBytes.ToTrafficString();
+                            row.SubItems[1].Text = item.State == ConnectRead.StateConnectRead.Working ? "Опрашивается" : "Остановлено";
+                            row.SubItems[3].Text = item.RxBytes.ToTrafficString();
+                            row.SubItems[4].Text = item.TxBytes.ToTrafficString();
                             // Adds the read's own byte counts, not the rounded cell text, into the
                             // panel totals.
-                            stuct.totalTrafic[3] += (int)item.RxBytes;
-                            stuct.totalTrafic[4] += (int)item.TxBytes;
+                            counters.totalTrafic[3] += (int)item.RxBytes;
+                            counters.totalTrafic[4] += (int)item.TxBytes;
                         }
                     };
                 // Rows are matched by reference through Tag, so a read object is never shown
@@ -259,7 +259,7 @@ public sealed partial class ConnectionStatusPanel : ContentPanelBase
                 {
                     if (foundedItem.Tag == item)
                     {
-                        allPackages[foundedItem.Index] = true;
+                        matchedRows[foundedItem.Index] = true;
                         notNew = true;
                         report(foundedItem);
                         break;
@@ -283,8 +283,8 @@ public sealed partial class ConnectionStatusPanel : ContentPanelBase
                 }
             }
             //Removing missing objects
-            for (int i = allPackages.Length - 1; i >= 0; --i)
-                if (!allPackages[i])
+            for (int i = matchedRows.Length - 1; i >= 0; --i)
+                if (!matchedRows[i])
                     lvConnectReads.Items.RemoveAt(i);
         }
         finally
@@ -295,17 +295,17 @@ public sealed partial class ConnectionStatusPanel : ContentPanelBase
             Monitor.Exit(GetReader());
         }
         stmObjectCount.Text = string.Format("Подключено объектов: {0}", lvConnectReads.Items.Count);
-        stmAccptQueryCnt.Text = string.Format("Запросов ТУ принято: {0}", stuct.totalTrafic[0]);
-        stmTotalSentQueryCnt.Text = string.Format("Запросов ТУ отправлено: {0}", stuct.totalTrafic[1]);
-        stmTotalMissingQueryCnt.Text = string.Format("Запросов ТУ потеряно: {0}", stuct.totalTrafic[2]);
-        stmInputCnt.Text = string.Format("Входящий трафик: {0}", stuct.totalTrafic[3].ToTrafficString());
-        stmOutputCnt.Text = string.Format("Исходящий трафик: {0}", stuct.totalTrafic[4].ToTrafficString());
+        stmAccptQueryCnt.Text = string.Format("Запросов ТУ принято: {0}", counters.totalTrafic[0]);
+        stmTotalSentQueryCnt.Text = string.Format("Запросов ТУ отправлено: {0}", counters.totalTrafic[1]);
+        stmTotalMissingQueryCnt.Text = string.Format("Запросов ТУ потеряно: {0}", counters.totalTrafic[2]);
+        stmInputCnt.Text = string.Format("Входящий трафик: {0}", counters.totalTrafic[3].ToTrafficString());
+        stmOutputCnt.Text = string.Format("Исходящий трафик: {0}", counters.totalTrafic[4].ToTrafficString());
         pnlDataReceived.Visible = IsAsyncLoading();
         {
             {
                 // The graph plots change per tick, not running totals, e.g. 5000 bytes in now
                 // after 4200 last tick plots 800.
-                var newTrafic = new Point(stuct.totalTrafic[3], stuct.totalTrafic[4]);
+                var newTrafic = new Point(counters.totalTrafic[3], counters.totalTrafic[4]);
                 metThrafic.AddSample(new Point(
                     newTrafic.X - _thrafic.X,
                     newTrafic.Y - _thrafic.Y));
@@ -397,13 +397,13 @@ public sealed partial class ConnectionStatusPanel : ContentPanelBase
         // loading form.
         Mode = ContextLevel.Minimized;
         timer.Enabled = true;
-        LoadingForm.Show(this, _ResizeConnection, "Старт сбора информации", "Инициализация объекта");
+        LoadingForm.Show(this, _StartPolling, "Старт сбора информации", "Инициализация объекта");
     }
 
     /// <summary>
     /// Start polling via the reader
     /// </summary>
-    private void _ResizeConnection()
+    private void _StartPolling()
     {
         GetReader().Start();
     }
