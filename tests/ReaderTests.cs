@@ -131,7 +131,7 @@ public class ReaderTests : IDisposable
         typeof(ConnectionStatusPanel).GetMethod("ExecuteReadAction", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
             .Invoke(form.GetCurrentView(), new object[] { null, read });
         Assert.Equal(ConnectRead.StateConnectRead.Stopped, read.State);
-        Assert.Equal(1, form.GetCurrentView().bhi());
+        Assert.Equal(1, form.GetCurrentView().GetPollingCount());
     }
 
     [Fact]

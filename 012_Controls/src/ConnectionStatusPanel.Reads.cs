@@ -24,5 +24,5 @@ public sealed partial class ConnectionStatusPanel
     /// <summary>
     /// The number of connections being polled.
     /// </summary>
-    public int bhi() => GetReader() == null ? 0 : GetReader().ConnectReads.Concat(GetReader().UspdReads).Count(r => r.State == ConnectRead.StateConnectRead.Working);
+    public int GetPollingCount() => GetReader() == null ? 0 : GetReader().ConnectReads.Concat(GetReader().UspdReads).Count(r => r.State == ConnectRead.StateConnectRead.Working);
 }

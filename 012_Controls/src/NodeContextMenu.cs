@@ -461,11 +461,11 @@ internal sealed class NodeContextMenu : NodeTypeBase
 			}
 		}, "Запрос списков опроса...", "Поиск параметров");
 		// With an administrator license, the status panel's reader is stopped and a completion
-		// message is shown whenever bhi() is non-zero.
+		// message is shown whenever GetPollingCount() is non-zero.
 		if (AssessmentPanel.SharedLicenseState.licenseDescription.Contains("Администратор"))
 		{
 			ConnectionStatusPanel statusPanel = Program.GetMainForm().GetCurrentView();
-			if (statusPanel.bhi() != 0)
+			if (statusPanel.GetPollingCount() != 0)
 			{
 				statusPanel.StopReader();
 				PlatformTools.ext.GuiHelper.ShowDialog("Длительные операции успешно завершены.", showAsError: false);
