@@ -112,14 +112,14 @@ internal static partial class EmbeddedServer
 		// The server is found by comparing the full path of each process's main module with this
 		// installation's executable, so a server started from another directory is not matched.
 		var fileName = ServerExecutablePath + StringLookup.Get(-1511623464);
-		foreach (var processa in Process.GetProcesses())
+		foreach (var process in Process.GetProcesses())
 		{
 			try
 			{
 				// Reading Modules throws for processes that belong to other users or have already
 				// exited; such processes are skipped.
-				if (processa.Modules[0].FileName == fileName)
-					return processa;
+				if (process.Modules[0].FileName == fileName)
+					return process;
 			}
 			catch { }
 		}
@@ -211,18 +211,18 @@ internal static partial class EmbeddedServer
 	private static string _DeployServerAlt()
 	{
 		Func<string, string, string> initCluster = InitializeClusterAlt;
-		var r = initCluster(ServerExecutablePath, sWorkDataPath);
-		if (r == null)
+		var error = initCluster(ServerExecutablePath, sWorkDataPath);
+		if (error == null)
 			return null;
 
 		// Only this particular init failure (the text found after position 0) leads to the retry
 		// from a copy under the common application data folder; any other failure falls through to
 		// the error return.
-		if (r.IndexOf(StringLookup.Get(-1511623779)) > 0)
+		if (error.IndexOf(StringLookup.Get(-1511623779)) > 0)
 		{
 			var to = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + StringLookup.Get(-1511623751);
 			Logger.Warn(string.Format(StringLookup.Get(-1511623863), to));
-			Func<string, string> copyAlt = p => p.Replace(sWorkPath, to);
+			Func<string, string> inCopy = p => p.Replace(sWorkPath, to);
 			try
 			{
 				if (Directory.Exists(to))
@@ -238,8 +238,8 @@ internal static partial class EmbeddedServer
 					// The cluster is initialized again with every path moved to the copy; on
 					// success the copy replaces the working directory, and the finally block
 					// always removes the copy.
-					r = initCluster(copyAlt(ServerExecutablePath), copyAlt(sWorkDataPath));
-					if (r == null)
+					error = initCluster(inCopy(ServerExecutablePath), inCopy(sWorkDataPath));
+					if (error == null)
 					{
 						Logger.Info(StringLookup.Get(-1511624290));
 						Directory.Delete(sWorkPath, true);
@@ -259,7 +259,7 @@ internal static partial class EmbeddedServer
 		}
 
 		Logger.Error(StringLookup.Get(-1511620984));
-		Logger.Error(r);
+		Logger.Error(error);
 		return StringLookup.Get(-1511621013);
 	}
 
@@ -343,9 +343,9 @@ internal static partial class EmbeddedServer
 		}
 
 		Logger.Info(StringLookup.Get(-1511621535));
-		var ex = new PostGR1((IDbConnection)null);
+		var server = new PostGR1((IDbConnection)null);
 
-		if (ex.Connect(new InfoConnectPostGr
+		if (server.Connect(new InfoConnectPostGr
 		{
 			HostName = connection.Host,
 			Port = connection.Port,
@@ -362,7 +362,7 @@ internal static partial class EmbeddedServer
 		try
 		{
 			string[] bdNames;
-			if (!ex.GetDatabaseList(out bdNames))
+			if (!server.GetDatabaseList(out bdNames))
 			{
 				Logger.Error(StringLookup.Get(-1511621276));
 				return StringLookup.Get(-1511621941);
@@ -377,7 +377,7 @@ internal static partial class EmbeddedServer
 			}
 
 			Label(StringLookup.Get(-1511622063));
-			if (!ex.New(connection.BDName))
+			if (!server.New(connection.BDName))
 			{
 				Logger.Error(StringLookup.Get(-1511622128));
 				return StringLookup.Get(-1511621667);
@@ -389,7 +389,7 @@ internal static partial class EmbeddedServer
 			{
 				// If the initial dump fails, the new database is dropped so that the next start
 				// creates it again instead of keeping a half-filled one.
-				ex.Drop(connection.BDName);
+				server.Drop(connection.BDName);
 				Logger.Info(StringLookup.Get(-1511622413));
 				return StringLookup.Get(-1511622588);
 			}
@@ -398,7 +398,7 @@ internal static partial class EmbeddedServer
 		}
 		finally
 		{
-			ex.Disconnect();
+			server.Disconnect();
 		}
 
 		return null;
@@ -622,13 +622,13 @@ internal static partial class EmbeddedServer
 		if (connection == null)
 			return StringLookup.Get(-1511633880);
 
-		ConnectBDConfig ex = new BDConnectPostGre1();
-		if (ex.Connect(connection) != StorageResponce.SUC)
+		ConnectBDConfig database = new BDConnectPostGre1();
+		if (database.Connect(connection) != StorageResponce.SUC)
 			return StringLookup.Get(-1511634237);
 
 		try
 		{
-			StringDictionary properties = ex.GetBDProperties();
+			StringDictionary properties = database.GetBDProperties();
 			int version;
 			// A missing or non-numeric version property is not an error: the upgrade is skipped
 			// and null is returned.
@@ -650,7 +650,7 @@ internal static partial class EmbeddedServer
 					return string.Format(StringLookup.Get(-1511634158), script.Key);
 				}
 
-				ex.RefreshBDProperties(keys, new[] { script.Key.ToString() });
+				database.RefreshBDProperties(keys, new[] { script.Key.ToString() });
 				Logger.Info(string.Format(StringLookup.Get(-1511634705), script.Key));
 			}
 
@@ -658,7 +658,7 @@ internal static partial class EmbeddedServer
 		}
 		finally
 		{
-			ex.Close();
+			database.Close();
 		}
 	}
 	#endregion
