@@ -23,30 +23,30 @@ public class TreeNode : IEnumerable<TreeNode>
     /// </summary>
     private bool wasExpanded;
 
-    public TreeNode(string aliasF, int imageS, string imageO, TreeNode parent)
+    public TreeNode(string text, int imageIndex, string imageKey, TreeNode parent)
     {
-        this.imageIndex = imageS;
-        this.SetImageKey(imageO);
-        this.text = aliasF ?? string.Empty;
+        this.imageIndex = imageIndex;
+        this.SetImageKey(imageKey);
+        this.text = text ?? string.Empty;
         this.children = new List<TreeNode>();
         this.SetParent(parent);
     }
 
-    public TreeNode(string aliasF, int imageS, TreeNode parent = null) : this(aliasF, imageS, null, parent)
+    public TreeNode(string text, int imageIndex, TreeNode parent = null) : this(text, imageIndex, null, parent)
     {
     }
 
-    public TreeNode(string aliasF, string imageO, TreeNode parent = null) : this(aliasF, -1, imageO, parent)
+    public TreeNode(string text, string imageKey, TreeNode parent = null) : this(text, -1, imageKey, parent)
     {
     }
 
-    public TreeNode(string aliasF, TreeNode parent = null) : this(aliasF, -1, null, parent)
+    public TreeNode(string text, TreeNode parent = null) : this(text, -1, null, parent)
     {
     }
 
-    public TreeNode(ViewContext Tre) : this(null, -1, null, null)
+    public TreeNode(ViewContext tree) : this(null, -1, null, null)
     {
-        this.SetTree(Tre);
+        this.SetTree(tree);
     }
 
     /// <summary>
@@ -56,30 +56,30 @@ public class TreeNode : IEnumerable<TreeNode>
     public ViewContext GetTree() => 
         (this.parent != null) ? this.parent.GetTree() : this.tree;
 
-    public void SetTree(ViewContext Eventual)
+    public void SetTree(ViewContext tree)
     {
-        ViewContext drX = this.GetTree();
-        if (drX != Eventual)
+        ViewContext current = this.GetTree();
+        if (current != tree)
         {
-            if (drX != null)
+            if (current != null)
             {
                 this.DetachBranch();
             }
             if (this.parent != null)
             {
-                this.parent.SetTree(Eventual);
+                this.parent.SetTree(tree);
             }
             else
             {
-                this.tree = Eventual;
+                this.tree = tree;
             }
-            if (Eventual != null)
+            if (tree != null)
             {
                 this.AttachBranch();
             }
-            foreach (TreeNode NewNode in this.children)
+            foreach (TreeNode child in this.children)
             {
-                NewNode.SetTree(Eventual);
+                child.SetTree(tree);
             }
         }
     }
@@ -87,9 +87,9 @@ public class TreeNode : IEnumerable<TreeNode>
     public TreeNode GetParent() => 
         this.parent;
 
-    public void SetParent(TreeNode Parent)
+    public void SetParent(TreeNode parent)
     {
-        if (this.parent != Parent)
+        if (this.parent != parent)
         {
             if (this.parent != null)
             {
@@ -98,7 +98,7 @@ public class TreeNode : IEnumerable<TreeNode>
             // The branch is detached before the parent changes, since DetachBranch needs the old
             // parent to locate the tree.
             this.DetachBranch();
-            this.parent = Parent;
+            this.parent = parent;
             if (this.parent != null)
             {
                 this.parent.children.Add(this);
@@ -113,12 +113,12 @@ public class TreeNode : IEnumerable<TreeNode>
     public string GetText() => 
         this.text;
 
-    public void SetText(string Alias)
+    public void SetText(string value)
     {
-        Alias = Alias ?? string.Empty;
-        if (Alias != this.text)
+        value = value ?? string.Empty;
+        if (value != this.text)
         {
-            this.text = Alias;
+            this.text = value;
             this.UpdateDisplay();
         }
     }
@@ -126,11 +126,11 @@ public class TreeNode : IEnumerable<TreeNode>
     public string GetImageKey() => 
         this.imageKey;
 
-    public void SetImageKey(string Str)
+    public void SetImageKey(string value)
     {
-        if (Str != this.imageKey)
+        if (value != this.imageKey)
         {
-            this.imageKey = Str;
+            this.imageKey = value;
             this.UpdateDisplay();
         }
     }
@@ -138,11 +138,11 @@ public class TreeNode : IEnumerable<TreeNode>
     public int GetImageIndex() => 
         this.imageIndex;
 
-    public void SetImageIndex(int Value)
+    public void SetImageIndex(int value)
     {
-        if (Value != this.imageIndex)
+        if (value != this.imageIndex)
         {
-            this.imageIndex = Value;
+            this.imageIndex = value;
             if (string.IsNullOrEmpty(this.GetImageKey()))
             {
                 this.UpdateDisplay();
@@ -169,20 +169,20 @@ public class TreeNode : IEnumerable<TreeNode>
         return ((this.GetTree() != null) && this.branch.IsExpanded);
     }
 
-    public void SetExpanded(bool Invocation)
+    public void SetExpanded(bool expanded)
     {
-        if ((this.IsExpanded() != Invocation) && ((this.parent != null) && (this.branch != null)))
+        if ((this.IsExpanded() != expanded) && ((this.parent != null) && (this.branch != null)))
         {
-            ViewContext trez = this.GetTree();
-            if (trez != null)
+            ViewContext tree = this.GetTree();
+            if (tree != null)
             {
-                if (Invocation)
+                if (expanded)
                 {
-                    trez.Expand(this);
+                    tree.Expand(this);
                 }
                 else
                 {
-                    trez.Collapse(this);
+                    tree.Collapse(this);
                 }
             }
         }
@@ -194,42 +194,42 @@ public class TreeNode : IEnumerable<TreeNode>
         {
             return false;
         }
-        ViewContext trez = this.GetTree();
-        if (trez == null)
+        ViewContext tree = this.GetTree();
+        if (tree == null)
         {
             return false;
         }
-        return trez.SelectedObjects.Contains(this);
+        return tree.SelectedObjects.Contains(this);
     }
 
-    public void SetSelected(bool SelectedObject)
+    public void SetSelected(bool selected)
     {
-        if ((this.IsSelected() != SelectedObject) && ((this.parent != null) && (this.branch != null)))
+        if ((this.IsSelected() != selected) && ((this.parent != null) && (this.branch != null)))
         {
-            ViewContext trez = this.GetTree();
-            if (trez != null)
+            ViewContext tree = this.GetTree();
+            if (tree != null)
             {
-                int num = this.GetIndexInView();
-                if (SelectedObject)
+                int index = this.GetIndexInView();
+                if (selected)
                 {
-                    if (num < 0)
+                    if (index < 0)
                     {
                         // A row that is hidden has no index, so its ancestors are expanded first
                         // and then the index is looked up again.
-                        for (TreeNode ffdf = this.GetParent(); ffdf != null; ffdf = ffdf.GetParent())
+                        for (TreeNode ancestor = this.GetParent(); ancestor != null; ancestor = ancestor.GetParent())
                         {
-                            ffdf.SetExpanded(true);
+                            ancestor.SetExpanded(true);
                         }
-                        num = this.GetIndexInView();
+                        index = this.GetIndexInView();
                     }
-                    if (num >= 0)
+                    if (index >= 0)
                     {
-                        trez.SelectedIndices.Add(num);
+                        tree.SelectedIndices.Add(index);
                     }
                 }
-                else if (num >= 0)
+                else if (index >= 0)
                 {
-                    trez.SelectedIndices.Remove(num);
+                    tree.SelectedIndices.Remove(index);
                 }
             }
         }
@@ -247,16 +247,16 @@ public class TreeNode : IEnumerable<TreeNode>
         {
             return -1;
         }
-        ViewContext trez = this.GetTree();
-        if (trez == null)
+        ViewContext tree = this.GetTree();
+        if (tree == null)
         {
             return -1;
         }
-        int index = trez.IndexOf(this);
-        int itemCount = trez.GetItemCount();
+        int index = tree.IndexOf(this);
+        int itemCount = tree.GetItemCount();
         // IndexOf can return a stale position, so the model at that index is checked to be this
         // node.
-        if (((index < 0) || (index >= itemCount)) || (trez.GetModelObject(index) != this))
+        if (((index < 0) || (index >= itemCount)) || (tree.GetModelObject(index) != this))
         {
             return -1;
         }
@@ -266,16 +266,16 @@ public class TreeNode : IEnumerable<TreeNode>
     public virtual bool HasChildren() => 
         (this.GetChildCount() > 0);
 
-    public void RefreshView(TreeListView TLT)
+    public void RefreshView(TreeListView tree)
     {
         // Off the UI thread the rebuild is skipped entirely, not deferred.
         if (!Program.GetMainForm().InvokeRequired)
         {
-            TLT = TLT ?? this.GetTree();
-            if (TLT != null)
+            tree = tree ?? this.GetTree();
+            if (tree != null)
             {
-                TLT.TreeModel.RebuildList();
-                TLT.UpdateVirtualListSize();
+                tree.TreeModel.RebuildList();
+                tree.UpdateVirtualListSize();
             }
         }
     }
@@ -284,20 +284,20 @@ public class TreeNode : IEnumerable<TreeNode>
     {
         if (this.branch == null)
         {
-            ViewContext trez = this.GetTree();
-            if (trez != null)
+            ViewContext tree = this.GetTree();
+            if (tree != null)
             {
                 if (this.parent == null)
                 {
-                    this.branch = trez.TreeModel.trunk;
+                    this.branch = tree.TreeModel.trunk;
                 }
                 else
                 {
-                    this.branch = trez.TreeModel.AddBranch(this.parent.branch, this);
+                    this.branch = tree.TreeModel.AddBranch(this.parent.branch, this);
                     this.branch.IsExpanded = this.wasExpanded;
-                    if (this.GetParent().branch.IsExpanded && !trez.IsClosing())
+                    if (this.GetParent().branch.IsExpanded && !tree.IsClosing())
                     {
-                        this.RefreshView(trez);
+                        this.RefreshView(tree);
                     }
                 }
             }
@@ -308,16 +308,16 @@ public class TreeNode : IEnumerable<TreeNode>
     {
         if ((this.parent != null) && ((this.branch != null) && (this.branch.Model != null)))
         {
-            ViewContext trez = this.GetTree();
-            if (trez != null)
+            ViewContext tree = this.GetTree();
+            if (tree != null)
             {
-                if (this.branch.IsExpanded && !trez.IsClosing())
+                if (this.branch.IsExpanded && !tree.IsClosing())
                 {
-                    trez.RefreshObject(this.branch.Model);
+                    tree.RefreshObject(this.branch.Model);
                 }
                 else if (!Program.GetMainForm().InvokeRequired)
                 {
-                    trez.Invalidate();
+                    tree.Invalidate();
                 }
             }
         }
@@ -327,13 +327,13 @@ public class TreeNode : IEnumerable<TreeNode>
     {
         if ((this.parent != null) && ((this.branch != null) && (this.branch.Model != null)))
         {
-            ViewContext trez = this.GetTree();
-            if (trez != null)
+            ViewContext tree = this.GetTree();
+            if (tree != null)
             {
                 this.wasExpanded = this.branch.IsExpanded;
-                if (trez.TreeModel.RemoveBranch(this.branch).IsExpanded && !trez.IsClosing())
+                if (tree.TreeModel.RemoveBranch(this.branch).IsExpanded && !tree.IsClosing())
                 {
-                    this.RefreshView(trez);
+                    this.RefreshView(tree);
                 }
                 this.branch = null;
             }
@@ -343,9 +343,9 @@ public class TreeNode : IEnumerable<TreeNode>
     public void ReparentChildren(TreeNode parent)
     {
         // Iterates backwards because SetParent removes each child from this list.
-        for (int num = this.children.Count - 1; num >= 0; num--)
+        for (int index = this.children.Count - 1; index >= 0; index--)
         {
-            this.children[num].SetParent(parent);
+            this.children[index].SetParent(parent);
         }
     }
 
