@@ -57,11 +57,11 @@ internal sealed partial class MainForm2 : Form
                 imageListCopy = new ImageList();
                 imageListCopy.ImageSize = imageList.ImageSize;
                 imageListCopy.ColorDepth = imageList.ColorDepth;
-                int num = 0;
+                int index = 0;
                 foreach (System.Drawing.Bitmap current in imageList.Images)
                 {
                     imageListCopy.Images.Add(current);
-                    imageListCopy.Images.SetKeyName(num, imageList.Images.Keys[num++]);
+                    imageListCopy.Images.SetKeyName(index, imageList.Images.Keys[index++]);
                 }
             }
         }
@@ -165,7 +165,7 @@ internal sealed partial class MainForm2 : Form
     }
 
     [Aladdin.HASP.Envelope.EnvelopeMethodProtectionAttributes(Protect = true)]
-    private void OnFormClosing(object сфер, FormClosingEventArgs events)
+    private void OnFormClosing(object sender, FormClosingEventArgs events)
     {
         // Closing without an explicit exit request only hides every open form to the tray when the
         // setting allows it; ExitApplication sets exitRequested to bypass this.
@@ -184,7 +184,7 @@ internal sealed partial class MainForm2 : Form
         {
             return;
         }
-        bool value = false;
+        bool save = false;
         BDConfigTepl.BDNode bDNode = Utils.Navigator.FindBDNode(assessmentPanel.CurrentNode);
         // Changes are saved without asking when confirmation on exit is turned off. When it is on,
         // the user decides.
@@ -197,10 +197,10 @@ internal sealed partial class MainForm2 : Form
                 events.Cancel = true;
                 return;
             }
-            value = true;
+            save = true;
         }
-        // Runs even when nothing is to be saved; value tells SaveOnClose whether to write bDNode.
-        PlatformTools.ext.LoadingForm.Show(this, () => SaveOnClose(value, bDNode), "", "");
+        // Runs even when nothing is to be saved; save tells SaveOnClose whether to write bDNode.
+        PlatformTools.ext.LoadingForm.Show(this, () => SaveOnClose(save, bDNode), "", "");
     }
 
     [Aladdin.HASP.Envelope.EnvelopeMethodProtectionAttributes(Protect = true)]
@@ -426,16 +426,16 @@ internal sealed partial class MainForm2 : Form
 
     private bool RunInitStep(System.Func<System.Action<string>, string> оИнициализации)
     {
-        string oReturn;
+        string error;
         // A step returns null on success or an error message on failure, and gets a callback for
         // progress text.
-        if ((oReturn = оИнициализации((string завершено) => ReportProgress(завершено))) != null)
+        if ((error = оИнициализации((string завершено) => ReportProgress(завершено))) != null)
         {
             // The error is logged and shown, then the process quits on the UI thread.
             PlatformTools.ext.ProcessHelper.Invoke(delegate
             {
-                Logging.Logger.Fatal(oReturn);
-                PlatformTools.ext.GuiHelper.ShowDialog(oReturn, showAsError: true);
+                Logging.Logger.Fatal(error);
+                PlatformTools.ext.GuiHelper.ShowDialog(error, showAsError: true);
                 PlatformTools.ext.ProcessHelper.Quit();
             }, showLog: false);
             return false;

@@ -102,21 +102,21 @@ public sealed partial class ThumbBar : BaseControl
             Rectangle fullRectangle = new Rectangle(Point.Empty, size);
             // The knob is at least 20 px wide, or three times the height, centred horizontally; a
             // 13 px bar gives a 39 px knob.
-            int num = global::System.Math.Max(20, 3 * size.Height);
-            Rectangle knobRectangle = new Rectangle((size.Width - num) / 2, 0, num, size.Height);
-            TrackBarThumbState value = this.thumb;
+            int knobWidth = global::System.Math.Max(20, 3 * size.Height);
+            Rectangle knobRectangle = new Rectangle((size.Width - knobWidth) / 2, 0, knobWidth, size.Height);
+            TrackBarThumbState state = this.thumb;
             // Disabled overrides every mouse state, and focus draws the knob as pressed until it
             // is lost.
             if (!base.Enabled)
             {
-                value = TrackBarThumbState.Disabled;
+                state = TrackBarThumbState.Disabled;
             }
             else if (this.Focused)
             {
-                value = TrackBarThumbState.Pressed;
+                state = TrackBarThumbState.Pressed;
             }
 
-            renderer.DrawKnob(g, fullRectangle, knobRectangle, value);
+            renderer.DrawKnob(g, fullRectangle, knobRectangle, state);
         }
     }
 
