@@ -9,13 +9,13 @@ internal sealed partial class PluginPage
         /// <summary>
         /// Lays out a button a widget, with its description beside it.
         /// </summary>
-        public void _ConfirmViaView()
+        public void LayoutButtons()
         {
             SuspendLayout();
             foreach (Control control in Controls)
             {
                 if (control is Button)
-                    ((Button)control).Click -= _ConfirmViaView;
+                    ((Button)control).Click -= OnButtonClick;
             }
             Controls.Clear();
             int top = 8;
@@ -31,7 +31,7 @@ internal sealed partial class PluginPage
                     Tag = item,
                     Bounds = new Rectangle(8, top, 240, 28)
                 };
-                button.Click += _ConfirmViaView;
+                button.Click += OnButtonClick;
                 Controls.Add(button);
                 Controls.Add(new TextBox
                 {
@@ -51,7 +51,7 @@ internal sealed partial class PluginPage
         /// <summary>
         /// Runs the widget's action on the page's nodes and marks its description as done.
         /// </summary>
-        private void _ConfirmViaView(object sender, EventArgs e)
+        private void OnButtonClick(object sender, EventArgs e)
         {
             var item = (ConfigNodeBase)((Control)sender).Tag;
             item.RunWith(context, nodes);

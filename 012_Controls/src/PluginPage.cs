@@ -51,10 +51,10 @@ internal sealed partial class PluginPage : NodeEditorBase
     /// <summary>
     /// The same panel is returned on every call; only its nodes and context are replaced.
     /// </summary>
-    public override Control BuildControl(Control p, ViewContext dr, NodeConfig[] sn)
+    public override Control BuildControl(Control existingControl, ViewContext context, NodeConfig[] nodes)
     {
-        _viewControls.nodes = sn;
-        _viewControls.context = dr;
+        _viewControls.nodes = nodes;
+        _viewControls.context = context;
         return _viewControls;
     }
 
@@ -62,9 +62,9 @@ internal sealed partial class PluginPage : NodeEditorBase
     {
         // Commit may come from another thread; it is marshalled to the thread that owns the panel.
         if (_viewControls.InvokeRequired)
-            _viewControls.Invoke((Action)_viewControls._ConfirmViaView);
+            _viewControls.Invoke((Action)_viewControls.LayoutButtons);
         else
-            _viewControls._ConfirmViaView();
+            _viewControls.LayoutButtons();
     }
 
     public override void OnDeactivate()
@@ -124,7 +124,7 @@ internal sealed partial class PluginPage : NodeEditorBase
                 foreach (var item in Controls)
                 {
                     if (item is Button)
-                        ((Button)item).Click -= _ConfirmViaView;
+                        ((Button)item).Click -= OnButtonClick;
                 }
                 Controls.Clear();
             }
