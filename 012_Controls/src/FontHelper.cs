@@ -82,7 +82,7 @@ static partial class FontHelper
       	  	    // Each command is bound to the context and nodes before its handler is attached.
       	  	    command.RunWith(context, nodes);
       		    ClickHandler handler = new ClickHandler { command = command };
-      		    item.Click += handler.wf;
+      		    item.Click += handler.OnClick;
       		    target = items;
                 groupText = command.GetExtraText() == null ? string.Empty : command.GetExtraText().Trim();
 
@@ -164,7 +164,7 @@ private sealed partial class ClickHandler
 { 
 	public ConfigNodeBase command; 
 
-	public void wf(object sender, EventArgs e)
+	public void OnClick(object sender, EventArgs e)
 	{
 		command.Run();
 	}

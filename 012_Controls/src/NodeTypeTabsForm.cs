@@ -85,8 +85,8 @@ internal sealed partial class NodeTypeTabsForm : Form
             moveAllTemplates();
 
 
-        bOK.Click += (p, e) => ApplyConfiguration(config);
-        this.Shown += (sendedr, uk) =>
+        bOK.Click += (sender, e) => ApplyConfiguration(config);
+        this.Shown += (sender, e) =>
         {
             // In concentrator monitor mode the first tab gets a server tooltip; with no tabs it is
             // skipped.
