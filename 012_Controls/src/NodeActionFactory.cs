@@ -505,7 +505,7 @@ internal sealed class ResourceGridItem : NodeEditorBase
         {
             previous.StopAndDispose();
         }
-        this.grid.SetReader(context);
+        this.grid.SetViewContext(context);
         return this.grid;
     }
 

@@ -27,7 +27,7 @@ public sealed partial class ParameterGridForm
     /// Cells of one node, resource or parameter (their Tag) compare equal; others keep the grid's
     /// order, by row, then by column.
     /// </summary>
-    private int dgvSortItem(DataGridViewCell first, DataGridViewCell second)
+    private int CompareCells(DataGridViewCell first, DataGridViewCell second)
     {
         if (first.Tag == second.Tag)
         {

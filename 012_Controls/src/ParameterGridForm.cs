@@ -23,7 +23,7 @@ public sealed partial class ParameterGridForm : BaseControl
     private readonly bool[] cbxSelList;
     private TaskInfo[] tskLst;
     private bool isMultiNode;
-    private ViewContext itemListView;
+    private ViewContext viewContext;
     private IContainer components;
     private Panel pnlTop;
     private Button btnExec;
@@ -45,7 +45,7 @@ public sealed partial class ParameterGridForm : BaseControl
         this.InitializeComponent();
         this.prmList = prms;
         this.cbxSelList = new bool[prms.Length];
-        this.dgvPrmList.SetCellComparer(dgvSortItem);
+        this.dgvPrmList.SetCellComparer(CompareCells);
         this.comboBox1.Items.Clear();
         this.comboBox1.Items.Add(new NamedValue
         {
@@ -70,14 +70,14 @@ public sealed partial class ParameterGridForm : BaseControl
         this.comboBox1.SelectedIndex = 0;
     }
 
-    public ViewContext GetReader()
+    public ViewContext GetViewContext()
     {
-        return itemListView;
+        return viewContext;
     }
 
-    public void SetReader(ViewContext value)
+    public void SetViewContext(ViewContext value)
     {
-        itemListView = value;
+        viewContext = value;
     }
 
     public ResourceParameter[] GetParameters()
@@ -209,9 +209,9 @@ public sealed partial class ParameterGridForm : BaseControl
     }
 
     // Обработчик результатов подзапроса данных
-    private void OnTaskResultComplete(object toh, object res)
+    private void OnTaskResultComplete(object task, object result)
     {
-        TaskInfo tinf = toh as TaskInfo;
+        TaskInfo tinf = task as TaskInfo;
         if (tinf == null)
         {
             return;
@@ -240,7 +240,7 @@ public sealed partial class ParameterGridForm : BaseControl
 
         // A result that is not a ParametrValue, including null, leaves this text in the cell.
         object value = "Нет данных";
-        ParametrValue pval = res as ParametrValue;
+        ParametrValue pval = result as ParametrValue;
         if (pval != null)
         {
             int qual = pval.Qualit;
@@ -510,9 +510,9 @@ public sealed partial class ParameterGridForm : BaseControl
                 "Выполнение",
                 "Идёт рассылка заданий для чтения параметров, ждите ...");
 
-            if (this.GetReader() != null)
+            if (this.GetViewContext() != null)
             {
-                this.GetReader().Reset();
+                this.GetViewContext().Reset();
             }
 
             // Selected rows with no submitted task were not started, for example because
