@@ -16,7 +16,7 @@ public abstract class ConfigNodeBase : ConfigPageBase
 
     private string extraText;
 
-    public abstract void RunWith(ViewContext p0, BDConfigTepl.NodeConfig[] p1);
+    public abstract void RunWith(ViewContext context, BDConfigTepl.NodeConfig[] nodes);
 
     public abstract void Run();
 
@@ -97,12 +97,12 @@ internal class ConfigArrayNode<TConfig> : NodeGridPage where TConfig : BDConfigT
     /// <summary>
     /// The cast assumes every node comes from the TConfig array given to the constructor.
     /// </summary>
-    protected sealed override bool IsLocked(BDConfigTepl.NodeConfig К)
+    protected sealed override bool IsLocked(BDConfigTepl.NodeConfig node)
     {
-        return IsLocked((TConfig)К);
+        return IsLocked((TConfig)node);
     }
 
-    protected virtual bool IsLocked(TConfig К)
+    protected virtual bool IsLocked(TConfig node)
     {
         return false;
     }

@@ -25,17 +25,17 @@ internal static partial class NodeMenuFactory
         private ToolStripItemCollection items;
         private ConfigTreeNode[] nodes;
 
-        public NodeMenuBuilder(NodeConfig.TypeNodeConfig T1, ViewContext T2, ToolStripItemCollection T3, ConfigTreeNode[] T4)
-            : base(T1)
+        public NodeMenuBuilder(NodeConfig.TypeNodeConfig type, ViewContext view, ToolStripItemCollection items, ConfigTreeNode[] nodes)
+            : base(type)
         {
             // All three arguments are required; any null throws before base state is used.
-            if (((T2 == null) || (T3 == null)) || (T4 == null))
+            if (((view == null) || (items == null)) || (nodes == null))
             {
                 throw new ArgumentNullException(StringLookup.Get(-1511612456));
             }
-            this.view = T2;
-            this.items = T3;
-            this.nodes = T4;
+            this.view = view;
+            this.items = items;
+            this.nodes = nodes;
         }
 
         private NodeConfig[] GetConfigs() => ConfigTreeNode.ToNodeConfigs(nodes);
