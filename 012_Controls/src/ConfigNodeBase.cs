@@ -10,7 +10,7 @@ public abstract class ConfigNodeBase : ConfigPageBase
 
     private readonly bool usesGridLayout;
 
-    private string configKey;
+    private string description;
 
     private bool modified;
 
@@ -23,19 +23,19 @@ public abstract class ConfigNodeBase : ConfigPageBase
     protected ConfigNodeBase(string имяГруппы, Image картинка, bool можнаАктивировать, string контролОтображения = null, bool МногоЛиУВыбор = true)
         : base(имяГруппы, картинка)
     {
-        SetConfigKey(контролОтображения);
+        SetDescription(контролОтображения);
         usesGridLayout = МногоЛиУВыбор;
         canActivate = можнаАктивировать;
     }
 
-    private void SetConfigKey(string value)
+    private void SetDescription(string value)
     {
-        configKey = value;
+        description = value;
     }
 
-    public string GetConfigKey()
+    public string GetDescription()
     {
-        return configKey;
+        return description;
     }
 
     public sealed override bool IsReadOnlyView()

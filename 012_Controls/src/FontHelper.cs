@@ -77,7 +77,7 @@ static partial class FontHelper
             {
                 ToolStripMenuItem item = new ToolStripMenuItem(command.GetTitle(), command.GetImage()) 
                 {
-      			    ToolTipText = command.GetConfigKey()
+      			    ToolTipText = command.GetDescription()
       		    };
       	  	    // Each command is bound to the context and nodes before its handler is attached.
       	  	    command.RunWith(context, nodes);

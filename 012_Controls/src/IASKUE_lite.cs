@@ -24,8 +24,8 @@ using BELRINIA.Office;
 
 internal class ActionMenuItem : ConfigNodeBase
 {
-    protected ActionMenuItem(string name, Image image, Boolean autoresize, string usercmd, Boolean enable) : base(name, image, autoresize, 
-    usercmd, enable)
+    protected ActionMenuItem(string name, Image image, Boolean canActivate, string description, Boolean usesGridLayout) : base(name, image, canActivate, 
+    description, usesGridLayout)
     {
     }
 
@@ -33,8 +33,8 @@ internal class ActionMenuItem : ConfigNodeBase
     /// Throws ArgumentNullException for a null action. The protected constructor leaves onApply
     /// unset for subclasses to assign.
     /// </summary>
-    public ActionMenuItem(string name, Image image, Boolean autoresize, Action<NodeConfig[]> action, string usercmd = null, Boolean enable = true) : this(name, image, autoresize, 
-    usercmd, enable)
+    public ActionMenuItem(string name, Image image, Boolean canActivate, Action<NodeConfig[]> action, string description = null, Boolean usesGridLayout = true) : this(name, image, canActivate, 
+    description, usesGridLayout)
     {
         if (action == null)
         {

@@ -35,7 +35,7 @@ internal sealed partial class PluginPage
                 Controls.Add(button);
                 Controls.Add(new TextBox
                 {
-                    Text = item.GetConfigKey() ?? string.Empty,
+                    Text = item.GetDescription() ?? string.Empty,
                     ReadOnly = true,
                     BorderStyle = BorderStyle.None,
                     BackColor = BackColor,
