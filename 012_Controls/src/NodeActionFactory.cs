@@ -274,9 +274,9 @@ public static class NodeActionFactory
                     acceptConfigItem.SetModified(true);
                     acceptConfigItem.resetListViewOnFinish = true;
                     actions.Add(acceptConfigItem);
-                    // The separator goes between the MQTT request items and EDIT_DEVICE_CONFIG
-                    // because the menu appends to the shared list at this point.
-                    menu.AddSeparatorItems();
+                    // The copy and paste items go between the MQTT request items and
+                    // EDIT_DEVICE_CONFIG because the menu appends to the shared list at this point.
+                    menu.AddCopyPasteItems();
                     actions.Add(new ActionMenuItem("EDIT_DEVICE_CONFIG", Resources2.GetBitmap28(), false, menu.EditPlaceComplex, "\u0418\u0437\u043C\u0435\u043D\u0438\u0442\u044C \u043F\u0430\u0440\u0430\u043C\u0435\u0442\u0440\u044B \u041A\u0414 \u043F\u0435\u0440\u0435\u0437\u0430\u0439\u0442\u0438", false));
                 }
                 menu.AddAssessmentItems();

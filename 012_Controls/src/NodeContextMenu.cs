@@ -276,9 +276,9 @@ internal sealed class NodeContextMenu : NodeTypeBase
 	/// this menu's node type matches the stored config's type, with Devices treated as DeviceNode.
 	/// When that second item is added, the first one is not marked modified.
 	/// </summary>
-	public void AddSeparatorItems()
+	public void AddCopyPasteItems()
 	{
-		ConfigStore configStore = null;
+		ConfigStore pasteItem = null;
 		if (ConfigStore.GetConfig() != null)
 		{
 			TypeNodeConfig typeNodeConfig = ConfigStore.GetConfig().typ;
@@ -288,17 +288,16 @@ internal sealed class NodeContextMenu : NodeTypeBase
 			}
 			if (nodeType == typeNodeConfig)
 			{
-				ConfigStore configStore2 = new ConfigStore(false);
-				configStore2.SetModified(true);
-				configStore = configStore2;
+				pasteItem = new ConfigStore(false);
+				pasteItem.SetModified(true);
 			}
 		}
-		ConfigStore configStore3 = new ConfigStore(true);
-		configStore3.SetModified(configStore == null);
-		menuItems.Add(configStore3);
-		if (configStore != null)
+		ConfigStore copyItem = new ConfigStore(true);
+		copyItem.SetModified(pasteItem == null);
+		menuItems.Add(copyItem);
+		if (pasteItem != null)
 		{
-			menuItems.Add(configStore);
+			menuItems.Add(pasteItem);
 		}
 	}
 
@@ -607,7 +606,7 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		menuItems.Add(actionMenuItem);
 	}
 
-	public void AddMenuItem(Action<NodeConfig[]> action, string text, string description, bool addSeparator, bool addAssessment, string deleteDescription)
+	public void AddMenuItem(Action<NodeConfig[]> action, string text, string description, bool addCopyPaste, bool addAssessment, string deleteDescription)
 	{
 		if (action != null)
 		{
@@ -616,9 +615,9 @@ internal sealed class NodeContextMenu : NodeTypeBase
 			actionMenuItem.resetListViewOnFinish = true;
 			menuItems.Add(actionMenuItem);
 		}
-		if (addSeparator)
+		if (addCopyPaste)
 		{
-			AddSeparatorItems();
+			AddCopyPasteItems();
 		}
 		if (addAssessment)
 		{
