@@ -98,9 +98,9 @@ internal sealed class DeviceListItem : ConfigArrayNode<DeviceNode>
     }
 }
 
-internal sealed class SeparatorItem : NodeEditorBase
+internal sealed class HistoryItem : NodeEditorBase
 {
-    public SeparatorItem() : base("Опрос за неделю", Resources2.GetBitmap34())
+    public HistoryItem() : base("Опрос за неделю", Resources2.GetBitmap34())
     {
         this.isHistory = true;
     }
@@ -117,7 +117,6 @@ internal sealed class SeparatorItem : NodeEditorBase
 
     public override Control BuildControl(Control window, ViewContext viewContext, NodeConfig[] nodes)
     {
-        SeparatorItem button = this;
         HistoryForm historyForm;
         if (window == null)
         {
@@ -129,7 +128,7 @@ internal sealed class SeparatorItem : NodeEditorBase
             // A reused window must be a HistoryForm, or this cast throws InvalidCastException.
             historyForm = (HistoryForm)window;
         }
-        button.hostWindow = historyForm;
+        hostWindow = historyForm;
         this.nodes = nodes;
         // From here on, UsesGridLayout is true only when at least one node is a SensorConfig.
         // Before the first build it returns true.
@@ -148,9 +147,7 @@ internal sealed class SeparatorItem : NodeEditorBase
     {
         if (hostWindow != null)
         {
-            HistoryForm form = hostWindow;
-            NodeConfig[] array = nodes;
-            form.UpdateTable(array);
+            hostWindow.UpdateTable(nodes);
         }
     }
 

@@ -16,7 +16,7 @@ public static class NodeActionFactory
 
     /// <summary>
     /// Builds the editor panels for the selected nodes. Throws ArgumentException on a null or empty
-    /// selection. Panel order is: task browser, action page, separator, type-specific grids, map
+    /// selection. Panel order is: task browser, action page, history page, type-specific grids, map
     /// view.
     /// </summary>
     public static NodeEditorBase[] BuildNodeItems(BDConfigTepl.NodeConfig.TypeNodeConfig nodeType, BDConfigTepl.NodeConfig[] nodes)
@@ -50,7 +50,7 @@ public static class NodeActionFactory
         {
             items.Add(new PluginPage(actions));
         }
-        // Restricted mode shows no separator, grids, device list or map.
+        // Restricted mode shows no history page, grids, device list or map.
         if (NodeActionFactory.ViewMode != AppMode.Restricted)
         {
             switch (nodeType)
@@ -60,7 +60,7 @@ public static class NodeActionFactory
                 case BDConfigTepl.NodeConfig.TypeNodeConfig.ENTERPRISE:
                     break;
                 default:
-                    items.Add(new SeparatorItem());
+                    items.Add(new HistoryItem());
                     break;
             }
             switch (nodeType)
