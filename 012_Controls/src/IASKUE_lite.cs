@@ -388,7 +388,7 @@ internal static class LayoutHelper
         settings.SetKeyValue("ShowInputDialogs", value);
     }
 
-    public static Boolean ber()
+    public static Boolean ShowInputDialogs()
     {
         return settings.GetKeyBool("ShowInputDialogs", true);
     }

@@ -37,7 +37,7 @@ internal sealed partial class InputDialog : Form
             List<Label> labels = new List<Label>();
             // Whether the dialog is actually shown; when false the initial values are returned
             // unedited.
-            bool showDialog = LayoutHelper.ber();
+            bool showDialog = LayoutHelper.ShowInputDialogs();
             for (int i = 0; i < items.Length / 2; i++)
             {
                 string text = items[i * 2].ToString();

@@ -173,7 +173,7 @@ public class SettingsForm : Form
     private readonly CheckBox hideToTray = new CheckBox { Text = "Сворачивать в область уведомлений при закрытии", Checked = LayoutHelper.HideToTrayOnClose() };
     private readonly CheckBox confirmSave = new CheckBox { Text = "Спрашивать о сохранении настроек при выходе", Checked = LayoutHelper.ConfirmSaveOnExit() };
     private readonly CheckBox saveData = new CheckBox { Text = "Записывать данные в БД при выходе", Checked = LayoutHelper.SaveDataOnExit() };
-    private readonly CheckBox showInput = new CheckBox { Text = "Показывать диалоги ввода", Checked = LayoutHelper.ber() };
+    private readonly CheckBox showInput = new CheckBox { Text = "Показывать диалоги ввода", Checked = LayoutHelper.ShowInputDialogs() };
     private readonly CheckBox analyticsAll = new CheckBox { Text = "Аналитика по всем параметрам базы", Checked = LayoutHelper.bet() };
     private readonly ComboBox accuracy = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
     private readonly TextBox licensingHost = new TextBox { Text = LayoutHelper.GetLicensingHost() };
