@@ -76,7 +76,7 @@ public class MenusTests : IDisposable
         Assert.Equal("3", file.GetKeyString("AnalyticsAccuracy", null));
         Assert.True(file.GetKeyBool("AnalyticsLoadAll", false));
         Assert.Equal("127.0.0.1", file.GetKeyString("LicensingHost", null));
-        Assert.Equal(3, LayoutHelper.bni());
+        Assert.Equal(3, LayoutHelper.GetAnalyticsAccuracy());
         LayoutHelper.SetAnalyticsAccuracy(null);
         LayoutHelper.SetAnalyticsLoadAll(false);
 

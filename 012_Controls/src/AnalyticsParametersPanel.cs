@@ -111,7 +111,7 @@ sealed partial class AnalyticsParametersPanel : NodeEditorBase
               	return;
       	    // Precision is set before the save call; a failed save shows an error dialog instead
       	    // of throwing.
-      	    CommonMethod.SetupAccuracy(LayoutHelper.bni());
+      	    CommonMethod.SetupAccuracy(LayoutHelper.GetAnalyticsAccuracy());
 
       	    if (panel.aly(Utils.Navigator.FindBDNode(selectedNodes[0])?.BdIndo.ConnectBase, LayoutHelper.bet()))
             	return;

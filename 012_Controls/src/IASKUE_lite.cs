@@ -396,7 +396,7 @@ internal static class LayoutHelper
     /// <summary>
     /// The number of decimals of the analytics values, or null for their own.
     /// </summary>
-    public static Int32? bni()
+    public static Int32? GetAnalyticsAccuracy()
     {
         Int32 value;
         return Int32.TryParse(settings.GetKeyString("AnalyticsAccuracy", null), out value) ? value : (Int32?)null;

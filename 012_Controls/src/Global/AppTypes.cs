@@ -191,7 +191,7 @@ public class SettingsForm : Form
         accuracy.Items.Add("Как в параметре");
         for (int i = 0; i <= 6; i++)
             accuracy.Items.Add(i.ToString());
-        accuracy.SelectedIndex = LayoutHelper.bni().HasValue ? Math.Min(LayoutHelper.bni().Value, 6) + 1 : 0;
+        accuracy.SelectedIndex = LayoutHelper.GetAnalyticsAccuracy().HasValue ? Math.Min(LayoutHelper.GetAnalyticsAccuracy().Value, 6) + 1 : 0;
 
         var table = new TableLayoutPanel { ColumnCount = 2, AutoSize = true, Dock = DockStyle.Fill, Padding = new Padding(8) };
         foreach (CheckBox box in new[] { hideToTray, confirmSave, saveData, showInput, analyticsAll })
