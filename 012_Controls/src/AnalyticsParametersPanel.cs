@@ -113,7 +113,7 @@ sealed partial class AnalyticsParametersPanel : NodeEditorBase
       	    // of throwing.
       	    CommonMethod.SetupAccuracy(LayoutHelper.GetAnalyticsAccuracy());
 
-      	    if (panel.aly(Utils.Navigator.FindBDNode(selectedNodes[0])?.BdIndo.ConnectBase, LayoutHelper.bet()))
+      	    if (panel.aly(Utils.Navigator.FindBDNode(selectedNodes[0])?.BdIndo.ConnectBase, LayoutHelper.GetAnalyticsLoadAll()))
             	return;
       	    GuiHelper.ShowDialog(Ks.s09151fa73c3ec194647c7efd, true);
         }

@@ -411,7 +411,7 @@ internal static class LayoutHelper
     /// The analytics table loads every parameter of the database, not only those of the
     /// selection.
     /// </summary>
-    public static Boolean bet()
+    public static Boolean GetAnalyticsLoadAll()
     {
         return settings.GetKeyBool("AnalyticsLoadAll", false);
     }

@@ -174,7 +174,7 @@ public class SettingsForm : Form
     private readonly CheckBox confirmSave = new CheckBox { Text = "Спрашивать о сохранении настроек при выходе", Checked = LayoutHelper.ConfirmSaveOnExit() };
     private readonly CheckBox saveData = new CheckBox { Text = "Записывать данные в БД при выходе", Checked = LayoutHelper.SaveDataOnExit() };
     private readonly CheckBox showInput = new CheckBox { Text = "Показывать диалоги ввода", Checked = LayoutHelper.ShowInputDialogs() };
-    private readonly CheckBox analyticsAll = new CheckBox { Text = "Аналитика по всем параметрам базы", Checked = LayoutHelper.bet() };
+    private readonly CheckBox analyticsAll = new CheckBox { Text = "Аналитика по всем параметрам базы", Checked = LayoutHelper.GetAnalyticsLoadAll() };
     private readonly ComboBox accuracy = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
     private readonly TextBox licensingHost = new TextBox { Text = LayoutHelper.GetLicensingHost() };
     private readonly NumericUpDown licensingPort = new NumericUpDown { Minimum = 1, Maximum = 65535, Value = LayoutHelper.GetPortNumber() };
