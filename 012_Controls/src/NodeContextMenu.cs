@@ -64,9 +64,9 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		case TypeNodeConfig.VDevNode:
 		case TypeNodeConfig.Metrology:
 			devicesToRemove = new HashSet<DeviceNode>();
-			foreach (NodeConfig g2 in nodes)
+			foreach (NodeConfig node in nodes)
 			{
-				Utils.Navigator.ReqursiveLoop(g2, delegate(NodeConfig r)
+				Utils.Navigator.ReqursiveLoop(node, delegate(NodeConfig r)
 				{
 					if (r is DeviceNode)
 					{
@@ -76,8 +76,7 @@ internal sealed class NodeContextMenu : NodeTypeBase
 			}
 			break;
 		}
-		NodeConfig[] array = nodes;
-		foreach (NodeConfig nodeConfig in array)
+		foreach (NodeConfig nodeConfig in nodes)
 		{
 			// Root nodes have no parent to detach from and are skipped.
 			if (nodeConfig.ParentNode == null)
@@ -97,35 +96,35 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		{
 			return;
 		}
-		HashSet<ConnectConfigNode> hashSet2 = new HashSet<ConnectConfigNode>();
-		List<DeviceNode> list = new List<DeviceNode>();
-		foreach (DeviceNode item in devicesToRemove)
+		HashSet<ConnectConfigNode> parentConfigs = new HashSet<ConnectConfigNode>();
+		List<DeviceNode> devices = new List<DeviceNode>();
+		foreach (DeviceNode device in devicesToRemove)
 		{
 			// isInUse is never set to true here, so every collected device goes into the deletion
 			// list together with its parent configuration.
 			bool isInUse = false;
-			Utils.Navigator.ReqursiveLoop(item, delegate(NodeConfig r)
+			Utils.Navigator.ReqursiveLoop(device, delegate(NodeConfig r)
 			{
 				Utils.Navigator.FindBDNode(r);
 				return false;
 			});
 			if (!isInUse)
 			{
-				list.Add(item);
-				hashSet2.Add(item.ParentConfigNode);
+				devices.Add(device);
+				parentConfigs.Add(device.ParentConfigNode);
 			}
 		}
 		StringBuilder stringBuilder = new StringBuilder();
 		// The prompt lists at most 40 names and then "..." so the dialog stays a readable size.
 		// For example, 45 devices show 40 quoted names followed by an ellipsis line.
-		for (int j = 0; j < list.Count; j++)
+		for (int j = 0; j < devices.Count; j++)
 		{
 			if (j >= 40)
 			{
 				stringBuilder.Append("\r\n...");
 				break;
 			}
-			stringBuilder.AppendFormat("'{0}' ", list[j].DisplayName);
+			stringBuilder.AppendFormat("'{0}' ", devices[j].DisplayName);
 		}
 		if (stringBuilder.Length <= 0)
 		{
@@ -142,29 +141,29 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		{
 			return;
 		}
-		foreach (DeviceNode item2 in list)
+		foreach (DeviceNode device in devices)
 		{
-			item2.ParentNode.RemovNоdeBase(item2);
+			device.ParentNode.RemovNоdeBase(device);
 		}
 		// Only configurations that had a device removed are checked, and a configuration counts as
 		// empty only after those removals.
-		List<ConnectConfigNode> list2 = new List<ConnectConfigNode>();
-		foreach (ConnectConfigNode item3 in hashSet2)
+		List<ConnectConfigNode> emptyConfigs = new List<ConnectConfigNode>();
+		foreach (ConnectConfigNode config in parentConfigs)
 		{
-			if (item3.ChildCount <= 0)
+			if (config.ChildCount <= 0)
 			{
-				list2.Add(item3);
+				emptyConfigs.Add(config);
 			}
 		}
 		stringBuilder.Clear();
-		for (int k = 0; k < list2.Count; k++)
+		for (int k = 0; k < emptyConfigs.Count; k++)
 		{
 			if (k >= 40)
 			{
 				stringBuilder.Append("\r\n...");
 				break;
 			}
-			stringBuilder.AppendFormat("'{0}' ", list2[k].DisplayName);
+			stringBuilder.AppendFormat("'{0}' ", emptyConfigs[k].DisplayName);
 		}
 		if (stringBuilder.Length <= 0)
 		{
@@ -179,9 +178,9 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		{
 			return;
 		}
-		foreach (ConnectConfigNode item4 in list2)
+		foreach (ConnectConfigNode config in emptyConfigs)
 		{
-			item4.ParentNode.RemovNоdeBase(item4);
+			config.ParentNode.RemovNоdeBase(config);
 		}
 	}
 
@@ -196,77 +195,75 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		{
 			return;
 		}
-		List<object> list = new List<object>();
-		list.Add("Наименование");
-		list.Add("");
-		list.Add("Тип");
-		list.Add("");
+		List<object> fields = new List<object>();
+		fields.Add("Наименование");
+		fields.Add("");
+		fields.Add("Тип");
+		fields.Add("");
 		if (!type.HasValue)
 		{
-			list.Add("Тип пункта учета");
+			fields.Add("Тип пункта учета");
 			// The dictionaries are looked up from the first selected node, so all selected nodes
 			// are assumed to share the same dictionaries.
 			BDConfigTepl.Dictionary.DictionariesNode dictionariesNode = Utils.Navigator.FindDictonarys(nodes[0]);
-			list.Add(dictionariesNode.TypesConnect.ChildNod);
+			fields.Add(dictionariesNode.TypesConnect.ChildNod);
 		}
-		object[] array = InputDialog.Show("Новое подключение", list.ToArray());
-		if (array == null)
+		object[] result = InputDialog.Show("Новое подключение", fields.ToArray());
+		if (result == null)
 		{
 			return;
 		}
 		if (!type.HasValue)
 		{
-			type = (array[2] as ConnectType).TypeConnect;
+			type = (result[2] as ConnectType).TypeConnect;
 		}
-		List<ConnectsNode> list2 = new List<ConnectsNode>();
+		List<ConnectsNode> groups = new List<ConnectsNode>();
 		// The first node decides how the whole selection is treated. Either every node is an
 		// assessment node, whose connects group is created if it is missing, or every node is cast
 		// directly to ConnectsNode.
 		if (nodes[0] is BDConfigTepl.Assessment.Node)
 		{
-			NodeConfig[] array2 = nodes;
-			foreach (BDConfigTepl.Assessment.Node node in array2)
+			foreach (BDConfigTepl.Assessment.Node node in nodes)
 			{
 				if (node.Connects == null)
 				{
 					node.AddConnectionGroup(true);
 				}
-				list2.Add(node.Connects);
+				groups.Add(node.Connects);
 			}
 		}
 		else
 		{
-			NodeConfig[] array2 = nodes;
-			foreach (ConnectsNode item in array2)
+			foreach (ConnectsNode node in nodes)
 			{
-				list2.Add(item);
+				groups.Add(node);
 			}
 		}
-		string text = (string)array[0];
-		string text2 = (string)array[1];
-		ConnectType.enTypeConnect value = type.Value;
-		foreach (ConnectsNode item2 in list2)
+		string name = (string)result[0];
+		string configName = (string)result[1];
+		ConnectType.enTypeConnect connectType = type.Value;
+		foreach (ConnectsNode group in groups)
 		{
 			// NewConnection may return null, for example when the type is refused, and such nodes
 			// are skipped without a message.
-			ConnectNode connectNode = item2.NewConnection(value);
+			ConnectNode connectNode = group.NewConnection(connectType);
 			if (connectNode == null)
 			{
 				continue;
 			}
-			if (!string.IsNullOrEmpty(text))
+			if (!string.IsNullOrEmpty(name))
 			{
-				connectNode.Name = text;
+				connectNode.Name = name;
 			}
 			// A configuration is created only when a configuration name was entered.
-			if (string.IsNullOrEmpty(text2))
+			if (string.IsNullOrEmpty(configName))
 			{
 				continue;
 			}
 			ConnectConfigNode connectConfigNode = connectNode.NewCongiguration();
 			if (connectConfigNode != null)
 			{
-				connectConfigNode.Name = text2;
+				connectConfigNode.Name = configName;
 			}
 		}
 	}
@@ -382,8 +379,7 @@ internal sealed class NodeContextMenu : NodeTypeBase
 				resourceParams.Add(r);
 			}
 		};
-		NodeConfig[] array2 = nodes;
-		foreach (NodeConfig nodeConfig in array2)
+		foreach (NodeConfig nodeConfig in nodes)
 		{
 			NodeConfig node = nodeConfig;
 			Utils.Navigator.ReqursiveLoopFix(node, delegate(NodeConfig r)
@@ -441,21 +437,21 @@ internal sealed class NodeContextMenu : NodeTypeBase
 				// Every queued parameter is appended to the first parameter's reader. Each
 				// distinct parent device is collected only once, so that ReadOff is called once
 				// per device.
-				DirectReador directReador2 = resourceParams[0].TaskReadInterface;
-				List<DeviceNode> list2 = new List<DeviceNode>();
-				foreach (BDConfigTepl.Assessment.ResourceParameter item2 in resourceParams)
+				DirectReador firstReader = resourceParams[0].TaskReadInterface;
+				List<DeviceNode> devices = new List<DeviceNode>();
+				foreach (BDConfigTepl.Assessment.ResourceParameter parameter in resourceParams)
 				{
-					DeviceNode deviceNode = item2.PointNod?.Deviceparametr?.ParentNode as DeviceNode;
-					if (deviceNode != null && !list2.Contains(deviceNode))
+					DeviceNode deviceNode = parameter.PointNod?.Deviceparametr?.ParentNode as DeviceNode;
+					if (deviceNode != null && !devices.Contains(deviceNode))
 					{
-						list2.Add(deviceNode);
+						devices.Add(deviceNode);
 					}
-					directReador2.AppendParamReadSingl(item2, timeout);
+					firstReader.AppendParamReadSingl(parameter, timeout);
 				}
-				foreach (DeviceNode item3 in list2)
+				foreach (DeviceNode device in devices)
 				{
-					DirectReador device = FontHelper.FindReader(item3);
-					item3.ReadOff(device, new DateTime(2090, 1, 1));
+					DirectReador deviceReader = FontHelper.FindReader(device);
+					device.ReadOff(deviceReader, new DateTime(2090, 1, 1));
 				}
 			}
 		}, "Запрос списков опроса...", "Поиск параметров");
@@ -503,29 +499,29 @@ internal sealed class NodeContextMenu : NodeTypeBase
 			canAddDefault = true;
 			break;
 		}
-		List<object> list = new List<object>();
+		List<object> fields = new List<object>();
 		if (includeFlag)
 		{
-			list.Add("Очистить счетчики опроса и ошибок");
-			list.Add(true);
+			fields.Add("Очистить счетчики опроса и ошибок");
+			fields.Add(true);
 		}
-		list.Add("Дата опроса");
-		list.Add(DateTime.Now);
-		list.Add("Быстрый");
-		list.Add(true);
-		list.Add("Авария");
-		list.Add(true);
-		list.Add("Расш. контракт");
-		list.Add(true);
-		list.Add("Контракт");
-		list.Add(true);
-		list.Add("Все сутки");
-		list.Add(true);
-		list.Add("Месяц");
-		list.Add(true);
-		list.Add("Время");
-		list.Add(true);
-		object[] result = InputDialog.Show("Установить дату опроса по обьекту", list.ToArray());
+		fields.Add("Дата опроса");
+		fields.Add(DateTime.Now);
+		fields.Add("Быстрый");
+		fields.Add(true);
+		fields.Add("Авария");
+		fields.Add(true);
+		fields.Add("Расш. контракт");
+		fields.Add(true);
+		fields.Add("Контракт");
+		fields.Add(true);
+		fields.Add("Все сутки");
+		fields.Add(true);
+		fields.Add("Месяц");
+		fields.Add(true);
+		fields.Add("Время");
+		fields.Add(true);
+		object[] result = InputDialog.Show("Установить дату опроса по обьекту", fields.ToArray());
 		if (result == null)
 		{
 			return;
@@ -538,8 +534,7 @@ internal sealed class NodeContextMenu : NodeTypeBase
 			includeFlag = (bool)result[0];
 		}
 		List<BDConfigTepl.Assessment.ResourceParameter> paramList = new List<BDConfigTepl.Assessment.ResourceParameter>();
-		NodeConfig[] array2 = nodes;
-		foreach (NodeConfig nodeConfig in array2)
+		foreach (NodeConfig nodeConfig in nodes)
 		{
 			NodeConfig node = nodeConfig;
 			Utils.Navigator.ReqursiveLoopFix(node, delegate(NodeConfig r)
@@ -571,19 +566,19 @@ internal sealed class NodeContextMenu : NodeTypeBase
 				reader.BgnActivity();
 				try
 				{
-					foreach (BDConfigTepl.Assessment.ResourceParameter item in paramList)
+					foreach (BDConfigTepl.Assessment.ResourceParameter parameter in paramList)
 					{
-						item.ReadingTime = (DateTime)result[first];
+						parameter.ReadingTime = (DateTime)result[first];
 						if (canAddDefault)
 						{
-							item.Flag = (bool)result[first + 5];
-							item.CRC = (bool)result[first + 4];
-							item.TimeSync = (bool)result[first + 1];
-							item.Regpod = (bool)result[first + 6];
-							item.Utro = (bool)result[first + 2];
-							item.Month = (bool)result[first + 3];
+							parameter.Flag = (bool)result[first + 5];
+							parameter.CRC = (bool)result[first + 4];
+							parameter.TimeSync = (bool)result[first + 1];
+							parameter.Regpod = (bool)result[first + 6];
+							parameter.Utro = (bool)result[first + 2];
+							parameter.Month = (bool)result[first + 3];
 						}
-						item.WriteRegister(reader);
+						parameter.WriteRegister(reader);
 					}
 				}
 				finally
@@ -638,10 +633,9 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		{
 			return;
 		}
-		NodeConfig[] array = nodes;
-		foreach (NodeConfig obj in array)
+		foreach (NodeConfig node in nodes)
 		{
-			((BDConfigTepl.Dictionary.TypesPlaceNode)obj).NewTypePlace();
+			((BDConfigTepl.Dictionary.TypesPlaceNode)node).NewTypePlace();
 		}
 	}
 
@@ -651,10 +645,9 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		{
 			return;
 		}
-		NodeConfig[] array = nodes;
-		foreach (NodeConfig obj in array)
+		foreach (NodeConfig node in nodes)
 		{
-			((BDConfigTepl.Dictionary.TypePlaceAdditionProperties)obj).NewPropertyTypePlace();
+			((BDConfigTepl.Dictionary.TypePlaceAdditionProperties)node).NewPropertyTypePlace();
 		}
 	}
 
@@ -664,10 +657,9 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		{
 			return;
 		}
-		NodeConfig[] array = nodes;
-		foreach (NodeConfig obj in array)
+		foreach (NodeConfig node in nodes)
 		{
-			((BDConfigTepl.Dictionary.TypesSensor)obj).NewTypeSensor();
+			((BDConfigTepl.Dictionary.TypesSensor)node).NewTypeSensor();
 		}
 	}
 
@@ -677,19 +669,18 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		{
 			return;
 		}
-		NodeConfig[] array = nodes;
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < nodes.Length; i++)
 		{
-			switch (array[i].typ)
+			switch (nodes[i].typ)
 			{
 			case TypeNodeConfig.MetrologicalValues:
-				(array[i] as MetrologicalValuesNode).NewMetrologicalValueNode();
+				(nodes[i] as MetrologicalValuesNode).NewMetrologicalValueNode();
 				break;
 			case TypeNodeConfig.UserValues:
-				(array[i] as BDConfigTepl.UserValuesNode).NewUserValueNode();
+				(nodes[i] as BDConfigTepl.UserValuesNode).NewUserValueNode();
 				break;
 			case TypeNodeConfig.ContractValues:
-				(array[i] as BDConfigTepl.ContractValuesNode).NewContractValueNode();
+				(nodes[i] as BDConfigTepl.ContractValuesNode).NewContractValueNode();
 				break;
 			}
 		}
@@ -703,15 +694,14 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		}
 		BDConfigTepl.Dictionary.DictionariesNode dictionariesNode = Utils.Navigator.FindDictonarys(nodes[0]);
 		// The dialog values come back with the name at index 0 and the type at index 1.
-		object[] array = InputDialog.Show("Новый пункт учета", new object[] { "Наименование", "", "Тип", dictionariesNode.TypesPlace.ChildNod });
-		if (array == null)
+		object[] result = InputDialog.Show("Новый пункт учета", new object[] { "Наименование", "", "Тип", dictionariesNode.TypesPlace.ChildNod });
+		if (result == null)
 		{
 			return;
 		}
-		NodeConfig[] array2 = nodes;
-		foreach (NodeConfig obj in array2)
+		foreach (NodeConfig node in nodes)
 		{
-			obj.AddChild(new BDConfigTepl.Assessment.Node((string)array[0], string.Empty, (BDConfigTepl.Dictionary.TypePlaceNode)array[1]));
+			node.AddChild(new BDConfigTepl.Assessment.Node((string)result[0], string.Empty, (BDConfigTepl.Dictionary.TypePlaceNode)result[1]));
 		}
 	}
 
@@ -721,7 +711,7 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		{
 			return;
 		}
-		List<NodeConfig> list = new List<NodeConfig>(Utils.Navigator.FindDictonarys(nodes[0]).TypesResource.ChildNod);
+		List<NodeConfig> resourceTypes = new List<NodeConfig>(Utils.Navigator.FindDictonarys(nodes[0]).TypesResource.ChildNod);
 		// Every selected node is cast to an assessment node. A resource type that any selected
 		// node already has is removed from the offer, so only types missing from all of them
 		// remain.
@@ -729,31 +719,30 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		{
 			// The loop runs backwards so that RemoveAt does not shift the entries still to be
 			// checked.
-			for (int num = list.Count - 1; num >= 0; num--)
+			for (int index = resourceTypes.Count - 1; index >= 0; index--)
 			{
-				BDConfigTepl.Assessment.Resource[] resource = node.Resource;
-				foreach (BDConfigTepl.Assessment.Resource resource2 in resource)
+				BDConfigTepl.Assessment.Resource[] resources = node.Resource;
+				foreach (BDConfigTepl.Assessment.Resource resource in resources)
 				{
-					if (list[num] == resource2.Type)
+					if (resourceTypes[index] == resource.Type)
 					{
-						list.RemoveAt(num);
+						resourceTypes.RemoveAt(index);
 						break;
 					}
 				}
 			}
 		}
-		if (list.Count <= 0)
+		if (resourceTypes.Count <= 0)
 		{
 			PlatformTools.ext.GuiHelper.ShowDialog("В системе нет подходящих типов ресурсов для данного пункта учета.", showAsError: false);
 			return;
 		}
-		object[] array2 = InputDialog.Show("Введите новый ресурс", new object[] { "Тип", list.ToArray() });
-		if (array2 != null)
+		object[] result = InputDialog.Show("Введите новый ресурс", new object[] { "Тип", resourceTypes.ToArray() });
+		if (result != null)
 		{
-			NodeConfig[] array = nodes;
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < nodes.Length; i++)
 			{
-				((BDConfigTepl.Assessment.Node)array[i]).NewResource((BDConfigTepl.Dictionary.TypeResource)array2[0]);
+				((BDConfigTepl.Assessment.Node)nodes[i]).NewResource((BDConfigTepl.Dictionary.TypeResource)result[0]);
 			}
 		}
 	}
@@ -764,12 +753,12 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		{
 			return;
 		}
-		BDConfigTepl.Assessment.Node[] array = new BDConfigTepl.Assessment.Node[nodes.Length];
+		BDConfigTepl.Assessment.Node[] places = new BDConfigTepl.Assessment.Node[nodes.Length];
 		for (int i = 0; i < nodes.Length; i++)
 		{
-			array[i] = (BDConfigTepl.Assessment.Node)nodes[i];
+			places[i] = (BDConfigTepl.Assessment.Node)nodes[i];
 		}
-		PlatformTools.PlaceInsertResourcesForm.Show(array);
+		PlatformTools.PlaceInsertResourcesForm.Show(places);
 	}
 
 	public void EditPlacePattern(NodeConfig[] nodes)
@@ -815,10 +804,9 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		{
 			return;
 		}
-		NodeConfig[] array = nodes;
-		foreach (NodeConfig obj in array)
+		foreach (NodeConfig node in nodes)
 		{
-			((BDConfigTepl.Assessment.Node)obj).AddUSPD();
+			((BDConfigTepl.Assessment.Node)node).AddUSPD();
 		}
 	}
 
@@ -828,10 +816,9 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		{
 			return;
 		}
-		NodeConfig[] array = nodes;
-		foreach (NodeConfig obj in array)
+		foreach (NodeConfig node in nodes)
 		{
-			((BDConfigTepl.Assessment.Node)obj).AddUSPD2();
+			((BDConfigTepl.Assessment.Node)node).AddUSPD2();
 		}
 	}
 
@@ -841,12 +828,12 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		{
 			return;
 		}
-		BDConfigTepl.Assessment.Node[] array = new BDConfigTepl.Assessment.Node[nodes.Length];
+		BDConfigTepl.Assessment.Node[] places = new BDConfigTepl.Assessment.Node[nodes.Length];
 		for (int i = 0; i < nodes.Length; i++)
 		{
-			array[i] = (BDConfigTepl.Assessment.Node)nodes[i];
+			places[i] = (BDConfigTepl.Assessment.Node)nodes[i];
 		}
-		PlatformTools.PlaceComplexEditForm placeComplexEditForm = new PlatformTools.PlaceComplexEditForm(array);
+		PlatformTools.PlaceComplexEditForm placeComplexEditForm = new PlatformTools.PlaceComplexEditForm(places);
 		placeComplexEditForm.ShowDialog();
 	}
 
@@ -894,13 +881,13 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		// The .tmp file that GetTempFileName created only gives the name of the .xml file; both go
 		// once the structure was shown.
 		string tempFile = Path.GetTempFileName();
-		string text = Path.ChangeExtension(tempFile, "xml");
+		string xmlFile = Path.ChangeExtension(tempFile, "xml");
 		File.Delete(tempFile);
 		try
 		{
 			// The structure is written in code page 1251 so that Cyrillic text keeps the same
 			// encoding as the other saved structures.
-			XmlTextWriter xmlTextWriter = new XmlTextWriter(text, Encoding.GetEncoding(1251));
+			XmlTextWriter xmlTextWriter = new XmlTextWriter(xmlFile, Encoding.GetEncoding(1251));
 			xmlTextWriter.Formatting = Formatting.Indented;
 			using (xmlTextWriter)
 			{
@@ -914,11 +901,11 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		}
 		try
 		{
-			PlatformTools.UspdUploadForm.ShowStructure(uSPDNode, text);
+			PlatformTools.UspdUploadForm.ShowStructure(uSPDNode, xmlFile);
 		}
 		finally
 		{
-			File.Delete(text);
+			File.Delete(xmlFile);
 		}
 	}
 
@@ -1001,16 +988,16 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		}
 		// When the selected resources differ in type, the user can continue with the first one
 		// only, because the offered group types come from the first resource's type.
-		bool flag = false;
+		bool mixedTypes = false;
 		for (int i = 1; i < nodes.Length; i++)
 		{
 			if ((nodes[0] as BDConfigTepl.Assessment.Resource).Type != (nodes[i] as BDConfigTepl.Assessment.Resource).Type)
 			{
-				flag = true;
+				mixedTypes = true;
 				break;
 			}
 		}
-		if (flag)
+		if (mixedTypes)
 		{
 			if (!PlatformTools.ext.GuiHelper.ShowDialogQuery("Выбранный список ресурсов содержит различные типы.\r\nСоздания групп параметров будет произведена только для первого ресурса.\r\nПродолжить?", showAsError: false))
 			{
@@ -1019,44 +1006,42 @@ internal sealed class NodeContextMenu : NodeTypeBase
 			nodes = new NodeConfig[1] { nodes[0] };
 		}
 		BDConfigTepl.Dictionary.DictionariesNode dictionariesNode = Utils.Navigator.FindDictonarys(nodes[0]);
-		List<NodeConfig> list = new List<NodeConfig>((nodes[0] as BDConfigTepl.Assessment.Resource).Type.TypeResourceGroups);
+		List<NodeConfig> groupTypes = new List<NodeConfig>((nodes[0] as BDConfigTepl.Assessment.Resource).Type.TypeResourceGroups);
 		// Unlike AddMissingResources, a group type is dropped as soon as any one selected resource
 		// already has it.
-		for (int num = list.Count - 1; num >= 0; num--)
+		for (int index = groupTypes.Count - 1; index >= 0; index--)
 		{
-			NodeConfig[] array = nodes;
-			foreach (NodeConfig nodeConfig in array)
+			foreach (NodeConfig nodeConfig in nodes)
 			{
 				BDConfigTepl.Assessment.Resource resource = (BDConfigTepl.Assessment.Resource)nodeConfig;
-				bool flag2 = false;
+				bool found = false;
 				BDConfigTepl.Assessment.ResourceGroup[] groupParametrs = resource.GroupParametrs;
 				foreach (BDConfigTepl.Assessment.ResourceGroup resourceGroup in groupParametrs)
 				{
-					if (list[num] == resourceGroup.Type)
+					if (groupTypes[index] == resourceGroup.Type)
 					{
-						list.RemoveAt(num);
-						flag2 = true;
+						groupTypes.RemoveAt(index);
+						found = true;
 						break;
 					}
 				}
-				if (flag2)
+				if (found)
 				{
 					break;
 				}
 			}
 		}
-		if (list.Count <= 0)
+		if (groupTypes.Count <= 0)
 		{
 			PlatformTools.ext.GuiHelper.ShowDialog("В системе нет подходящих типов групп параметров для данного ресурса.", showAsError: false);
 			return;
 		}
-		object[] array2 = InputDialog.Show("Введите новую группу параметров", new object[] { "Тип", list.ToArray() });
-		if (array2 != null)
+		object[] result = InputDialog.Show("Введите новую группу параметров", new object[] { "Тип", groupTypes.ToArray() });
+		if (result != null)
 		{
-			NodeConfig[] array = nodes;
-			foreach (NodeConfig nodeConfig2 in array)
+			foreach (NodeConfig nodeConfig in nodes)
 			{
-				((BDConfigTepl.Assessment.Resource)nodeConfig2).NewResourceGroup((BDConfigTepl.Dictionary.TypeResourceGroup)array2[0]);
+				((BDConfigTepl.Assessment.Resource)nodeConfig).NewResourceGroup((BDConfigTepl.Dictionary.TypeResourceGroup)result[0]);
 			}
 		}
 	}
@@ -1067,16 +1052,16 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		{
 			return;
 		}
-		bool flag = false;
+		bool mixedTypes = false;
 		for (int i = 1; i < nodes.Length; i++)
 		{
 			if ((nodes[0] as BDConfigTepl.Assessment.ResourceGroup).Type != (nodes[i] as BDConfigTepl.Assessment.ResourceGroup).Type)
 			{
-				flag = true;
+				mixedTypes = true;
 				break;
 			}
 		}
-		if (flag)
+		if (mixedTypes)
 		{
 			if (!PlatformTools.ext.GuiHelper.ShowDialogQuery("Выбранный список групп параметров содержит различные типы.\r\nСоздания параметра будет произведена только для первого ресурса.\r\nПродолжить?", showAsError: false))
 			{
@@ -1085,30 +1070,29 @@ internal sealed class NodeContextMenu : NodeTypeBase
 			nodes = new NodeConfig[1] { nodes[0] };
 		}
 		BDConfigTepl.Dictionary.DictionariesNode dictionariesNode = Utils.Navigator.FindDictonarys(nodes[0]);
-		List<NodeConfig> list = new List<NodeConfig>((nodes[0] as BDConfigTepl.Assessment.ResourceGroup).Type.TypeResourceParameter);
-		for (int num = list.Count - 1; num >= 0; num--)
+		List<NodeConfig> parameterTypes = new List<NodeConfig>((nodes[0] as BDConfigTepl.Assessment.ResourceGroup).Type.TypeResourceParameter);
+		for (int index = parameterTypes.Count - 1; index >= 0; index--)
 		{
-			NodeConfig[] array = nodes;
-			foreach (NodeConfig nodeConfig in array)
+			foreach (NodeConfig nodeConfig in nodes)
 			{
 				BDConfigTepl.Assessment.ResourceGroup resourceGroup = (BDConfigTepl.Assessment.ResourceGroup)nodeConfig;
-				bool flag2 = false;
-				foreach (BDConfigTepl.Assessment.ResourceParameter item in resourceGroup.ChildNod)
+				bool found = false;
+				foreach (BDConfigTepl.Assessment.ResourceParameter parameter in resourceGroup.ChildNod)
 				{
-					if (list[num] == item.Type)
+					if (parameterTypes[index] == parameter.Type)
 					{
-						list.RemoveAt(num);
-						flag2 = true;
+						parameterTypes.RemoveAt(index);
+						found = true;
 						break;
 					}
 				}
-				if (flag2)
+				if (found)
 				{
 					break;
 				}
 			}
 		}
-		if (list.Count <= 0)
+		if (parameterTypes.Count <= 0)
 		{
 			PlatformTools.ext.GuiHelper.ShowDialog("В системе нет подходящих типов параметров для данной группы параметров.", showAsError: false);
 			return;
@@ -1116,21 +1100,20 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		// The result indices are: 0 type, 1 date, 2 to 8 task flags, 9 polling shift. Each
 		// TaskTypes value v reads its Activ flag from index v+1, so the enum order has to match
 		// the order of the flags in this dialog.
-		object[] array2 = InputDialog.Show("Введите новый параметр ресурса", new object[] { "Тип", list.ToArray(), "Дата опроса", DateTime.Now, "Все сутки", false, "Авария", false, "Расш. контракт", false, "Контракт", false, "Быстрый", false, "Месяц", false, "Время", false, "Сдвиг опроса", 1000 });
-		if (array2 == null)
+		object[] result = InputDialog.Show("Введите новый параметр ресурса", new object[] { "Тип", parameterTypes.ToArray(), "Дата опроса", DateTime.Now, "Все сутки", false, "Авария", false, "Расш. контракт", false, "Контракт", false, "Быстрый", false, "Месяц", false, "Время", false, "Сдвиг опроса", 1000 });
+		if (result == null)
 		{
 			return;
 		}
-		NodeConfig[] array3 = nodes;
-		foreach (NodeConfig nodeConfig2 in array3)
+		foreach (NodeConfig nodeConfig in nodes)
 		{
-			BDConfigTepl.Assessment.ResourceParameter resourceParameter = ((BDConfigTepl.Assessment.ResourceGroup)nodeConfig2).NewResourceParametr((BDConfigTepl.Dictionary.TypeResourceParameter)array2[0]);
-			BDConfigTepl.TaskTypes[] array4 = (BDConfigTepl.TaskTypes[])Enum.GetValues(typeof(BDConfigTepl.TaskTypes));
-			foreach (BDConfigTepl.TaskTypes taskTypes in array4)
+			BDConfigTepl.Assessment.ResourceParameter resourceParameter = ((BDConfigTepl.Assessment.ResourceGroup)nodeConfig).NewResourceParametr((BDConfigTepl.Dictionary.TypeResourceParameter)result[0]);
+			BDConfigTepl.TaskTypes[] allTaskTypes = (BDConfigTepl.TaskTypes[])Enum.GetValues(typeof(BDConfigTepl.TaskTypes));
+			foreach (BDConfigTepl.TaskTypes taskType in allTaskTypes)
 			{
-				resourceParameter.ParametrTasks.tsk[taskTypes].DateStart = (DateTime)array2[1];
-				resourceParameter.ParametrTasks.tsk[taskTypes].Activ = (bool)array2[(int)taskTypes + 1];
-				resourceParameter.ParametrTasks.tsk[taskTypes].Period = (int)array2[9];
+				resourceParameter.ParametrTasks.tsk[taskType].DateStart = (DateTime)result[1];
+				resourceParameter.ParametrTasks.tsk[taskType].Activ = (bool)result[(int)taskType + 1];
+				resourceParameter.ParametrTasks.tsk[taskType].Period = (int)result[9];
 			}
 		}
 	}
@@ -1146,8 +1129,8 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		{
 			return;
 		}
-		object[] array = InputDialog.Show("Создать конфигурацию", new object[] { "Наименование", string.Empty });
-		if (array == null)
+		object[] result = InputDialog.Show("Создать конфигурацию", new object[] { "Наименование", string.Empty });
+		if (result == null)
 		{
 			return;
 		}
@@ -1161,7 +1144,7 @@ internal sealed class NodeContextMenu : NodeTypeBase
 			}
 			else
 			{
-				connectNode.NewCongiguration().Name = (string)array[0];
+				connectNode.NewCongiguration().Name = (string)result[0];
 			}
 		}
 	}
@@ -1175,15 +1158,14 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		BDConfigTepl.Dictionary.DictionariesNode dictionariesNode = Utils.Navigator.FindDictonarys(nodes[0]);
 		// Only the type (index 0) and the serial number (index 1) are used; the password field is
 		// not applied.
-		object[] array = InputDialog.Show("Добавить устройство", new object[] { "Тип", dictionariesNode.TypesDevice.ChildNod, "Серийный номер", string.Empty, "Счетчик пароль", 250 });
-		if (array == null)
+		object[] result = InputDialog.Show("Добавить устройство", new object[] { "Тип", dictionariesNode.TypesDevice.ChildNod, "Серийный номер", string.Empty, "Счетчик пароль", 250 });
+		if (result == null)
 		{
 			return;
 		}
-		NodeConfig[] array2 = nodes;
-		foreach (NodeConfig obj in array2)
+		foreach (NodeConfig node in nodes)
 		{
-			((ConnectConfigNode)obj).NewDevice((array[0] as BDConfigTepl.Dictionary.TypeDevice).id).Numbe = (string)array[1];
+			((ConnectConfigNode)node).NewDevice((result[0] as BDConfigTepl.Dictionary.TypeDevice).id).Numbe = (string)result[1];
 		}
 	}
 
@@ -1193,12 +1175,12 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		{
 			return;
 		}
-		ConnectConfigNode[] array = new ConnectConfigNode[nodes.Length];
+		ConnectConfigNode[] configs = new ConnectConfigNode[nodes.Length];
 		for (int i = 0; i < nodes.Length; i++)
 		{
-			array[i] = (ConnectConfigNode)nodes[i];
+			configs[i] = (ConnectConfigNode)nodes[i];
 		}
-		PlatformTools.ConnectInsertDevicesForm.Show(array);
+		PlatformTools.ConnectInsertDevicesForm.Show(configs);
 	}
 
 	public void ImportDevicesFromFile(NodeConfig[] nodes)
@@ -1208,19 +1190,19 @@ internal sealed class NodeContextMenu : NodeTypeBase
 			return;
 		}
 		BDConfigTepl.Dictionary.DictionariesNode dictionariesNode = Utils.Navigator.FindDictonarys(nodes[0]);
-		object[] array = InputDialog.Show("Добавить устройство", new object[] { "Тип", dictionariesNode.TypesDevice.ChildNod, "Файл каталога адресов", new FileInfo("\\ИАСКУЭ Лайт\\шаблон_адресов.txt"), "Очистить пароль", false });
-		if (array == null)
+		object[] result = InputDialog.Show("Добавить устройство", new object[] { "Тип", dictionariesNode.TypesDevice.ChildNod, "Файл каталога адресов", new FileInfo("\\ИАСКУЭ Лайт\\шаблон_адресов.txt"), "Очистить пароль", false });
+		if (result == null)
 		{
 			return;
 		}
-		if (!(array[1] is FileInfo fileInfo) || !fileInfo.Exists)
+		if (!(result[1] is FileInfo fileInfo) || !fileInfo.Exists)
 		{
 			return;
 		}
-		string[] array2;
+		string[] lines;
 		try
 		{
-			array2 = File.ReadAllLines(fileInfo.FullName, Encoding.GetEncoding(1251));
+			lines = File.ReadAllLines(fileInfo.FullName, Encoding.GetEncoding(1251));
 		}
 		catch
 		{
@@ -1228,37 +1210,36 @@ internal sealed class NodeContextMenu : NodeTypeBase
 			return;
 		}
 		// Lines are trimmed, and blank lines are set to null so the loop below skips them.
-		for (int i = 0; i < array2.Length; i++)
+		for (int i = 0; i < lines.Length; i++)
 		{
-			if (array2[i] != null)
+			if (lines[i] != null)
 			{
-				array2[i] = array2[i].Trim();
-				if (array2[i].Length <= 0)
+				lines[i] = lines[i].Trim();
+				if (lines[i].Length <= 0)
 				{
-					array2[i] = null;
+					lines[i] = null;
 				}
 			}
 		}
-		int num = 0;
-		int id = (array[0] as BDConfigTepl.Dictionary.TypeDevice).id;
+		int count = 0;
+		int id = (result[0] as BDConfigTepl.Dictionary.TypeDevice).id;
 		// Every non-blank line becomes a device in every selected configuration, so the count is
 		// lines times configurations.
 		foreach (ConnectConfigNode connectConfigNode in nodes)
 		{
-			string[] array3 = array2;
-			foreach (string text in array3)
+			foreach (string line in lines)
 			{
-				if (text != null)
+				if (line != null)
 				{
-					connectConfigNode.NewDevice(id).Numbe = text;
-					num++;
+					connectConfigNode.NewDevice(id).Numbe = line;
+					count++;
 				}
 			}
 		}
-		if (num > 0)
+		if (count > 0)
 		{
 			// The ending is chosen by GetNumEnding from the three forms given, to match the count.
-			PlatformTools.ext.GuiHelper.ShowDialog(string.Format("Добавлено {0} устройств{1} в каталог устройств \"{2}\"", num, PlatformTools.ext.StringHelper.GetNumEnding(num, new string[] { "о", "о", "" }), Utils.Navigator.FindBDNode(nodes[0]).Dictionaries.TypesDevice.GetDevName(id)), showAsError: false);
+			PlatformTools.ext.GuiHelper.ShowDialog(string.Format("Добавлено {0} устройств{1} в каталог устройств \"{2}\"", count, PlatformTools.ext.StringHelper.GetNumEnding(count, new string[] { "о", "о", "" }), Utils.Navigator.FindBDNode(nodes[0]).Dictionaries.TypesDevice.GetDevName(id)), showAsError: false);
 		}
 	}
 
