@@ -127,7 +127,7 @@ public sealed partial class ProportionalColumnGrid : DataGridView
 		{
 			return;
 		}
-		List<ColumnNode> list = new List<ColumnNode>();
+		List<ColumnNode> columns = new List<ColumnNode>();
 		// The grid column of each visible node: the header makes a grid column of every column
 		// node in this order, invisible ones too.
 		List<int> indexes = new List<int>();
@@ -138,7 +138,7 @@ public sealed partial class ProportionalColumnGrid : DataGridView
 			ColumnNode column = x as ColumnNode;
 			if (column != null && column.Visible)
 			{
-				list.Add(column);
+				columns.Add(column);
 				indexes.Add(columnIndex);
 			}
 			if (x is DataGridViewColumn)
@@ -148,46 +148,46 @@ public sealed partial class ProportionalColumnGrid : DataGridView
 			return false;
 		});
 
-		Func<ColumnNode, int> func = new Func<ColumnNode, int>(delegate (ColumnNode x)
+		Func<ColumnNode, int> preferredWidth = new Func<ColumnNode, int>(delegate (ColumnNode x)
 		{
 			Size size = x.InheritedStyle.Padding.Size;
 			// The preferred width excludes the header and adds the horizontal padding of the
 			// inherited style.
 			return x.GetPreferredWidth(DataGridViewAutoSizeColumnMode.AllCellsExceptHeader, true) + size.Width;
 		});
-		int num = 0;
-		int[] array = new int[list.Count];
-		for (int i = 0; i < array.Length; i++)
+		int total = 0;
+		int[] widths = new int[columns.Count];
+		for (int i = 0; i < widths.Length; i++)
 		{
-			int num3 = 0;
-			ColumnNode columnNode = list[i];
+			int columnWidth = 0;
+			ColumnNode columnNode = columns[i];
 			do
 			{
-				int num4 = func(columnNode);
-				if (num3 < num4)
+				int preferred = preferredWidth(columnNode);
+				if (columnWidth < preferred)
 				{
-					num3 = num4;
+					columnWidth = preferred;
 				}
-				num3 += columnNode.aeg.GetValueOrDefault();
+				columnWidth += columnNode.aeg.GetValueOrDefault();
 				columnNode = ((GridNode)columnNode).NextColumn() as ColumnNode;
 			}
 			while (columnNode != null);
-			array[i] = num3;
-			num += num3;
+			widths[i] = columnWidth;
+			total += columnWidth;
 		}
-		int num5 = width - 1; // резервированный + 1 пиксел справа для линии.
+		int available = width - 1; // резервированный + 1 пиксел справа для линии.
 		// Example: with preferred widths 10, 10, 10 and width 101, the usable width is 100. Each
 		// column gets 33, and the last one takes the remainder, 34, so the total is exactly 100.
-		if (num <= num5)
+		if (total <= available)
 		{
-			int num6 = 0;
-			for (int j = 0; j < array.Length; j++)
+			int assigned = 0;
+			for (int j = 0; j < widths.Length; j++)
 			{
-				base.Columns[indexes[j]].Width = (int)(array[j] * ((float)num5 / ((float)num)));
-				num6 += base.Columns[indexes[j]].Width;
-				if (j >= array.Length - 1)
+				base.Columns[indexes[j]].Width = (int)(widths[j] * ((float)available / ((float)total)));
+				assigned += base.Columns[indexes[j]].Width;
+				if (j >= widths.Length - 1)
 				{
-					base.Columns[indexes[j]].Width += num5 - num6;
+					base.Columns[indexes[j]].Width += available - assigned;
 				}
 			}
 			base.Width = width;
@@ -195,10 +195,10 @@ public sealed partial class ProportionalColumnGrid : DataGridView
 		}
 		// If the preferred widths do not fit, columns keep their full widths and the grid itself
 		// grows, with the extra pixel for the line.
-		base.Width = num + 1;
-		for (int k = 0; k < array.Length; k++)
+		base.Width = total + 1;
+		for (int k = 0; k < widths.Length; k++)
 		{
-			base.Columns[indexes[k]].Width = array[k];
+			base.Columns[indexes[k]].Width = widths[k];
 		}
 	}
 
@@ -254,16 +254,12 @@ public sealed partial class ProportionalColumnGrid : DataGridView
 	/// <summary>Парный метод к `BeginSuspend`, перестраивает заголовок.</summary>
 	public void EndSuspend()
 	{
-		ProportionalColumnGrid grid = this;
-		int num;
 		// Only the call that brings the count back to 0 rebuilds the header. Nested Begin/End
 		// pairs rebuild once. An extra EndSuspend resets the count to 0 and throws.
-		int num2 = suspendCount - 1;
-		grid.suspendCount = num2;
-		num = num2;
-		if (num != -1)
+		int count = --suspendCount;
+		if (count != -1)
 		{
-			if (num == 0)
+			if (count == 0)
 			{
 				this.UpdateHeaderColumnsAndGroups();
 			}
@@ -315,10 +311,10 @@ public sealed partial class ProportionalColumnGrid : DataGridView
 			LineAlignment = StringAlignment.Center,
 			Trimming = StringTrimming.EllipsisCharacter
 		};
-		int num2 = base.BorderStyle != BorderStyle.None ? 0 : 1;
+		int border = base.BorderStyle != BorderStyle.None ? 0 : 1;
 		SolidBrush brushFore = new SolidBrush(ColumnHeadersDefaultCellStyle.ForeColor);
 		SolidBrush brushBack = new SolidBrush(ColumnHeadersDefaultCellStyle.BackColor);
-		var func = GetStructure().IsMerge ? (Func<GridNode, int, int, CellSpanInfo>)delegate (GridNode column, int left, int num3)
+		var drawHeader = GetStructure().IsMerge ? (Func<GridNode, int, int, CellSpanInfo>)delegate (GridNode column, int left, int width)
 		{
 			if (column.IsSeparator)
 			{
@@ -329,15 +325,15 @@ public sealed partial class ProportionalColumnGrid : DataGridView
 			// drawn.
 			if (suspendCount != 0)
 			{
-				args.Graphics.FillRectangle(brushBack, left + 1, 2, num3, GroupLevel(column) * HeaderScale - 1);
+				args.Graphics.FillRectangle(brushBack, left + 1, 2, width, GroupLevel(column) * HeaderScale - 1);
 				return new CellSpanInfo { firstIndex = left + 1, lastIndex = 2, extent = 2 };
 			}
-			args.Graphics.FillRectangle(brushBack, left + 1, 2, num3, GroupLevel(column) * HeaderScale);
+			args.Graphics.FillRectangle(brushBack, left + 1, 2, width, GroupLevel(column) * HeaderScale);
 
-			args.Graphics.DrawString(column.HeaderText, Font, brushFore, new Rectangle(left + 1, 2, num3, GroupLevel(column) * HeaderScale), format);
-			return new CellSpanInfo { firstIndex = left + num3, lastIndex = num2, extent = GroupLevel(column) == 1 && suspendCount == 0 && RowCount > 0 ? Rows[RowCount - 1].Height : 0 };
+			args.Graphics.DrawString(column.HeaderText, Font, brushFore, new Rectangle(left + 1, 2, width, GroupLevel(column) * HeaderScale), format);
+			return new CellSpanInfo { firstIndex = left + width, lastIndex = border, extent = GroupLevel(column) == 1 && suspendCount == 0 && RowCount > 0 ? Rows[RowCount - 1].Height : 0 };
 		}
-		: (Func<GridNode, int, int, CellSpanInfo>)delegate (GridNode column, int left, int num3)
+		: (Func<GridNode, int, int, CellSpanInfo>)delegate (GridNode column, int left, int width)
 		{
 			if (column.IsSeparator)
 			{
@@ -346,22 +342,20 @@ public sealed partial class ProportionalColumnGrid : DataGridView
 			if (column is DataGridViewColumn) return new CellSpanInfo { firstIndex = left + 1, lastIndex = 0, extent = 0 };
 
 			// Выход за границу
-			int num4 = left + num3;
-			if ((num4 - (RowHeadersVisible ? RowHeadersWidth : 0)) >= (Width - 0 - (2 * num2) + 1 - 1))
-				num4 -= ((num4 - (RowHeadersVisible ? RowHeadersWidth : 0)) - (Width - 0 - (2 * num2) + 1 - 1)) - num2 * 2;
+			int right = left + width;
+			if ((right - (RowHeadersVisible ? RowHeadersWidth : 0)) >= (Width - 0 - (2 * border) + 1 - 1))
+				right -= ((right - (RowHeadersVisible ? RowHeadersWidth : 0)) - (Width - 0 - (2 * border) + 1 - 1)) - border * 2;
 			if (suspendCount != 0)
 			{
-				args.Graphics.FillRectangle(brushBack, left + 1, 2, num3 - 1, ColumnHeadersHeight - 3);
-				return new CellSpanInfo { firstIndex = left, lastIndex = 2, extent = num3 - (num4 - left) };
+				args.Graphics.FillRectangle(brushBack, left + 1, 2, width - 1, ColumnHeadersHeight - 3);
+				return new CellSpanInfo { firstIndex = left, lastIndex = 2, extent = width - (right - left) };
 			}
-			args.Graphics.FillRectangle(brushBack, left + 1, 2, num3 - 1, ColumnHeadersHeight);
+			args.Graphics.FillRectangle(brushBack, left + 1, 2, width - 1, ColumnHeadersHeight);
 
-			int num45 = 0;
-
-			args.Graphics.DrawString(column.HeaderText, Font, brushFore, new Rectangle(4 + left, num45, num3 - 8, ColumnHeadersHeight), format);
-			return new CellSpanInfo { firstIndex = left + num3, lastIndex = num2, extent = 0 };
+			args.Graphics.DrawString(column.HeaderText, Font, brushFore, new Rectangle(4 + left, 0, width - 8, ColumnHeadersHeight), format);
+			return new CellSpanInfo { firstIndex = left + width, lastIndex = border, extent = 0 };
 		};
-		func((GridNode)GetStructure(), 0, (RowHeadersVisible ? RowHeadersWidth : 0) + 1 - num2);
+		drawHeader((GridNode)GetStructure(), 0, (RowHeadersVisible ? RowHeadersWidth : 0) + 1 - border);
 		format.Dispose();
 		brushFore.Dispose();
 		brushBack.Dispose();
@@ -392,7 +386,7 @@ public sealed partial class ProportionalColumnGrid : DataGridView
 			return;
 		}
 		Point point = new Point(0, 1);
-		Func<int, bool> func = new Func<int, bool>(delegate (int dir)
+		Func<int, bool> canMerge = new Func<int, bool>(delegate (int dir)
 		{
 			int columnIndex = args.ColumnIndex;
 			int rowIndex = args.RowIndex;
@@ -410,16 +404,16 @@ public sealed partial class ProportionalColumnGrid : DataGridView
 		// X counts matching cells on the lower-index side and Y counts the whole span, including
 		// this cell. Each side stops at its first cell that does not match, so with matches only
 		// at -1 and +1, Y is 3 and X is 1.
-		int num = 1;
+		int offset = 1;
 		bool lower = true, upper = true;
 		while(lower || upper)
 		{
-			if (lower = lower && func(-num)) {
+			if (lower = lower && canMerge(-offset)) {
 				point.Y++;
 				point.X++;
 			}
-			if (upper = upper && func(num)) point.Y++;
-			++num;
+			if (upper = upper && canMerge(offset)) point.Y++;
+			++offset;
 		}
 		
 		Rectangle cellBounds = args.CellBounds;
@@ -437,12 +431,12 @@ public sealed partial class ProportionalColumnGrid : DataGridView
 				}
 				break;
 			case Obbelix.Lite.Controls.ExtDataGridViewCellMergeMode.Vertical:
-				int num6;
+				int height;
 				for (int k = 0; k < point.Y; k++)
 				{
-					num6 = Rows[args.RowIndex - point.X + k].Height;
-					if (k != point.X) cellBounds.Height += num6;
-					if (k < point.X) cellBounds.Y -= num6;
+					height = Rows[args.RowIndex - point.X + k].Height;
+					if (k != point.X) cellBounds.Height += height;
+					if (k < point.X) cellBounds.Y -= height;
 				}
 				break;
 		}
