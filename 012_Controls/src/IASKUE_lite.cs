@@ -260,16 +260,16 @@ internal static class LayoutHelper
     /// </summary>
     public static Size GetWindowSize()
     {
-        if (!Size.HasValue)
+        if (!windowSize.HasValue)
         {
-            Size = settings.DeserializeObject<Size>("WindowSize");
+            windowSize = settings.DeserializeObject<Size>("WindowSize");
         }
-        return Size.Value;
+        return windowSize.Value;
     }
 
     public static void SetWindowSize(Size value)
     {
-        Size = value;
+        windowSize = value;
     }
 
     public static Boolean GetLegacyMode()
@@ -429,9 +429,9 @@ internal static class LayoutHelper
     public static Boolean SaveAll()
     {
         // If the size was never read or set, the stored WindowSize is left unchanged.
-        if (Size.HasValue)
+        if (windowSize.HasValue)
         {
-            settings.SetKeyValue("WindowSize", Size.Value);
+            settings.SetKeyValue("WindowSize", windowSize.Value);
         }
         // Writes the folder back, so the default value is stored in the file when no value exists
         // yet.
@@ -459,5 +459,5 @@ internal static class LayoutHelper
 
     private static readonly XmlSettings settings;
 
-    private static Size? Size;
+    private static Size? windowSize;
 }

@@ -476,7 +476,7 @@ internal sealed partial class MainForm2 : Form
         PlatformTools.ext.VistaTaskbar.SetState(this, PlatformTools.ext.VistaTaskbar.States.Indeterminate);
     }
 
-    private void OnStartupFinished(bool will)
+    private void OnStartupFinished(bool completed)
     {
         // Clearing Tag marks startup as finished, so OnFormClosing stops cancelling the close.
         progressOverlay.Tag = null;
