@@ -296,7 +296,7 @@ public static class NodeActionFactory
                 menu.AddMenuItem(menu.AddResourceParameters, StringLookup.Get(-1511608290), StringLookup.Get(-1511607867), true, true, StringLookup.Get(-1511607984));
                 break;
             case BDConfigTepl.NodeConfig.TypeNodeConfig.GSM_MODEM:
-                menu.AddMenuItem((System.Action<BDConfigTepl.NodeConfig[]>)null, null, null, false, true, StringLookup.Get(-1511608015));
+                menu.AddMenuItem(null, null, null, false, true, StringLookup.Get(-1511608015));
                 break;
             case BDConfigTepl.NodeConfig.TypeNodeConfig.AISKUE_ROOT:
             {
@@ -324,11 +324,11 @@ public static class NodeActionFactory
                 importItem.SetModified(true);
                 importItem.resetListViewOnFinish = true;
                 actions.Add(importItem);
-                menu.AddMenuItem((System.Action<BDConfigTepl.NodeConfig[]>)null, null, null, true, true, StringLookup.Get(-1511604819));
+                menu.AddMenuItem(null, null, null, true, true, StringLookup.Get(-1511604819));
                 break;
             }
             case BDConfigTepl.NodeConfig.TypeNodeConfig.GPS_USPD:
-                menu.AddMenuItem((System.Action<BDConfigTepl.NodeConfig[]>)null, null, null, false, true, StringLookup.Get(-1511604972));
+                menu.AddMenuItem(null, null, null, false, true, StringLookup.Get(-1511604972));
                 break;
             case BDConfigTepl.NodeConfig.TypeNodeConfig.ENTERPRISE:
             case BDConfigTepl.NodeConfig.TypeNodeConfig.ETHERNET_DEVICE:
@@ -338,19 +338,19 @@ public static class NodeActionFactory
                 menu.AddMenuItem(menu.AddTypePlaces, "ONLY_MODEM_INIT", "\u0421\u0431\u0440\u043E\u0441 \u043C\u043E\u0434\u0435\u043C\u0430 \u0438\u0437 \u043A\u043E\u043C\u0430\u043D\u0434\u044B", false, false, null);
                 break;
             case BDConfigTepl.NodeConfig.TypeNodeConfig.LINE_FROM_IVK:
-                menu.AddMenuItem((System.Action<BDConfigTepl.NodeConfig[]>)null, null, null, false, false, "\u041A\u043E\u043F\u0438\u0440\u043E\u0432\u0430\u0442\u044C IP \u0438 \u043F\u043E\u0440\u0442 \u0434\u043E\u0441\u0442\u0443\u043F\u0430");
+                menu.AddMenuItem(null, null, null, false, false, "\u041A\u043E\u043F\u0438\u0440\u043E\u0432\u0430\u0442\u044C IP \u0438 \u043F\u043E\u0440\u0442 \u0434\u043E\u0441\u0442\u0443\u043F\u0430");
                 break;
             case BDConfigTepl.NodeConfig.TypeNodeConfig.MODEM_GSM:
                 menu.AddMenuItem(menu.AddPropertyTypePlaces, "ONLY_MODEM_INIT", "\u0421\u0431\u0440\u043E\u0441 \u043C\u043E\u0434\u0435\u043C\u0430 \u0438\u0437 \u043A\u043E\u043C\u0430\u043D\u0434\u044B", false, false, null);
                 break;
             case BDConfigTepl.NodeConfig.TypeNodeConfig.MODEM_GSM_FROM_IVK:
-                menu.AddMenuItem((System.Action<BDConfigTepl.NodeConfig[]>)null, null, null, false, false, "\u041A\u043E\u043F\u0438\u0440\u043E\u0432\u0430\u0442\u044C \u0430\u0434\u0440\u0435\u0441 \u0441\u0435\u0440\u0432\u0435\u0440\u0430 \u0438 \u043F\u043E\u0440\u0442 \u0434\u043E\u0441\u0442\u0443\u043F\u0430 \u0441 \u0418\u0412\u041A");
+                menu.AddMenuItem(null, null, null, false, false, "\u041A\u043E\u043F\u0438\u0440\u043E\u0432\u0430\u0442\u044C \u0430\u0434\u0440\u0435\u0441 \u0441\u0435\u0440\u0432\u0435\u0440\u0430 \u0438 \u043F\u043E\u0440\u0442 \u0434\u043E\u0441\u0442\u0443\u043F\u0430 \u0441 \u0418\u0412\u041A");
                 break;
             case BDConfigTepl.NodeConfig.TypeNodeConfig.HIGHT_BORDER_DEVICE:
                 menu.AddMenuItem(menu.AddTypeSensors, "ONLY_MODEM_INIT", "\u041F\u0435\u0440\u0435\u0437\u0430\u0433\u0440\u0443\u0437\u043A\u0430", false, false, null);
                 break;
             case BDConfigTepl.NodeConfig.TypeNodeConfig.HIGHT_BORDER_DEVICE_FROM_IVK:
-                menu.AddMenuItem((System.Action<BDConfigTepl.NodeConfig[]>)null, null, null, false, false, "Ping -t");
+                menu.AddMenuItem(null, null, null, false, false, "Ping -t");
                 break;
             case BDConfigTepl.NodeConfig.TypeNodeConfig.POINTS_LINE:
             case BDConfigTepl.NodeConfig.TypeNodeConfig.MODEM_ETHERNET:
@@ -360,7 +360,7 @@ public static class NodeActionFactory
             case BDConfigTepl.NodeConfig.TypeNodeConfig.POINTS_LINE_FROM_IVK:
             case BDConfigTepl.NodeConfig.TypeNodeConfig.MODEM_ETHERNET_FROM_IVK:
             case BDConfigTepl.NodeConfig.TypeNodeConfig.BORDER_DEVICE_FROM_IVK:
-                menu.AddMenuItem((System.Action<BDConfigTepl.NodeConfig[]>)null, null, null, false, false, StringLookup.Get(-1511606227));
+                menu.AddMenuItem(null, null, null, false, false, StringLookup.Get(-1511606227));
                 break;
             default:
                 break;
@@ -391,18 +391,16 @@ public static class NodeActionFactory
                 {
                     resetListViewOnFinish = true
                 });
-                System.Collections.Generic.List<ConfigNodeBase> reportTarget = actions;
                 ActionMenuItem reportItem = new ActionMenuItem("D_CURVE_REPORT", Resources2.GetBitmap42(), false, menu.AddModemConnection, "\u041E\u043F\u0440\u043E\u0441 \u043F\u043E\u043B\u043D\u043E\u0442\u044B\u0445 \u0414\u041F\u0423", true);
                 reportItem.SetModified(true);
                 reportItem.resetListViewOnFinish = true;
-                reportTarget.Add(reportItem);
+                actions.Add(reportItem);
                 actions.Add(new ActionMenuItem("GETCOMM", Resources2.GetBitmap45(), true, menu.RunUspdTool, "GetComm \u0437\u0430\u043F\u0440\u043E\u0441\u044B ->GetComm", false));
                 actions.Add(new ActionMenuItem("SET_RASP_DAY_SUCCES", Resources2.GetBitmap47(), true, menu.ShowUspdStructure, "SetRaspDay Success", false));
                 actions.Add(new ActionMenuItem("tst_70_version", Resources2.GetBitmap46(), true, menu.UploadFirmware, "\u0422\u0435\u0441\u0442 \u0432\u0435\u0440\u0441\u0438\u0439 \u043F\u0440\u043E\u0433\u0440\u0430\u043C\u043C", false));
-                System.Collections.Generic.List<ConfigNodeBase> copyTarget = actions;
                 ActionMenuItem copyItem = new ActionMenuItem("SET_RASP_DAY_СOPY", Resources2.GetBitmap44(), true, menu.SaveUspdStructure, "SetRaspDay \u043A\u043E\u043F\u0438\u0440\u043E\u0432\u0430\u0442\u044C \u0441 \u043E\u0434\u043D\u043E\u0433\u043E \u043D\u0430 \u043E\u0441\u0442\u0430\u043B\u044C\u043D\u044B\u0435", true);
                 copyItem.SetModified(true);
-                copyTarget.Add(copyItem);
+                actions.Add(copyItem);
             }
             else
             {
@@ -410,12 +408,11 @@ public static class NodeActionFactory
                 {
                     resetListViewOnFinish = true
                 });
-                System.Collections.Generic.List<ConfigNodeBase> copyTarget = actions;
                 ActionMenuItem copyItem = new ActionMenuItem("SET_RASP_DAY_СOPY", Resources2.GetBitmap44(), true, menu.SaveUspd2Structure, "SetRaspDay \u043A\u043E\u043F\u0438\u0440\u043E\u0432\u0430\u0442\u044C \u0441 \u043E\u0434\u043D\u043E\u0433\u043E \u043D\u0430 \u043E\u0441\u0442\u0430\u043B\u044C\u043D\u044B\u0435", true);
                 copyItem.SetModified(true);
-                copyTarget.Add(copyItem);
+                actions.Add(copyItem);
             }
-            menu.AddMenuItem((System.Action<BDConfigTepl.NodeConfig[]>)null, null, null, false, true, StringLookup.Get(-1511620014));
+            menu.AddMenuItem(null, null, null, false, true, StringLookup.Get(-1511620014));
         }
         return actions.ToArray();
     }
