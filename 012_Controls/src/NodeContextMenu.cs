@@ -1140,7 +1140,7 @@ internal sealed class NodeContextMenu : NodeTypeBase
 			// configuration once it has one. Other selected nodes are still processed.
 			if (connectNode.Count >= 1 && ConnectType.IsSingleConfiguration(connectNode.TypeConnect))
 			{
-				PlatformTools.ext.GuiHelper.ShowDialog(string.Format("Тип подключения '{0}' '{1}' позволяет использовать только одну конфигурацию на подключение.", connectNode.Name, ((NodeConfig)connectNode.Type).DisplayName), showAsError: false);
+				PlatformTools.ext.GuiHelper.ShowDialog(string.Format("Тип подключения '{0}' '{1}' позволяет использовать только одну конфигурацию на подключение.", connectNode.Name, connectNode.Type.DisplayName), showAsError: false);
 			}
 			else
 			{

@@ -224,7 +224,7 @@ public sealed partial class ParameterGridForm : BaseControl
         int chnlIndex = -1;
         for (int i = 0; i < this.prmList.Length; ++i)
         {
-            if (((NodeConfig) this.prmList[i]).id == pointIndex)
+            if (this.prmList[i].id == pointIndex)
             {
                 chnlIndex = i;
                 break;
@@ -522,7 +522,7 @@ public sealed partial class ParameterGridForm : BaseControl
                 if (this.cbxSelList[i]
                     && (tskLst == null
                         || tskLst.FirstOrDefault(
-                            t => t.TaskIdnt.idPoint == ((NodeConfig) prmList[i]).id)
+                            t => t.TaskIdnt.idPoint == prmList[i].id)
                         == null))
                 {
                     this.SetRowItemValue(i, "Выполнение отменено (предыдущее)");

@@ -10,8 +10,8 @@ internal sealed class PointNodeGrid : ConfigArrayNode<PointNode>
     /// A point is locked when its resource parameter's node is SubLocked; that node blocks edits
     /// and drop-downs.
     /// </summary>
-    protected sealed override bool IsLocked(PointNode preset)
+    protected sealed override bool IsLocked(PointNode point)
     {
-        return ((NodeConfig)preset.ResourceParameter).SubLocked;
+        return point.ResourceParameter.SubLocked;
     }
 }
