@@ -200,9 +200,9 @@ internal static class LayoutHelper
             {
                 NodeGridPage.GridStateRegistry.Read(reader);
             }
-            using (BinaryReader reader2 = new BinaryReader(settings.GetKeyReadStream("ccitt_key")))
+            using (BinaryReader reader = new BinaryReader(settings.GetKeyReadStream("ccitt_key")))
             {
-                AnalyticsParametersPanel.SavedState.Read(reader2);
+                AnalyticsParametersPanel.SavedState.Read(reader);
             }
         }
         catch
@@ -442,9 +442,9 @@ internal static class LayoutHelper
         {
             NodeGridPage.GridStateRegistry.Write(writer);
         }
-        using (BinaryWriter writer2 = new BinaryWriter(settings.GetKeyWriteStream("ccitt_key")))
+        using (BinaryWriter writer = new BinaryWriter(settings.GetKeyWriteStream("ccitt_key")))
         {
-            AnalyticsParametersPanel.SavedState.Write(writer2);
+            AnalyticsParametersPanel.SavedState.Write(writer);
         }
         try
         {

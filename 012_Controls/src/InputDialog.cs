@@ -199,7 +199,7 @@ internal sealed partial class InputDialog : Form
             }
 
             // Results follow input order, one per real field, skipping the special keys.
-            object[] array = new object[inputs.Count];
+            object[] results = new object[inputs.Count];
             for (int l = 0; l < inputs.Count; l++)
             {
                 if (inputs[l] is TextBox)
@@ -207,19 +207,19 @@ internal sealed partial class InputDialog : Form
                     TextBox textBox = inputs[l] as TextBox;
                     // Tag is checked first so file fields return their FileInfo; plain text is
                     // trimmed.
-                    array[l] = textBox.Tag ?? textBox.Text.Trim();
+                    results[l] = textBox.Tag ?? textBox.Text.Trim();
                 }
                 else if (inputs[l] is NumericUpDown)
-                    array[l] = (int)(inputs[l] as NumericUpDown).Value;
+                    results[l] = (int)(inputs[l] as NumericUpDown).Value;
                 else if (inputs[l] is CheckBox)
-                    array[l] = (inputs[l] as CheckBox).Checked;
+                    results[l] = (inputs[l] as CheckBox).Checked;
                 else if (inputs[l] is DateTimePicker)
-                    array[l] = (inputs[l] as DateTimePicker).Value;
+                    results[l] = (inputs[l] as DateTimePicker).Value;
                 else
-                    array[l] = (inputs[l] as ComboBox).SelectedItem;
+                    results[l] = (inputs[l] as ComboBox).SelectedItem;
             }
 
-            return array;
+            return results;
         }
     }
 
