@@ -11,7 +11,7 @@ using System.Xml;
 using System.Xml.Linq;
 using System.Drawing;
 using System.Windows.Forms;
-using sg = System.Collections.Generic;
+using Generic = System.Collections.Generic;
 
 /// <summary>
 /// The class carries a method protection attribute from the HASP envelope library.
@@ -100,8 +100,8 @@ internal static partial class NodeMenuFactory
         {
             root.RestoreChildren();
             root.ClearMarks();
-            var found = new sg.List<ConfigTreeNode>();
-            var shown = new sg.List<NodeConfig>();
+            var found = new Generic.List<ConfigTreeNode>();
+            var shown = new Generic.List<NodeConfig>();
             Find(root, text, found, shown);
             if (found.Count == 0)
             {
@@ -120,7 +120,7 @@ internal static partial class NodeMenuFactory
         /// Collects the nodes found under the node and, to keep them in sight, them with their
         /// parents and their own branches; true when something was found.
         /// </summary>
-        private static bool Find(ConfigTreeNode node, string text, sg.List<ConfigTreeNode> found, sg.List<NodeConfig> shown)
+        private static bool Find(ConfigTreeNode node, string text, Generic.List<ConfigTreeNode> found, Generic.List<NodeConfig> shown)
         {
             bool any = false;
             foreach (ConfigTreeNode child in node.GetChildren())
@@ -146,7 +146,7 @@ internal static partial class NodeMenuFactory
         /// </summary>
         private NodeConfig[] GetFreeResourceParameters()
         {
-            var free = new sg.List<NodeConfig>();
+            var free = new Generic.List<NodeConfig>();
             Utils.Navigator.ReqursiveLoop(Utils.Navigator.FindBDNode(nodes[0].GetConfig()), (NodeConfig n) =>
             {
                 if (n is BDConfigTepl.Assessment.ResourceParameter parameter && parameter.PointNod == null)
@@ -242,7 +242,7 @@ internal static partial class NodeMenuFactory
         public void SaveByTemplate(NodeConfig[] nodes)
         {
             XElement template = XElement.Load(FilePath);
-            var all = new sg.List<NodeConfig>();
+            var all = new Generic.List<NodeConfig>();
             Utils.Navigator.ReqursiveLoop(nodes[0], (NodeConfig n) => all.Add(n));
             foreach (XElement element in template.DescendantsAndSelf().Where(e => e.Attribute("type") != null).ToArray())
                 element.Add(all.Where(n => n.GetType().Name == (string)element.Attribute("type")).Select(n => n.ToXml()));
@@ -309,7 +309,7 @@ internal static partial class NodeMenuFactory
             using (var sqlite = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = file, Mode = SqliteOpenMode.ReadOnly }.ToString()))
             {
                 sqlite.Open();
-                var tables = new sg.List<object>();
+                var tables = new Generic.List<object>();
                 using (SqliteCommand command = new SqliteCommand("SELECT name FROM sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite_%' ORDER BY name", sqlite))
                 using (SqliteDataReader reader = command.ExecuteReader())
                     while (reader.Read())
@@ -320,7 +320,7 @@ internal static partial class NodeMenuFactory
                 string table = (string)result[0];
                 IDbConnection connection = Bd(nodes).BDConnection;
                 int count = 0;
-                var declared = new sg.List<string>();
+                var declared = new Generic.List<string>();
                 using (SqliteCommand command = new SqliteCommand("PRAGMA table_info(" + Quote(table) + ")", sqlite))
                 using (SqliteDataReader reader = command.ExecuteReader())
                     while (reader.Read())
@@ -412,7 +412,7 @@ internal static partial class NodeMenuFactory
         {
             string output = null;
             int code = PlatformTools.ext.ProcessHelper.ExecuteProgram(tool, string.Format("-h {0} -p {1} -U {2} {3}", info.Host, info.Port, info.LoginAdmin, arguments),
-                new sg.Dictionary<string, string> { { "PGPASSWORD", info.PasswordAdm } }, ref output);
+                new Generic.Dictionary<string, string> { { "PGPASSWORD", info.PasswordAdm } }, ref output);
             if (code == 0)
                 return null;
             Logging.Logger.Error(output);

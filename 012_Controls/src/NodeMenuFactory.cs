@@ -9,8 +9,8 @@ using System.IO;
 using System.Windows.Forms;
 
 using System.Linq;
-using sg = System.Collections.Generic;
-using im = Obbelix.Lite.Controls;
+using Generic = System.Collections.Generic;
+using LiteControls = Obbelix.Lite.Controls;
 
 [EnvelopeMethodProtectionAttributes(Protect = true)]
 internal static partial class NodeMenuFactory
@@ -48,7 +48,7 @@ internal static partial class NodeMenuFactory
             Actions = new NodeActions(type),
         };
 
-        var items = new sg.List<ConfigNodeBase>();
+        var items = new Generic.List<ConfigNodeBase>();
 
         if (type == NodeConfig.TypeNodeConfig.BDNode)
         {
@@ -259,7 +259,7 @@ internal static partial class NodeMenuFactory
     }
 }
 
-internal sealed class ColoredTreeRenderer : im::ExtTreeRenderer
+internal sealed class ColoredTreeRenderer : LiteControls::ExtTreeRenderer
 {
     public ColoredTreeRenderer()
     { }
@@ -267,7 +267,7 @@ internal sealed class ColoredTreeRenderer : im::ExtTreeRenderer
     protected override void DrawExpansionGlyphManual(Graphics graphics, Rectangle bounds, bool expanded)
     {
         // Without children no glyph is drawn, but the state colour still is.
-        var glyph = im::ExtTreeRenderer.ih.enNone;
+        var glyph = LiteControls::ExtTreeRenderer.ih.enNone;
         var brush = Brushes.White;
         var node = RowObject as ConfigTreeNode;
 
@@ -275,7 +275,7 @@ internal sealed class ColoredTreeRenderer : im::ExtTreeRenderer
         {
             if (node.GetChildCount() > 0)
             {
-                glyph = expanded ? im::ExtTreeRenderer.ih.enOpen : im::ExtTreeRenderer.ih.enClose;
+                glyph = expanded ? LiteControls::ExtTreeRenderer.ih.enOpen : LiteControls::ExtTreeRenderer.ih.enClose;
             }
 
             // Colour priority is new, then sub-locked (green when also locked, else yellow), then
