@@ -210,7 +210,7 @@ public class PropertyGridTests : IDisposable
         string title = new AnalyticsParametersPanel().GetTitle();
         Node point = Point("Котельная 1");
         ResourceGroup group = point.Resource.Single().GroupParametrs.Single();
-        var table = (dt)MainWindow.OpenTab(panel, places, title, point).Content;
+        var table = (AnalyticsParametersTable)MainWindow.OpenTab(panel, places, title, point).Content;
         var grid = table.Controls.OfType<DataGridView>().Single();
         Assert.Equal(new[] { "Котельная 1" }, grid.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[0].Value).Distinct());
         Assert.Equal(new[] { "Теплоэнергия" }, grid.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[1].Value).Distinct());
@@ -218,9 +218,9 @@ public class PropertyGridTests : IDisposable
         Assert.Equal(new[] { "Q", "Q", "Авария", "Q" }, grid.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[3].Value));
         Assert.Equal(new[] { 12.5, 13.25, 1, 14 }.Select(v => v.ToString("F1")), grid.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[5].Value));
 
-        table = (dt)MainWindow.OpenTab(panel, places, title, group.ChildNod.First()).Content;
+        table = (AnalyticsParametersTable)MainWindow.OpenTab(panel, places, title, group.ChildNod.First()).Content;
         Assert.Equal(new[] { Start, Start.AddHours(1), Start.AddHours(2) }, grid.Rows.Cast<DataGridViewRow>().Select(r => (DateTime)r.Cells[4].Value));
-        table = (dt)MainWindow.OpenTab(panel, places, title, Point("Котельная 2").Resource.Single()).Content;
+        table = (AnalyticsParametersTable)MainWindow.OpenTab(panel, places, title, Point("Котельная 2").Resource.Single()).Content;
         Assert.Equal(new[] { "Котельная 2" }, grid.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[0].Value).Distinct());
         Assert.Equal(2, grid.RowCount);
 
@@ -228,10 +228,10 @@ public class PropertyGridTests : IDisposable
         ((ResourceParameter)group.ChildNod.Last()).SubLocked = true;
         MainWindow.Close(form);
         StartWindow();
-        table = (dt)MainWindow.OpenTab(panel, places, title, Point("Котельная 1")).Content;
+        table = (AnalyticsParametersTable)MainWindow.OpenTab(panel, places, title, Point("Котельная 1")).Content;
         Assert.Equal(3, table.Controls.OfType<DataGridView>().Single().RowCount);
         LayoutHelper.GetSettingsStore().SetKeyValue("AnalyticsLoadAll", true);
-        table = (dt)MainWindow.OpenTab(panel, places, title, Point("Котельная 2")).Content;
+        table = (AnalyticsParametersTable)MainWindow.OpenTab(panel, places, title, Point("Котельная 2")).Content;
         Assert.Equal(6, table.Controls.OfType<DataGridView>().Single().RowCount);
     }
 
@@ -252,7 +252,7 @@ public class PropertyGridTests : IDisposable
     {
         ResetSavedState();
         string title = new AnalyticsParametersPanel().GetTitle();
-        var table = (dt)MainWindow.OpenTab(panel, places, title, Point("Котельная 1")).Content;
+        var table = (AnalyticsParametersTable)MainWindow.OpenTab(panel, places, title, Point("Котельная 1")).Content;
         var grid = table.Controls.OfType<DataGridView>().Single();
         var bar = table.Controls.OfType<FlowLayoutPanel>().Single();
         var from = bar.Controls.OfType<DateTimePicker>().First();
@@ -286,8 +286,8 @@ public class PropertyGridTests : IDisposable
         tabs.SelectedIndex = Enumerable.Range(0, tabs.TabCount).Single(i => ((NodeEditorBase)tabs[i].Tag).GetTitle() == "ModbusPoint");
         MainWindow.WaitFor(() => ((NodeEditorBase)tabs[tabs.SelectedIndex].Tag).GetHost() == TabState.Loaded);
         tabs.SelectedIndex = tabs.GetTabIndex(tab);
-        table = (dt)tab.Content;
-        Assert.Equal((1, 2, Start.AddHours(1), (int?)-5), (table.amb(), table.amc(), table.bkq(), table.amd()));
+        table = (AnalyticsParametersTable)tab.Content;
+        Assert.Equal((1, 2, Start.AddHours(1), (int?)-5), (table.GetPageIndex(), table.GetPageSize(), table.GetFromDate(), table.GetSortOrder()));
         Assert.Equal(new[] { Start.AddHours(1) }, table.Controls.OfType<DataGridView>().Single().Rows.Cast<DataGridViewRow>().Select(r => (DateTime)r.Cells[4].Value));
     }
 }

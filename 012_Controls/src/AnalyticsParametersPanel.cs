@@ -9,7 +9,7 @@ using ReportGenetrator;
 [EnvelopeMethodProtectionAttributes(Protect = true)]
 sealed partial class AnalyticsParametersPanel : NodeEditorBase
     {
-        private dt panel;
+        private AnalyticsParametersTable panel;
         private NodeConfig[] selectedNodes;
 
         public AnalyticsParametersPanel():base(Ks.s76b0343a3632defdf86b4cf3, Resources2.GetBitmap36()) 
@@ -22,19 +22,19 @@ sealed partial class AnalyticsParametersPanel : NodeEditorBase
         /// </summary>
         private void SaveState() 
         {
-      	    if (panel == null || !panel.bkr())
+      	    if (panel == null || !panel.IsLoaded())
                 return;
-            if (panel.amb() != int.MinValue)
-                SavedState.SavedPageIndex = panel.amb();
-            if (panel.amc() != int.MinValue)
-                SavedState.SavedPageSize = panel.amc();
-            if (panel.bkq() != DateTime.MinValue)
-                SavedState.SavedFromDate = panel.bkq();
-            if (panel.bkv() != DateTime.MaxValue)
-                SavedState.SavedToDate = panel.bkv();
-            SavedState.SavedSortOrder = panel.amd();
+            if (panel.GetPageIndex() != int.MinValue)
+                SavedState.SavedPageIndex = panel.GetPageIndex();
+            if (panel.GetPageSize() != int.MinValue)
+                SavedState.SavedPageSize = panel.GetPageSize();
+            if (panel.GetFromDate() != DateTime.MinValue)
+                SavedState.SavedFromDate = panel.GetFromDate();
+            if (panel.GetToDate() != DateTime.MaxValue)
+                SavedState.SavedToDate = panel.GetToDate();
+            SavedState.SavedSortOrder = panel.GetSortOrder();
 
-            panel.bld();
+            panel.ClearRows();
       	}
 
     public override bool IsReadOnlyView() 
@@ -49,12 +49,12 @@ sealed partial class AnalyticsParametersPanel : NodeEditorBase
 
 
         /// <summary>
-        /// Reuses a passed dt panel after saving its state; otherwise makes one bound to the
+        /// Reuses a passed AnalyticsParametersTable panel after saving its state; otherwise makes one bound to the
         /// analytics dictionary of the first node's database, which may be null.
         /// </summary>
         public override Control BuildControl(Control existingControl, ViewContext context, NodeConfig[] nodes) 
         {
-      	    panel = existingControl as dt;
+      	    panel = existingControl as AnalyticsParametersTable;
       	    if (panel == null)
             {
                 AnalyticsParametersNode analyticsParametersNode = null;
@@ -63,7 +63,7 @@ sealed partial class AnalyticsParametersPanel : NodeEditorBase
                 if (bDNode != null && bDNode.Dictionaries != null)
             		analyticsParametersNode = bDNode.Dictionaries.AnalyticsParameters;
 
-                panel = new dt(analyticsParametersNode)
+                panel = new AnalyticsParametersTable(analyticsParametersNode)
                 {
                     Dock = DockStyle.Fill
                 };
@@ -73,32 +73,32 @@ sealed partial class AnalyticsParametersPanel : NodeEditorBase
       	    selectedNodes = nodes;
       	    // Clears every filter before the node-type switch sets only the ones that apply; nodes
       	    // must not be empty.
-      	    panel.aly(-1);
-      	    panel.alz(-1);
-      	    panel.ama(-1);
-      	    panel.aly(default(string)); 
-      	    panel.aly(nodes[0].SubLocked);
+      	    panel.SetDocumentId(-1);
+      	    panel.SetResourceTypeId(-1);
+      	    panel.SetToolId(-1);
+      	    panel.SetGroupType(default(string)); 
+      	    panel.SetShowLocked(nodes[0].SubLocked);
             switch (nodes[0].typ)
             {
                 case NodeConfig.TypeNodeConfig.DocNode:
-                    panel.aly(nodes[0].id);
+                    panel.SetDocumentId(nodes[0].id);
                     break;
                 case NodeConfig.TypeNodeConfig.ResourceNode:
-                    panel.aly(nodes[0].ParentNode.id);
+                    panel.SetDocumentId(nodes[0].ParentNode.id);
                     // The resource node's parent is the document, so the document id comes from
                     // one level up.
-                    panel.alz(((BDConfigTepl.Assessment.Resource)nodes[0]).Type.id);
+                    panel.SetResourceTypeId(((BDConfigTepl.Assessment.Resource)nodes[0]).Type.id);
                     break;
                 case NodeConfig.TypeNodeConfig.ResourceGroupNode:
-                    panel.aly(((BDConfigTepl.Assessment.ResourceGroup)nodes[0]).Type.DisplayName);
-                    panel.aly(nodes[0].ParentNode.ParentNode.id);
-                    panel.alz(((BDConfigTepl.Assessment.Resource)nodes[0].ParentNode).Type.id);
+                    panel.SetGroupType(((BDConfigTepl.Assessment.ResourceGroup)nodes[0]).Type.DisplayName);
+                    panel.SetDocumentId(nodes[0].ParentNode.ParentNode.id);
+                    panel.SetResourceTypeId(((BDConfigTepl.Assessment.Resource)nodes[0].ParentNode).Type.id);
                     break;
                 case NodeConfig.TypeNodeConfig.ToolNode:
                     // Tools sit three levels below the document and two below their resource.
-                    panel.aly(nodes[0].ParentNode.ParentNode.ParentNode.id);
-                    panel.alz(((BDConfigTepl.Assessment.Resource)nodes[0].ParentNode.ParentNode).Type.id);
-                    panel.ama(nodes[0].id);
+                    panel.SetDocumentId(nodes[0].ParentNode.ParentNode.ParentNode.id);
+                    panel.SetResourceTypeId(((BDConfigTepl.Assessment.Resource)nodes[0].ParentNode.ParentNode).Type.id);
+                    panel.SetToolId(nodes[0].id);
                     break;
             }
 
@@ -113,7 +113,7 @@ sealed partial class AnalyticsParametersPanel : NodeEditorBase
       	    // of throwing.
       	    CommonMethod.SetupAccuracy(LayoutHelper.GetAnalyticsAccuracy());
 
-      	    if (panel.aly(Utils.Navigator.FindBDNode(selectedNodes[0])?.BdIndo.ConnectBase, LayoutHelper.GetAnalyticsLoadAll()))
+      	    if (panel.LoadValues(Utils.Navigator.FindBDNode(selectedNodes[0])?.BdIndo.ConnectBase, LayoutHelper.GetAnalyticsLoadAll()))
             	return;
       	    GuiHelper.ShowDialog(Ks.s09151fa73c3ec194647c7efd, true);
         }
@@ -126,16 +126,16 @@ sealed partial class AnalyticsParametersPanel : NodeEditorBase
 
 	      // Clearing the selection makes a second OnDeactivate return early.
 	      selectedNodes = null;
-   	    panel.ble();
-   	    panel.amb(SavedState.SavedPageIndex);
-   	    panel.amc(SavedState.SavedPageSize);
+   	    panel.ResetDefaults();
+   	    panel.SetPageIndex(SavedState.SavedPageIndex);
+   	    panel.SetPageSize(SavedState.SavedPageSize);
    	    if (SavedState.SavedFromDate.HasValue)
-   		      panel.aly(SavedState.SavedFromDate.Value);
+   		      panel.SetFromDate(SavedState.SavedFromDate.Value);
    	    if (SavedState.SavedToDate.HasValue)
-   		      panel.alz(SavedState.SavedToDate.Value);
+   		      panel.SetToDate(SavedState.SavedToDate.Value);
    	    if (SavedState.SavedSortOrder.HasValue)
-   	  	    panel.amd(SavedState.SavedSortOrder.Value);
-   	    panel.blh(false);
+   	  	    panel.SetSortOrder(SavedState.SavedSortOrder.Value);
+   	    panel.Reload(false);
       }
       public override void OnRelease() 
       {
@@ -152,7 +152,7 @@ sealed partial class AnalyticsParametersPanel : NodeEditorBase
       private void WaitForCompletion()
         {
       	    // Polls every 100 ms; panel must still be set while this runs.
-      	    while (panel.bkx())
+      	    while (panel.IsBusy())
               	ProcessHelper.Sleep(100);
         }
 

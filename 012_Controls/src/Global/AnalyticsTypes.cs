@@ -43,7 +43,7 @@ public static class Calculator
 /// parameters of a database (parameter_values), each with its point, resource type, group type
 /// and parameter from the node tree.
 /// </summary>
-public class dt : Control
+public class AnalyticsParametersTable : Control
 {
     private const int DefaultPageSize = 100;
 
@@ -117,7 +117,7 @@ public class dt : Control
     /// Makes the empty table; the analytics dictionary of its database (null when there is none)
     /// adds nothing to what it shows.
     /// </summary>
-    public dt(AnalyticsParametersNode node)
+    public AnalyticsParametersTable(AnalyticsParametersNode node)
     {
         grid = new DataGridView
         {
@@ -178,7 +178,7 @@ public class dt : Control
     /// <summary>
     /// The point (document) whose values are shown; -1 for any.
     /// </summary>
-    public void aly(int documentId)
+    public void SetDocumentId(int documentId)
     {
         this.documentId = documentId;
     }
@@ -186,7 +186,7 @@ public class dt : Control
     /// <summary>
     /// The name of the group type whose values are shown; null for any.
     /// </summary>
-    public void aly(string groupType)
+    public void SetGroupType(string groupType)
     {
         this.groupType = groupType;
     }
@@ -194,7 +194,7 @@ public class dt : Control
     /// <summary>
     /// Shows the values of locked (SubLocked) parameters too.
     /// </summary>
-    public void aly(bool locked)
+    public void SetShowLocked(bool locked)
     {
         this.locked = locked;
     }
@@ -202,7 +202,7 @@ public class dt : Control
     /// <summary>
     /// The first time shown.
     /// </summary>
-    public void aly(DateTime from)
+    public void SetFromDate(DateTime from)
     {
         fromDate = from;
     }
@@ -212,7 +212,7 @@ public class dt : Control
     /// parameter of the database when all, else those the filters give. False when the database
     /// could not be read (the error is logged).
     /// </summary>
-    public bool aly(BDConnectBase connection, bool all)
+    public bool LoadValues(BDConnectBase connection, bool all)
     {
         this.connection = connection;
         loadAll = all;
@@ -222,7 +222,7 @@ public class dt : Control
     /// <summary>
     /// The resource type (its dictionary node's id) whose values are shown; -1 for any.
     /// </summary>
-    public void alz(int resourceType)
+    public void SetResourceTypeId(int resourceType)
     {
         resourceTypeId = resourceType;
     }
@@ -230,7 +230,7 @@ public class dt : Control
     /// <summary>
     /// The last time shown.
     /// </summary>
-    public void alz(DateTime to)
+    public void SetToDate(DateTime to)
     {
         toDate = to;
     }
@@ -238,7 +238,7 @@ public class dt : Control
     /// <summary>
     /// The resource parameter (tool) whose values are shown; -1 for any.
     /// </summary>
-    public void ama(int toolId)
+    public void SetToolId(int toolId)
     {
         this.toolId = toolId;
     }
@@ -246,12 +246,12 @@ public class dt : Control
     /// <summary>
     /// The page shown, from 0.
     /// </summary>
-    public int amb()
+    public int GetPageIndex()
     {
         return pageIndex;
     }
 
-    public void amb(int pageIndex)
+    public void SetPageIndex(int pageIndex)
     {
         this.pageIndex = Math.Max(0, pageIndex);
     }
@@ -259,12 +259,12 @@ public class dt : Control
     /// <summary>
     /// The rows a page; a size below 1 gives the default size.
     /// </summary>
-    public int amc()
+    public int GetPageSize()
     {
         return pageSize;
     }
 
-    public void amc(int pageSize)
+    public void SetPageSize(int pageSize)
     {
         this.pageSize = pageSize < 1 ? DefaultPageSize : pageSize;
     }
@@ -273,12 +273,12 @@ public class dt : Control
     /// The sort order: the number of the column sorted by, from 1, negative for the descending
     /// order; null for the order of time.
     /// </summary>
-    public int? amd()
+    public int? GetSortOrder()
     {
         return sortOrder;
     }
 
-    public void amd(int sortOrder)
+    public void SetSortOrder(int sortOrder)
     {
         this.sortOrder = sortOrder;
     }
@@ -286,7 +286,7 @@ public class dt : Control
     /// <summary>
     /// The first time shown, or DateTime.MinValue when there is no such bound.
     /// </summary>
-    public DateTime bkq()
+    public DateTime GetFromDate()
     {
         return fromDate ?? DateTime.MinValue;
     }
@@ -294,7 +294,7 @@ public class dt : Control
     /// <summary>
     /// The last time shown, or DateTime.MaxValue when there is no such bound.
     /// </summary>
-    public DateTime bkv()
+    public DateTime GetToDate()
     {
         return toDate ?? DateTime.MaxValue;
     }
@@ -302,7 +302,7 @@ public class dt : Control
     /// <summary>
     /// Values were read and are shown, so the page, dates and sort order are the user's.
     /// </summary>
-    public bool bkr()
+    public bool IsLoaded()
     {
         return loaded;
     }
@@ -310,7 +310,7 @@ public class dt : Control
     /// <summary>
     /// The values are being read.
     /// </summary>
-    public bool bkx()
+    public bool IsBusy()
     {
         return busy;
     }
@@ -318,7 +318,7 @@ public class dt : Control
     /// <summary>
     /// Takes the rows shown away; the table has no state until values are read again.
     /// </summary>
-    public void bld()
+    public void ClearRows()
     {
         grid.Rows.Clear();
         loaded = false;
@@ -327,7 +327,7 @@ public class dt : Control
     /// <summary>
     /// Puts the page, page size, dates and sort order back to their defaults; the filters stay.
     /// </summary>
-    public void ble()
+    public void ResetDefaults()
     {
         pageIndex = 0;
         pageSize = DefaultPageSize;
@@ -340,7 +340,7 @@ public class dt : Control
     /// Reads the values again with the filters, dates and sort order set: from the first page
     /// when firstPage, else from the page set.
     /// </summary>
-    public void blh(bool firstPage)
+    public void Reload(bool firstPage)
     {
         if (firstPage)
             pageIndex = 0;
@@ -355,19 +355,19 @@ public class dt : Control
         fromDate = fromPicker.Checked ? fromPicker.Value : (DateTime?)null;
         toDate = toPicker.Checked ? toPicker.Value : (DateTime?)null;
         pageSize = (int)pageSizeBox.Value;
-        blh(true);
+        Reload(true);
     }
 
     private void OnPreviousClick(object sender, EventArgs e)
     {
         pageIndex--;
-        blh(false);
+        Reload(false);
     }
 
     private void OnNextClick(object sender, EventArgs e)
     {
         pageIndex++;
-        blh(false);
+        Reload(false);
     }
 
     /// <summary>
@@ -377,7 +377,7 @@ public class dt : Control
     {
         int column = e.ColumnIndex + 1;
         sortOrder = sortOrder == column ? -column : column;
-        blh(true);
+        Reload(true);
     }
 
     /// <summary>
