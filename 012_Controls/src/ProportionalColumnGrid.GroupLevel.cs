@@ -8,7 +8,7 @@ public sealed partial class ProportionalColumnGrid
     private int GroupLevel(GridNode column)
     {
         int rows = 0;
-        (column as GridStructure)?.rw(delegate (GridNode x, int depth)
+        (column as GridStructure)?.ForEachNode(delegate (GridNode x, int depth)
         {
             rows = Math.Max(rows, depth + 1);
             return false;

@@ -133,7 +133,7 @@ public sealed partial class ProportionalColumnGrid : DataGridView
 		List<int> indexes = new List<int>();
 		int columnIndex = 0;
 		this.GetStructure()
-		.rw(delegate (GridNode x, int depth)
+		.ForEachNode(delegate (GridNode x, int depth)
 		{
 			ColumnNode column = x as ColumnNode;
 			if (column != null && column.Visible)
@@ -209,7 +209,7 @@ public sealed partial class ProportionalColumnGrid : DataGridView
 		int columnInsertIndex = 0;
 		// Columns is emptied and refilled with new columns in structure traversal order.
 		base.Columns.Clear();
-		this.GetStructure().rw(delegate (GridNode x, int depth)
+		this.GetStructure().ForEachNode(delegate (GridNode x, int depth)
 		{
 			DataGridViewColumn column = x as DataGridViewColumn;
 			if (column != null)

@@ -51,7 +51,7 @@ public class GridStructure : GridNode
     /// <summary>
     /// Calls the visitor for each node in header order with its level, until it returns true.
     /// </summary>
-    public void rw(Func<GridNode, int, bool> visitor)
+    public void ForEachNode(Func<GridNode, int, bool> visitor)
     {
         foreach (KeyValuePair<GridNode, int> node in this.nodes)
         {
