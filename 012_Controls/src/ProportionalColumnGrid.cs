@@ -168,7 +168,7 @@ public sealed partial class ProportionalColumnGrid : DataGridView
 				{
 					columnWidth = preferred;
 				}
-				columnWidth += columnNode.aeg.GetValueOrDefault();
+				columnWidth += columnNode.ExtraWidth.GetValueOrDefault();
 				columnNode = ((GridNode)columnNode).NextColumn() as ColumnNode;
 			}
 			while (columnNode != null);

@@ -79,7 +79,7 @@ public class ColumnNode : DataGridViewColumn, GridNode
     /// <summary>
     /// Extra width added to the column's preferred width, in pixels.
     /// </summary>
-    public int? aeg;
+    public int? ExtraWidth;
 
     public bool IsSeparator => false;
 
