@@ -267,7 +267,7 @@ internal sealed class ColoredTreeRenderer : LiteControls::ExtTreeRenderer
     protected override void DrawExpansionGlyphManual(Graphics graphics, Rectangle bounds, bool expanded)
     {
         // Without children no glyph is drawn, but the state colour still is.
-        var glyph = LiteControls::ExtTreeRenderer.ih.enNone;
+        var glyph = LiteControls::ExtTreeRenderer.GlyphState.enNone;
         var brush = Brushes.White;
         var node = RowObject as ConfigTreeNode;
 
@@ -275,7 +275,7 @@ internal sealed class ColoredTreeRenderer : LiteControls::ExtTreeRenderer
         {
             if (node.GetChildCount() > 0)
             {
-                glyph = expanded ? LiteControls::ExtTreeRenderer.ih.enOpen : LiteControls::ExtTreeRenderer.ih.enClose;
+                glyph = expanded ? LiteControls::ExtTreeRenderer.GlyphState.enOpen : LiteControls::ExtTreeRenderer.GlyphState.enClose;
             }
 
             // Colour priority is new, then sub-locked (green when also locked, else yellow), then

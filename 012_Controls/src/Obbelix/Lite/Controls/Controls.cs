@@ -18,7 +18,7 @@ namespace Obbelix.Lite.Controls
     /// </summary>
     public class ExtTreeRenderer : TreeListView.TreeRenderer
     {
-        public enum ih
+        public enum GlyphState
         {
             enNone,
             enOpen,
@@ -29,15 +29,15 @@ namespace Obbelix.Lite.Controls
         /// Fills a 9-pixel box centred in r with the brush; enOpen adds a border and a minus,
         /// enClose a border and a plus, enNone nothing more.
         /// </summary>
-        protected void DrawExpansionGlyphManual(Graphics g, Rectangle r, ih state, Brush brush)
+        protected void DrawExpansionGlyphManual(Graphics g, Rectangle r, GlyphState state, Brush brush)
         {
             var box = new Rectangle(r.X + (r.Width - 9) / 2, r.Y + (r.Height - 9) / 2, 8, 8);
             g.FillRectangle(brush, box.X, box.Y, 9, 9);
-            if (state == ih.enNone) return;
+            if (state == GlyphState.enNone) return;
             g.DrawRectangle(Pens.Gray, box);
             int midX = box.X + 4, midY = box.Y + 4;
             g.DrawLine(Pens.Black, box.X + 2, midY, box.Right - 2, midY);
-            if (state == ih.enClose) g.DrawLine(Pens.Black, midX, box.Y + 2, midX, box.Bottom - 2);
+            if (state == GlyphState.enClose) g.DrawLine(Pens.Black, midX, box.Y + 2, midX, box.Bottom - 2);
         }
     }
 }
