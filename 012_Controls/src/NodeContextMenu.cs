@@ -84,7 +84,7 @@ internal sealed class NodeContextMenu : NodeTypeBase
 				continue;
 			}
 			NodeConfig parentNode = nodeConfig.ParentNode;
-			parentNode.RemovNоdeBase(nodeConfig);
+			parentNode.RemovNodeBase(nodeConfig);
 			// In LIGHT mode a connections group that has just lost its last child is removed as
 			// well, so no empty group stays in the tree.
 			if (NodeActionFactory.ViewMode == AppMode.LIGHT && parentNode.typ == TypeNodeConfig.Connects && parentNode.ChildCount <= 0)
@@ -143,7 +143,7 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		}
 		foreach (DeviceNode device in devices)
 		{
-			device.ParentNode.RemovNоdeBase(device);
+			device.ParentNode.RemovNodeBase(device);
 		}
 		// Only configurations that had a device removed are checked, and a configuration counts as
 		// empty only after those removals.
@@ -180,7 +180,7 @@ internal sealed class NodeContextMenu : NodeTypeBase
 		}
 		foreach (ConnectConfigNode config in emptyConfigs)
 		{
-			config.ParentNode.RemovNоdeBase(config);
+			config.ParentNode.RemovNodeBase(config);
 		}
 	}
 

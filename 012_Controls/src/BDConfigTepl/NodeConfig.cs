@@ -289,7 +289,7 @@ namespace BDConfigTepl
         /// its deletion, and a saved node is deleted from the database on the next save. The
         /// node keeps its parent as it was, so what it belonged to can still be found.
         /// </summary>
-        public void RemovNоdeBase(NodeConfig node)
+        public void RemovNodeBase(NodeConfig node)
         {
             if (!children.Remove(node))
                 return;
@@ -310,7 +310,7 @@ namespace BDConfigTepl
         /// </summary>
         public void RemoveFull()
         {
-            ParentNode?.RemovNоdeBase(this);
+            ParentNode?.RemovNodeBase(this);
         }
 
         /// <summary>
