@@ -480,9 +480,6 @@ namespace PlatformTools
     }
 
     /// <summary>
-    /// Список задач опроса.
-    /// </summary>
-    /// <summary>
     /// Задания опроса: the polling tasks of the resource parameters of the nodes shown, a row a
     /// task with its parameter, type, start, period and next run, as the configuration holds them.
     /// </summary>
