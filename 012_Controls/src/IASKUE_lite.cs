@@ -383,7 +383,7 @@ internal static class LayoutHelper
     /// <summary>
     /// Input dialogs are shown; when off, they take their initial values.
     /// </summary>
-    public static void beq(Boolean value)
+    public static void SetShowInputDialogs(Boolean value)
     {
         settings.SetKeyValue("ShowInputDialogs", value);
     }

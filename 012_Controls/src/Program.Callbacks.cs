@@ -11,7 +11,7 @@ static partial class Program
         /// <summary>
         /// Quit hook: ends the single-instance watch and lets the program quit.
         /// </summary>
-        public bool tr()
+        public bool OnQuit()
         {
             quitting = true;
             singleInstanceEvent?.Set();
@@ -23,7 +23,7 @@ static partial class Program
         /// same database signals the shared event, the exit handlers bring this copy's window
         /// back.
         /// </summary>
-        public void bhu()
+        public void WatchOtherInstances()
         {
             EventWaitHandle instanceEvent = singleInstanceEvent;
             while (instanceEvent != null && instanceEvent.WaitOne() && !quitting)

@@ -50,7 +50,7 @@ static partial class Program
 
                 // The delegate is cached in a static field so the same instance is handed out on
                 // every call rather than a new one each time.
-                ProcessHelper.SetupQuitHook(CallbackHolder.quitCallback ?? (CallbackHolder.quitCallback = CallbackHolder.Instance.tr));
+                ProcessHelper.SetupQuitHook(CallbackHolder.quitCallback ?? (CallbackHolder.quitCallback = CallbackHolder.Instance.OnQuit));
 
                 Application.Run(new MainForm2 { Text = Ks.s611b80e71eda001c685b7735 });
             }
@@ -74,7 +74,7 @@ static partial class Program
             // neither assessment mode was chosen.
             if (belriniaLicenseProduct[BelriniaProduct.AssessmentOnline])
             {
-                LayoutHelper.beq(true);
+                LayoutHelper.SetShowInputDialogs(true);
                 SetStartupMode(AppMode.AssessmentOnline);
             }
       	    else if (belriniaLicenseProduct[BelriniaProduct.AssessmentLocal])
@@ -124,7 +124,7 @@ static partial class Program
                 ProcessHelper.Terminate();
             }
             
-            new UiPureProcess(CallbackHolder.startCallback ?? (CallbackHolder.startCallback = CallbackHolder.Instance.bhu), null, null, Ks.sb7a1c6b2d5dd7d2d41541941, false);
+            new UiPureProcess(CallbackHolder.startCallback ?? (CallbackHolder.startCallback = CallbackHolder.Instance.WatchOtherInstances), null, null, Ks.sb7a1c6b2d5dd7d2d41541941, false);
         }
 
 

@@ -222,7 +222,7 @@ public class SettingsForm : Form
         LayoutHelper.SetHideToTrayOnClose(hideToTray.Checked);
         LayoutHelper.SetConfirmSaveOnExit(confirmSave.Checked);
         LayoutHelper.SetSaveDataOnExit(saveData.Checked);
-        LayoutHelper.beq(showInput.Checked);
+        LayoutHelper.SetShowInputDialogs(showInput.Checked);
         LayoutHelper.SetAnalyticsLoadAll(analyticsAll.Checked);
         LayoutHelper.SetAnalyticsAccuracy(accuracy.SelectedIndex > 0 ? accuracy.SelectedIndex - 1 : (int?)null);
         LayoutHelper.SetLicensingHost(licensingHost.Text.Trim());
