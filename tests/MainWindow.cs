@@ -217,7 +217,7 @@ static class MainWindow
             .FirstOrDefault(t => ((NodeEditorBase)t.Tag).GetTitle() == title && Get<NodeConfig[]>(Get<object>(panel, "selection"), "_nodes")?.SequenceEqual(nodes) == true);
         WaitFor(() => tab() != null);
         tabs.SelectedIndex = tabs.GetTabIndex(tab());
-        WaitFor(() => ((NodeEditorBase)tab().Tag).GetHost() == TabState.Loaded);
+        WaitFor(() => ((NodeEditorBase)tab().Tag).GetTabState() == TabState.Loaded);
         return tab();
     }
 

@@ -284,7 +284,7 @@ public class PropertyGridTests : IDisposable
         var tabs = MainWindow.Get<ExtTabControl>(panel, "tableTemporaryWorkTabControl");
         // another tab and back
         tabs.SelectedIndex = Enumerable.Range(0, tabs.TabCount).Single(i => ((NodeEditorBase)tabs[i].Tag).GetTitle() == "ModbusPoint");
-        MainWindow.WaitFor(() => ((NodeEditorBase)tabs[tabs.SelectedIndex].Tag).GetHost() == TabState.Loaded);
+        MainWindow.WaitFor(() => ((NodeEditorBase)tabs[tabs.SelectedIndex].Tag).GetTabState() == TabState.Loaded);
         tabs.SelectedIndex = tabs.GetTabIndex(tab);
         table = (AnalyticsParametersTable)tab.Content;
         Assert.Equal((1, 2, Start.AddHours(1), (int?)-5), (table.GetPageIndex(), table.GetPageSize(), table.GetFromDate(), table.GetSortOrder()));

@@ -78,7 +78,7 @@ internal sealed partial class AssessmentPanel
         /// </summary>
         public void OnCompleted(bool success)
         {
-            content.SetHost(success ? TabState.Loaded : TabState.NotLoaded);
+            content.SetTabState(success ? TabState.Loaded : TabState.NotLoaded);
             if (tab.Content == placeholder)
                 tab.Content = placeholder.Tag as Control;
             placeholder.Dispose();

@@ -516,7 +516,7 @@ internal sealed partial class AssessmentPanel : BaseControl
         context.changeCount = selection.GetChangeCount();
         context.content = (NodeEditorBase)tab.Tag;
         // Closing is refused while the tab is still loading in the background.
-        if (context.content.GetHost() == TabState.Loading)
+        if (context.content.GetTabState() == TabState.Loading)
             return;
 
         tableTemporaryWorkTabControl.RemoveTab(tab);
@@ -565,7 +565,7 @@ internal sealed partial class AssessmentPanel : BaseControl
                     // replaced. If the selection version changed while waiting, a newer update has
                     // taken over and this one stops.
                     int version = selection.GetVersion();
-                    while (editor.GetHost() == TabState.Loading)
+                    while (editor.GetTabState() == TabState.Loading)
                         ProcessHelper.ThreadIdle();
                     if (version != selection.GetVersion())
                         return;
@@ -617,7 +617,7 @@ internal sealed partial class AssessmentPanel : BaseControl
         // A tab that is not loaded shows a placeholder picture and commits in the background; its
         // state is set to Loading first so that UpdateTabs and CloseButton_Click wait for it or
         // skip it. A loaded tab only reloads.
-        switch (context.content.GetHost())
+        switch (context.content.GetTabState())
         {
             case TabState.NotLoaded:
                 context.placeholder = new PictureBox
@@ -628,7 +628,7 @@ internal sealed partial class AssessmentPanel : BaseControl
                     Tag = context.tab.Content
                 };
                 context.tab.Content = context.placeholder;
-                context.content.SetHost(TabState.Loading);
+                context.content.SetTabState(TabState.Loading);
                 new UiBackgroundProcess(this, new Action(context.content.Commit), null, new Action<bool>(context.OnCompleted), StringLookup.Get(-1511591274), true);
                 break;
             case TabState.Loaded:

@@ -14,7 +14,7 @@ using ReportGenetrator;
 /// </summary>
 abstract public class NodeEditorBase : ConfigPageBase
         {
-            private TabState host;
+            private TabState tabState;
 
             abstract public Control BuildControl(Control existingControl, ViewContext context, NodeConfig[] nodes);
             abstract public void Commit();
@@ -34,13 +34,13 @@ abstract public class NodeEditorBase : ConfigPageBase
       	    }
 
 
-            public TabState GetHost()
+            public TabState GetTabState()
             {
-                return host;
+                return tabState;
             }
-            public void SetHost(TabState value)
+            public void SetTabState(TabState value)
             {
-                host = value;
+                tabState = value;
             }
                 
             /// <summary>

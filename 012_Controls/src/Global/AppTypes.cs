@@ -156,10 +156,10 @@ public class ContentLoader
             Window.Dispose();
         };
         Window.Show();
-        if (editor.GetHost() == TabState.NotLoaded)
+        if (editor.GetTabState() == TabState.NotLoaded)
         {
-            editor.SetHost(TabState.Loading);
-            new UiBackgroundProcess(Window, editor.Commit, null, success => editor.SetHost(success ? TabState.Loaded : TabState.NotLoaded), caption, true);
+            editor.SetTabState(TabState.Loading);
+            new UiBackgroundProcess(Window, editor.Commit, null, success => editor.SetTabState(success ? TabState.Loaded : TabState.NotLoaded), caption, true);
         }
     }
 }
