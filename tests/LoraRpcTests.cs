@@ -96,12 +96,19 @@ public class LoraRpcTests
         listener.Start();
         new Thread(() =>
         {
-            while (listener.IsListening)
+            try
             {
-                var context = listener.GetContext();
-                byte[] body = Encoding.UTF8.GetBytes("{\"totalCount\":25,\"result\":[]}");
-                context.Response.OutputStream.Write(body, 0, body.Length);
-                context.Response.Close();
+                while (listener.IsListening)
+                {
+                    var context = listener.GetContext();
+                    byte[] body = Encoding.UTF8.GetBytes("{\"totalCount\":25,\"result\":[]}");
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                }
+            }
+            catch (HttpListenerException)
+            {
+                // Stop at the end of the test ends the waiting GetContext
             }
         }) { IsBackground = true }.Start();
 
